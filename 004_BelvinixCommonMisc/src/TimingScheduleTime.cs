@@ -1,0 +1,19 @@
+using ALVITIA.Common.Caption;
+
+namespace Belvinix.Common.Misc
+{
+    /// <summary>
+    /// Chooses which time a schedule is counted from: start, stop, their sum, or the current time.
+    /// </summary>
+    public enum TimingScheduleTime
+    {
+        [Caption("По времени начала")]
+        FromStart,
+        [Caption("По времени окончания")]
+        FromStop,
+        [Caption("Суммировать")]
+        Sum,
+        [Caption("По текущему времени")]
+        Now
+    }
+}

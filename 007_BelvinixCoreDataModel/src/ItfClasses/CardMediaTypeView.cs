@@ -1,0 +1,14 @@
+using BLToolkit.ComponentModel;
+
+using Belvinix.Core.Data.Model.Base;
+using Belvinix.Core.Data.Model.ItfClasses.Base;
+
+namespace Belvinix.Core.Data.Model.ItfClasses
+{
+    /// <summary>
+    /// Обертка над LookupInterface для <see cref="CardMediaType"/>
+    /// </summary>
+    public class CardMediaTypeView : LookupInterfaceView<CardMediaType> 
+    {
+    }
+}

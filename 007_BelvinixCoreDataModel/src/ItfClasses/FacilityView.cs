@@ -1,0 +1,3 @@
+namespace Belvinix.Core.Data.Model.ItfClasses
+{
+}

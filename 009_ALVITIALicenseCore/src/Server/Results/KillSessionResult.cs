@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace ALVITIA.License.Core.Server.Results
+{
+    [DataContract]
+    public class KillSessionResult : ResultBase
+    {
+        public KillSessionResult()
+        {
+        }
+    }
+}
