@@ -19,7 +19,14 @@ namespace DordaRex
         /// <summary>
         /// 0x0F has all four stage bits set: access and completion both succeeded.
         /// </summary>
-        SuccessCycle = 0x0000000F
+        SuccessCycle = 0x0000000F,
+        /// <summary>
+        /// Прежние имена стадий: начало и успех начала прохода, окончание и успех окончания
+        /// </summary>
+        Begin = BeginAccess,
+        SuccessBegin = EndAccess,
+        End = BeginComplete,
+        SuccessEnd = EndComplete
     }
 
     public enum UPassResult

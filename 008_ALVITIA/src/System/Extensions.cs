@@ -88,7 +88,7 @@ namespace System
         }
 
         [DebuggerStepThrough]
-        public static void ExecIgnoreException<T1, T2>(Action<T1, T2> op, T1 p1, T2 p2)
+        public static void ExecIgnoreException<T1, T2>(this Action<T1, T2> op, T1 p1, T2 p2)
         {
             ExecIgnoreException(() =>
             {
@@ -106,7 +106,7 @@ namespace System
         }
 
         [DebuggerStepThrough]
-        public static void ExecIgnoreException(Action op)
+        public static void ExecIgnoreException(this Action op)
         {
             // Every exception, including ones from a null op, is silently discarded with nothing
             // logged.

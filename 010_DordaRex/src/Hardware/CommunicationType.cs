@@ -11,5 +11,8 @@ namespace DordaRex.Hardware
 	TCP,                // 0
 	COM,                // 1
 	UDP,                // 2
+	Tcp = TCP,
+	Com = COM,
+	Udp = UDP,
     }
 }

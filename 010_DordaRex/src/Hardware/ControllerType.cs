@@ -30,5 +30,6 @@ namespace DordaRex.Hardware
         [CaptionAttribute("Стойка АСКТ")]
         Askt = 10,            //10
         Mid,                //11
+        Bpql233,            //12
     }
 }

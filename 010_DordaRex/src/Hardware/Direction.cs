@@ -14,5 +14,7 @@ namespace DordaRex.Hardware
 	Entry,              // 1
         [ALVITIA.Common.Caption.CaptionAttribute("На выход")]
 	Exit,               // 2
+        [ALVITIA.Common.Caption.CaptionAttribute("По умолчанию")]
+	Unknown = Default,
     }
 }

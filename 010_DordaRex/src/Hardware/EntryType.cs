@@ -12,5 +12,7 @@ namespace DordaRex.Hardware
 	Entrance,   // 0
         [ALVITIA.Common.Caption.CaptionAttribute("Выход")]
 	Exit,       // 1
+        [ALVITIA.Common.Caption.CaptionAttribute("Вход")]
+	Entry = Entrance,
     }
 }

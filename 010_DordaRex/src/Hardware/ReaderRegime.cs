@@ -16,5 +16,7 @@ namespace DordaRex.Hardware
 	Open,			// 1
         [CaptionAttribute("Блокирован")]
 	Close,			// 2
+        [CaptionAttribute("Пассивный")]
+	Passive,		// 3
     }
 }

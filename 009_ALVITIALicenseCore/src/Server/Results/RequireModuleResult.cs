@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
-using ALVITIA.License.Core.SharedEnums;
 
 namespace ALVITIA.License.Core.Server.Results
 {

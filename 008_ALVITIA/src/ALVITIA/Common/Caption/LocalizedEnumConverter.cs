@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.Linq;
 
 namespace ALVITIA.Common.Caption
 {
@@ -25,7 +26,7 @@ namespace ALVITIA.Common.Caption
             if ( destinationType == typeof (string) )
             {
                 string retVal = "";
-                foreach ( object o in Enum.GetValues( type ) )
+                foreach ( object o in Enum.GetValues( type ).Cast<object>().Distinct() )
                 {
                     // For a Flags enum, every value that shares a bit with the input is listed;
                     // the zero member is listed only when the input is zero. Non-Flags enums list

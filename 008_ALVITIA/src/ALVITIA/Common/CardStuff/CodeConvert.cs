@@ -140,6 +140,13 @@ namespace ALVITIA.Common.CardStuff
         /// </summary>
         [CardStuff.CodeConvertCaption("Z2ToHidProxAba")]
         Z2ToHidProxAba,
+        /// <summary>
+        /// Без преобразования (прежние имена None)
+        /// </summary>
+        [CardStuff.CodeConvertCaption("None")]
+        No = None,
+        [CardStuff.CodeConvertCaption("None")]
+        NoConvertHex = None,
     }
 
 }
