@@ -1,5 +1,4 @@
 using System;
-using ALVITIA.Common.BindingView.Attributes;
 
 namespace Belvinix.Common
 {

@@ -1,6 +1,5 @@
 #region
 using ALVITIA.Common.Caption;
-using ALVITIA.Common.Caption.CaptionStorage;
 using Belvinix.Common.Captions;
 
 #endregion

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Belvinix.Common.Attributes;
 using ALVITIA.Common.Caption;
-using ALVITIA.Common.Caption.CaptionStorage;
 
 #endregion
 
