@@ -21,6 +21,10 @@ namespace Belvinix.Common
         Days = 0,
         [Caption(typeof(ActivateTypesCaptions), "Period")]
         Period = 1,
+        [Caption(typeof(ActivateTypesCaptions), "Days")]
+        DaysToActivate = Days,
+        [Caption(typeof(ActivateTypesCaptions), "Calendarium")]
+        Calendarium = 2,
     }
 
     /// <summary>
@@ -42,6 +46,38 @@ namespace Belvinix.Common
         Returned = 3,
         [Caption(typeof(ActivityBookingInfoStatusCaptions), "Using")]
         Using = 4,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "None")]
+        Free = None,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
+        PreBooked = 5,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
+        Pending = PreBooked,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Booked")]
+        Booked = 6,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "AutoBooked")]
+        AutoBooked = 7,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Expired")]
+        Expired = 8,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "New")]
+        New = 9,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "OK")]
+        OK = 10,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Payed")]
+        Payed = 11,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "NotPayed")]
+        NotPayed = 12,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PayedReturned")]
+        PayedReturned = 13,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Confirmed")]
+        Confirmed = 14,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "BookingTransaction")]
+        BookingTransaction = 15,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "IsPassed")]
+        IsPassed = 16,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "IsStaff")]
+        IsStaff = 17,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "GoneOutFromPassMomentOnTableHead")]
+        GoneOutFromPassMomentOnTableHead = 18,
     }
 
     /// <summary>
@@ -54,6 +90,16 @@ namespace Belvinix.Common
         Booking = 0,
         [Caption(typeof(BookingModeCaptions), "Realization")]
         Realization = 1,
+        [Caption(typeof(BookingModeCaptions), "Usual")]
+        Usual = 2,
+        [Caption(typeof(BookingModeCaptions), "BonusBooking")]
+        BonusBooking = 3,
+        [Caption(typeof(BookingModeCaptions), "ForPlanning")]
+        ForPlanning = 4,
+        [Caption(typeof(BookingModeCaptions), "PreDecided")]
+        PreDecided = 5,
+        [Caption(typeof(BookingModeCaptions), "Physical")]
+        Physical = 6,
     }
 
     /// <summary>
@@ -72,6 +118,12 @@ namespace Belvinix.Common
         OnType = 1,
         [Caption(typeof(BookingScopeCaptions), "Global")]
         Global = 2,
+        [Caption(typeof(BookingScopeCaptions), "Club")]
+        Club = 3,
+        [Caption(typeof(BookingScopeCaptions), "OwnerBooking")]
+        OwnerBooking = 4,
+        [Caption(typeof(BookingScopeCaptions), "OwnerCategoryBooking")]
+        OwnerCategoryBooking = 5,
     }
 
     /// <summary>
@@ -91,6 +143,14 @@ namespace Belvinix.Common
         DecHash = 2,
         [Caption(typeof(CardGenerrateAlgorithmCaptions), "TwoOfFiveWidhCheck")]
         TwoOfFiveWidhCheck = 3,
+        [Caption(typeof(CardGenerrateAlgorithmCaptions), "TwoOfFiveWidhCheck")]
+        Gen2Of5 = TwoOfFiveWidhCheck,
+        [Caption(typeof(CardGenerrateAlgorithmCaptions), "DecHash")]
+        LockalHash = DecHash,
+        [Caption(typeof(CardGenerrateAlgorithmCaptions), "Lot")]
+        LotBarCode = Lot,
+        [Caption(typeof(CardGenerrateAlgorithmCaptions), "Test")]
+        Test = 4,
     }
 
     /// <summary>
@@ -106,6 +166,14 @@ namespace Belvinix.Common
         Sell = 0,
         [Caption(typeof(CardSellActionCaptions), "Pledge")]
         Pledge = 1,
+        [Caption(typeof(CardSellActionCaptions), "Sell")]
+        SellCard = Sell,
+        [Caption(typeof(CardSellActionCaptions), "RegisterPass")]
+        RegisterPass = 2,
+        [Caption(typeof(CardSellActionCaptions), "CreateNew")]
+        CreateNew = 3,
+        [Caption(typeof(CardSellActionCaptions), "Stock")]
+        Stock = 4,
     }
 
     /// <summary>
@@ -121,6 +189,18 @@ namespace Belvinix.Common
         Read = 0,
         [Caption(typeof(CodeEmitCaptions), "Generate")]
         Generate = 1,
+        [Caption(typeof(CodeEmitCaptions), "Generate")]
+        Generated = Generate,
+        [Caption(typeof(CodeEmitCaptions), "Generate")]
+        GenCode = Generate,
+        [Caption(typeof(CodeEmitCaptions), "Generate")]
+        GenerateInDk = Generate,
+        [Caption(typeof(CodeEmitCaptions), "Read")]
+        ReadFromMedia = Read,
+        [Caption(typeof(CodeEmitCaptions), "BarCode")]
+        BarCode = 2,
+        [Caption(typeof(CodeEmitCaptions), "ReelCard")]
+        ReelCard = 3,
     }
 
     /// <summary>
@@ -142,6 +222,10 @@ namespace Belvinix.Common
         /// </summary>
         [Caption(typeof(CounterActionCaptions), "Decrement")]
         Decrement = -1,
+        [Caption(typeof(CounterActionCaptions), "Non")]
+        Leave = Non,
+        [Caption(typeof(CounterActionCaptions), "Decrement")]
+        Subtract = Decrement,
     }
 
     /// <summary>
@@ -159,6 +243,52 @@ namespace Belvinix.Common
         Fail = 1,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "TakeAll")]
         TakeAll = 2,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
+        Exception = Fail,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
+        FailIfNotEnough = Fail,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
+        Deny = Fail,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
+        Forbid = Fail,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Ignore")]
+        PayAnyway = Ignore,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "TakeAll")]
+        PartlyWriteOff = TakeAll,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Disable")]
+        Disable = 3,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Enable")]
+        Enable = 4,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Terminate")]
+        Terminate = 5,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "NoMore")]
+        NoMore = 6,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "DenyAndTerminate")]
+        DenyAndTerminate = 7,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Default")]
+        Default = 8,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "NoGive")]
+        NoGive = 9,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Block")]
+        Block = 10,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Propagate")]
+        Propagate = 11,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "TakeAvailableFormSpStockWithEnoughException")]
+        TakeAvailableFormSpStockWithEnoughException = 12,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "TakeAvailableFormSpStock")]
+        TakeAvailableFormSpStock = 13,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "AddRetail")]
+        AddRetail = 14,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Rejected")]
+        Rejected = 15,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Affordable")]
+        Affordable = 16,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Unknown")]
+        Unknown = 17,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "BlockAll")]
+        BlockAll = 18,
+        [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "StockOverdraft")]
+        StockOverdraft = 19,
     }
 
     /// <summary>
@@ -180,6 +310,14 @@ namespace Belvinix.Common
         Expired = 3,
         [Caption(typeof(PlaceReserveStatusCaptions), "Deleted")]
         Deleted = 4,
+        [Caption(typeof(PlaceReserveStatusCaptions), "Active")]
+        Active = 5,
+        [Caption(typeof(PlaceReserveStatusCaptions), "Archived")]
+        Archived = 6,
+        [Caption(typeof(PlaceReserveStatusCaptions), "Booked")]
+        Booked = 7,
+        [Caption(typeof(PlaceReserveStatusCaptions), "Mixed")]
+        Mixed = 8,
     }
 
     /// <summary>
@@ -235,6 +373,12 @@ namespace Belvinix.Common
         NoOneTime = 1,
         [Caption(typeof(ReaderUseTypeCaptions), "OneTime")]
         OneTime = 2,
+        [Caption(typeof(ReaderUseTypeCaptions), "All")]
+        Any = All,
+        [Caption(typeof(ReaderUseTypeCaptions), "NoOneTime")]
+        Permanent = NoOneTime,
+        [Caption(typeof(ReaderUseTypeCaptions), "Unknown")]
+        Unknown = 3,
     }
 
     /// <summary>
@@ -254,6 +398,10 @@ namespace Belvinix.Common
         Max = 2,
         [Caption(typeof(RoundTypeCaptions), "Min")]
         Min = 3,
+        [Caption(typeof(RoundTypeCaptions), "Math")]
+        Round = Math,
+        [Caption(typeof(RoundTypeCaptions), "Max")]
+        Up = Max,
     }
 
     /// <summary>
@@ -269,6 +417,14 @@ namespace Belvinix.Common
         Timing = 0,
         [Caption(typeof(ScheduleTypeCaptions), "Stirrup")]
         Stirrup = 1,
+        [Caption(typeof(ScheduleTypeCaptions), "Minutes")]
+        Minutes = 2,
+        [Caption(typeof(ScheduleTypeCaptions), "TimetableWithCycle")]
+        TimetableWithCycle = 3,
+        [Caption(typeof(ScheduleTypeCaptions), "TimetableWithoutCycle")]
+        TimetableWithoutCycle = 4,
+        [Caption(typeof(ScheduleTypeCaptions), "Period")]
+        Period = 5,
     }
 
     /// <summary>
@@ -287,6 +443,8 @@ namespace Belvinix.Common
         Checkpoint = 1,
         [Caption(typeof(ServicePointTypeCaptions), "Procat")]
         Procat = 2,
+        [Caption(typeof(ServicePointTypeCaptions), "Procat")]
+        ProcatService = Procat,
     }
 
     /// <summary>
@@ -772,6 +930,261 @@ namespace Belvinix.Common
         [SkiGood]
         [MesaureAttribute.Count]
         Insurance = 65,
+
+        // Другие написания тех же видов учета: то же значение и те же атрибуты,
+        // так как Enum.GetName для общего значения может вернуть любое из имен.
+        [Depricated]
+        [MesaureAttribute.None]
+        [StockNameCaption("Null")]
+        None = Null,
+        [Depricated]
+        [MesaureAttribute.None]
+        [StockNameCaption("Null")]
+        Undefined = Null,
+        [Depricated]
+        [MesaureAttribute.None]
+        [StockNameCaption("Null")]
+        Undefinded = Null,
+        [Depricated]
+        [MesaureAttribute.None]
+        [StockNameCaption("Null")]
+        Unknown = Null,
+        [Depricated]
+        [MesaureAttribute.None]
+        [StockNameCaption("Null")]
+        UnknownStock = Null,
+        [Depricated]
+        [MesaureAttribute.None]
+        [StockNameCaption("Null")]
+        Empty = Null,
+        [StockNameCaption("Money")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        MoneyStock = Money,
+        [StockNameCaption("Money")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        TMoney = Money,
+        [StockNameCaption("AbonementTypeStock")]
+        [Belvinix.Common.Attributes.SkiGood]
+        [MesaureAttribute.Count]
+        AbonementStock = AbonementTypeStock,
+        [StockNameCaption("CountTicket")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        Ticket = CountTicket,
+        [StockNameCaption("CountTicketType")]
+        [SkiCategory(new StockName[] { CountTicket, CountTicketTypeStock })]
+        [Classification]
+        [MesaureAttribute.None]
+        TicketType = CountTicketType,
+        [StockNameCaption("CountTicketTypeStock")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        TicketStock = CountTicketTypeStock,
+        [StockNameCaption("CountTicketTypeStock")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        CountTicketStock = CountTicketTypeStock,
+        [StockNameCaption("CountGoods")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        CountGood = CountGoods,
+        [StockNameCaption("CountGoods")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Count = CountGoods,
+        [StockNameCaption("CountGoodsCategory")]
+        [SkiCategory(new StockName[] { CountGoods })]
+        [Classification]
+        [MesaureAttribute.None]
+        CountGoodCategory = CountGoodsCategory,
+        [StockNameCaption("CountGoodsCategory")]
+        [SkiCategory(new StockName[] { CountGoods })]
+        [Classification]
+        [MesaureAttribute.None]
+        GoodType = CountGoodsCategory,
+        [StockNameCaption("Inventory")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        InventoryBase = Inventory,
+        [StockNameCaption("Inventory")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Invent = Inventory,
+        [StockNameCaption("ProcatCategory")]
+        [SkiCategory(new StockName[] { Inventory, ProcatCategoryStock, InventoryGroup })]
+        [Classification]
+        [MesaureAttribute.None]
+        GroupNomenclature = ProcatCategory,
+        [StockNameCaption("ProcatService")]
+        Procat = ProcatService,
+        [StockNameCaption("Card")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        PhysicalCard = Card,
+        [StockNameCaption("Discount")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        DiscountAccessor = Discount,
+        [StockNameCaption("PersonalInfo")]
+        Person = PersonalInfo,
+        [Depricated]
+        [StockNameCaption("Order")]
+        LeaseOrder = Order,
+        [StockNameCaption("OrderDetails")]
+        OrderDetail = OrderDetails,
+        [StockNameCaption("BaseTariff")]
+        TariffStock = BaseTariff,
+        [StockNameCaption("BaseTariff")]
+        InventorySubscription = BaseTariff,
+        [StockNameCaption("InventoryGroup")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        InventoryBaseActual = InventoryGroup,
+        [StockNameCaption("StrictTicket")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        StrictTicketStock = StrictTicket,
+        [StockNameCaption("PaidZoneVisit")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        PaidZoneVisitStock = PaidZoneVisit,
+        [StockNameCaption("PaidZoneVisit")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        VisitStock = PaidZoneVisit,
+        [StockNameCaption("AccountTag")]
+        TagAccount = AccountTag,
+        [StockNameCaption("AccountTag")]
+        StockTag = AccountTag,
+        [StockNameCaption("ResourceCount")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        ResourceCounter = ResourceCount,
+        [StockNameCaption("ResourceTime")]
+        [SkiGood]
+        [Attributes.MesaureAttribute.Time]
+        ResourceTimeCountera = ResourceTime,
+        [StockNameCaption("Packet")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        PacketStock = Packet,
+        [StockNameCaption("PacketType")]
+        [SkiCategory(new StockName[] { Packet })]
+        [Classification]
+        [MesaureAttribute.None]
+        PacketTypeStock = PacketType,
+        [StockNameCaption("TimingSchedule")]
+        Schedule2 = TimingSchedule,
+        [StockNameCaption("BookingAccountStock")]
+        [Transparrent]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        BookingAccount = BookingAccountStock,
+        [StockNameCaption("AnonimousBookingAccountStock")]
+        [Transparrent]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        AnonymousBookingAccount = AnonimousBookingAccountStock,
+
+        // Виды учета, которые используют 004-007.
+        Abonement1Zone30Days = 66,
+        Abonement1Zone30DaysExtended = 67,
+        Abonement1Zone420Minutes = 68,
+        Abonement1Zone720Minutes = 69,
+        AbonementCategory = 70,
+        AbonementResourceValue = 71,
+        AbonementTimable = 72,
+        AbonementTime = 73,
+        AccessEntrance = 74,
+        AccessExit = 75,
+        AccessType = 76,
+        AccountStock = 77,
+        Activity = 78,
+        ActivityGroup = 79,
+        ActivityPlace = 80,
+        ActivityType = 81,
+        BRK = 82,
+        Badge = 83,
+        BankCard = 84,
+        BookingService = 85,
+        Bracelet = 86,
+        Build = 87,
+        BypassFacility = 88,
+        Car = 89,
+        CarType = 90,
+        CardElectronic = 91,
+        CardExtDataItem = 92,
+        CardForAgent = 93,
+        CardType = 94,
+        CashAccountOperationReason = 95,
+        ClientLarge = 96,
+        CodeType = 97,
+        CommonMuseumGood = 98,
+        Contribution = 99,
+        CountGoodNominalValue = 100,
+        CounterType = 101,
+        DTPOperationCategory = 102,
+        DetPlace = 103,
+        DetType = 104,
+        DetainmentFacility = 105,
+        DiscType = 106,
+        DiscountByPattern = 107,
+        Discounts = 108,
+        Extdataitem = 109,
+        FacilityCategory = 110,
+        Form16Data = 111,
+        Form16Template = 112,
+        Form16TemplateContainer = 113,
+        Gear = 114,
+        Goods = 115,
+        GuestRoute = 116,
+        InCash = 117,
+        InventoryCategory = 118,
+        InventoryMeasureUnitReference = 119,
+        LockerFacility = 120,
+        MoneyBR = 121,
+        Monitor = 122,
+        MuseumProgram = 123,
+        NonCashPaidParking = 124,
+        OwnerSeasonService = 125,
+        PaidParking = 126,
+        PaidZoneClosedTime = 127,
+        PaidZoneOpenTime = 128,
+        PaidZoneVisitBack = 129,
+        Pay = 130,
+        PaymentCard = 131,
+        PledgeType = 132,
+        PledgedItem = 133,
+        ProcatDataEntity = 134,
+        Promotion = 135,
+        ReasonType = 136,
+        RecallType = 137,
+        Resource3 = 138,
+        ResourceCard = 139,
+        ResourceType = 140,
+        Route = 141,
+        RouteDiscount = 142,
+        Row = 143,
+        Season = 144,
+        SellerGoodsStock = 145,
+        Sign = 146,
+        Ski = 147,
+        SkiroomGoodsStock = 148,
+        Stirrup = 149,
+        StockCategory = 150,
+        Storage = 151,
+        Tariff = 152,
+        TariffFacility = 153,
+        Ticket2 = 154,
+        TicketCategory = 155,
+        TicketNominalValue = 156,
+        TicketTax = 157,
+        UnpaidOrders = 158,
+        UnpaidOrdersCache = 159,
+        UnregisteredCard = 160,
+        Electronate_Money = 161,
     }
 
     /// <summary>
@@ -790,6 +1203,18 @@ namespace Belvinix.Common
         /// </summary>
         [Caption(typeof(SuperAccountTypeCaptions), "Null")]
         Null = 1024,
+        [Caption(typeof(SuperAccountTypeCaptions), "Organization")]
+        Org = Organization,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        Physical = Client,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        StdClient = Client,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        Main = Client,
+        [Caption(typeof(SuperAccountTypeCaptions), "Null")]
+        None = Null,
+        [Caption(typeof(SuperAccountTypeCaptions), "Passenger")]
+        Passenger = 2,
     }
 
     /// <summary>
@@ -807,6 +1232,8 @@ namespace Belvinix.Common
         Addition = 1,
         [Caption(typeof(TerminalActionCaptions), "Change")]
         Change = 2,
+        [Caption(typeof(TerminalActionCaptions), "Retail")]
+        Retail = 3,
     }
 
     /// <summary>
@@ -849,5 +1276,19 @@ namespace Belvinix.Common
         DayFixedTime = 4,
         [Caption(typeof(TimePatternTypeCaptions), "FromPassSchedule")]
         FromPassSchedule = 5,
+        [Caption(typeof(TimePatternTypeCaptions), "Endless")]
+        None = Endless,
+        [Caption(typeof(TimePatternTypeCaptions), "ByType")]
+        ByType = 6,
+        [Caption(typeof(TimePatternTypeCaptions), "Days")]
+        Days = 7,
+        [Caption(typeof(TimePatternTypeCaptions), "Sessional")]
+        Sessional = 8,
+        [Caption(typeof(TimePatternTypeCaptions), "ThreeAsOne")]
+        ThreeAsOne = 9,
+        [Caption(typeof(TimePatternTypeCaptions), "DotByTime")]
+        DotByTime = 10,
+        [Caption(typeof(TimePatternTypeCaptions), "CheckOutTime")]
+        CheckOutTime = 11,
     }
 }

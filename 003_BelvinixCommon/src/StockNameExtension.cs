@@ -120,7 +120,7 @@ namespace Belvinix.Common
 				// With a predicate a new list is returned.
 				_goods = (from object val in Enum.GetValues(typeof(StockName))
 						 where (val as StockName?) != null && ((StockName)val).IsGood()
-						 select (StockName)val).ToList();
+						 select (StockName)val).Distinct().ToList();
 			}
 			if (predicate == null)
 				return _goods;
@@ -138,7 +138,7 @@ namespace Belvinix.Common
 			{
 				_pays = (from object val in Enum.GetValues(typeof(StockName))
 						where (val as StockName?) != null && ((StockName)val).IsPay()
-						select (StockName)val).ToList();
+						select (StockName)val).Distinct().ToList();
 			}
 			if (predicate == null)
 				return _pays;
@@ -156,7 +156,7 @@ namespace Belvinix.Common
 			{
 				_categories = (from object val in Enum.GetValues(typeof(StockName))
 				              where (val as StockName?) != null && ((StockName)val).IsClassification()
-				              select (StockName)val).ToList();
+				              select (StockName)val).Distinct().ToList();
 			}
 			if (predicate == null)
 				return _categories;
@@ -209,7 +209,7 @@ namespace Belvinix.Common
 			{
 				_transparrent = (from object val in Enum.GetValues(typeof(StockName))
 				                where (val as StockName?) != null && ((StockName)val).IsTransparrent()
-				                select (StockName)val).ToArray();
+				                select (StockName)val).Distinct().ToArray();
 			}
 			if (predicate == null)
 				return _transparrent;

@@ -54,7 +54,7 @@ namespace Belvinix.Common.Attributes
                 // Members without a measure attribute map to string.Empty, not None. Callers can
                 // tell "never marked" from "marked None".
                 var res = table != null ? ((MesaureAttribute)table).Measure : string.Empty;
-                _cache.Add(p, res);
+                _cache[p] = res; // у другого написания того же вида учета те же атрибуты
             }
         }
 

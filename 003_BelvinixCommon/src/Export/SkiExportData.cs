@@ -2,6 +2,7 @@ namespace Belvinix.Common.Export
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Runtime.Serialization;
     using System.Xml.Serialization;
 
@@ -74,7 +75,7 @@ namespace Belvinix.Common.Export
                     _stockTypeDescriptions = new List<StockTypeDescription>();
                     // Only stock types for which at least one of IsGood, IsPay or IsClassification
                     // holds are listed; the rest of the enum is skipped.
-                    foreach (StockName stockType in Enum.GetValues(typeof(StockName)))
+                    foreach (StockName stockType in Enum.GetValues(typeof(StockName)).Cast<StockName>().Distinct())
                     {
                         var isGood = stockType.IsGood();
                         var isPay = stockType.IsPay();

@@ -53,6 +53,12 @@ namespace Belvinix.Common.PlaceSelection
         /// </summary>
         [EnumMember()]
         [Caption(typeof(PlaceStatusCaptions), "Broken")]
-        Broken
+        Broken,
+        /// <summary>
+        /// Занято
+        /// </summary>
+        [EnumMember()]
+        [Caption(typeof(PlaceStatusCaptions), "Occupied")]
+        Occupied
    }
 }
