@@ -124,6 +124,8 @@ namespace Belvinix.Common
         OwnerBooking = 4,
         [Caption(typeof(BookingScopeCaptions), "OwnerCategoryBooking")]
         OwnerCategoryBooking = 5,
+        [Caption(typeof(BookingScopeCaptions), "ByDevice")]
+        ByDevice = 6,
     }
 
     /// <summary>
@@ -224,8 +226,12 @@ namespace Belvinix.Common
         Decrement = -1,
         [Caption(typeof(CounterActionCaptions), "Non")]
         Leave = Non,
-        [Caption(typeof(CounterActionCaptions), "Decrement")]
-        Subtract = Decrement,
+        [Caption(typeof(CounterActionCaptions), "Non")]
+        Exclude = Non,
+        [Caption(typeof(CounterActionCaptions), "Increment")]
+        Include = Increment,
+        [Caption(typeof(CounterActionCaptions), "Increment")]
+        Subtract = Increment,
     }
 
     /// <summary>
@@ -425,6 +431,8 @@ namespace Belvinix.Common
         TimetableWithoutCycle = 4,
         [Caption(typeof(ScheduleTypeCaptions), "Period")]
         Period = 5,
+        [Caption(typeof(ScheduleTypeCaptions), "PersonSleep")]
+        PersonSleep = 6,
     }
 
     /// <summary>
@@ -1185,6 +1193,9 @@ namespace Belvinix.Common
         UnpaidOrdersCache = 159,
         UnregisteredCard = 160,
         Electronate_Money = 161,
+        MoneyDepositAccounting = 162,
+        MoneyOffBalance = 163,
+        Stock = 164,
     }
 
     /// <summary>
@@ -1213,8 +1224,12 @@ namespace Belvinix.Common
         Main = Client,
         [Caption(typeof(SuperAccountTypeCaptions), "Null")]
         None = Null,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        Person = Client,
         [Caption(typeof(SuperAccountTypeCaptions), "Passenger")]
         Passenger = 2,
+        [Caption(typeof(SuperAccountTypeCaptions), "Trash")]
+        Trash = 3,
     }
 
     /// <summary>
