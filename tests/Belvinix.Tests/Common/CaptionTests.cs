@@ -14,6 +14,7 @@ namespace Belvinix.Tests.Common
         [InlineData(TimePatternType.FromSell, "С момента продажи")]
         [InlineData(StockName.Currency, "Несл. ед")]
         [InlineData(PlaceStatus.Occupied, "Занято")]
+        [InlineData(StockName.Money, "Денежные средства")]
         public void EnumValueShowsItsResourceCaption(object value, string caption)
         {
             Assert.Equal(caption, LocalizedEnumConverter.EnumToString(value));
