@@ -1,6 +1,5 @@
 using AAASecurity.Exceptions;
 using AAASecurity.Audit;
-using JR.Utils.GUI.Forms;
 using BLToolkit.Data.Linq;
 using BLToolkit.Reflection;
 using BLToolkit.Data;

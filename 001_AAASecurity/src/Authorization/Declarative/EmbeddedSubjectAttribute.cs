@@ -1,6 +1,6 @@
 using System;
 
-namespace AAASecurity.Authorization.Declarative
+namespace AAASecurity.Authorization
 {
 	/// <summary>
 	/// пользователи и группы, внедренные в программу

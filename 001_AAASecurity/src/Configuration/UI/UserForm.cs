@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using AAASecurity.Authentification;
 using ALVITIA.Common.Caption;
-using DevExpress.Utils;
 
 namespace AAASecurity.Configuration.UI
 {

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.Linq;
+using BLToolkit.Data;
+
+namespace AAASecurity.Authorization
+{
+	public partial class AuthorizationManager
+	{
+		/// <summary>
+		/// Объекты, разрешенные группам, в которые входит субъект.
+		/// </summary>
+		private static List<SecurityObject> GetSubjectInhereditedPermission(DbManager db, SecuritySubject user)
+		{
+			return db.Permission()
+				.Join(db.User2Group, p => p.SubjectID, ug => ug.GroupId, (p, ug) => new {p, ug})
+				.Join(db.SecurityObject(), h => h.p.ObjectID, s => s.Id, (h, s) => new {h.p, h.ug, s})
+				.Where(h => h.ug.UserId == user.Id && h.p.AccessCode)
+				.Select(h => h.s)
+				.ToList();
+		}
+	}
+}

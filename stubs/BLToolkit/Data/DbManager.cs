@@ -1,0 +1,101 @@
+// Stand-in for BLToolkit (not served by any registry): DbManager, written from its callers. It is a linq2db
+// DataConnection to PostgreSQL (Npgsql) that maps the BLToolkit attributes (BLToolkit.Mapping.MappingSchema).
+using System;
+using System.Collections.Generic;
+
+using BLToolkit.Mapping;
+using BLToolkit.Reflection;
+
+using LinqToDB;
+using LinqToDB.Data;
+using LinqToDB.DataProvider.PostgreSQL;
+using LinqToDB.Interceptors;
+
+namespace BLToolkit.Data
+{
+	public class DbManager : DataConnection
+	{
+		static string      _connectionString;
+		static DataOptions _options;
+
+		public DbManager() : base(Options)
+		{
+		}
+
+		/// <summary>Sets the connection string of every DbManager created from now on.</summary>
+		public static void AddConnectionString(string connectionString)
+		{
+			if (connectionString == null)
+				throw new ArgumentNullException("connectionString");
+			lock (typeof(DbManager))
+			{
+				_connectionString = connectionString;
+				_options          = null;
+			}
+		}
+
+		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
+		// where PostgreSQL needs it (reserved words such as "Group").
+		static DataOptions Options
+		{
+			get
+			{
+				lock (typeof(DbManager))
+				{
+					if (_connectionString == null)
+						throw new InvalidOperationException("DbManager: no connection string (DbManager.AddConnectionString).");
+					return _options ?? (_options = new DataOptions()
+						.UsePostgreSQL(_connectionString, o => new PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, PostgreSQLIdentifierQuoteMode.Needed))
+						.UseMappingSchema(Mapping.MappingSchema.Default)
+						.UseInterceptor(new ObjectFactoryInterceptor()));
+				}
+			}
+		}
+
+		public new Mapping.MappingSchema MappingSchema
+		{
+			get { return Mapping.MappingSchema.Default; }
+		}
+
+		public ITable<T> GetTable<T>() where T : class
+		{
+			return DataExtensions.GetTable<T>(this);
+		}
+
+		public int Insert<T>(T obj) where T : class
+		{
+			return DataExtensions.Insert(this, obj);
+		}
+
+		public object InsertWithIdentity<T>(T obj) where T : class
+		{
+			return DataExtensions.InsertWithIdentity(this, obj);
+		}
+	}
+
+	/// <summary>Hands each object read from the database to its type's [ObjectFactory], which may replace it by an object
+	/// of a derived type (filled with the same values).</summary>
+	sealed class ObjectFactoryInterceptor : EntityServiceInterceptor
+	{
+		static readonly Dictionary<Type, ObjectFactoryAttribute> _factories = new Dictionary<Type, ObjectFactoryAttribute>();
+
+		public override object EntityCreated(EntityCreatedEventData eventData, object entity)
+		{
+			var type = entity.GetType();
+			ObjectFactoryAttribute attr;
+			lock (_factories)
+				if (!_factories.TryGetValue(type, out attr))
+					_factories.Add(type, attr = (ObjectFactoryAttribute)Attribute.GetCustomAttribute(type, typeof(ObjectFactoryAttribute), true));
+			if (attr == null)
+				return entity;
+
+			var mapper = Map.GetObjectMapper(type);
+			var obj    = attr.ObjectFactory.CreateInstance(mapper.TypeAccessor, new InitContext { DataSource = mapper, SourceObject = entity, ObjectMapper = mapper });
+			if (obj == null || obj.GetType() == type || !type.IsInstanceOfType(obj))
+				return entity;
+
+			mapper.CopyTo(entity, obj);
+			return obj;
+		}
+	}
+}

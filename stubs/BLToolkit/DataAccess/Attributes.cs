@@ -1,0 +1,28 @@
+// Stand-in for BLToolkit (not served by any registry): table mapping attributes, written from their callers.
+// BLToolkit.Mapping.MetadataReader turns them into linq2db mappings.
+using System;
+
+namespace BLToolkit.DataAccess
+{
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
+	public sealed class TableNameAttribute : Attribute
+	{
+		public TableNameAttribute(string name)
+		{
+			Name = name;
+		}
+
+		public string Name { get; private set; }
+	}
+
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+	public sealed class PrimaryKeyAttribute : Attribute
+	{
+	}
+
+	/// <summary>A column the database fills (identity): not written on insert or update.</summary>
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+	public sealed class IdentityAttribute : Attribute
+	{
+	}
+}

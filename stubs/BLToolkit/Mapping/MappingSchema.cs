@@ -1,0 +1,122 @@
+// Stand-in for BLToolkit (not served by any registry): mapping schema and object mappers, written from their callers.
+// MappingSchema is linq2db's, with the BLToolkit attributes read by MetadataReader and the conversions the callers use.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+using BLToolkit.Common;
+using BLToolkit.Reflection;
+
+namespace BLToolkit.Mapping
+{
+	public class MappingSchema : LinqToDB.Mapping.MappingSchema
+	{
+		public static readonly MappingSchema Default = new MappingSchema();
+
+		public MappingSchema() : base("BLToolkit")
+		{
+			AddMetadataReader(new MetadataReader());
+		}
+
+		public int ConvertToInt32(object value)
+		{
+			return Convert.ToInt32(value);
+		}
+
+		/// <summary>A new T with the values of the source object's members of the same name.</summary>
+		public T MapObjectToObject<T>(object sourceObject, params object[] parameters)
+		{
+			var dest = TypeAccessor.CreateInstance<T>();
+			Map.GetObjectMapper(sourceObject.GetType()).CopyTo(sourceObject, dest);
+			return dest;
+		}
+
+		/// <summary>Adds the list's objects to the dictionary under the value of their key member.</summary>
+		public IDictionary<TK, T> MapListToDictionary<TK, T>(ICollection sourceList, IDictionary<TK, T> destDictionary, NameOrIndexParameter keyFieldNameOrIndex, params object[] parameters)
+		{
+			foreach (var item in sourceList)
+				destDictionary[(TK)Map.GetObjectMapper(item.GetType()).GetValue(item, keyFieldNameOrIndex.Name)] = (T)item;
+			return destDictionary;
+		}
+	}
+
+	public interface IMapDataSource
+	{
+		object GetValue(object o, string name);
+	}
+
+	public static class Map
+	{
+		static readonly Dictionary<Type, ObjectMapper> _mappers = new Dictionary<Type, ObjectMapper>();
+
+		public static ObjectMapper GetObjectMapper(Type type)
+		{
+			type = TypeBuilder.TypeFactory.GetOriginalType(type);
+			lock (_mappers)
+			{
+				ObjectMapper om;
+				if (!_mappers.TryGetValue(type, out om))
+					_mappers.Add(type, om = new ObjectMapper(type));
+				return om;
+			}
+		}
+	}
+
+	/// <summary>Reads and writes the mapped members of a type (properties and fields, by member name or MapField name).</summary>
+	public class ObjectMapper : IMapDataSource
+	{
+		readonly Dictionary<string, MemberInfo> _members = new Dictionary<string, MemberInfo>();
+
+		internal ObjectMapper(Type type)
+		{
+			TypeAccessor = TypeAccessor.GetAccessor(type);
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public;
+			var members = type.GetProperties(flags).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0).Cast<MemberInfo>()
+				.Concat(type.GetFields(flags))
+				.Where(m => !m.IsDefined(typeof(MapIgnoreAttribute), true));
+			foreach (var m in members)
+			{
+				_members[m.Name] = m;
+				var mf = (MapFieldAttribute)Attribute.GetCustomAttribute(m, typeof(MapFieldAttribute), true);
+				if (mf != null && !_members.ContainsKey(mf.MapName))
+					_members[mf.MapName] = m;
+			}
+		}
+
+		public TypeAccessor TypeAccessor { get; private set; }
+
+		/// <summary>The value of a member, or of a member of a nested object by a dotted path ("Category.Name").</summary>
+		public object GetValue(object o, string name)
+		{
+			var dot = name.IndexOf('.');
+			var m   = _members[dot < 0 ? name : name.Substring(0, dot)];
+			var v   = m is PropertyInfo ? ((PropertyInfo)m).GetValue(o, null) : ((FieldInfo)m).GetValue(o);
+			return dot < 0 || v == null ? v : Map.GetObjectMapper(v.GetType()).GetValue(v, name.Substring(dot + 1));
+		}
+
+		/// <summary>Copies the members to a destination object that has members of the same names.</summary>
+		internal void CopyTo(object source, object dest)
+		{
+			var destMapper = Map.GetObjectMapper(dest.GetType());
+			foreach (var m in _members.Where(p => p.Key == p.Value.Name).Select(p => p.Value))
+			{
+				MemberInfo d;
+				if (!destMapper._members.TryGetValue(m.Name, out d))
+					continue;
+				var v = m is PropertyInfo ? ((PropertyInfo)m).GetValue(source, null) : ((FieldInfo)m).GetValue(source);
+				if (d is PropertyInfo) ((PropertyInfo)d).SetValue(dest, v, null);
+				else                   ((FieldInfo)d).SetValue(dest, v);
+			}
+		}
+	}
+
+	public class ObjectMapper<T>
+	{
+		public static ObjectMapper Instance
+		{
+			get { return Map.GetObjectMapper(typeof(T)); }
+		}
+	}
+}
