@@ -8,7 +8,6 @@ using AAASecurity.Authentification;
 using AAASecurity.Authorization;
 using AAASecurity.Authorization.Declarative;
 using AAASecurity.Configuration;
-using AAASecurity.Configuration.SecExtract;
 using AAASecurity.Configuration.UI;
 using AAASecurity.Exceptions;
 using BLToolkit.Common;

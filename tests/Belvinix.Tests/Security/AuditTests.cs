@@ -24,7 +24,7 @@ namespace Belvinix.Tests.Security
 
             var e = Assert.Single(AuditLog.GetEvents(null, null, Event.Type.Other, Event.Importance.High), x => x.Info == info);
             Assert.Equal(user.Name, e.User.Name);
-            Assert.Empty(AuditLog.GetEvents(null, null, Event.Type.Other, Event.Importance.Low).Where(x => x.Info == info));
+            Assert.DoesNotContain(AuditLog.GetEvents(null, null, Event.Type.Other, Event.Importance.Low), x => x.Info == info);
         }
 
         /// <summary>An event is saved when its type or its importance is among those to save.</summary>

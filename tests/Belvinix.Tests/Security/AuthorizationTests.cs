@@ -1,6 +1,7 @@
 using System;
 using AAASecurity;
 using AAASecurity.Authorization;
+using AAASecurity.Configuration;
 using Xunit;
 using static Belvinix.Tests.Security.SecurityDb;
 using AuditLog = AAASecurity.Audit.Audit;
@@ -45,6 +46,23 @@ namespace Belvinix.Tests.Security
                 Assert.Throws<SecurityException>(set);
                 Assert.Empty(AuthorizationManager.GetPermissions(target));
             }
+        }
+
+        /// <summary>The security configuration of AAASecurity itself, seeded as the program does (Security.ExtractSelfSecurityInfo),
+        /// lets the members of the embedded group "Администратор" assign rights.</summary>
+        [Fact]
+        public void SeededAdministratorsMayAssignRights()
+        {
+            SecExtract.LoadSelfConfiguration();
+            var admin = AddUser();
+            var target = AddUser();
+            var obj = AddObject();
+            AsRoot(() => SecSubjectManager.AddUserToGroup(admin, SecSubjectManager.GetSecSubjectByName("Администратор")));
+            AuthorizationManager.CreateInstance(admin);
+
+            AuthorizationManager.SetPermission(target, obj, AuthorizationManager.Permission.Grant);
+
+            Assert.True(AuthorizationManager.GetPermissions(target)[obj.Key]);
         }
 
         [Theory]
