@@ -15,8 +15,9 @@ namespace BLToolkit.Data
 {
 	public class DbManager : DataConnection
 	{
-		static string      _connectionString;
-		static DataOptions _options;
+		static readonly object _sync = new object();
+		static string          _connectionString;
+		static DataOptions     _options;
 
 		public DbManager() : base(Options)
 		{
@@ -27,7 +28,7 @@ namespace BLToolkit.Data
 		{
 			if (connectionString == null)
 				throw new ArgumentNullException("connectionString");
-			lock (typeof(DbManager))
+			lock (_sync)
 			{
 				_connectionString = connectionString;
 				_options          = null;
@@ -40,7 +41,7 @@ namespace BLToolkit.Data
 		{
 			get
 			{
-				lock (typeof(DbManager))
+				lock (_sync)
 				{
 					if (_connectionString == null)
 						throw new InvalidOperationException("DbManager: no connection string (DbManager.AddConnectionString).");
