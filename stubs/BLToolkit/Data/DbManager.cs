@@ -37,7 +37,7 @@ namespace BLToolkit.Data
 
 		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
 		// where PostgreSQL needs it (reserved words such as "Group").
-		static DataOptions Options
+		internal static DataOptions Options
 		{
 			get
 			{
@@ -58,9 +58,21 @@ namespace BLToolkit.Data
 			get { return Mapping.MappingSchema.Default; }
 		}
 
+		static readonly Dictionary<Type, Func<IDataContext, object>> _tables = new Dictionary<Type, Func<IDataContext, object>>();
+
+		/// <summary>The table of T; for an abstract T the table of the class TypeAccessor builds for it (ITable is covariant).</summary>
 		public ITable<T> GetTable<T>() where T : class
 		{
-			return DataExtensions.GetTable<T>(this);
+			var type = TypeBuilder.TypeFactory.GetType(typeof(T));
+			if (type == typeof(T))
+				return DataExtensions.GetTable<T>(this);
+
+			Func<IDataContext, object> f;
+			lock (_tables)
+				if (!_tables.TryGetValue(type, out f))
+					_tables.Add(type, f = (Func<IDataContext, object>)Delegate.CreateDelegate(typeof(Func<IDataContext, object>),
+						typeof(DataExtensions).GetMethod("GetTable", new[] { typeof(IDataContext) }).MakeGenericMethod(type)));
+			return (ITable<T>)f(this);
 		}
 
 		public int Insert<T>(T obj) where T : class
@@ -88,7 +100,12 @@ namespace BLToolkit.Data
 				if (!_factories.TryGetValue(type, out attr))
 					_factories.Add(type, attr = (ObjectFactoryAttribute)Attribute.GetCustomAttribute(type, typeof(ObjectFactoryAttribute), true));
 			if (attr == null)
+			{
+				var editable = entity as EditableObjects.EditableObject;
+				if (editable != null)
+					editable.AcceptChanges();
 				return entity;
+			}
 
 			var mapper = Map.GetObjectMapper(type);
 			var obj    = attr.ObjectFactory.CreateInstance(mapper.TypeAccessor, new InitContext { DataSource = mapper, SourceObject = entity, ObjectMapper = mapper });
@@ -96,6 +113,9 @@ namespace BLToolkit.Data
 				return entity;
 
 			mapper.CopyTo(entity, obj);
+			var e = obj as EditableObjects.EditableObject;
+			if (e != null)
+				e.AcceptChanges();
 			return obj;
 		}
 	}

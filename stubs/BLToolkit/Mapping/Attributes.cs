@@ -26,6 +26,17 @@ namespace BLToolkit.Mapping
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 	public sealed class MapIgnoreAttribute : Attribute
 	{
+		public MapIgnoreAttribute() : this(true)
+		{
+		}
+
+		/// <summary>MapIgnore(false): the member is mapped after all.</summary>
+		public MapIgnoreAttribute(bool ignore)
+		{
+			Ignore = ignore;
+		}
+
+		public bool Ignore { get; private set; }
 	}
 
 	/// <summary>The column may hold NULL (read as the member type's default).</summary>

@@ -20,6 +20,12 @@ namespace BLToolkit.Mapping
 			AddMetadataReader(new MetadataReader());
 		}
 
+		/// <summary>What a null string member is written as.</summary>
+		public string DefaultStringNullValue
+		{
+			get { return null; }
+		}
+
 		public int ConvertToInt32(object value)
 		{
 			return Convert.ToInt32(value);

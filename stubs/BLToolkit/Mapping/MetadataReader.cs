@@ -42,6 +42,8 @@ namespace BLToolkit.Mapping
 			var tn = Attrs<TableNameAttribute>(src).FirstOrDefault();
 			if (tn != null)
 				list.Add(new TableAttribute(tn.Name) { IsColumnAttributeRequired = false });
+			else if (type != src)
+				list.Add(new TableAttribute(src.IsGenericType ? src.Name.Split('`')[0] : src.Name) { IsColumnAttributeRequired = false });
 
 			// class-level MapField("UserId", "User.Id"): a column of a nested object's member
 			foreach (var mf in Attrs<MapFieldAttribute>(src).Where(a => a.OrigName != null))
@@ -55,7 +57,7 @@ namespace BLToolkit.Mapping
 			var src = TypeFactory.GetOriginalType(type);
 			var notColumn = new MappingAttribute[] { new NotColumnAttribute() };
 
-			if (Attrs<MapIgnoreAttribute>(member).Length > 0)
+			if (Attrs<MapIgnoreAttribute>(member).Any(a => a.Ignore) || member.DeclaringType == typeof(EditableObjects.EditableObject))
 				return notColumn;
 
 			var pi = member as PropertyInfo;
@@ -85,6 +87,12 @@ namespace BLToolkit.Mapping
 			}
 			if (Attrs<NullableAttribute>(member).Length > 0)
 				col.CanBeNull = true;
+			var nonUpdatable = Attrs<NonUpdatableAttribute>(member).FirstOrDefault();
+			if (nonUpdatable != null)
+			{
+				col.SkipOnInsert = nonUpdatable.OnInsert;
+				col.SkipOnUpdate = nonUpdatable.OnUpdate;
+			}
 
 			return new MappingAttribute[] { col };
 		}

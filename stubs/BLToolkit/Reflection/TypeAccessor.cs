@@ -2,6 +2,7 @@
 // TypeAccessor creates the objects of a type, through the class that TypeFactory builds for abstract or intercepted types.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 using BLToolkit.Mapping;
 using BLToolkit.TypeBuilder;
@@ -53,6 +54,101 @@ namespace BLToolkit.Reflection
 		public static T CreateInstanceEx<T>()
 		{
 			return CreateInstance<T>();
+		}
+
+		public static object CreateInstanceEx(Type type)
+		{
+			return GetAccessor(type).CreateInstance();
+		}
+
+		/// <summary>The accessor of a public property or field of the type.</summary>
+		public MemberAccessor this[string memberName]
+		{
+			get
+			{
+				var m = (MemberInfo)OriginalType.GetProperty(memberName) ?? OriginalType.GetField(memberName);
+				return m == null ? null : new MemberAccessor(this, m);
+			}
+		}
+	}
+
+	public static class TypeAccessor<T>
+	{
+		public static Type Type
+		{
+			get { return TypeAccessor.GetAccessor(typeof(T)).Type; }
+		}
+
+		public static T CreateInstance()
+		{
+			return TypeAccessor.CreateInstance<T>();
+		}
+
+		public static T CreateInstanceEx()
+		{
+			return TypeAccessor.CreateInstance<T>();
+		}
+	}
+
+	/// <summary>Reads and writes one property or field.</summary>
+	public class MemberAccessor
+	{
+		public MemberAccessor(TypeAccessor typeAccessor, MemberInfo memberInfo)
+		{
+			TypeAccessor = typeAccessor;
+			MemberInfo   = memberInfo;
+		}
+
+		public TypeAccessor TypeAccessor { get; private set; }
+		public MemberInfo   MemberInfo   { get; private set; }
+		public string       Name         { get { return MemberInfo.Name; } }
+
+		public Type Type
+		{
+			get { return MemberInfo is PropertyInfo ? ((PropertyInfo)MemberInfo).PropertyType : ((FieldInfo)MemberInfo).FieldType; }
+		}
+
+		public object GetValue(object o)
+		{
+			return MemberInfo is PropertyInfo ? ((PropertyInfo)MemberInfo).GetValue(o, null) : ((FieldInfo)MemberInfo).GetValue(o);
+		}
+
+		public void SetValue(object o, object value)
+		{
+			if (MemberInfo is PropertyInfo) ((PropertyInfo)MemberInfo).SetValue(o, value, null);
+			else                            ((FieldInfo)MemberInfo).SetValue(o, value);
+		}
+
+		public T GetAttribute<T>() where T : Attribute
+		{
+			return (T)Attribute.GetCustomAttribute(MemberInfo, typeof(T), true);
+		}
+	}
+
+	public static class TypeHelper
+	{
+		public static bool IsSameOrParent(Type parent, Type child)
+		{
+			return parent.IsAssignableFrom(child);
+		}
+
+		/// <summary>The item type of a list: its generic argument, or the type of its first item, or object.</summary>
+		public static Type GetListItemType(object list)
+		{
+			foreach (var i in list.GetType().GetInterfaces())
+				if (i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IList<>))
+					return i.GetGenericArguments()[0];
+			var l = list as System.Collections.IList;
+			return l != null && l.Count > 0 && l[0] != null ? l[0].GetType() : typeof(object);
+		}
+	}
+
+	/// <summary>XmlInclude of the class that TypeAccessor builds for an abstract type.</summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface | AttributeTargets.Method, AllowMultiple = true)]
+	public class XmlIncludeAbstractAttribute : System.Xml.Serialization.XmlIncludeAttribute
+	{
+		public XmlIncludeAbstractAttribute(Type type) : base(TypeAccessor.GetAccessor(type).Type)
+		{
 		}
 	}
 

@@ -1,6 +1,9 @@
 // Stand-in for BLToolkit (not served by any registry): the run-time type builder, written from its callers.
 // For a class that TypeAccessor must instantiate it emits (Reflection.Emit) one public subclass that implements the
 // abstract methods and runs the interceptors (BLToolkit.Aspects.InterceptorAttribute) of abstract and virtual methods.
+// Abstract properties get a backing field; in an EditableObject their setters report changes (OnMemberChanged).
+// Each constructor then sets the [Parameter] values and creates the objects of the other reference-typed abstract
+// properties (unless [NoInstance]). The subclass keeps the simple name of its type (XML names, default table names).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,9 +38,32 @@ namespace BLToolkit.TypeBuilder
 			return m.IsVirtual && !m.IsFinal && (m.IsPublic || m.IsFamily || m.IsFamilyOrAssembly);
 		}
 
+		static readonly Dictionary<Type, PropertyInfo[]> _props = new Dictionary<Type, PropertyInfo[]>();
+		static int _count;
+
+		static bool IsAccessor(MethodInfo m)
+		{
+			return m.IsSpecialName && (m.Name.StartsWith("get_", StringComparison.Ordinal) || m.Name.StartsWith("set_", StringComparison.Ordinal));
+		}
+
 		static MethodInfo[] MethodsToBuild(Type type)
 		{
-			return type.GetMethods(All).Where(m => m.IsAbstract || Overridable(m) && Interceptors(m).Length > 0).ToArray();
+			return type.GetMethods(All).Where(m => m.IsAbstract && !IsAccessor(m) || Overridable(m) && !m.IsAbstract && Interceptors(m).Length > 0).ToArray();
+		}
+
+		static PropertyInfo[] AbstractProperties(Type type)
+		{
+			return type.GetProperties(All).Where(p => p.GetIndexParameters().Length == 0 && p.GetAccessors(true).Any(a => a.IsAbstract)).ToArray();
+		}
+
+		/// <summary>The abstract properties of the original type that the generated class implements (none for other types).</summary>
+		public static PropertyInfo[] GetImplementedProperties(Type type)
+		{
+			lock (_impl)
+			{
+				PropertyInfo[] props;
+				return _props.TryGetValue(type, out props) ? props : new PropertyInfo[0];
+			}
 		}
 
 		/// <summary>The generated class for a type that has abstract or intercepted methods, the type itself otherwise.</summary>
@@ -48,7 +74,8 @@ namespace BLToolkit.TypeBuilder
 				Type impl;
 				if (_impl.TryGetValue(type, out impl))
 					return impl;
-				impl = _orig.ContainsKey(type) || type.IsSealed || !type.IsClass || MethodsToBuild(type).Length == 0 ? type : Build(type);
+				impl = _orig.ContainsKey(type) || type.IsSealed || !type.IsClass || type.IsGenericTypeDefinition
+					|| !type.IsAbstract && MethodsToBuild(type).Length == 0 ? type : Build(type);
 				_impl.Add(type, impl);
 				if (impl != type)
 					_orig.Add(impl, type);
@@ -71,9 +98,12 @@ namespace BLToolkit.TypeBuilder
 			if (!baseType.IsPublic && !baseType.IsNestedPublic)
 				throw new TypeBuilderException(string.Format("Type '{0}' must be public to be built.", baseType.FullName));
 
-			var tb = _module.DefineType("BLToolkit.Generated." + baseType.FullName.Replace('+', '.'),
+			// the simple name stays; generic or nested types get a number in their namespace part
+			var ns = "BLToolkit.Generated." + (baseType.Namespace ?? "") + (baseType.IsNested || baseType.IsGenericType ? ".T" + ++_count : "");
+			var tb = _module.DefineType(ns + "." + (baseType.IsGenericType ? baseType.Name.Split('`')[0] : baseType.Name),
 				TypeAttributes.Public | TypeAttributes.Class | TypeAttributes.BeforeFieldInit, baseType);
 
+			var init = typeof(TypeFactory).GetMethod("InitInstance", BindingFlags.Static | BindingFlags.NonPublic);
 			foreach (var ctor in baseType.GetConstructors(All).Where(c => c.IsPublic || c.IsFamily || c.IsFamilyOrAssembly))
 			{
 				var ps = ctor.GetParameters().Select(p => p.ParameterType).ToArray();
@@ -81,15 +111,21 @@ namespace BLToolkit.TypeBuilder
 				for (var i = 0; i <= ps.Length; i++)
 					il.Emit(OpCodes.Ldarg, i);
 				il.Emit(OpCodes.Call, ctor);
+				il.Emit(OpCodes.Ldarg_0);
+				il.Emit(OpCodes.Call, init);
 				il.Emit(OpCodes.Ret);
 			}
+
+			var props = AbstractProperties(baseType);
+			foreach (var prop in props)
+				BuildProperty(tb, prop);
 
 			var baseCalls = new List<KeyValuePair<InterceptedMethod, string>>();
 
 			foreach (var m in MethodsToBuild(baseType))
 			{
 				var ps = m.GetParameters().Select(p => p.ParameterType).ToArray();
-				if (m.IsGenericMethodDefinition || ps.Any(p => p.IsByRef) || m.IsAbstract && m.IsSpecialName)
+				if (m.IsGenericMethodDefinition || ps.Any(p => p.IsByRef))
 					throw new TypeBuilderException(string.Format("{0}.{1}: generic methods, ref/out parameters and abstract properties are not built.", baseType.FullName, m.Name));
 
 				var mb = tb.DefineMethod(m.Name, (m.IsPublic ? MethodAttributes.Public : MethodAttributes.Family) | MethodAttributes.Virtual | MethodAttributes.HideBySig,
@@ -152,7 +188,103 @@ namespace BLToolkit.TypeBuilder
 			var type = tb.CreateTypeInfo().AsType();
 			foreach (var bc in baseCalls)
 				bc.Key.BaseCall = type.GetMethod(bc.Value, BindingFlags.Instance | BindingFlags.NonPublic);
+			_props[type] = props;
 			return type;
+		}
+
+		static string FieldName(PropertyInfo prop)
+		{
+			return "<" + prop.Name + ">_field";
+		}
+
+		static void BuildProperty(System.Reflection.Emit.TypeBuilder tb, PropertyInfo prop)
+		{
+			var field    = tb.DefineField(FieldName(prop), prop.PropertyType, FieldAttributes.Private);
+			var getter   = prop.GetGetMethod(true);
+			var setter   = prop.GetSetMethod(true);
+			var editable = typeof(EditableObjects.EditableObject).IsAssignableFrom(prop.DeclaringType);
+
+			if (getter != null && getter.IsAbstract)
+			{
+				var mb = tb.DefineMethod(getter.Name, AccessorAttributes(getter), prop.PropertyType, Type.EmptyTypes);
+				var il = mb.GetILGenerator();
+				il.Emit(OpCodes.Ldarg_0);
+				il.Emit(OpCodes.Ldfld, field);
+				il.Emit(OpCodes.Ret);
+				tb.DefineMethodOverride(mb, getter);
+			}
+			if (setter != null && setter.IsAbstract)
+			{
+				var mb = tb.DefineMethod(setter.Name, AccessorAttributes(setter), typeof(void), new[] { prop.PropertyType });
+				var il = mb.GetILGenerator();
+				if (editable)
+				{
+					// if (!EqualityComparer<T>.Default.Equals(field, value)) { old = field; field = value; OnMemberChanged(name, old); }
+					var cmp  = typeof(EqualityComparer<>).MakeGenericType(prop.PropertyType);
+					var same = il.DefineLabel();
+					var old  = il.DeclareLocal(prop.PropertyType);
+					il.Emit(OpCodes.Call, cmp.GetProperty("Default").GetGetMethod());
+					il.Emit(OpCodes.Ldarg_0);
+					il.Emit(OpCodes.Ldfld, field);
+					il.Emit(OpCodes.Ldarg_1);
+					il.Emit(OpCodes.Callvirt, cmp.GetMethod("Equals", new[] { prop.PropertyType, prop.PropertyType }));
+					il.Emit(OpCodes.Brtrue, same);
+					il.Emit(OpCodes.Ldarg_0);
+					il.Emit(OpCodes.Ldfld, field);
+					il.Emit(OpCodes.Stloc, old);
+					il.Emit(OpCodes.Ldarg_0);
+					il.Emit(OpCodes.Ldarg_1);
+					il.Emit(OpCodes.Stfld, field);
+					il.Emit(OpCodes.Ldarg_0);
+					il.Emit(OpCodes.Ldstr, prop.Name);
+					il.Emit(OpCodes.Ldloc, old);
+					if (prop.PropertyType.IsValueType)
+						il.Emit(OpCodes.Box, prop.PropertyType);
+					il.Emit(OpCodes.Callvirt, typeof(EditableObjects.EditableObject).GetMethod("OnMemberChanged", BindingFlags.Instance | BindingFlags.NonPublic));
+					il.MarkLabel(same);
+				}
+				else
+				{
+					il.Emit(OpCodes.Ldarg_0);
+					il.Emit(OpCodes.Ldarg_1);
+					il.Emit(OpCodes.Stfld, field);
+				}
+				il.Emit(OpCodes.Ret);
+				tb.DefineMethodOverride(mb, setter);
+			}
+		}
+
+		static MethodAttributes AccessorAttributes(MethodInfo m)
+		{
+			return (m.IsPublic ? MethodAttributes.Public : MethodAttributes.Family) | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName;
+		}
+
+		/// <summary>Run by every generated constructor: [Parameter] values, then objects for the reference-typed members that are still null.</summary>
+		static void InitInstance(object obj)
+		{
+			foreach (var prop in GetImplementedProperties(obj.GetType()))
+			{
+				var field = obj.GetType().GetField(FieldName(prop), BindingFlags.Instance | BindingFlags.NonPublic);
+				var type  = prop.PropertyType;
+				var param = (ParameterAttribute)Attribute.GetCustomAttribute(prop, typeof(ParameterAttribute), true);
+				if (param != null)
+					field.SetValue(obj, ParameterValue(type, param.Parameters));
+				else if (field.GetValue(obj) == null && type.IsClass && type != typeof(string) && !type.IsArray
+					&& !prop.IsDefined(typeof(NoInstanceAttribute), true) && (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) != null))
+					field.SetValue(obj, Reflection.TypeAccessor.GetAccessor(type).CreateInstance());
+			}
+		}
+
+		static object ParameterValue(Type type, object[] args)
+		{
+			var u = Nullable.GetUnderlyingType(type) ?? type;
+			if (args.Length == 1 && (args[0] == null || u.IsInstanceOfType(args[0])))
+				return args[0];
+			if (args.Length == 1 && u.IsEnum)
+				return Enum.ToObject(u, args[0]);
+			if (args.Length == 1 && args[0] is IConvertible && typeof(IConvertible).IsAssignableFrom(u))
+				return Convert.ChangeType(args[0], u, System.Globalization.CultureInfo.InvariantCulture);
+			return Activator.CreateInstance(Reflection.TypeAccessor.GetAccessor(type).Type, args);
 		}
 	}
 }
