@@ -10,10 +10,18 @@ using BLToolkit.Data.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using ALVITIA.Common;
+using System.Configuration;
 
 namespace Belvinix.Common.Misc
 {
     public class ConfigurationBase<L> : Configuration<GlobalConfiguration, L> where L : ConfigurationInstance
+    {
+    }
+
+    /// <summary>
+    /// Конфигурация без локальной части
+    /// </summary>
+    public class Configuration<G> : Configuration<G, EmptyConfig> where G : ConfigurationInstance
     {
     }
 

@@ -264,6 +264,14 @@ namespace Belvinix.Common.Misc
         }
 
         /// <summary>
+        /// Глобальная конфигурация приложения (из таблицы GlobalConfig)
+        /// </summary>
+        public static GlobalConfiguration Global
+        {
+            get { return Configuration<GlobalConfiguration, EmptyConfig>.Global; }
+        }
+
+        /// <summary>
         /// Последний созданный номер карты
         /// </summary>
         public int LastCardNumber { get; set; }
@@ -271,7 +279,7 @@ namespace Belvinix.Common.Misc
         /// <summary>
         /// Получить дефолтный ключ панели для хоста
         /// </summary>
-        public DashConfigItem GetDashConfigItem(SkiModule module)
+        public DashConfigItem GetDashConfigItem(ControlCommunication.SkiModule module)
         {
             return GetDashConfigItem(module, Environment.MachineName);
         }
@@ -279,7 +287,7 @@ namespace Belvinix.Common.Misc
         /// <summary>
         /// Получить дефолтный ключ панели для хоста
         /// </summary>
-        public DashConfigItem GetDashConfigItem(SkiModule module, string netName)
+        public DashConfigItem GetDashConfigItem(ControlCommunication.SkiModule module, string netName)
         {
             return DashboardConfig.FirstOrDefault(e => e.Module == module && e.Host.ToLower() == netName.ToLower());
         }

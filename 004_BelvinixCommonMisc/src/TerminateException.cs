@@ -32,6 +32,16 @@ namespace Belvinix.Common.Misc
 		{
 		}
 
+		public TerminateException(string message)
+			: this(message, false)
+		{
+		}
+
+		public TerminateException(string message, string displayMessage)
+			: this(message, displayMessage, false)
+		{
+		}
+
 		public TerminateException(string message, bool continueNext)
 			: this(message, message, continueNext, null)
 		{

@@ -14,6 +14,12 @@ namespace Belvinix.Common.Misc
         [Caption("Суммировать")]
         Sum,
         [Caption("По текущему времени")]
-        Now
+        Now,
+        [Caption("По времени смены")]
+        CurrentShiftPlace,
+        [Caption("Вручную")]
+        Manual,
+        [Caption("По основанию цены")]
+        PriceReason
     }
 }

@@ -3,7 +3,6 @@ using BLToolkit.Data.Linq;
 using BLToolkit.EditableObjects;
 using BLToolkit.Reflection;
 using BLToolkit.TypeBuilder;
-using BLToolkit.TypeBuilder.Builders;
 using BLToolkit.Validation;
 using DordaRex.ControlCommunication;
 using System.Xml.Serialization;

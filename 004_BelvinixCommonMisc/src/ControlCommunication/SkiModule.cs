@@ -45,6 +45,8 @@ namespace Belvinix.Common.Misc.ControlCommunication
         /// </summary>
         [Caption("Фаркардс")]
         FarCards = 5,
+        [Caption("Фаркардс")]
+        DASH_EXTPOS = FarCards,
         /// <summary>
         /// Сервер мобильных терминалов
         /// </summary>
@@ -75,6 +77,9 @@ namespace Belvinix.Common.Misc.ControlCommunication
         /// Сервис обмена с POOL
         /// </summary>
         [Caption("Служба обмена данными с пуллом")]
-        PoolDataExchange = 11
+        PoolDataExchange = 11,
+
+        [Caption("Ведомый терминал")]
+        SlaveTerminal = 12
     }
 }

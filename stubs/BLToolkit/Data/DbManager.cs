@@ -63,16 +63,21 @@ namespace BLToolkit.Data
 		/// <summary>The table of T; for an abstract T the table of the class TypeAccessor builds for it (ITable is covariant).</summary>
 		public ITable<T> GetTable<T>() where T : class
 		{
+			return GetTable<T>(this);
+		}
+
+		internal static ITable<T> GetTable<T>(IDataContext context) where T : class
+		{
 			var type = TypeBuilder.TypeFactory.GetType(typeof(T));
 			if (type == typeof(T))
-				return DataExtensions.GetTable<T>(this);
+				return DataExtensions.GetTable<T>(context);
 
 			Func<IDataContext, object> f;
 			lock (_tables)
 				if (!_tables.TryGetValue(type, out f))
 					_tables.Add(type, f = (Func<IDataContext, object>)Delegate.CreateDelegate(typeof(Func<IDataContext, object>),
 						typeof(DataExtensions).GetMethod("GetTable", new[] { typeof(IDataContext) }).MakeGenericMethod(type)));
-			return (ITable<T>)f(this);
+			return (ITable<T>)f(context);
 		}
 
 		public int Insert<T>(T obj) where T : class

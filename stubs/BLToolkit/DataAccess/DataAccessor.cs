@@ -25,6 +25,12 @@ namespace BLToolkit.DataAccess
 		{
 			return TypeAccessor<T>.CreateInstance();
 		}
+
+		/// <summary>The accessor's SQL opens its own connection (same connection string as the given DbManager).</summary>
+		public static T CreateInstance<T>(DbManager db) where T : DataAccessor
+		{
+			return CreateInstance<T>();
+		}
 	}
 
 	public abstract class DataAccessor<T, TA> : DataAccessor where TA : DataAccessor<T, TA>

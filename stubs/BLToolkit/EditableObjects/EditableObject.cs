@@ -4,6 +4,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -58,6 +60,12 @@ namespace BLToolkit.EditableObjects
 				}
 				return false;
 			}
+		}
+
+		/// <summary>Takes the current value of one member as its original value.</summary>
+		public void AcceptMemberChanges(string memberName)
+		{
+			Original.Remove(memberName);
 		}
 
 		public bool IsDirtyMember(string memberName)
@@ -141,18 +149,73 @@ namespace BLToolkit.EditableObjects
 		}
 	}
 
-	/// <summary>A list that knows whether it or its items changed since the last AcceptChanges.</summary>
+	/// <summary>A list that tells of its changes and knows whether it or its items changed since the last AcceptChanges.</summary>
 	[Serializable]
-	public class EditableList<T> : List<T>, IEditable
+	public class EditableList<T> : Collection<T>, IEditable, INotifyCollectionChanged
 	{
 		[NonSerialized] List<T> _accepted = new List<T>();
+
+		[field: NonSerialized]
+		public event NotifyCollectionChangedEventHandler CollectionChanged;
+
+		[field: NonSerialized]
+		public event ListChangedEventHandler ListChanged;
 
 		public EditableList()
 		{
 		}
 
-		public EditableList(IEnumerable<T> collection) : base(collection)
+		public EditableList(IEnumerable<T> collection)
 		{
+			AddRange(collection);
+		}
+
+		public void AddRange(IEnumerable<T> collection)
+		{
+			foreach (var item in collection)
+				Add(item);
+		}
+
+		public void ForEach(Action<T> action)
+		{
+			foreach (var item in this.ToList())
+				action(item);
+		}
+
+		protected override void InsertItem(int index, T item)
+		{
+			base.InsertItem(index, item);
+			OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index), ListChangedType.ItemAdded, index);
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			var item = this[index];
+			base.RemoveItem(index);
+			OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index), ListChangedType.ItemDeleted, index);
+		}
+
+		protected override void SetItem(int index, T item)
+		{
+			var old = this[index];
+			base.SetItem(index, item);
+			OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, old, index), ListChangedType.ItemChanged, index);
+		}
+
+		protected override void ClearItems()
+		{
+			base.ClearItems();
+			OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset), ListChangedType.Reset, -1);
+		}
+
+		void OnChanged(NotifyCollectionChangedEventArgs args, ListChangedType type, int index)
+		{
+			var cc = CollectionChanged;
+			if (cc != null)
+				cc(this, args);
+			var lc = ListChanged;
+			if (lc != null)
+				lc(this, new ListChangedEventArgs(type, index));
 		}
 
 		public bool IsDirty
@@ -174,8 +237,9 @@ namespace BLToolkit.EditableObjects
 
 		public void RejectChanges()
 		{
+			var accepted = _accepted ?? new List<T>();
 			Clear();
-			AddRange(_accepted ?? new List<T>());
+			AddRange(accepted);
 			foreach (var e in this.OfType<IEditable>())
 				e.RejectChanges();
 		}

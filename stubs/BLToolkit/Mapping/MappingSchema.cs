@@ -28,7 +28,7 @@ namespace BLToolkit.Mapping
 
 		public int ConvertToInt32(object value)
 		{
-			return Convert.ToInt32(value);
+			return System.Convert.ToInt32(value);
 		}
 
 		/// <summary>A new T with the values of the source object's members of the same name.</summary>

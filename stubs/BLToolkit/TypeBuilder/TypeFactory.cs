@@ -108,11 +108,12 @@ namespace BLToolkit.TypeBuilder
 			{
 				var ps = ctor.GetParameters().Select(p => p.ParameterType).ToArray();
 				var il = tb.DefineConstructor(MethodAttributes.Public | MethodAttributes.HideBySig, CallingConventions.Standard, ps).GetILGenerator();
+				// like field initializers: the members are set before the base constructor, which may use them
+				il.Emit(OpCodes.Ldarg_0);
+				il.Emit(OpCodes.Call, init);
 				for (var i = 0; i <= ps.Length; i++)
 					il.Emit(OpCodes.Ldarg, i);
 				il.Emit(OpCodes.Call, ctor);
-				il.Emit(OpCodes.Ldarg_0);
-				il.Emit(OpCodes.Call, init);
 				il.Emit(OpCodes.Ret);
 			}
 
@@ -259,7 +260,7 @@ namespace BLToolkit.TypeBuilder
 			return (m.IsPublic ? MethodAttributes.Public : MethodAttributes.Family) | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.SpecialName;
 		}
 
-		/// <summary>Run by every generated constructor: [Parameter] values, then objects for the reference-typed members that are still null.</summary>
+		/// <summary>Run by every generated constructor before the base one: [Parameter] values, and objects for the other reference-typed members.</summary>
 		static void InitInstance(object obj)
 		{
 			foreach (var prop in GetImplementedProperties(obj.GetType()))

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Belvinix.Common.Resources;
 
 namespace Belvinix.Common.Misc.Extensions.System
 {

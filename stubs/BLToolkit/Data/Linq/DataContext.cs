@@ -14,6 +14,11 @@ namespace BLToolkit.Data.Linq
 		public DataContext() : base(DbManager.Options)
 		{
 		}
+
+		public LinqToDB.ITable<T> GetTable<T>() where T : class
+		{
+			return DbManager.GetTable<T>(this);
+		}
 	}
 
 	public static class Sql
