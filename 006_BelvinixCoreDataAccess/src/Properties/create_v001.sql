@@ -46,3 +46,14 @@ CREATE TABLE auditcfg (
     SavedEventTypes        integer NOT NULL DEFAULT 0,
     SavedEventImportances  integer NOT NULL DEFAULT 0
 );
+
+-- Configuration and licensing (004_BelvinixCommonMisc): the global configuration (one row, the XML of
+-- GlobalConfiguration as text) and the key-value store (DK.License.Server.Host names the licence server)
+CREATE TABLE GlobalConfig (
+    Config      text         NOT NULL
+);
+
+CREATE TABLE Storage (
+    Key         varchar(256) PRIMARY KEY,
+    Object      text         NULL
+);

@@ -110,12 +110,17 @@ namespace BLToolkit.DataAccess
 			}
 		}
 
-		static readonly MethodInfo QueryMethod = typeof(DataContextExtensions).GetMethods()
-			.First(m => m.Name == "Query" && m.GetGenericArguments().Length == 1 && m.GetParameters().Select(p => p.ParameterType)
-				.SequenceEqual(new[] { typeof(DataConnection), typeof(string), typeof(DataParameter[]) }));
+		static List<T> QueryList<T>(DbManager db, string sql, DataParameter[] args)
+		{
+			return db.Query<T>(sql, args).ToList();
+		}
 
-		static readonly MethodInfo ExecuteMethod = typeof(DataContextExtensions).GetMethods()
-			.First(m => m.Name == "Execute" && m.GetGenericArguments().Length == 1 && m.GetParameters().Select(p => p.ParameterType)
-				.SequenceEqual(new[] { typeof(DataConnection), typeof(string), typeof(DataParameter[]) }));
+		static T ExecuteScalar<T>(DbManager db, string sql, DataParameter[] args)
+		{
+			return db.Execute<T>(sql, args);
+		}
+
+		static readonly MethodInfo QueryMethod   = typeof(SqlCommandInterceptor).GetMethod("QueryList", BindingFlags.Static | BindingFlags.NonPublic);
+		static readonly MethodInfo ExecuteMethod = typeof(SqlCommandInterceptor).GetMethod("ExecuteScalar", BindingFlags.Static | BindingFlags.NonPublic);
 	}
 }

@@ -103,7 +103,7 @@ namespace BLToolkit.TypeBuilder
 			var tb = _module.DefineType(ns + "." + (baseType.IsGenericType ? baseType.Name.Split('`')[0] : baseType.Name),
 				TypeAttributes.Public | TypeAttributes.Class | TypeAttributes.BeforeFieldInit, baseType);
 
-			var init = typeof(TypeFactory).GetMethod("InitInstance", BindingFlags.Static | BindingFlags.NonPublic);
+			var init = typeof(TypeFactory).GetMethod("InitInstance", BindingFlags.Static | BindingFlags.Public);
 			foreach (var ctor in baseType.GetConstructors(All).Where(c => c.IsPublic || c.IsFamily || c.IsFamilyOrAssembly))
 			{
 				var ps = ctor.GetParameters().Select(p => p.ParameterType).ToArray();
@@ -261,7 +261,7 @@ namespace BLToolkit.TypeBuilder
 		}
 
 		/// <summary>Run by every generated constructor before the base one: [Parameter] values, and objects for the other reference-typed members.</summary>
-		static void InitInstance(object obj)
+		public static void InitInstance(object obj)
 		{
 			foreach (var prop in GetImplementedProperties(obj.GetType()))
 			{
