@@ -20,15 +20,13 @@ using Belvinix.Core.Data.Model.Seller;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Ticket;
 using Belvinix.Common;
-using Belvinix.Common.Engine;
 using Belvinix.Common.Misc.DataAccess;
-using Belvinix.Common.Misc.Serialization;
 using BLToolkit.EditableObjects;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
 using BLToolkit.Validation;
 
-namespace Belvinix.Core.Data.Model
+namespace Belvinix.Core.Data.Model.Base
 {
     /// <summary>
     /// Debugger view of type, id, category name, then amount, owner side and load state.

@@ -9,7 +9,7 @@ using Belvinix.Common.Misc.DataAccess;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
 
-namespace Belvinix.Core.Data.Model
+namespace Belvinix.Core.Data.Model.Base
 {
     /// <summary>
     /// Code can be set on insert but not changed on a later update.

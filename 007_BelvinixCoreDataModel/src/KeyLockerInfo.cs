@@ -1,7 +1,5 @@
 using Belvinix.Common.Misc.DataAccess;
-using Belvinix.Common.Misc.Linq;
 using Belvinix.Core.Data.Model.Facilities;
-using Belvinix.Core.Data.Model.Send.CustomParameters;
 
 namespace Belvinix.Core.Data.Model
 {

@@ -10,7 +10,6 @@ using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.CountGoods;
 using Belvinix.Core.Data.Model.Discounts;
 using Belvinix.Core.Data.Model.Facilities;
-using Belvinix.Core.Data.Model.HallPlan;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.Packets;
@@ -64,7 +63,7 @@ namespace Belvinix.Core.Data.Model
 			mapDictionary.Add(StockName.CountGoodCategory, typeof(CountGoodCategory));
 			mapDictionary.Add(StockName.FacilityType, typeof(FacilityType));
 			mapDictionary.Add(StockName.ProcatCategory, typeof(ProcatCategory));
-			mapDictionary.Add(StockName.CashDesk, typeof(CashDesk));
+			mapDictionary.Add(StockName.CashDesk, typeof(ServicePoints.CashDesk));
 			mapDictionary.Add(StockName.Checkpoint, typeof(Checkpoint));
 			mapDictionary.Add(StockName.ProcatService, typeof(ProcatService));
 			mapDictionary.Add(StockName.Card, typeof(Card));

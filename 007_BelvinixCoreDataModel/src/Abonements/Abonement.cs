@@ -4,6 +4,7 @@ using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Tariffs;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
+using Belvinix.Core.Data.Model.Accounting;
 
 namespace Belvinix.Core.Data.Model.Abonements
 {

@@ -34,7 +34,7 @@ namespace Belvinix.Core.Data.Model.Abonements
                     return AbonementType.Name;
 
                 // With no type, a display error text is shown instead of null.
-                return Resources.DisplayError;
+                return Properties.Resources.DisplayError;
             }
             set { }
         }

@@ -9,9 +9,7 @@ using BLToolkit.EditableObjects;
 using Belvinix.Common;
 using Belvinix.Common.Misc.DataAccess.Base;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Extension;
 using BLToolkit.DataAccess;
-using BLToolkit.Reflection.Extension;
 
 namespace Belvinix.Core.Data.Model.Accounting
 {

@@ -6,7 +6,7 @@ using BLToolkit.Mapping;
 using BLToolkit.TypeBuilder;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
-using Belvinix.Common.Misc.Serialization;
+using Belvinix.Core.Data.Model.Base;
 
 
 namespace Belvinix.Core.Data.Model.Accounting

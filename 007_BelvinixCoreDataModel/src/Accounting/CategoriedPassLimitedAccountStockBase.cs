@@ -2,6 +2,7 @@ using System;
 using Belvinix.Common.Misc.DataAccess;
 using Belvinix.Common.Misc.Extensions.System;
 using BLToolkit.Mapping;
+using Belvinix.Core.Data.Model.Base;
 
 namespace Belvinix.Core.Data.Model.Accounting
 {

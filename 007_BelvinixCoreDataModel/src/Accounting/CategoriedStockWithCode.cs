@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using Belvinix.Common.Misc.DataAccess;
 using BLToolkit.Mapping;
+using Belvinix.Core.Data.Model.Base;
 
 namespace Belvinix.Core.Data.Model.Accounting
 {

@@ -8,8 +8,6 @@ using BLToolkit.Reflection;
 using BLToolkit.Validation;
 using Belvinix.Common;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Base.Collections;
-using Belvinix.Core.Data.Model.Base.Comparer;
 using Belvinix.Core.Data.Model.Interfaces;
 using BLToolkit.Mapping;
 using BLToolkit.DataAccess;

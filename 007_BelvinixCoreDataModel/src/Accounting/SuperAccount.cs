@@ -227,10 +227,10 @@ namespace Belvinix.Core.Data.Model.Accounting
             switch (Type)
             {
                 case SuperAccountType.Client:
-                    strText = IsStuff ? Resources.SuperAccount_ToString_Stuff : Resources.SuperAccount_ToString_Client;
+                    strText = IsStuff ? Properties.Resources.SuperAccount_ToString_Stuff : Properties.Resources.SuperAccount_ToString_Client;
                     break;
                 case SuperAccountType.Organization:
-                    strText = Resources.SuperAccount_ToString_Org;
+                    strText = Properties.Resources.SuperAccount_ToString_Org;
                     break;
             }
             // A type other than Client or Organization gives a null prefix, so the result starts

@@ -5,7 +5,6 @@ using Belvinix.Common.Misc;
 using Belvinix.Core.Data.Model.Bookings;
 using Belvinix.Core.Data.Model.Packets;
 using Belvinix.Common.Misc.Extensions.System;
-using Belvinix.Core.Data.Model.Collections;
 
 namespace Belvinix.Core.Data.Model.Base
 {

@@ -1,6 +1,5 @@
 using System;
 using Belvinix.Core.Data.Model.Abonements;
-using Belvinix.Core.Data.Model.CountableAbonemens;
 using Belvinix.Common.Misc;
 using Belvinix.Core.Data.Model.Bookings;
 using Belvinix.Core.Data.Model.Packets;

@@ -3,7 +3,6 @@ using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.DataAccess.Base;
 using Belvinix.Core.Data.Model.Packets;
-using Belvinix.Core.Data.Model.PlaceTypes;
 using BLToolkit.DataAccess;
 using Belvinix.Core.Data.Model.ScheduleObjects;
 using Belvinix.Common.Misc.Extensions.System;

@@ -16,7 +16,6 @@ using Belvinix.Common.Misc.Extensions.System;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.DetailedStocks;
-using Belvinix.Core.Data.Model.Database;
 using Belvinix.Core.Data.Model.Interfaces;
 using Belvinix.Core.Data.Model.Tariffs;
 

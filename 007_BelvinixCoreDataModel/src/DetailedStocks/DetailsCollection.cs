@@ -8,7 +8,6 @@ using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.DataAccess;
 using Belvinix.Common.Misc.DataAccess.Base;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Wares;
 
 namespace Belvinix.Core.Data.Model.DetailedStocks
 {

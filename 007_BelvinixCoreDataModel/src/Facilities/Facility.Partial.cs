@@ -1,17 +1,10 @@
 namespace Belvinix.Core.Data.Model.Facilities
 {
 	using ALVITIA.Common;
-	using DordaRex.Printing;
 	using Belvinix.Common;
-	using Boards.Exceptions;
 	using Seller;
 	using Properties;
-	using Clients;
-	using Cards;
-	using ALVITIA.Common.Acquiring;
-	using Reports.AccountStockReportOwner;
 	using Tariffs;
-	using ALVITIA.Common.InventoryAccountStuff;
 	using BLToolkit.Mapping;
 	using BLToolkit.Reflection;
 	using Belvinix.Core.Data.Model.Base;

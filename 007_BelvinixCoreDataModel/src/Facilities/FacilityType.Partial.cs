@@ -3,7 +3,6 @@ namespace Belvinix.Core.Data.Model.Facilities
 	using BLToolkit.Mapping;
 	using BLToolkit.TypeBuilder;
 	using Belvinix.Core.Data.Model.Base;
-	using ALVITIA.Common.InventoryAccountStuff;
 
 	/// <summary>
 	/// Тип сервисного сбора

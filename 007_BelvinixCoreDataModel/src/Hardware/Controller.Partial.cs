@@ -7,7 +7,6 @@ namespace Belvinix.Core.Data.Model.Hardware
     using BLToolkit.Reflection;
     using BLToolkit.TypeBuilder;
 	using DordaRex.Hardware;
-    using Targets;
 
 	/// <summary>
 	/// Контроллер системы контроля доступа (обычно 2 считывателя или шлюз)

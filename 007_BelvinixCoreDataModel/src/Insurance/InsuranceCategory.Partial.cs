@@ -3,7 +3,6 @@ namespace Belvinix.Core.Data.Model.Insurance
 	using System;
 	using BLToolkit.Mapping;
 	using BLToolkit.TypeBuilder;
-	using ALVITIA.Common.InventoryAccountStuff;
 	using Base;
 
 	[MapField("TagId", "Tag.Id")]

@@ -2,7 +2,6 @@ namespace Belvinix.Core.Data.Model.Insurance
 {
 	using BLToolkit.DataAccess;
 	using BLToolkit.Mapping;
-	using ALVITIA.Common.InventoryAccountStuff;
 	using Accounting;
 	using Base;
 

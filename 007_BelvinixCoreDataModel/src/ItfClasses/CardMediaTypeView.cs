@@ -2,6 +2,7 @@ using BLToolkit.ComponentModel;
 
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.ItfClasses.Base;
+using Belvinix.Core.Data.Model.Accounting;
 
 namespace Belvinix.Core.Data.Model.ItfClasses
 {

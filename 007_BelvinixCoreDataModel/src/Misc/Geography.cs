@@ -38,7 +38,7 @@ namespace Belvinix.Core.Data.Model.Misc
         /// </summary>
         public override string GetAuditEntityName()
         {
-            return Resources.Geography_GetAuditEntityName;
+            return Properties.Resources.Geography_GetAuditEntityName;
         }
     }
 }

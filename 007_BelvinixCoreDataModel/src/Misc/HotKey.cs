@@ -121,11 +121,11 @@ namespace Belvinix.Core.Data.Model.Misc
 				// Without a stock, or with one that has no name, the text shown is the
 				// placeholder.
 				if ( Stock == null )
-					return Resources.NoName;
+					return Properties.Resources.NoName;
 				else if ( Stock is INamedEntity ne )
 					return ne.Name;
 				else
-					return Resources.NoName;
+					return Properties.Resources.NoName;
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace Belvinix.Core.Data.Model.Misc
             {
                 // 0 means no shortcut is assigned.
                 if ( Shortcut == 0 )
-                    return Resources.no;
+                    return Properties.Resources.no;
                 // The Control bit is removed with XOR, so a shortcut of Control plus F5 is shown
                 // as "F5".
                 if ( ( Shortcut & ( int ) Keys.Control ) == ( int ) Keys.Control )

@@ -4,7 +4,6 @@ using System.Xml;
 
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Interfaces;
-using Belvinix.Core.Data.Model.Enums;
 using Belvinix.Core.Data.Model.Properties;
 using Belvinix.Common.Misc;
 
@@ -86,7 +85,7 @@ namespace Belvinix.Core.Data.Model.Misc
 
         public override string GetAuditEntityName()
         {
-            return Resources.Kkm_GetAuditEntityName;
+            return Properties.Resources.Kkm_GetAuditEntityName;
         }
     }
 }

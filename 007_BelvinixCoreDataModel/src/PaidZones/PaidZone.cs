@@ -34,7 +34,7 @@ namespace Belvinix.Core.Data.Model.PaidZones
             {
                 // The name is built from a resource prefix and the zone name. The setter discards
                 // any value.
-                return Resources.PaidZoneTime_Name + StockCategory.Name;
+                return Properties.Resources.PaidZoneTime_Name + StockCategory.Name;
             }
             set
             {}

@@ -72,7 +72,7 @@ namespace Belvinix.Core.Data.Model.PlaceBooking
                                        ? this.ActivitySchedule.Activity.Good.Name
                                        : string.Empty;
                 return string.Format(
-                    Resources.ActivityBookingInfo_ToStringFormat,
+                    Properties.Resources.ActivityBookingInfo_ToStringFormat,
                     activityName,
                     this.ActivitySchedule.From,
                     this.ActivitySchedule.To,

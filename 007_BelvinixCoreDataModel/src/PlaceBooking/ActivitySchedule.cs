@@ -260,7 +260,7 @@ namespace Belvinix.Core.Data.Model.PlaceBooking
                 return string.Empty;
             }
 
-            return string.Format(Resources.ActivitySchedule_GetAuditEntityNameFormat, Activity.GetAuditEntityName());
+            return string.Format(Properties.Resources.ActivitySchedule_GetAuditEntityNameFormat, Activity.GetAuditEntityName());
         }
 
         /// <summary>

@@ -134,7 +134,7 @@ namespace Belvinix.Core.Data.Model.PlaceBooking
                 // used.
                 if (bookingStatus == ActivityBookingInfoStatus.Booked && !IsActiveEx)
                 {
-                    return Resources.BookingAccountStock_Description_EndedButNotUsed;
+                    return Properties.Resources.BookingAccountStock_Description_EndedButNotUsed;
                 }
 
                 return bookingStatusStr;

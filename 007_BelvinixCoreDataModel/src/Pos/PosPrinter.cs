@@ -2,6 +2,7 @@ namespace Belvinix.Core.Data.Model.Pos
 {
     using System;
     using System.Collections.Generic;
+    using EndConsumerCheckRegime = Check.Regimes;
 
     /// <summary>
     /// Принтер

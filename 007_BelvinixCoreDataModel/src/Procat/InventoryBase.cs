@@ -8,8 +8,7 @@ using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
 using Belvinix.Core.Data.Model.Resources;
-using Belvinix.Core.Data.Model.Exceptions;
-using Belvinix.Core.Data.Model.Clients;
+using Belvinix.Core.Data.Model.Accounting;
 
 namespace Belvinix.Core.Data.Model.Procat
 {

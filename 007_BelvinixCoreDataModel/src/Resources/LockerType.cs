@@ -3,7 +3,6 @@ using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Interfaces;
 using BLToolkit.TypeBuilder;
 using Belvinix.Core.Data.Model.Tariffs;
-using Belvinix.Core.Data.Model.Databases;
 
 namespace Belvinix.Core.Data.Model.Resources
 {

@@ -7,7 +7,6 @@ using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Interfaces;
 using BLToolkit.Mapping;
 using BLToolkit.TypeBuilder;
-using Belvinix.Core.Data.Model.Exceptions;
 using BLToolkit.Reflection;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Tariffs;

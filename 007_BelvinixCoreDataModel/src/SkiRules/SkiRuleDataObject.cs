@@ -41,7 +41,7 @@ namespace Belvinix.Core.Data.Model.SkiRules
 
         public override string GetAuditEntityName()
         {
-            return Resources.SkiRuleDataObject_GetAuditEntityName;
+            return Properties.Resources.SkiRuleDataObject_GetAuditEntityName;
         }
     }
 }

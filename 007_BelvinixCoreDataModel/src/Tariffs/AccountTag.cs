@@ -6,6 +6,7 @@ using BLToolkit.TypeBuilder;
 using Belvinix.Common.Misc;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Properties;
+using Belvinix.Common.Misc.DataAccess.Base;
 
 namespace Belvinix.Core.Data.Model.Tariffs
 {
@@ -50,7 +51,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
 
 		public override string GetAuditEntityName()
 		{
-			return Resources.AccountTag_GetAuditEntityName;
+			return Properties.Resources.AccountTag_GetAuditEntityName;
 		}
 	}
 

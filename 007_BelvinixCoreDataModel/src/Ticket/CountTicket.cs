@@ -4,14 +4,12 @@ using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
 using Belvinix.Common.Misc.Extensions.System;
-using Belvinix.Common.Misc.Localization;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.Properties;
 using Belvinix.Core.Data.Model.ScheduleObjects;
 using Belvinix.Core.Data.Model.Tariffs;
-using Belvinix.Core.Data.Model.Ticket.Mapper;
 
 namespace Belvinix.Core.Data.Model.Ticket
 {

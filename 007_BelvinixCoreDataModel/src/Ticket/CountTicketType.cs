@@ -8,7 +8,6 @@ using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Discounts;
 using Belvinix.Core.Data.Model.ScheduleObjects;
-using Belvinix.Core.Data.Model.Ticket.Mapper;
 
 namespace Belvinix.Core.Data.Model.Ticket
 {

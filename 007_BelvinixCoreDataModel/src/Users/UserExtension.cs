@@ -7,8 +7,6 @@ using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.DataAccess.Base;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Properties;
-using Belvinix.Core.Data.Model.Users.Mapper;
-using Belvinix.Common.Misc.DataAccess.Helpers;
 
 namespace Belvinix.Core.Data.Model.Users
 {

@@ -20,9 +20,10 @@ namespace BLToolkit.DataAccess
 	{
 	}
 
-	/// <summary>A column the database fills (identity): not written on insert or update.</summary>
-	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+	/// <summary>A column the database fills (identity): not written on insert or update. On a class: the member FieldName.</summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class IdentityAttribute : Attribute
 	{
+		public string FieldName { get; set; }
 	}
 }

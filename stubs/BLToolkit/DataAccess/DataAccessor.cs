@@ -65,8 +65,8 @@ namespace BLToolkit.DataAccess
 		public string Name { get; set; }
 	}
 
-	/// <summary>A member that the database fills: not written on insert (OnInsert) or on update (OnUpdate).</summary>
-	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+	/// <summary>A member that the database fills: not written on insert (OnInsert) or on update (OnUpdate). On a class: the member FieldName.</summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true)]
 	public class NonUpdatableAttribute : Attribute
 	{
 		public NonUpdatableAttribute()
@@ -77,6 +77,7 @@ namespace BLToolkit.DataAccess
 
 		public bool OnInsert { get; set; }
 		public bool OnUpdate { get; set; }
+		public string FieldName { get; set; }
 	}
 
 	sealed class SqlCommandInterceptor : Interceptor

@@ -24,7 +24,7 @@ namespace BLToolkit.EditableObjects
 	}
 
 	[Serializable]
-	public abstract class EditableObject : IEditable, IEditableObject, INotifyPropertyChanged
+	public abstract partial class EditableObject : IEditable, IEditableObject, INotifyPropertyChanged
 	{
 		[NonSerialized] Dictionary<string, object> _original = new Dictionary<string, object>();
 
@@ -63,12 +63,12 @@ namespace BLToolkit.EditableObjects
 		}
 
 		/// <summary>Takes the current value of one member as its original value.</summary>
-		public void AcceptMemberChanges(string memberName)
+		public virtual void AcceptMemberChanges(string memberName)
 		{
 			Original.Remove(memberName);
 		}
 
-		public bool IsDirtyMember(string memberName)
+		public virtual bool IsDirtyMember(string memberName)
 		{
 			return Original.ContainsKey(memberName);
 		}
@@ -151,7 +151,7 @@ namespace BLToolkit.EditableObjects
 
 	/// <summary>A list that tells of its changes and knows whether it or its items changed since the last AcceptChanges.</summary>
 	[Serializable]
-	public class EditableList<T> : Collection<T>, IEditable, INotifyCollectionChanged
+	public partial class EditableList<T> : Collection<T>, IEditable, INotifyCollectionChanged
 	{
 		[NonSerialized] List<T> _accepted = new List<T>();
 
@@ -185,6 +185,7 @@ namespace BLToolkit.EditableObjects
 		protected override void InsertItem(int index, T item)
 		{
 			base.InsertItem(index, item);
+			OnAdd(item);
 			OnChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index), ListChangedType.ItemAdded, index);
 		}
 

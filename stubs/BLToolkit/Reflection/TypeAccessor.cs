@@ -158,6 +158,9 @@ namespace BLToolkit.Reflection
 		public IMapDataSource DataSource   { get; set; }
 		public object         SourceObject { get; set; }
 		public ObjectMapper   ObjectMapper { get; set; }
+		public MappingSchema  MappingSchema { get; set; }
+		/// <summary>The object being initialized is the destination of the mapping.</summary>
+		public bool           IsDestination { get; set; }
 	}
 
 	public interface IObjectFactory

@@ -5,7 +5,9 @@ using System.Linq;
 using BLToolkit.Common;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
+#if BLTOOLKIT_OBJECTMAPPER
 using BLToolkit.Reflection.Extension;
+#endif
 
 namespace Belvinix.Common.Misc.DataAccess.Base
 {
@@ -142,6 +144,7 @@ namespace Belvinix.Common.Misc.DataAccess.Base
         }
     }
 
+#if BLTOOLKIT_OBJECTMAPPER // not yet: RelationsHelper needs BLToolkit's ObjectMapper internals (MapMemberInfo, TypeExtension, MapResultSet); the relation attributes above are built
     /// <summary>
     /// Помощь для связей
     /// </summary>
@@ -407,4 +410,5 @@ namespace Belvinix.Common.Misc.DataAccess.Base
             MapResultSets(map, resultSets);
         }
     }
+#endif
 }

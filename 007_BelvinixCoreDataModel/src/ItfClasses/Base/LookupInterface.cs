@@ -18,8 +18,7 @@ namespace Belvinix.Core.Data.Model.ItfClasses.Base
 	using Belvinix.Common.Misc;
 	using Belvinix.Common.Misc.DataAccess;
 	using Belvinix.Core.Data.Model.Base;
-	using ALVITIA.Common.InventoryAccountStuff;
-	using Extensions.System;
+	using Belvinix.Common.Misc.Extensions.System;
 	using Interfaces;
 	using Properties;
 	using ReportsHelper = Belvinix.Common.Misc.ReportsHelper;

@@ -4,7 +4,6 @@ namespace Belvinix.Core.Data.Model.ItfClasses.Base
 	using BLToolkit.EditableObjects;
 	using BLToolkit.Reflection;
 	using BLToolkit.Validation;
-	using ALVITIA.Common.InventoryAccountStuff;
 	using Properties;
 
 	/// <summary>

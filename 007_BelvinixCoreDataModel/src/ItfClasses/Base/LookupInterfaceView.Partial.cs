@@ -1,12 +1,10 @@
 namespace Belvinix.Core.Data.Model.ItfClasses.Base
 {
 	using Belvinix.Core.Data.Model.Base;
-	using BLToolkit.Data.DataProvider;
 	using BLToolkit.DataAccess;
 	using BLToolkit.EditableObjects;
 	using BLToolkit.Mapping;
-	using ALVITIA.Common.InventoryAccountStuff;
-	using Extensions.System;
+	using Belvinix.Common.Misc.Extensions.System;
 	using Properties;
 
 	/// <summary>

@@ -8,13 +8,9 @@ using BLToolkit.Mapping;
 using BLToolkit.Reflection;
 using Belvinix.Common;
 using Belvinix.Common.Misc.JetBrains.Annotations;
-using Belvinix.Core.Data.Attributes;
-using Belvinix.Core.Data.Enums;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Cargo;
 using Belvinix.Core.Data.Model.Interfaces;
-using Belvinix.Core.Data.Model.Tickets;
 using HashSet = System.Collections.Generic.HashSet<int>;
 
 namespace Belvinix.Core.Data.Model.ServicePoints.Base

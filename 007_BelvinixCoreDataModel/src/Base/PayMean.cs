@@ -1,0 +1,21 @@
+using Belvinix.Core.Data.Model.Accounting;
+
+namespace Belvinix.Core.Data.Model.Base
+{
+    /// <summary>
+    /// Средство оплаты: категория стока, которой можно платить (деньги, бонусы, скидки, абонементы, билеты)
+    /// </summary>
+    public abstract class PayMean : Category
+    {
+    }
+
+    /// <summary>
+    /// Средство оплаты, действующее по временному шаблону (абонементы и билеты)
+    /// </summary>
+    [BLToolkit.Mapping.MapField("TimePatternId", "TimePattern.Id")]
+    public abstract class TimablePayMean : PayMean
+    {
+        /// <summary>Временной шаблон</summary>
+        public abstract TimePattern TimePattern { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Belvinix.Core.Data.Model
+{
+    /// <summary>
+    /// Товар (то, что продаётся и проверяется правилами); реализуется стоками
+    /// </summary>
+    public interface IProduct
+    {
+    }
+}

@@ -1,0 +1,194 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Belvinix.Core.Data.Model.Base;
+using Belvinix.Core.Data.Model.Properties;
+using BLToolkit.DataAccess;
+using BLToolkit.Mapping;
+using BLToolkit.Reflection;
+using BLToolkit.TypeBuilder;
+
+namespace Belvinix.Core.Data.Model.Tariffs
+{
+    /// <summary>
+    /// Узел дерева тарифных расширений. Лист задаёт цену (разрешено, сумма, кредит...), узел с дочерними расширениями
+    /// выбирает ветку: каждое дочернее расширение проверяет своё условие (тип дня, интервал, категория, тег...)
+    /// </summary>
+    [TableName("TariffExtension")]
+    [MapField("TariffExtensionId", "Id")]
+    public abstract class TariffExtensionBase : Stock, IPrice, IEnumerable<TariffExtensionBase>
+    {
+        /// <summary>Тип расширения</summary>
+        public enum ExtensionType
+        {
+            None = 0,
+            Day = 1,
+            Schedule = 2,
+            Tag = 3,
+            /// <summary>Числовой тег (то же, что Tag)</summary>
+            Number = Tag,
+            ClientCategory = 4,
+            PlaceType = 5,
+        }
+
+        private readonly StockList<TariffExtensionBase> _extensions = new StockList<TariffExtensionBase>();
+
+        [MapField("ExtensionType")]
+        public abstract ExtensionType Type { get; set; }
+
+        [Nullable]
+        public abstract int? TariffId { get; set; }
+
+        [MapField("ParentTariffExtensionId"), Nullable]
+        public abstract int? ParentId { get; set; }
+
+        [Parameter(true)]
+        public abstract bool Enable { get; set; }
+        public abstract bool Allow { get; set; }
+        public abstract decimal Amount { get; set; }
+        public abstract decimal AttendantAmount { get; set; }
+        public abstract decimal Overdraft { get; set; }
+        public abstract decimal Min { get; set; }
+        public abstract decimal Max { get; set; }
+        [Parameter(1.0)]
+        public abstract decimal Coeff { get; set; }
+        public abstract int Round { get; set; }
+        public abstract int OrderOfPayments { get; set; }
+        public abstract bool IsCompletePay { get; set; }
+        public abstract bool CanAddBonus { get; set; }
+        /// <summary>Порог числового тега</summary>
+        public abstract int Number { get; set; }
+
+        /// <summary>Тариф</summary>
+        [MapIgnore]
+        public BaseTariff Tariff { get; set; }
+
+        /// <summary>Родительское расширение</summary>
+        [MapIgnore]
+        public TariffExtensionBase Parent { get; set; }
+
+        /// <summary>Дочерние расширения</summary>
+        [MapIgnore]
+        public StockList<TariffExtensionBase> Extensions
+        {
+            get { return _extensions; }
+        }
+
+        /// <summary>Добавить дочернее расширение</summary>
+        public void Add(TariffExtensionBase extension)
+        {
+            extension.Parent = this;
+            extension.Tariff = Tariff;
+            _extensions.Add(extension);
+        }
+
+        [MapIgnore]
+        public virtual string Description
+        {
+            get { return string.Format(Properties.Resources.TariffExtensionBase_Description_Price, Allow, Amount); }
+        }
+
+        /// <summary>Рассчитать стоимость по ветке этого расширения</summary>
+        public void Calculate(TariffExtensionBase ext, BaseTariff tariff, PriceContext context, PriceStack price)
+        {
+            if (!Enable)
+                return;
+            CalculatePrice(ext ?? this, tariff, context, price);
+        }
+
+        /// <summary>
+        /// Лист: цена берётся из расширения. Узел: дочерние расширения перебираются, пока одно из них не остановит
+        /// перебор (StopExtensions); не подошедшая ветка (StopBranch) не меняет цену
+        /// </summary>
+        protected virtual void CalculatePrice(TariffExtensionBase ext, BaseTariff tariff, PriceContext context, PriceStack price)
+        {
+            if (ext.Extensions.Count == 0)
+            {
+                price.Allow = ext.Allow;
+                price.Amount = Math.Max(ext.Min, ext.Max > 0 ? Math.Min(ext.Amount * ext.Coeff, ext.Max) : ext.Amount * ext.Coeff);
+                price.Overdraft = ext.Overdraft;
+                return;
+            }
+
+            price.Allow = false;
+            foreach (var child in ext.Extensions.ToList())
+            {
+                context.StopBranch = false;
+                context.StopExtensions = false;
+                var branch = PriceStack.CreateInstance(false, 0);
+                child.Calculate(null, tariff, context, branch);
+                if (!context.StopBranch)
+                {
+                    price.Allow = branch.Allow;
+                    price.Amount = branch.Amount;
+                    price.Overdraft = branch.Overdraft;
+                }
+                if (context.StopExtensions)
+                    break;
+            }
+            context.StopBranch = false;
+        }
+
+        /// <summary>Копия расширения с копиями дочерних</summary>
+        public virtual object Clone()
+        {
+            var clone = (TariffExtensionBase)TypeAccessor.CreateInstanceEx(TypeFactory.GetOriginalType(GetType()));
+            foreach (var p in TypeFactory.GetImplementedProperties(GetType()).Where(p => p.Name != "Id" && p.CanWrite))
+                p.SetValue(clone, p.GetValue(this, null), null);
+            clone.Tariff = Tariff;
+            foreach (var e in Extensions)
+                clone.Add((TariffExtensionBase)e.Clone());
+            return clone;
+        }
+
+        /// <summary>Текстовое описание дерева</summary>
+        public void AppendDescrition(StringBuilder sb, string indent)
+        {
+            sb.Append(indent).AppendLine(Description);
+            foreach (var e in Extensions)
+                e.AppendDescrition(sb, indent + "  ");
+        }
+
+        protected new static T CreateInstance<T>() where T : TariffExtensionBase
+        {
+            return TypeAccessor<T>.CreateInstance();
+        }
+
+        public IEnumerator<TariffExtensionBase> GetEnumerator()
+        {
+            return Extensions.ToList().GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public override string ToString()
+        {
+            return string.Format(Properties.Resources.TariffExtensionBase_ToString_Format, Type, Description);
+        }
+
+        public override string GetAuditEntityName()
+        {
+            return Properties.Resources.TariffExtensionBase_GetAuditEntityName;
+        }
+    }
+
+    /// <summary>
+    /// Корень дерева расширений тарифа
+    /// </summary>
+    public abstract class TariffExtension : TariffExtensionBase
+    {
+    }
+
+    /// <summary>
+    /// Шаблон тарифа: от чего зависит цена
+    /// </summary>
+    public class TariffTemplate
+    {
+        public TarriffDependence Dependence { get; set; }
+    }
+}

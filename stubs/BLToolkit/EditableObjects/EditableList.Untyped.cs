@@ -1,0 +1,19 @@
+// Stand-in for BLToolkit (not served by any registry): the untyped Add and the OnAdd hook of EditableList<T>, which
+// derived lists override (written from their callers).
+namespace BLToolkit.EditableObjects
+{
+	public partial class EditableList<T>
+	{
+		/// <summary>Adds an item given as object (a derived list may convert it first).</summary>
+		public virtual int Add(object value)
+		{
+			Add((T)value);
+			return Count - 1;
+		}
+
+		/// <summary>Called for each item added to the list.</summary>
+		protected virtual void OnAdd(object value)
+		{
+		}
+	}
+}
