@@ -238,8 +238,8 @@ namespace Belvinix.Core.Data.Model.Bookings
             // marks covered stretches, so overlaps count only once.
             var list = spansArray.SelectMany(s => new[]
                     {
-                        new b<DateTime, int>(s.From < from ? from : s.From, 1),
-                        new b<DateTime, int>(s.To == null || s.To > to ? to : s.To.Value, -1)
+                        new { Time = s.From < from ? from : s.From, Increment = 1 },
+                        new { Time = s.To == null || s.To > to ? to : s.To.Value, Increment = -1 }
                     })
                 .OrderBy(s => s.Time).ToList();
             DateTime? first = null;
@@ -248,7 +248,7 @@ namespace Belvinix.Core.Data.Model.Bookings
             // Coverage starts when the sum first reaches 1 and ends when it returns to 0. Example:
             // spans from day 1 to 5 and from day 3 to 8 give sums 1, 2, 1, 0 at days 1, 3, 5 and
             // 8, so the result is 7 days, not 4 + 5.
-            foreach (b<DateTime, int> item in list)
+            foreach (var item in list)
             {
                 summ += item.Increment;
 

@@ -38,7 +38,7 @@ namespace Belvinix.Core.Data.Model.MoneyStocks
             { 
                 // When the bonus type has a null or empty name, a no-name resource text is used in
                 // its place.
-                return String.Format(Properties.Resources.Bonus_Name_BonusFormat, String.IsNullOrEmpty(BonusType.Name) ? Resources.NoName2 : BonusType.Name);
+                return String.Format(Properties.Resources.Bonus_Name_BonusFormat, String.IsNullOrEmpty(BonusType.Name) ? Properties.Resources.NoName2 : BonusType.Name);
             }
 
             set 

@@ -81,7 +81,7 @@ namespace Belvinix.Core.Data.Model.MoneyStocks
             // Stocks that are not pledges are dropped, and so are pledges in another currency.
             // Currency.Equals is called on the pledge's currency, so a pledge whose category is
             // null would throw here.
-            return stocks.Select ( stock => new f<AccountStock, MoneyPledge> ( stock, stock as MoneyPledge ) )
+            return stocks.Select ( stock => new { stock, stockT = stock as MoneyPledge } )
                 .Where ( a => a.stockT != null && a.stockT.Currency.Equals ( currency ) )
                 .Select ( a => a.stockT )
                 .ToList ( );

@@ -49,6 +49,13 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
             set { End = (int)value.TimeOfDay.TotalMinutes; }
         }
 
+        /// <summary>Момент (время суток) попадает в интервал с допуском delta минут</summary>
+        public bool IsIn(DateTime time, int delta)
+        {
+            var minutes = (int)time.TimeOfDay.TotalMinutes;
+            return minutes >= Start - delta && minutes < End + delta;
+        }
+
         /// <summary>Переносит начало интервала, не трогая окончание</summary>
         public void SetStartProperty(int start)
         {

@@ -18,6 +18,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
     /// </summary>
     [TableName("TariffExtension")]
     [MapField("TariffExtensionId", "Id")]
+    [MapField("TagId", "Tag.Id")]
     public abstract class TariffExtensionBase : Stock, IPrice, IEnumerable<TariffExtensionBase>
     {
         /// <summary>Тип расширения</summary>
@@ -58,6 +59,9 @@ namespace Belvinix.Core.Data.Model.Tariffs
         public abstract int OrderOfPayments { get; set; }
         public abstract bool IsCompletePay { get; set; }
         public abstract bool CanAddBonus { get; set; }
+        /// <summary>Тег (для расширения по числовому тегу)</summary>
+        public abstract Tag Tag { get; set; }
+
         /// <summary>Порог числового тега</summary>
         public abstract int Number { get; set; }
 

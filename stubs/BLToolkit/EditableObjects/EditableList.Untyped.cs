@@ -11,6 +11,13 @@ namespace BLToolkit.EditableObjects
 			return Count - 1;
 		}
 
+		public T[] ToArray()
+		{
+			var array = new T[Count];
+			CopyTo(array, 0);
+			return array;
+		}
+
 		/// <summary>Called for each item added to the list.</summary>
 		protected virtual void OnAdd(object value)
 		{

@@ -18,9 +18,30 @@ namespace BLToolkit.Mapping
 
 namespace BLToolkit.EditableObjects
 {
-	public abstract partial class EditableObject : ISupportMapping
+	/// <summary>An object that reports its changed members one by one.</summary>
+	public interface IMemberwiseEditable
+	{
+		void GetDirtyMembers(PropertyInfo currentMember, System.Collections.ArrayList list);
+	}
+
+	public abstract partial class EditableObject : ISupportMapping, IMemberwiseEditable
 	{
 		[System.NonSerialized] bool _isInMapping;
+		[System.NonSerialized] bool _noNotify;
+
+		/// <summary>Whether PropertyChanged is raised for changed members.</summary>
+		public bool NotifyChanges
+		{
+			get { return !_noNotify; }
+			set { _noNotify = !value; }
+		}
+
+		/// <summary>Adds the changed tracked members (all, or currentMember only) to the list.</summary>
+		void IMemberwiseEditable.GetDirtyMembers(PropertyInfo currentMember, System.Collections.ArrayList list)
+		{
+			foreach (var p in TrackedMembers.Where(p => (currentMember == null || p.Name == currentMember.Name) && Original.ContainsKey(p.Name)))
+				list.Add(p);
+		}
 
 		/// <summary>Whether the object is being filled by a mapping (between BeginMapping and EndMapping).</summary>
 		public bool IsInMapping
@@ -59,7 +80,9 @@ namespace BLToolkit.EditableObjects
 		/// <summary>The tracked members changed since the last AcceptChanges.</summary>
 		public virtual PropertyInfo[] GetDirtyMembers()
 		{
-			return TrackedMembers.Where(p => IsDirtyMember(p.Name)).ToArray();
+			var list = new System.Collections.ArrayList();
+			((IMemberwiseEditable)this).GetDirtyMembers(null, list);
+			return (PropertyInfo[])list.ToArray(typeof(PropertyInfo));
 		}
 	}
 }

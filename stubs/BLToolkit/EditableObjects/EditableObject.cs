@@ -110,6 +110,8 @@ namespace BLToolkit.EditableObjects
 
 		protected virtual void OnPropertyChanged(string propertyName)
 		{
+			if (!NotifyChanges)
+				return;
 			var h = PropertyChanged;
 			if (h != null)
 				h(this, new PropertyChangedEventArgs(propertyName));

@@ -11,7 +11,7 @@ using BLToolkit.Reflection;
 
 namespace BLToolkit.Mapping
 {
-	public class MappingSchema : LinqToDB.Mapping.MappingSchema
+	public partial class MappingSchema : LinqToDB.Mapping.MappingSchema
 	{
 		public static readonly MappingSchema Default = new MappingSchema();
 
@@ -51,9 +51,14 @@ namespace BLToolkit.Mapping
 	public interface IMapDataSource
 	{
 		object GetValue(object o, string name);
+		int    Count { get; }
+		string GetName(int index);
+		int    GetOrdinal(string name);
+		int    GetInt32(object o, int index);
+		byte   GetByte(object o, int index);
 	}
 
-	public static class Map
+	public static partial class Map
 	{
 		static readonly Dictionary<Type, ObjectMapper> _mappers = new Dictionary<Type, ObjectMapper>();
 
@@ -71,7 +76,7 @@ namespace BLToolkit.Mapping
 	}
 
 	/// <summary>Reads and writes the mapped members of a type (properties and fields, by member name or MapField name).</summary>
-	public class ObjectMapper : IMapDataSource
+	public partial class ObjectMapper : IMapDataSource
 	{
 		readonly Dictionary<string, MemberInfo> _members = new Dictionary<string, MemberInfo>();
 

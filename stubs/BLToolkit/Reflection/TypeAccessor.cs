@@ -46,6 +46,11 @@ namespace BLToolkit.Reflection
 			return CreateInstance();
 		}
 
+		public static object CreateInstance(Type type)
+		{
+			return GetAccessor(type).CreateInstance();
+		}
+
 		public static T CreateInstance<T>()
 		{
 			return (T)GetAccessor(typeof(T)).CreateInstance();
@@ -125,7 +130,7 @@ namespace BLToolkit.Reflection
 		}
 	}
 
-	public static class TypeHelper
+	public partial class TypeHelper
 	{
 		public static bool IsSameOrParent(Type parent, Type child)
 		{
@@ -159,6 +164,11 @@ namespace BLToolkit.Reflection
 		public object         SourceObject { get; set; }
 		public ObjectMapper   ObjectMapper { get; set; }
 		public MappingSchema  MappingSchema { get; set; }
+		/// <summary>The row comes from a LINQ query (linq2db); false for rows handed to an object factory.</summary>
+		public bool           IsLinqSource  { get; set; }
+		public object[]       Parameters    { get; set; }
+		/// <summary>The object whose member is being created (null for a row object).</summary>
+		public object         Parent        { get; set; }
 		/// <summary>The object being initialized is the destination of the mapping.</summary>
 		public bool           IsDestination { get; set; }
 	}

@@ -102,6 +102,7 @@ namespace BLToolkit.TypeBuilder
 			var ns = "BLToolkit.Generated." + (baseType.Namespace ?? "") + (baseType.IsNested || baseType.IsGenericType ? ".T" + ++_count : "");
 			var tb = _module.DefineType(ns + "." + (baseType.IsGenericType ? baseType.Name.Split('`')[0] : baseType.Name),
 				TypeAttributes.Public | TypeAttributes.Class | TypeAttributes.BeforeFieldInit, baseType);
+			tb.SetCustomAttribute(new CustomAttributeBuilder(typeof(BLToolkitGeneratedAttribute).GetConstructor(Type.EmptyTypes), new object[0]));
 
 			var init = typeof(TypeFactory).GetMethod("InitInstance", BindingFlags.Static | BindingFlags.Public);
 			foreach (var ctor in baseType.GetConstructors(All).Where(c => c.IsPublic || c.IsFamily || c.IsFamilyOrAssembly))
