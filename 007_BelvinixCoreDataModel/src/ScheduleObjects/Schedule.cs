@@ -34,9 +34,23 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
             _timingIntervals.AcceptChanges();
         }
 
+        /// <summary>Описание интервалов: "с 09:00 по 12:00 и с 13:00 по 17:00"</summary>
+        [MapIgnore]
+        public string UserFriendlyDescription
+        {
+            get
+            {
+                var sb = new System.Text.StringBuilder();
+                foreach (TimingInterval interval in TimingIntervals)
+                    sb.AppendFormat(sb.Length == 0 ? Properties.Resources.Schedule_UserFriendlyDescription_Format1 : Properties.Resources.Schedule_UserFriendlyDescription_Format2,
+                        interval.TimeStart, interval.TimeEnd);
+                return sb.ToString();
+            }
+        }
+
         public override string ToString()
         {
-            return string.Format(Properties.Resources.Schedule_UserFriendlyDescription_Format1, Name, TimingIntervals.Count);
+            return Name;
         }
 
         public override string GetAuditEntityName()

@@ -66,7 +66,7 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
         public void Validate()
         {
             if (Start < 0 || End < Start)
-                throw new ArgumentException(string.Format(Properties.Resources.TimingInterval_Description_Format2, Start, End));
+                throw new ArgumentException("Неверный интервал: " + string.Format(Properties.Resources.TimingInterval_Description_Format2, Start, End));
         }
 
         [MapIgnore]

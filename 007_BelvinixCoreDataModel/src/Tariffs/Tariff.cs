@@ -17,7 +17,13 @@ namespace Belvinix.Core.Data.Model.Tariffs
 
         Schedule = 2,
 
-        Extended = 4
+        Extended = 4,
+
+        // Имена, под которыми зависимости задаёт построитель расширений тарифа
+        ByDayType = DayType,
+        BySchedule = Schedule,
+        ByDaySchedule = DayType | Schedule,
+        Complex = Extended
     }
 
     /// <summary>

@@ -91,7 +91,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
         [MapIgnore]
         public virtual string Description
         {
-            get { return string.Format(Properties.Resources.TariffExtensionBase_Description_Price, Allow, Amount); }
+            get { return string.Format(Properties.Resources.TariffExtensionBase_Description_Price, Amount); }
         }
 
         /// <summary>Рассчитать стоимость по ветке этого расширения</summary>
