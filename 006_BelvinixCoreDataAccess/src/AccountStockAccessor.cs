@@ -332,7 +332,7 @@ namespace Belvinix.Core.Data.Access
         }
     }
 
-    public abstract class CardAccessor : CardAccessorBase<Model.Base.Card, Model.Base.CategoriedStockWithCode, CardAccessor>
+    public abstract class CardAccessor : CardAccessorBase<Model.Base.Card, Model.Accounting.CategoriedStockWithCode, CardAccessor>
     {
     }
 }

@@ -8,7 +8,6 @@ namespace Belvinix.Core.Data.Access
 	using Belvinix.Core.Data.Model.Accounting;
 	using Belvinix.Core.Data.Model.Base;
 	using Belvinix.Core.Data.Model.PlaceBooking;
-	using Belvinix.Core.Data.Model.RegistrationObjects;
 	using Belvinix.Core.Data.Model.ScheduleObjects;
 	using Belvinix.Core.Data.Model.Tariffs;
 	using Belvinix.Common.Misc.DataAccess.Base;

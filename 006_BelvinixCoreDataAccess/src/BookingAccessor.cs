@@ -10,8 +10,6 @@ using BLToolkit.Data;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Bookings;
 using Belvinix.Core.Data.Model.Resources;
-using Belvinix.Core.Data.Model.Session;
-using Belvinix.Core.Data.Model.Storage;
 using Belvinix.Core.Data.Access.QueryObjects;
 using BLToolkit.Reflection;
 using Belvinix.Core.Data.Access.Base;

@@ -9,6 +9,7 @@ using System.Text;
 using Belvinix.Common;
 using Belvinix.Core.Data.Access.Properties;
 using Belvinix.Core.Data.Model.Base;
+using Belvinix.Core.Data.Model.Accounting;
 
 namespace Belvinix.Core.Data.Access
 {

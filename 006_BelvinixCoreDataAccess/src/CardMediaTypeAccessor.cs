@@ -6,7 +6,7 @@ using Belvinix.Core.Data.Model.Base;
 using BLToolkit.Aspects;
 using BLToolkit.Data;
 using BLToolkit.DataAccess;
-using CardMediaType = Belvinix.Core.Data.Model.Base.CardMediaType;
+using CardMediaType = Belvinix.Core.Data.Model.Accounting.CardMediaType;
 namespace Belvinix.Core.Data.Access
 {
     
@@ -29,7 +29,7 @@ namespace Belvinix.Core.Data.Access
         [Cache]
         public CardMediaType SelectFirstForGenerate(DbManager db)
         {
-            return (db.GetTable<CardMediaType>()).Where(type => type.CodeEmitType == CardMediaType.CodeEmitTypeEnum.Generated).OrderBy(type => type.Id).FirstOrDefault();
+            return (db.GetTable<CardMediaType>()).Where(type => type.CodeEmitType == Belvinix.Common.CodeEmit.Generated).OrderBy(type => type.Id).FirstOrDefault();
         }
         
         /// <summary>

@@ -7,7 +7,6 @@ using Belvinix.Common;
 using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.DataAccess;
 using Belvinix.Common.Misc.Extensions.System;
-using Belvinix.Common.Shared.POS;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;

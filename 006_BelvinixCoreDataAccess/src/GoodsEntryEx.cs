@@ -8,7 +8,6 @@ using Belvinix.Core.Data.Model.Bookings;
 using Belvinix.Core.Data.Model.Facilities;
 using Belvinix.Core.Data.Model.Pos;
 using Belvinix.Core.Data.Access.Helpers;
-using Belvinix.Core.Data.Model.Abonements.Prolongation;
 using Belvinix.Core.Data.Model.PaidZones;
 using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.Seller;

@@ -1,7 +1,6 @@
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Access.QueryObjects;
 using Belvinix.Core.Data.Model.Misc;
-using Belvinix.Core.Data.Model.Report;
 using BLToolkit.Data;
 using BLToolkit.DataAccess;
 

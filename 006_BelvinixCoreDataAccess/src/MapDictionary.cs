@@ -1,7 +1,4 @@
 using System.Linq;
-using Belvinix.Core.Data.Model.CardCounter;
-using Belvinix.Core.Data.Model.Client;
-using Belvinix.Core.Data.Model.CountGoods.AccountCounter;
 using Belvinix.Core.Data.Access.Base;
 using System;
 using System.Collections.Generic;
@@ -11,27 +8,13 @@ using BLToolkit.Reflection;
 using Belvinix.Common;
 using BLToolkit.DataAccess;
 using Belvinix.Core.Data.Model;
-using Belvinix.Core.Data.Model.BookingStocks;
 using Belvinix.Core.Data.Model.Discounts;
-using Belvinix.Core.Data.Model.ExchangeSystem;
-using Belvinix.Core.Data.Model.FacilityAccountCounter;
 using Belvinix.Core.Data.Model.Insurance;
 using Belvinix.Core.Data.Model.MoneyStocks;
-using Belvinix.Core.Data.Model.Ski;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.ExchangeSystem.FinancialTransactions;
-using Belvinix.Core.Data.Model.ExchangeSystem.ActionStorage;
-using Belvinix.Core.Data.Model.MoneyStocks.AccountMoney;
 using Belvinix.Core.Data.Access.Helpers;
-using Belvinix.Core.Data.Model.Cash;
-using Belvinix.Core.Data.Model.Location;
-using Belvinix.Core.Data.Model.PersonalMembership;
 using Belvinix.Core.Data.Model.ScheduleObjects;
-using Belvinix.Core.Data.Model.TicketCounter;
 using Belvinix.Core.Data.Model.PlaceBooking;
-using Belvinix.Core.Data.Model.TicketCounter.AccountCounter;
-using Belvinix.Core.Data.Model.TimePatternCounter;
-using Belvinix.Core.Data.Model.PacketTag;
 
 namespace Belvinix.Core.Data.Access
 {

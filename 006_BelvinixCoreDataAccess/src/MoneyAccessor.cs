@@ -4,15 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Access.Helpers;
-using Belvinix.Core.Data.Model.ExchangeSystem;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model;
 using BLToolkit.Reflection;
 using BLToolkit.DataAccess;
 using BLToolkit.Data;
-using Belvinix.Core.Data.Model.MoneyStocks.AccountMoney;
-using Belvinix.Core.Data.Model.ExchangeSystem.FinancialTransactions;
 
 namespace Belvinix.Core.Data.Access
 {

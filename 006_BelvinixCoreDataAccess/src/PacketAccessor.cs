@@ -10,7 +10,6 @@ namespace Belvinix.Core.Data.Access
     using System;
     using Belvinix.Core.Data.Model.Base;
     using System.Data;
-    using ALVITIA.Common.Shared;
     using BLToolkit.Data.Linq;
 
     public abstract class PacketAccessor : Base.AccountStockAccessorBase<Packet, AccountStock, PacketAccessor>

@@ -14,7 +14,6 @@ using System.Linq.Expressions;
 using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.DataAccess;
 using BLToolkit.Data.Linq;
-using ALVITIA.Common.Shared;
 
 namespace Belvinix.Core.Data.Access
 {

@@ -18,7 +18,6 @@ using Belvinix.Core.Data.Model;
 using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Agreements;
-using Belvinix.Core.Data.Model.ClientCategory;
 using Belvinix.Core.Data.Model.Discounts;
 using Belvinix.Core.Data.Model.Bookings;
 using Belvinix.Core.Data.Model.PaidZones;

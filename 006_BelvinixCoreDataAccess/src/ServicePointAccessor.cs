@@ -13,7 +13,6 @@ using BLToolkit.Data.Linq;
 using BLToolkit.EditableObjects;
 using BLToolkit.Aspects;
 using BLToolkit.Common;
-using BLToolkit.Data.Sql.SqlProvider;
 using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 

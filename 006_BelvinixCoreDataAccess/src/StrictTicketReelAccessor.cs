@@ -7,7 +7,6 @@ using BLToolkit.Common;
 using BLToolkit.Aspects;
 using BLToolkit.EditableObjects;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Geo;
 using Belvinix.Common.Misc.DataAccess;
 using Belvinix.Common.Misc.DataAccess.Base;
 using BLToolkit.Mapping;
@@ -15,7 +14,6 @@ using AAASecurity;
 
 using BLToolkit.Data;
 using BLToolkit.Data.Linq;
-using Belvinix.Core.Data.Model.MarketEntity;
 using Belvinix.Core.Data.Access.QueryObjects;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.StrictTickets;

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using Belvinix.Common;
 using Belvinix.Common.Misc.DataAccess.Base;
-using Belvinix.Common.Utils;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Accounting;
@@ -16,7 +15,6 @@ using System.Linq.Expressions;
 using BLToolkit.Data;
 using BLToolkit.Mapping;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Utils;
 using BLToolkit.Reflection;
 using Belvinix.Common.Misc.JetBrains.Annotations;
 

@@ -3,12 +3,10 @@ using BLToolkit.DataAccess;
 using BLToolkit.Common;
 using BLToolkit.Aspects;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Geo;
 using Belvinix.Common.Misc.DataAccess.Base;
 
 using BLToolkit.Data;
 using BLToolkit.Data.Linq;
-using Belvinix.Core.Data.Model.MarketEntity;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Access.Base;

@@ -3,7 +3,6 @@ using BLToolkit.DataAccess;
 using BLToolkit.Common;
 using BLToolkit.Aspects;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Geo;
 using Belvinix.Common.Misc.DataAccess.Base;
 using System.Collections.Generic;
 using BLToolkit.Mapping;
@@ -12,7 +11,6 @@ using System.Linq;
 
 using BLToolkit.Data;
 using BLToolkit.Data.Linq;
-using Belvinix.Core.Data.Model.MarketEntity;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Data.Access.Base;

@@ -18,7 +18,6 @@ using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Access.QueryObjects;
 using Belvinix.Common.Misc.DataAccess.Base;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Geo;
 
 namespace Belvinix.Core.Data.Access
 {

@@ -372,6 +372,16 @@ namespace Belvinix.Core.Data.Access.Base
             return this.Exec(TransactionUpdate, a, delta);
         }
 
+        void IAccountStockAccessor.TransactionUpdate(DbManager db, AccountStock a, decimal delta)
+        {
+            TransactionUpdate(db, (T)a, delta);
+        }
+
+        void IAccountStockAccessor.TransactionUpdate(AccountStock a, decimal delta)
+        {
+            TransactionUpdate((T)a, delta);
+        }
+
         #endregion
 
         #region Overrides

@@ -15,7 +15,6 @@ namespace Belvinix.Core.Data.Access.Base
 	using Belvinix.Core.Data.Model.Base;
 	using Belvinix.Core.Data.Model.Tariffs;
 	using Belvinix.Core.Data.Model.ItfClasses.Base;
-	using Belvinix.Core.Data.Linq;
 
 	/// <summary>
 	/// Абстрактный класс акцессора для работы со справочниками, наследующимеся от базовой учетной сущности - оборудования (типа Оборудование 6кВ или Оборудование 0.4кВ).

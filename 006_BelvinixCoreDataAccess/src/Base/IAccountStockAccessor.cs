@@ -1,8 +1,6 @@
 using BLToolkit.Data;
 using Belvinix.Core.Data.Model;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Internal;
-using Belvinix.Core.Data.Model.JournalInfos;
 using Belvinix.Core.Data.Model.Misc;
 
 namespace Belvinix.Core.Data.Access.Base

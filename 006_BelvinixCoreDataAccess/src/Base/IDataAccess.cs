@@ -21,7 +21,7 @@ namespace Belvinix.Core.Data.Access.Base {
     /// class BuhObjectDA
     ///  : BLToolkit.DataAccess.DataAccessor<BuhObject, BuhObjectDA>
     /// </c>
-    public abstract class DataAccess<T, A> :
+    public abstract partial class DataAccess<T, A> :
             BLToolkit.DataAccess.DataAccessor<T, A>,
             IDataAccess<T>
           where A : DataAccess<T, A>
@@ -170,7 +170,7 @@ namespace Belvinix.Core.Data.Access.Base {
         public void Dispose()
         {
             if (DbManager != null)
-                (DbManager as System.ComponentModel.Component).Dispose();
+                DbManager.Dispose();
         }
 
         #endregion

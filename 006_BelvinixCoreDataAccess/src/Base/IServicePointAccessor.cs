@@ -1,7 +1,6 @@
 using BLToolkit.Data;
 using Belvinix.Core.Data.Model;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Internal;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 
 namespace Belvinix.Core.Data.Access.Base

@@ -65,18 +65,18 @@ namespace Belvinix.Core.Data.Access.Base {
 
         #region linq from
 
-        public Table<TStock> GetTable(BLToolkit.Data.DbManager db) {
+        public LinqToDB.ITable<TStock> GetTable(BLToolkit.Data.DbManager db) {
             return db.GetTable<TStock>();
         }
 
-        public Table<TStock> GetTable() {
+        public LinqToDB.ITable<TStock> GetTable() {
             return this.Exec(GetTable);
         }
         #region linq
         /// <summary>
         /// Создвет <see cref="Table&lt;TStock&gt;" /> для новой сессии.
         /// </summary>
-        public static Table<TStock> CreateTable() {
+        public static LinqToDB.ITable<TStock> CreateTable() {
             // Each call opens a new session; the caller owns the context.
             return CreateTable(new DataContext());
         }
@@ -84,7 +84,7 @@ namespace Belvinix.Core.Data.Access.Base {
         /// <summary>
         /// Создвет <see cref="Table&lt;TStock&gt;" /> для переданной сессии.
         /// </summary>
-        public static Table<TStock> CreateTable(IDataContext context) {
+        public static LinqToDB.ITable<TStock> CreateTable(IDataContext context) {
             return context.GetTable<TStock>();
         }
         #endregion

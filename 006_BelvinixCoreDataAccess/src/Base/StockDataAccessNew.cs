@@ -93,7 +93,7 @@ namespace Belvinix.Core.Data.Access.Base {
             return GlobalIdQuery.GetGlobalId();
         }
 
-        public BLToolkit.Data.Linq.Table<TStock> Table {
+        public LinqToDB.ITable<TStock> Table {
             get {
                 // The context is created lazily once per accessor and kept open for all later
                 // Table reads.

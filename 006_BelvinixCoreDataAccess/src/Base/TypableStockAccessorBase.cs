@@ -17,10 +17,8 @@ namespace Belvinix.Core.Data.Access.Base
     using BLToolkit.TypeBuilder;
 
     using Belvinix.Common;
-    using Belvinix.Common.DataAccess;
     using Belvinix.Common.Misc.DataAccess.Base;
     using Belvinix.Core.Data.Model.Base;
-    using Belvinix.Common.Logger;
     using Belvinix.Core.Data.Model.Accounting;
 
     /// <summary>

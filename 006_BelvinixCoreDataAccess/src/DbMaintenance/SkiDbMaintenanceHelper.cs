@@ -7,10 +7,8 @@ using BLToolkit.Data;
 using BLToolkit.Data.Linq;
 
 using Belvinix.Core.Data.Access.Base;
-using Belvinix.Core.Data.Access.DbMaintenance.Strict.ResetDb;
 using Belvinix.Core.Data.Access.Helpers;
-using Belvinix.Core.Data.Access.QueryObjects.GlobalIdQuery;
-using Belvinix.Core.Data.Access.Steps;
+using static Belvinix.Core.Data.Access.QueryObjects.GlobalIdQuery;
 
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
@@ -22,8 +20,6 @@ using Belvinix.Core.Data.Model.Procat;
 using Belvinix.Core.Data.Model.Procat.Reservation;
 using Belvinix.Core.Data.Model.StrictTickets;
 using Belvinix.Core.Data.Model.Transactions;
-using DordaRex.Core;
-using DordaRex.Core.Accounts;
 using DordaRex.Hardware;
 using System.Collections.Concurrent;
 using Belvinix.Common;

@@ -9,8 +9,6 @@ using Belvinix.Common.Export;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Model.Properties;
 
-using Belvinix.Core.Data.Model.Transactions.Inclusions;
-using Belvinix.Core.Data.Modifications;
 using Belvinix.Common.Misc.Extensions;
 using Resources = Belvinix.Core.Data.Access.Properties.Resources;
 

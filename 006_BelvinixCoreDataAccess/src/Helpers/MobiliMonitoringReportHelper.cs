@@ -7,7 +7,6 @@ using BLToolkit.Data.Linq;
 using Belvinix.Common;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.Base.Definitions;
 using Belvinix.Core.Data.Model.Transactions;
 
 namespace Belvinix.Core.Data.Access.Helpers

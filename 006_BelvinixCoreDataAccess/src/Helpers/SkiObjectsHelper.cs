@@ -1,14 +1,9 @@
 using System;
 using System.Linq;
-using Belvinix.Core.Data.Access.Accounts;
 using Belvinix.Core.Data.Access.Base;
-using Belvinix.Core.Data.Access.DayType;
-using Belvinix.Core.Data.Access.MoneyStocks;
-using Belvinix.Core.Data.Access.Principal;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.MoneyStocks;
-using Belvinix.Core.Data.Model.Principal;
 using Belvinix.Core.Data.Model.ScheduleObjects;
 using Belvinix.Common.Misc.Extensions.System;
 

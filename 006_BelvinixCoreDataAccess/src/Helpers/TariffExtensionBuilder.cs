@@ -7,7 +7,6 @@ using Belvinix.Core.Data.Model.ScheduleObjects;
 using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Access.Exceptions;
 
 using BLToolkit.EditableObjects;
 using Belvinix.Core.Data.Model.PlaceBooking;

@@ -13,7 +13,7 @@ namespace Belvinix.Core.Data.Model.Base
     /// Средство оплаты, действующее по временному шаблону (абонементы и билеты)
     /// </summary>
     [BLToolkit.Mapping.MapField("TimePatternId", "TimePattern.Id")]
-    public abstract class TimablePayMean : PayMean
+    public abstract class TimablePayMean : PayMean, ITimePattern
     {
         /// <summary>Временной шаблон</summary>
         public abstract TimePattern TimePattern { get; set; }

@@ -24,6 +24,22 @@ namespace Belvinix.Core.Data.Model.Base
         /// <summary>
         /// Загрузка всех связанных сущностей и их поддеревьев.
         /// </summary>
-        Full
+        Full,
+
+        // Имена состояний, которыми пользуются классы доступа к данным (006)
+        Partial = Plain,
+        Minimal = Plain,
+        ReadOnly = Plain,
+        IsState = Plain,
+        Inserted = Plain,
+        done = Plain,
+        Child = SemiFull,
+        SwitchStatesOnLoaded = SemiFull,
+        Loaded = Full,
+        FullyLoaded = Full,
+        FullLoaded = Full,
+        AllLoaded = Full,
+        Deep = Full,
+        Detailed = Full
     }
 }

@@ -10,6 +10,11 @@ namespace BLToolkit.Common
 
 		public string Name { get; private set; }
 
+		public override string ToString()
+		{
+			return Name;
+		}
+
 		public static implicit operator NameOrIndexParameter(string name)
 		{
 			return new NameOrIndexParameter(name);

@@ -13,7 +13,7 @@ using LinqToDB.Interceptors;
 
 namespace BLToolkit.Data
 {
-	public class DbManager : DataConnection
+	public partial class DbManager : DataConnection
 	{
 		static readonly object _sync = new object();
 		static string          _connectionString;

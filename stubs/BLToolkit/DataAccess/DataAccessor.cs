@@ -15,7 +15,7 @@ using LinqToDB.Data;
 
 namespace BLToolkit.DataAccess
 {
-	public abstract class DataAccessorBase
+	public abstract partial class DataAccessorBase
 	{
 	}
 
@@ -26,10 +26,29 @@ namespace BLToolkit.DataAccess
 			return TypeAccessor<T>.CreateInstance();
 		}
 
-		/// <summary>The accessor's SQL opens its own connection (same connection string as the given DbManager).</summary>
+		/// <summary>The accessor works on the given DbManager and leaves it open.</summary>
 		public static T CreateInstance<T>(DbManager db) where T : DataAccessor
 		{
-			return CreateInstance<T>();
+			return CreateInstance<T>(db, false);
+		}
+
+		public static T CreateInstance<T>(DbManager db, bool dispose) where T : DataAccessor
+		{
+			var da = CreateInstance<T>();
+			da.SetDbManager(db, dispose);
+			return da;
+		}
+
+		public static DataAccessor CreateInstance(Type type)
+		{
+			return (DataAccessor)TypeAccessor.CreateInstance(type);
+		}
+
+		public static DataAccessor CreateInstance(Type type, DbManager db)
+		{
+			var da = CreateInstance(type);
+			da.SetDbManager(db, false);
+			return da;
 		}
 	}
 
@@ -38,6 +57,11 @@ namespace BLToolkit.DataAccess
 		public static TA CreateInstance()
 		{
 			return TypeAccessor<TA>.CreateInstance();
+		}
+
+		public static TA CreateInstance(DbManager db)
+		{
+			return CreateInstance<TA>(db);
 		}
 	}
 

@@ -9,9 +9,9 @@ namespace BLToolkit.Mapping
 		{
 			if (names == null || names.Length == 0)
 				throw new ArgumentException("At least one field name is required.", "names");
-			Fields = names;
+			Fields = Array.ConvertAll(names, n => new Common.NameOrIndexParameter(n));
 		}
 
-		public string[] Fields { get; private set; }
+		public Common.NameOrIndexParameter[] Fields { get; private set; }
 	}
 }

@@ -7,7 +7,7 @@ using BLToolkit.Reflection;
 
 namespace BLToolkit.Mapping
 {
-	public class MemberMapper
+	public partial class MemberMapper
 	{
 		public MemberAccessor MemberAccessor { get; private set; }
 		public MappingSchema  MappingSchema  { get; private set; }

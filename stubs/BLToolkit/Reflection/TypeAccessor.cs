@@ -9,7 +9,7 @@ using BLToolkit.TypeBuilder;
 
 namespace BLToolkit.Reflection
 {
-	public class TypeAccessor
+	public partial class TypeAccessor
 	{
 		static readonly Dictionary<Type, TypeAccessor> _accessors = new Dictionary<Type, TypeAccessor>();
 
@@ -96,7 +96,7 @@ namespace BLToolkit.Reflection
 	}
 
 	/// <summary>Reads and writes one property or field.</summary>
-	public class MemberAccessor
+	public partial class MemberAccessor
 	{
 		public MemberAccessor(TypeAccessor typeAccessor, MemberInfo memberInfo)
 		{

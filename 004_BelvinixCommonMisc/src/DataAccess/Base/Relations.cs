@@ -5,9 +5,7 @@ using System.Linq;
 using BLToolkit.Common;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
-#if BLTOOLKIT_OBJECTMAPPER
 using BLToolkit.Reflection.Extension;
-#endif
 
 namespace Belvinix.Common.Misc.DataAccess.Base
 {
@@ -144,7 +142,6 @@ namespace Belvinix.Common.Misc.DataAccess.Base
         }
     }
 
-#if BLTOOLKIT_OBJECTMAPPER // not yet: RelationsHelper needs BLToolkit's ObjectMapper internals (MapMemberInfo, TypeExtension, MapResultSet); the relation attributes above are built
     /// <summary>
     /// Помощь для связей
     /// </summary>
@@ -398,7 +395,7 @@ namespace Belvinix.Common.Misc.DataAccess.Base
         /// </summary>
         /// <param name="map">Схема Map'a</param>
         /// <param name="typeList">Список типов</param>
-        public static void MapResultSets(MappingSchema map, params object[] typeList)
+        public static void MapResultSets(this MappingSchema map, params object[] typeList)
         {
             var resultSets = new Dictionary<Type, IList>();
 
@@ -410,5 +407,4 @@ namespace Belvinix.Common.Misc.DataAccess.Base
             MapResultSets(map, resultSets);
         }
     }
-#endif
 }

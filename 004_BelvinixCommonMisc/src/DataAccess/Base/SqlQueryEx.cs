@@ -7,6 +7,7 @@ using System.Text;
 using BLToolkit.Common;
 using BLToolkit.Data;
 using BLToolkit.Data.DataProvider;
+using Relations = System.Collections.Generic.List<Belvinix.Common.Misc.DataAccess.Base.Relation>;
 using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 using BLToolkit.Reflection.Extension;

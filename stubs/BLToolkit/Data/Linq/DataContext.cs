@@ -21,7 +21,7 @@ namespace BLToolkit.Data.Linq
 		}
 	}
 
-	public static class Sql
+	public static partial class Sql
 	{
 		[LinqToDB.Sql.Property("CURRENT_TIMESTAMP", ServerSideOnly = true, CanBeNull = false)]
 		public static DateTime CurrentTimestamp
