@@ -78,6 +78,14 @@ namespace Belvinix.Common
         IsStaff = 17,
         [Caption(typeof(ActivityBookingInfoStatusCaptions), "GoneOutFromPassMomentOnTableHead")]
         GoneOutFromPassMomentOnTableHead = 18,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Deleted")]
+        Deleted = 19,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Canceled")]
+        Canceled = 20,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "NotConfirmed")]
+        NotConfirmed = 21,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "CancelWithWriteoff")]
+        CancelWithWriteoff = 22,
     }
 
     /// <summary>

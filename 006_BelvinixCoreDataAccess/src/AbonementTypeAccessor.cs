@@ -73,7 +73,7 @@ namespace Belvinix.Core.Data.Access
             return (from a in at
                     join t in tar
                         on a.Good.Id equals t.Good.Id
-                    where t.PayRight.Id == id && t.PayByBooking != PayByBooking.AbNoPlaceTarif
+                    where t.PayRight.Id == id && t.PayByBooking != Model.Tariffs.BookingPayMethod.DenyBooking
                     select t).FirstOrDefault() != null;
         }
     }

@@ -135,7 +135,7 @@ namespace Belvinix.Core.Data.Access
                 categoryIdList =
                     db.GetTable<BaseTariff>().Where(
                         _ => categoryIdList.Contains(_.Good.Id) && _.PayRight.Id == payMean.Id &&
-                             _.PayByBooking != BookingRestriction.SkipBooking)
+                             _.PayByBooking != Model.Tariffs.BookingPayMethod.DenyBooking)
                         .Select(_ => _.Good.Id)
                         .ToArray();
             }
@@ -261,8 +261,8 @@ namespace Belvinix.Core.Data.Access
         {
             return
                 bookInfo =>
-                    bookInfo.BookingStatus != BookingStatus.Deleted && bookInfo.BookingStatus != BookingStatus.PreBooked ||
-                    (bookInfo.BookingStatus == BookingStatus.PreBooked && bookInfo.PreBookedTill >= Sql.CurrentTimestamp);
+                    bookInfo.BookingStatus != Belvinix.Common.ActivityBookingInfoStatus.Deleted && bookInfo.BookingStatus != Belvinix.Common.ActivityBookingInfoStatus.PreBooked ||
+                    (bookInfo.BookingStatus == Belvinix.Common.ActivityBookingInfoStatus.PreBooked && bookInfo.PreBookedTill >= Sql.CurrentTimestamp);
         }
 
         /// <summary>
@@ -272,9 +272,9 @@ namespace Belvinix.Core.Data.Access
         {
             return
                 bookInfo =>
-                    bookInfo.BookingStatus != BookingStatus.Deleted &&
-                    bookInfo.BookingStatus != BookingStatus.PreBooked ||
-                    (bookInfo.BookingStatus == BookingStatus.PreBooked && bookInfo.PreBookedTill >= Sql.CurrentTimestamp);
+                    bookInfo.BookingStatus != Belvinix.Common.ActivityBookingInfoStatus.Deleted &&
+                    bookInfo.BookingStatus != Belvinix.Common.ActivityBookingInfoStatus.PreBooked ||
+                    (bookInfo.BookingStatus == Belvinix.Common.ActivityBookingInfoStatus.PreBooked && bookInfo.PreBookedTill >= Sql.CurrentTimestamp);
         }
     }
 }

@@ -136,7 +136,7 @@ namespace Belvinix.Core.Data.Access
         [Cache(MaxMinutes = TariffCacheMinutes)]
         public virtual BaseTariff Select(DbManager db, int goodId, int payId)
         {
-            var tariff = this.SelectInternal(db, goodId, payId);
+            var tariff = SelectInternal(db, goodId, payId);
             if (tariff != null)
             {
                 // The extension tree is loaded only for a found tariff. A missing pair returns
@@ -229,7 +229,7 @@ namespace Belvinix.Core.Data.Access
         {
             // The existence flag is cached separately from Select. After a direct database change
             // it may stay stale until it expires or a [ClearCache] method runs.
-            return this.SelectInternal(db, goodId, payId) != null;
+            return SelectInternal(db, goodId, payId) != null;
         }
 
         /// <summary>
@@ -503,12 +503,12 @@ namespace Belvinix.Core.Data.Access
         {
             // A tariff must name both a good type and a payment type. The default enum value
             // stands for "not set" and is rejected before the transaction starts.
-            if (tariff.TargetGoodType == GoodTypeKind.Default)
+            if (tariff.TargetGoodType == Belvinix.Common.StockName.None)
             {
                 throw new ArgumentException("Сток, для которого создается тариф не задан");
             }
 
-            if (tariff.PayRightType == PayMeanType.Default)
+            if (tariff.PayRightType == Belvinix.Common.StockName.None)
             {
                 throw new ArgumentException("Платежное средство, для которого создается тариф не задано");
             }
@@ -604,7 +604,7 @@ namespace Belvinix.Core.Data.Access
             }
 
             tariff.Good = good;
-            tariff.PayRight = pay;
+            tariff.PayRight = (PayMean)pay;
 
             this.LoadExtensions(db, null, tariff);
 

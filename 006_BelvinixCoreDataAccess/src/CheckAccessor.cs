@@ -477,7 +477,7 @@ namespace Belvinix.Core.Data.Access
                     if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.OpenSell)
                         goods.Typegood = GoodsEntryEx.TypeGood.OpenSell;
                     Card card = null;
-                    if (!param.CodeCard.IsNullOrEmpty())
+                    if (!string.IsNullOrEmpty(param.CodeCard))
                     {
                         using (var db = new DbManager())
                         {

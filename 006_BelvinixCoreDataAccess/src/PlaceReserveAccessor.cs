@@ -130,7 +130,7 @@ namespace Belvinix.Core.Data.Access
                     // Only reserves with at least one booking in CancelWithWriteoff status
                     // qualify, and that booking's PreBookedTill must be null or not yet past the
                     // database's current timestamp.
-                    q = q.Where(_ => abiTable.Any(abi => abi.PlaceReserve.Id == _.Id && abi.BookingStatus == PlaceReserveBookingStatusCode.CancelWithWriteoff
+                    q = q.Where(_ => abiTable.Any(abi => abi.PlaceReserve.Id == _.Id && abi.BookingStatus == Belvinix.Common.ActivityBookingInfoStatus.CancelWithWriteoff
                                                         && (abi.PreBookedTill == null || abi.PreBookedTill >= Sql.CurrentTimestamp)));
                 }
 

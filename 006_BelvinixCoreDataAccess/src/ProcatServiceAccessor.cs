@@ -30,7 +30,7 @@ namespace Belvinix.Core.Data.Access
         {
             // Only rental-type service points match; among several with the same code the first
             // returned is taken.
-            return db.GetTable<ProcatService>().Where(_ => _.Code == code).Where(_ => _.SpType == SpType.Procat).FirstOrDefault();
+            return db.GetTable<ProcatService>().Where(_ => _.Code == code).Where(_ => _.SpType == Belvinix.Common.ServicePointType.Procat).FirstOrDefault();
         }
         public ProcatService SelectByCode(string code)
         {
@@ -55,7 +55,7 @@ namespace Belvinix.Core.Data.Access
         private static int CountPsWithNoCode(DbManager db, int saId)
         {
             // A service with a null code and one with an empty code both count as having no code.
-            return db.GetTable<ProcatService>().Where(_ => _.SuperAccount.Id == saId).Where(_ => _.Code == null || _.Code == "").Where(_=>_.SpType == SpType.Procat).Count();
+            return db.GetTable<ProcatService>().Where(_ => _.SuperAccount.Id == saId).Where(_ => _.Code == null || _.Code == "").Where(_=>_.SpType == Belvinix.Common.ServicePointType.Procat).Count();
         }
         public int CountPsWithNoCode(int saId)
         {

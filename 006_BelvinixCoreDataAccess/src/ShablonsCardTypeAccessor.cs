@@ -70,7 +70,7 @@ namespace Belvinix.Core.Data.Access
                 db.Delete(shablon);
                 // The template body is kept in storage under a key derived from the template; it
                 // is removed after the row, with no shared transaction.
-                StorageAccessor.CreateInstance().Delete(db, shablon.GetTemplateName());
+                StorageHelper.CreateInstance().Delete(db, shablon.GetTemplateName());
 			}
 		}
 
@@ -133,7 +133,7 @@ namespace Belvinix.Core.Data.Access
             if (shablonForActivity != null && shablonForActivity.TemplateId != null)
             {
                 var templateBodyKey = ShablonsCardType.GetTemplateName(shablonForActivity.TemplateId.Value);
-                var templateBody = StorageAccessor.GetString(db, templateBodyKey);
+                var templateBody = StorageHelper.GetString(db, templateBodyKey);
                 result.TemplateBody = templateBody;
             }
             return result;
@@ -178,7 +178,7 @@ namespace Belvinix.Core.Data.Access
                 result.CategoryId = categoryId;
 
                 var templateBodyKey = ShablonsCardType.GetTemplateName(templateId);
-                var templateBody = StorageAccessor.GetString(db, templateBodyKey);
+                var templateBody = StorageHelper.GetString(db, templateBodyKey);
                 result.TemplateBody = templateBody;
             }
             return result;

@@ -35,7 +35,7 @@ namespace Belvinix.Core.Data.Access
 
 			// Reloads by code so the full card is returned rather than the partial row found by
 			// series and number.
-			return SelectByCode(db, obj.Code);
+			return (StrictTicket)SelectByCode(db, obj.Code);
 		}
 		public StrictTicket Select(string set, int number)
 		{

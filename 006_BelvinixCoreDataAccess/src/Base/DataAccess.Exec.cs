@@ -48,5 +48,10 @@ namespace Belvinix.Core.Data.Access.Base
         {
             DataAccessorExtensions.InternalTransaction(this, db, code);
         }
+
+        protected R InternalTransaction<R>(DbManager db, Func<R> code)
+        {
+            return DataAccessorExtensions.InternalTransaction(this, db, code);
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace Belvinix.Core.Data.Access.Export
     public List<Organization> SelectOrganizations(DbManager db)
     {
       return db.GetTable<SuperAccount>()
-        .Where(_ => _.Type == StockType.Organization)
+        .Where(_ => _.Type == Belvinix.Common.SuperAccountType.Organization)
         .Select(_ => new Organization { Id = _.Id, Name = _.Name })
         .ToList();
     }
@@ -93,7 +93,7 @@ namespace Belvinix.Core.Data.Access.Export
       // Only client accounts whose last transaction falls within from inclusive and to exclusive
       // are selected.
       var superAccounts = db.GetTable<SuperAccount>()
-        .Where(_ => _.Type == StockType.Client && _.LastTransactionTime >= from && _.LastTransactionTime < to);
+        .Where(_ => _.Type == Belvinix.Common.SuperAccountType.Client && _.LastTransactionTime >= from && _.LastTransactionTime < to);
 
       var clients = superAccounts
         .Select(_ => new Client { Id = _.Id, IsStuff = _.IsStuff })

@@ -47,7 +47,7 @@ namespace Belvinix.Core.Data.Access.Helpers
           // schedule.
           var activityInfoList = db.GetTable<ActivityBookingInfo>()
             .Where(_ => _.ActivitySchedule.From <= schedule.To && _.ActivitySchedule.To > schedule.From)
-            .Where(_ => _.BookingStatus != BookingStatus.Canceled || _.BookingStatus == BookingStatus.NotConfirmed && _.PreBookedTill <= Sql.CurrentTimestamp);
+            .Where(_ => _.BookingStatus != Belvinix.Common.ActivityBookingInfoStatus.Canceled || _.BookingStatus == Belvinix.Common.ActivityBookingInfoStatus.NotConfirmed && _.PreBookedTill <= Sql.CurrentTimestamp);
 
           // Places with no overlapping booking at all are free.
           freePlaces.AddRange(placesToProcess.GroupJoin(activityInfoList, p => p.Id, info => info.Place.Id, (p, g) => new { p, g }).SelectMany(a => a.g.DefaultIfEmpty(), (a, info) => new { a.p, info }).Where(a => a.info == null).Select(a => a.p));

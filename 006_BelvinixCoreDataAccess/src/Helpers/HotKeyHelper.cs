@@ -84,7 +84,7 @@ namespace Belvinix.Core.Data.Access.Helpers {
 						// one-hour window.
 						var accountStockAs = accountStock as AbonementTypeStock;
 						if (accountStockAs != null)
-							context.To = context.From.AddMinutes(accountStockAs.AbonementType.DefaultAmountInMinutes);
+							context.To = context.From.AddMinutes((double)accountStockAs.AbonementType.DefaultAmountInMinutes);
 
 						var activities = activityAccessor.SelectForGood(stock);
 

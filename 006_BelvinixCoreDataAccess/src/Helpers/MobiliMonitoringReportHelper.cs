@@ -38,7 +38,7 @@ namespace Belvinix.Core.Data.Access.Helpers
                     (td, stock) => new { td, stock }).Where(
                          h => h.td.MasterTransaction.TransTime >= @from && h.td.MasterTransaction.TransTime < @to
                              && (h.stock.StockType == StockName.PaidParking || h.stock.StockType == StockName.NonCashPaidParking)
-                             && h.stock.Owner.Type == OwnerType.User)
+                             && h.stock.Owner.Type == Belvinix.Common.SuperAccountType.Client)
                     .Select(h => new { h.td, h.stock })
                     .GroupBy(t => new
                     {
@@ -72,7 +72,7 @@ namespace Belvinix.Core.Data.Access.Helpers
                     .Where(
                          h => h.td.MasterTransaction.TransTime >= @from && h.td.MasterTransaction.TransTime < @to
                              && (h.stock.StockType == StockName.PaidParking || h.stock.StockType == StockName.NonCashPaidParking)
-                             && h.stock.Owner.Type == OwnerType.User)
+                             && h.stock.Owner.Type == Belvinix.Common.SuperAccountType.Client)
                     .Select(h => new { h.td, h.stock }).GroupBy(t => new
                     {
                         TransDate = t.td.MasterTransaction.TransTime.Date,

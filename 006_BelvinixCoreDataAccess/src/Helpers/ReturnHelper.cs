@@ -125,7 +125,7 @@ namespace Belvinix.Core.Data.Access.Helpers
                 return GetReturnInfoInatance(db, sa, countGood);
             }
             retinf.Category = a != null ? a.StockCategory : null;
-            Table<TransactionDetail> tds = db.GetTable<TransactionDetail>();
+            LinqToDB.ITable<TransactionDetail> tds = db.GetTable<TransactionDetail>();
             // Pairs the detail that moved the stock onto this account with the Money detail from
             // the same master transaction. FirstOrDefault takes a single sale.
             var resSell = (from good in tds

@@ -10,9 +10,9 @@ namespace Belvinix.Core.Data.Model.Base
     /// <summary>
     /// Static lookups over a parent's AccountStocks, matching stocks by their category.
     /// </summary>
-    public class AccountStockHelper
+    public static class AccountStockHelper
 	{
-		public static T FindAccountStockWithPrimaryProperty<T> (ParentStockBase parentStockBase, Stock primaryProperty, Func<T, bool> predicate = null)
+		public static T FindAccountStockWithPrimaryProperty<T> (this ParentStockBase parentStockBase, Stock primaryProperty, Func<T, bool> predicate = null)
 			where T : AccountStock
         {
 

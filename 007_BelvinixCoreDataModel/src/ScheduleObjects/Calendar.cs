@@ -23,6 +23,9 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
 
         public abstract DateTime End { get; set; }
 
+        /// <summary>Календарь, действующий сейчас (задаётся слоем доступа к данным)</summary>
+        public static Func<Calendar> GetCalendar;
+
         /// <summary>Дни календаря</summary>
         [MapIgnore]
         public StockList<CalendarDay> Days
@@ -50,7 +53,7 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
         {
             if (!ContainsDateTime(time))
                 return null;
-            var day = Days.FirstOrDefault(d => d.Date == time.Date);
+            var day = Days.FirstOrDefault(d => d.DateTime.Date == time.Date);
             return day != null ? day.DayType : null;
         }
 
@@ -75,7 +78,11 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
     {
         public abstract int CalendarId { get; set; }
 
-        public abstract DateTime Date { get; set; }
+        public abstract DateTime DateTime { get; set; }
+
+        /// <summary>Календарь, которому принадлежит день</summary>
+        [MapIgnore]
+        public Calendar Calendar { get; set; }
 
         public abstract DayType DayType { get; set; }
 

@@ -21,12 +21,12 @@ namespace Belvinix.Core.Data.Model.Tariffs
         }
 
         /// <summary>Объект продажи</summary>
-        public Stock Good { get; set; }
+        public Accounting.Category Good { get; set; }
         /// <summary>Средство оплаты</summary>
         public PayMean Pay { get; set; }
         public SuperAccount Client { get; set; }
         public ClientCategory ClientCategory { get; set; }
-        public int Count { get; set; }
+        public decimal Count { get; set; }
         public decimal? FixedAmount { get; set; }
 
         public DateTime From { get; set; }

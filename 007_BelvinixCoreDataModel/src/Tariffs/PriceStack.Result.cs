@@ -16,19 +16,32 @@ namespace Belvinix.Core.Data.Model.Tariffs
             return new PriceStack { Count = 1 };
         }
 
-        public static PriceStack CreateInstance(bool allow, decimal price)
+        public static PriceStack CreateInstance(bool allow, decimal? price)
         {
             var stack = CreateInstance();
             stack.Allow = allow;
-            stack.Amount = price;
+            stack.Amount = price ?? 0;
             return stack;
+        }
+
+        /// <summary>Строка расчёта: сумма за количество</summary>
+        public class Entry
+        {
+            public decimal Count { get; set; }
+            public decimal Amount { get; set; }
+        }
+
+        /// <summary>Добавляет строку расчёта к итогу</summary>
+        public void Add(Entry entry)
+        {
+            Amount += entry.Amount;
         }
 
         public bool Allow { get; set; }
         public decimal Amount { get; set; }
         /// <summary>Допустимый кредит</summary>
         public decimal Overdraft { get; set; }
-        public int Count { get; set; }
+        public decimal Count { get; set; }
         public TimingScheduleTime TimingScheduleTime { get; set; }
         public BookingPayMethod PayBookingMethod { get; set; }
 

@@ -294,6 +294,11 @@ namespace BLToolkit.DataAccess
 			Extensions = extensions;
 		}
 
+		public virtual T SelectByKey<T>(DbManager db, params object[] keys)
+		{
+			return (T)SelectByKey(db, typeof(T), keys);
+		}
+
 		public virtual object SelectByKey(Type type, params object[] keys)
 		{
 			return Run(db => SelectByKey(db, type, keys));

@@ -9,7 +9,7 @@ using System.Linq;
 namespace BLToolkit.EditableObjects
 {
 	[Serializable]
-	public class EditableArrayList : ArrayList, IEditable, INotifyCollectionChanged
+	public partial class EditableArrayList : ArrayList, IEditable, INotifyCollectionChanged
 	{
 		[NonSerialized] ArrayList _newItems = new ArrayList();
 		[NonSerialized] ArrayList _delItems = new ArrayList();

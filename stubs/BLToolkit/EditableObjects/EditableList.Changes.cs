@@ -18,6 +18,15 @@ namespace BLToolkit.EditableObjects
 			get { return new ArrayList((_accepted ?? new System.Collections.Generic.List<T>()).Where(i => !Contains(i)).ToList()); }
 		}
 
+		/// <summary>Adds the items; without trackChanges they count as unchanged (not in NewItems).</summary>
+		public void AddRange(System.Collections.Generic.IEnumerable<T> collection, bool trackChanges)
+		{
+			var items = collection.ToList();
+			AddRange(items);
+			if (!trackChanges)
+				(_accepted ?? (_accepted = new System.Collections.Generic.List<T>())).AddRange(items);
+		}
+
 		public int RemoveAll(Predicate<T> match)
 		{
 			var items = this.Where(i => match(i)).ToList();

@@ -21,13 +21,13 @@ namespace BLToolkit.Mapping
 			return destObject;
 		}
 
-		public T MapDictionaryToObject<T>(IDictionary<string, object> sourceDictionary, params object[] parameters)
+		public T MapDictionaryToObject<T>(System.Collections.IDictionary sourceDictionary, params object[] parameters)
 		{
 			var obj = (T)Reflection.TypeAccessor.CreateInstance(typeof(T));
 			var ta  = Reflection.TypeAccessor.GetAccessor(typeof(T));
-			foreach (var p in sourceDictionary)
+			foreach (System.Collections.DictionaryEntry p in sourceDictionary)
 			{
-				var m = ta[p.Key];
+				var m = ta[p.Key.ToString()];
 				if (m != null)
 					m.SetValue(obj, p.Value is DBNull ? null : p.Value);
 			}

@@ -80,8 +80,21 @@ namespace BLToolkit.Data.Linq
 		}
 	}
 
+	public static class Extensions
+	{
+		public static int Insert<T>(IDataContext dataContext, T obj) where T : class
+		{
+			return LinqToDB.DataExtensions.Insert(dataContext, obj);
+		}
+	}
+
 	public static class DataContextTableExtensions
 	{
+		public static object InsertWithIdentity<T>(this ITable<T> target, Expression<Func<T>> setter) where T : notnull
+		{
+			return LinqToDB.LinqExtensions.InsertWithIdentity(target, setter);
+		}
+
 		/// <summary>The table of T on any data context (for an abstract T the table of its generated class).</summary>
 		public static ITable<T> GetTable<T>(this IDataContext dataContext) where T : class
 		{

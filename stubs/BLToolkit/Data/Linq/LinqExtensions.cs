@@ -21,6 +21,16 @@ namespace BLToolkit.Data.Linq
 			return LinqToDB.LinqExtensions.Set(source, extract, update);
 		}
 
+		public static IUpdatable<T> Set<T, TV>(this IQueryable<T> source, Expression<Func<T, TV>> extract, Expression<Func<T, TV>> update)
+		{
+			return LinqToDB.LinqExtensions.Set(source, extract, update);
+		}
+
+		public static IUpdatable<T> Set<T, TV>(this IUpdatable<T> source, Expression<Func<T, TV>> extract, Expression<Func<T, TV>> update)
+		{
+			return LinqToDB.LinqExtensions.Set(source, extract, update);
+		}
+
 		public static IUpdatable<T> Set<T, TV>(this IUpdatable<T> source, Expression<Func<T, TV>> extract, TV value)
 		{
 			return LinqToDB.LinqExtensions.Set(source, extract, value);
@@ -39,6 +49,11 @@ namespace BLToolkit.Data.Linq
 		public static int Delete<T>(this IQueryable<T> source)
 		{
 			return LinqToDB.LinqExtensions.Delete(source);
+		}
+
+		public static int Delete<T>(this IQueryable<T> source, Expression<Func<T, bool>> predicate)
+		{
+			return LinqToDB.LinqExtensions.Delete(source, predicate);
 		}
 
 		public static int Insert<T>(this ITable<T> target, Expression<Func<T>> setter) where T : notnull

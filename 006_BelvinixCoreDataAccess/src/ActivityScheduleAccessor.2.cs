@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BLToolkit.Data;
+using BLToolkit.Data.Linq;
+using Belvinix.Core.Data.Model.PlaceBooking;
+
+namespace Belvinix.Core.Data.Access
+{
+    public abstract partial class ActivityScheduleAccessor
+    {
+        public List<ActivitySchedule> SelectByKeys(DbManager db, params int[] ids)
+        {
+            return SelectWithUpload(db.GetTable<ActivitySchedule>().Where(_ => ids.Contains(_.Id))).ToList();
+        }
+
+        /// <summary>
+        /// Расписания запроса вместе с занятием и местом.
+        /// </summary>
+        public IEnumerable<ActivitySchedule> SelectWithUpload(IQueryable<ActivitySchedule> schedules)
+        {
+            return schedules.Select(schedule => ActivitySchedule.CreateInstance(schedule, schedule.Activity, schedule.Place));
+        }
+
+        /// <summary>
+        /// Для каждого расписания из schedIds: расписания того же места, пересекающиеся с ним по времени
+        /// (и идущие в момент filterDateTime, если он задан), и их действующие бронирования
+        /// (на выбранном месте, если оно задано); расписание без бронирований даёт строку с пустым BookingInfo.
+        /// </summary>
+        private static IQueryable<BookingInfoDto> BookingInfoDtosQuery(DbManager db, DateTime? filterDateTime, Place selectedPlace, int[] schedIds)
+        {
+            var placeId = selectedPlace != null ? selectedPlace.Id : 0;
+            var infos = db.GetTable<ActivityBookingInfo>().Where(GetStatusPredicate());
+
+            return from b in db.GetTable<ActivitySchedule>().Where(_ => schedIds.Contains(_.Id))
+                   join i in db.GetTable<ActivitySchedule>() on b.Place.Id equals i.Place.Id
+                   where i.From < b.To && b.From < i.To
+                         && (filterDateTime == null || i.From <= filterDateTime && filterDateTime < i.To)
+                   from bi in infos.Where(_ => _.ActivitySchedule.Id == i.Id && (placeId == 0 || _.Place.Id == placeId)).DefaultIfEmpty()
+                   select new BookingInfoDto { BaseSchedule = b, IntersectSchedule = i, BookingInfo = bi };
+        }
+    }
+}
