@@ -160,7 +160,7 @@ namespace Belvinix.Core.Data.Access
                         if (!newObj.ContainsDateTime(day))
                         {
                             var calendarDay = Stock.CreateInstance<Model.ScheduleObjects.CalendarDay>();
-                            calendarDay.DateTime = day;
+                            calendarDay.Date = day;
                             calendarDay.DayType = defaultDayType;
                             calendarDay.Calendar = newObj;
                             calendarDaysAccessor.Insert(calendarDay);
@@ -244,7 +244,7 @@ namespace Belvinix.Core.Data.Access
             day = day.Date;
             // The time part is removed first because calendar days are compared by date only; a
             // query with 14:30 would otherwise match no row.
-            var calendarDay = db.GetTable<Model.ScheduleObjects.CalendarDay>().Where(_ => _.DateTime == day).FirstOrDefault();
+            var calendarDay = db.GetTable<Model.ScheduleObjects.CalendarDay>().Where(_ => _.Date == day).FirstOrDefault();
 
             if (calendarDay == null)
                 return null;
@@ -291,7 +291,7 @@ namespace Belvinix.Core.Data.Access
                         if (!calendar.ContainsDateTime(day))
                         {
                             var calendarDay = Stock.CreateInstance<Model.ScheduleObjects.CalendarDay>();
-                            calendarDay.DateTime = day;
+                            calendarDay.Date = day;
                             calendarDay.DayType = defaultDayType;
                             calendarDay.Calendar = calendar;
                             globalIdAccessor.Insert(calendarDay);

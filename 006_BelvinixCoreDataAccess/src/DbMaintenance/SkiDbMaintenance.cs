@@ -67,7 +67,7 @@ namespace Belvinix.Core.Data.Access.DbMaintenance
 
         public IDbConnection GetConnection()
         {
-            return new System.Data.SqlClient.SqlConnection(ConnectionString);
+            return new Npgsql.NpgsqlConnection(ConnectionString);
         }
 
         public void Clean(DateTime @from, DateTime to)

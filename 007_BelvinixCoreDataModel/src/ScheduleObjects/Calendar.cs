@@ -53,7 +53,7 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
         {
             if (!ContainsDateTime(time))
                 return null;
-            var day = Days.FirstOrDefault(d => d.DateTime.Date == time.Date);
+            var day = Days.FirstOrDefault(d => d.Date == time.Date);
             return day != null ? day.DayType : null;
         }
 
@@ -78,7 +78,7 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
     {
         public abstract int CalendarId { get; set; }
 
-        public abstract DateTime DateTime { get; set; }
+        public abstract DateTime Date { get; set; }
 
         /// <summary>Календарь, которому принадлежит день</summary>
         [MapIgnore]

@@ -45,6 +45,8 @@ namespace BLToolkit.Aspects
 		public CallMethodInfo CallMethodInfo { get; internal set; }
 		public object[]       ParameterValues { get; internal set; }
 		public DateTime       BeginCallTime  { get; internal set; }
+		/// <summary>The object whose method is called.</summary>
+		public object         Object         { get; internal set; }
 		internal object        ReturnValue;
 		internal InterceptType InterceptType;
 	}
@@ -110,7 +112,7 @@ namespace BLToolkit.Aspects
 
 		object Invoke(object obj, object[] args)
 		{
-			var info = new InterceptCallInfo { CallMethodInfo = _callMethodInfo, ParameterValues = args, BeginCallTime = DateTime.Now };
+			var info = new InterceptCallInfo { CallMethodInfo = _callMethodInfo, ParameterValues = args, BeginCallTime = DateTime.Now, Object = obj };
 			Run(info, InterceptType.BeforeCall);
 			try
 			{

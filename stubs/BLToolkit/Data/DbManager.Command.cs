@@ -11,6 +11,7 @@ using System.Reflection;
 using BLToolkit.Data.DataProvider;
 using BLToolkit.Reflection;
 
+using LinqToDB;
 using LinqToDB.Data;
 
 using Npgsql;
@@ -27,12 +28,22 @@ namespace BLToolkit.Data
 		string          _commandText;
 		DataParameter[] _parameters = new DataParameter[0];
 
-		public DbManager(IDbConnection connection) : base(Options)
+		/// <summary>A DbManager on the database of the given connection (its connection string).</summary>
+		public DbManager(IDbConnection connection) : base(OptionsFor(connection.ConnectionString))
 		{
 		}
 
-		public DbManager(string configurationString) : base(Options)
+		/// <summary>A DbManager on the given connection string (the ConfigurationString of another DbManager).</summary>
+		public DbManager(string configurationString) : base(OptionsFor(configurationString))
 		{
+		}
+
+		static DataOptions OptionsFor(string connectionString)
+		{
+			return new DataOptions()
+				.UsePostgreSQL(connectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
+				.UseMappingSchema(Mapping.MappingSchema.Default)
+				.UseInterceptor(new ObjectFactoryInterceptor());
 		}
 
 		public string ConfigurationString

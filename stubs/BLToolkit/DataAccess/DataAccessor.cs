@@ -110,17 +110,37 @@ namespace BLToolkit.DataAccess
 		{
 			var method = info.CallMethodInfo.MethodInfo;
 			var ps     = method.GetParameters();
-			var args   = ps.Select((p, i) => new DataParameter(p.Name, info.ParameterValues[i])).ToArray();
+			// a DbManager argument is the connection to run on; out arguments are the function's result columns
+			var dbArg  = ps.Select((p, i) => info.ParameterValues[i]).OfType<DbManager>().FirstOrDefault();
+			var ins    = ps.Select((p, i) => new { p, i }).Where(x => !typeof(DbManager).IsAssignableFrom(x.p.ParameterType) && !x.p.IsOut).ToList();
+			var outs   = ps.Select((p, i) => new { p, i }).Where(x => x.p.IsOut).ToList();
+			var args   = ins.Select(x => new DataParameter(x.p.Name, ToDb(info.ParameterValues[x.i]))).ToArray();
 			var query  = (SqlQueryAttribute)Attribute.GetCustomAttribute(method, typeof(SqlQueryAttribute));
 			var sql    = query != null
 				? query.SqlText
 				: "SELECT * FROM " + ((SprocNameAttribute)Attribute.GetCustomAttribute(method, typeof(SprocNameAttribute))).Name
-					+ "(" + string.Join(", ", ps.Select(p => "@" + p.Name)) + ")";
+					+ "(" + string.Join(", ", ins.Select(x => "@" + x.p.Name)) + ")";
 
-			using (var db = new DbManager())
+			// the accessor's own DbManager (DataAccessor.CreateInstance(db)) when no DbManager argument is given
+			var da = info.Object as DataAccessorBase;
+			var db = dbArg ?? (da != null ? da.GetDbManager() : new DbManager());
+			try
 			{
 				var type = method.ReturnType;
-				if (type == typeof(void))
+				if (outs.Count > 0 || type == typeof(System.Data.DataTable))
+				{
+					var table = new System.Data.DataTable();
+					using (var reader = db.ExecuteReader(sql, args))
+						table.Load(reader.Reader);
+					if (type == typeof(System.Data.DataTable))
+						info.ReturnValue = table;
+					for (var i = 0; i < outs.Count && table.Rows.Count > 0; i++)
+					{
+						var v = table.Rows[0][i];
+						info.ParameterValues[outs[i].i] = v == DBNull.Value ? null : Convert.ChangeType(v, outs[i].p.ParameterType.GetElementType());
+					}
+				}
+				else if (type == typeof(void))
 					db.Execute(sql, args);
 				else if (type != typeof(string) && typeof(IEnumerable).IsAssignableFrom(type))
 				{
@@ -133,6 +153,16 @@ namespace BLToolkit.DataAccess
 				else
 					info.ReturnValue = ExecuteMethod.MakeGenericMethod(type).Invoke(null, new object[] { db, sql, args });
 			}
+			finally
+			{
+				if (dbArg == null && (da == null || da.DisposeDbManager))
+					db.Dispose();
+			}
+		}
+
+		static object ToDb(object value)
+		{
+			return value != null && value.GetType().IsEnum ? System.Convert.ToInt32(value) : value;
 		}
 
 		static List<T> QueryList<T>(DbManager db, string sql, DataParameter[] args)

@@ -224,7 +224,7 @@ namespace BLToolkit.DataAccess
 		protected SqlQueryInfo CreateUpdateSqlText(DbManager db, Type type, int nParameter)
 		{
 			var info   = new SqlQueryInfo(db.MappingSchema.GetObjectMapper(type));
-			var fields = GetFieldList(info.ObjectMapper).Where(m => !m.Column.SkipOnUpdate && !m.Column.IsIdentity && !m.Column.IsPrimaryKey).ToList();
+			var fields = GetFieldList(info.ObjectMapper).Where(m => !m.Column.SkipOnUpdate && !m.Column.IsIdentity && !GetKeyFieldList(db, type).Contains(m)).ToList();
 			var sb     = new StringBuilder("UPDATE\n\t");
 			AppendTableName(sb, db, type);
 			sb.Append("\nSET\n").Append(string.Join(",\n", fields.Select(m => "\t" + db.DataProvider.Convert(m.Name, ConvertType.NameToQueryField) + " = "
@@ -269,7 +269,9 @@ namespace BLToolkit.DataAccess
 
 		protected MemberMapper[] GetKeyFieldList(DbManager db, Type type)
 		{
-			return db.MappingSchema.GetObjectMapper(type).Columns.Where(m => m.Column.IsPrimaryKey).ToArray();
+			// [PrimaryKey] of the member (a class-level MapField may rename its column)
+			return db.MappingSchema.GetObjectMapper(type).Columns
+				.Where(m => m.Column.IsPrimaryKey || m.MemberName.IndexOf('.') < 0 && m.MemberAccessor.GetAttribute<PrimaryKeyAttribute>() != null).ToArray();
 		}
 	}
 

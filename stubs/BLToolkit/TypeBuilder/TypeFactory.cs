@@ -127,8 +127,8 @@ namespace BLToolkit.TypeBuilder
 			foreach (var m in MethodsToBuild(baseType))
 			{
 				var ps = m.GetParameters().Select(p => p.ParameterType).ToArray();
-				if (m.IsGenericMethodDefinition || ps.Any(p => p.IsByRef))
-					throw new TypeBuilderException(string.Format("{0}.{1}: generic methods, ref/out parameters and abstract properties are not built.", baseType.FullName, m.Name));
+				if (m.IsGenericMethodDefinition)
+					throw new TypeBuilderException(string.Format("{0}.{1}: generic methods and abstract properties are not built.", baseType.FullName, m.Name));
 
 				var mb = tb.DefineMethod(m.Name, (m.IsPublic ? MethodAttributes.Public : MethodAttributes.Family) | MethodAttributes.Virtual | MethodAttributes.HideBySig,
 					m.ReturnType, ps);
@@ -163,25 +163,43 @@ namespace BLToolkit.TypeBuilder
 						baseCalls.Add(new KeyValuePair<InterceptedMethod, string>(im, name));
 					}
 
-					// InterceptedMethod.Invoke(id, this, new object[] { args })
-					il.Emit(OpCodes.Ldc_I4, id);
-					il.Emit(OpCodes.Ldarg_0);
+					// InterceptedMethod.Invoke(id, this, new object[] { args }); ref/out arguments are copied back
+					var args = il.DeclareLocal(typeof(object[]));
 					il.Emit(OpCodes.Ldc_I4, ps.Length);
 					il.Emit(OpCodes.Newarr, typeof(object));
+					il.Emit(OpCodes.Stloc, args);
 					for (var i = 0; i < ps.Length; i++)
 					{
-						il.Emit(OpCodes.Dup);
+						var pt = ps[i].IsByRef ? ps[i].GetElementType() : ps[i];
+						il.Emit(OpCodes.Ldloc, args);
 						il.Emit(OpCodes.Ldc_I4, i);
 						il.Emit(OpCodes.Ldarg, i + 1);
-						if (ps[i].IsValueType || ps[i].IsGenericParameter)
-							il.Emit(OpCodes.Box, ps[i]);
+						if (ps[i].IsByRef)
+							il.Emit(OpCodes.Ldobj, pt);
+						if (pt.IsValueType || pt.IsGenericParameter)
+							il.Emit(OpCodes.Box, pt);
 						il.Emit(OpCodes.Stelem_Ref);
 					}
+					il.Emit(OpCodes.Ldc_I4, id);
+					il.Emit(OpCodes.Ldarg_0);
+					il.Emit(OpCodes.Ldloc, args);
 					il.Emit(OpCodes.Call, typeof(InterceptedMethod).GetMethod("Invoke", BindingFlags.Public | BindingFlags.Static));
 					if (m.ReturnType == typeof(void))
 						il.Emit(OpCodes.Pop);
 					else
 						il.Emit(OpCodes.Unbox_Any, m.ReturnType);
+					for (var i = 0; i < ps.Length; i++)
+					{
+						if (!ps[i].IsByRef)
+							continue;
+						var pt = ps[i].GetElementType();
+						il.Emit(OpCodes.Ldarg, i + 1);
+						il.Emit(OpCodes.Ldloc, args);
+						il.Emit(OpCodes.Ldc_I4, i);
+						il.Emit(OpCodes.Ldelem_Ref);
+						il.Emit(OpCodes.Unbox_Any, pt);
+						il.Emit(OpCodes.Stobj, pt);
+					}
 				}
 				il.Emit(OpCodes.Ret);
 				tb.DefineMethodOverride(mb, m);
