@@ -42,11 +42,11 @@ namespace AAASecurity.Configuration.UI
 			_subjectsList.Groups.Add("users", "Пользователи");
 			_permissionsGrid = new PropertyGrid
 			{
-				Name = "permissionsGrid", Location = new Point(274, 12), Size = new Size(400, 380), ToolbarVisible = false
+				Name = "permissionsGrid", Location = new Point(274, 12), Size = new Size(500, 380), ToolbarVisible = false
 			};
-			_messageLabel = new Label { Name = "messageLabel", Location = new Point(12, 402), Size = new Size(490, 20), ForeColor = Color.Red };
-			_saveButton = new Button { Name = "saveButton", Text = "Сохранить", Location = new Point(508, 399) };
-			_closeButton = new Button { Name = "closeButton", Text = "Закрыть", Location = new Point(599, 399), DialogResult = DialogResult.Cancel };
+			_messageLabel = new Label { Name = "messageLabel", Location = new Point(12, 402), Size = new Size(590, 20), ForeColor = Color.Red };
+			_saveButton = new Button { Name = "saveButton", Text = "Сохранить", Location = new Point(608, 399) };
+			_closeButton = new Button { Name = "closeButton", Text = "Закрыть", Location = new Point(699, 399), DialogResult = DialogResult.Cancel };
 
 			_subjectsList.SelectedIndexChanged += SubjectSelected;
 			_saveButton.Click += SaveClick;
@@ -54,7 +54,7 @@ namespace AAASecurity.Configuration.UI
 			SuspendLayout();
 			Controls.AddRange(new Control[] { _subjectsList, _permissionsGrid, _messageLabel, _saveButton, _closeButton });
 			CancelButton = _closeButton;
-			ClientSize = new Size(686, 434);
+			ClientSize = new Size(786, 434);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;

@@ -48,9 +48,9 @@ namespace AAASecurity.Configuration.UI
 				Name = name, Location = location, Size = new Size(300, 300), View = View.Details,
 				FullRowSelect = true, HideSelection = false, MultiSelect = false
 			};
-			list.Columns.Add("Имя", 110);
-			list.Columns.Add("", 80);
-			list.Columns.Add(membersColumn, 105);
+			list.Columns.Add("Имя", 100);
+			list.Columns.Add("", 70);
+			list.Columns.Add(membersColumn, 125);
 			return list;
 		}
 
