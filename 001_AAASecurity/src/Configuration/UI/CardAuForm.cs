@@ -57,12 +57,14 @@ namespace AAASecurity.Configuration.UI
 			catch (ArgumentException ex)
 			{
 				_messageLabel.Text = ex.Message;
+				_cardBox.Focus();
 				return;
 			}
 			_cardBox.Clear();
 			if (user == null)
 			{
 				_messageLabel.Text = Properties.Resources.IncorrectAuInfo;
+				_cardBox.Focus();
 				return;
 			}
 			User = user;

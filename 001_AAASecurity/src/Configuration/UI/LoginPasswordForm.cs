@@ -55,12 +55,14 @@ namespace AAASecurity.Configuration.UI
 			if (user == null)
 			{
 				_messageLabel.Text = Properties.Resources.IncorrectAuInfo;
+				_nameBox.Focus();
 				return;
 			}
 			if (!Strategy.Login(ref user, _passwordBox.Text))
 			{
 				_messageLabel.Text = Properties.Resources.IncorrectPassword;
 				_passwordBox.Clear();
+				_passwordBox.Focus();
 				return;
 			}
 			User = user;

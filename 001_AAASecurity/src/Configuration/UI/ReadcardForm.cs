@@ -40,7 +40,7 @@ namespace AAASecurity.Configuration.UI
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;
-			StartPosition = FormStartPosition.CenterParent;
+			StartPosition = FormStartPosition.CenterScreen;
 			Text = "Чтение карты";
 			ResumeLayout(false);
 		}
