@@ -53,7 +53,7 @@ CREATE TABLE GlobalConfig (
     Config      text         NOT NULL
 );
 
-CREATE TABLE Storage (
-    Key         varchar(256) PRIMARY KEY,
-    Object      text         NULL
+CREATE TABLE "Storage" (
+    "Key"       varchar(256) PRIMARY KEY,
+    "Object"    text         NULL
 );

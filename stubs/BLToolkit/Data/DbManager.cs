@@ -37,7 +37,7 @@ namespace BLToolkit.Data
 
 		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
 		// where PostgreSQL needs it (reserved words such as "Group").
-		internal static DataOptions Options
+		static DataOptions Options
 		{
 			get
 			{

@@ -42,7 +42,8 @@ namespace BLToolkit.Mapping
 			var tn = Attrs<TableNameAttribute>(src).FirstOrDefault();
 			if (tn != null)
 				list.Add(new TableAttribute(tn.Name) { IsColumnAttributeRequired = false });
-			else if (type != src)
+			else
+				// the class name, written unquoted like the names of [TableName] (generated classes: the name of their original)
 				list.Add(new TableAttribute(src.IsGenericType ? src.Name.Split('`')[0] : src.Name) { IsColumnAttributeRequired = false });
 
 			// class-level MapField("UserId", "User.Id"): a column of a nested object's member

@@ -8,17 +8,9 @@ namespace BLToolkit.Data.Linq
 	{
 	}
 
-	/// <summary>A data context on the connection string of DbManager.</summary>
-	public class DataContext : LinqToDB.DataContext, IDataContext
+	/// <summary>A data context on the connection string and mapping of DbManager.</summary>
+	public class DataContext : DbManager, IDataContext
 	{
-		public DataContext() : base(DbManager.Options)
-		{
-		}
-
-		public LinqToDB.ITable<T> GetTable<T>() where T : class
-		{
-			return DbManager.GetTable<T>(this);
-		}
 	}
 
 	public static class Sql
