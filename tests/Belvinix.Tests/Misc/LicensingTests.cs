@@ -1,6 +1,6 @@
 using System;
-using System.Linq;
-using System.ServiceModel;
+using System.Diagnostics;
+using System.IO;
 using Belvinix.Common.Misc;
 using BLToolkit.Data;
 using LicenseServer;
@@ -68,9 +68,14 @@ namespace Belvinix.Tests.Misc
         public void TheRefusingServerDeniesTheSale()
         {
             const string url = "net.tcp://localhost:18765/License";
-            // opened on another thread: under Mono, ServiceHost.Open leaves an ambient transaction on its thread, which the
-            // database commands of that thread would join
-            var host = System.Threading.Tasks.Task.Run(() => RefusingLicenseServer.Start(url)).Result;
+            // the stand-in runs as its own program, as the licence server does
+            var server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicenseServer.exe") + "\" " + url)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true,
+            });
+            server.StandardOutput.ReadLine();
             try
             {
                 SetHost(url);
@@ -80,7 +85,8 @@ namespace Belvinix.Tests.Misc
             finally
             {
                 SetHost(null);
-                host.Abort();
+                server.Kill();
+                server.WaitForExit();
             }
         }
 
