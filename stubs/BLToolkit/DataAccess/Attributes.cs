@@ -18,6 +18,35 @@ namespace BLToolkit.DataAccess
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 	public sealed class PrimaryKeyAttribute : Attribute
 	{
+		public PrimaryKeyAttribute()
+		{
+		}
+
+		public PrimaryKeyAttribute(int order)
+		{
+			Order = order;
+		}
+
+		public int Order { get; private set; }
+	}
+
+	/// <summary>The database type (and size) of a member's parameter.</summary>
+	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter)]
+	public sealed class DbTypeAttribute : Attribute
+	{
+		public DbTypeAttribute(System.Data.DbType dbType)
+		{
+			DbType = dbType;
+		}
+
+		public DbTypeAttribute(System.Data.DbType dbType, int size)
+		{
+			DbType = dbType;
+			Size   = size;
+		}
+
+		public System.Data.DbType DbType { get; private set; }
+		public int?               Size   { get; private set; }
 	}
 
 	/// <summary>A column the database fills (identity): not written on insert or update.</summary>

@@ -9,7 +9,7 @@ using BLToolkit.TypeBuilder;
 
 namespace BLToolkit.Reflection
 {
-	public class TypeAccessor
+	public class TypeAccessor : System.Collections.IEnumerable
 	{
 		static readonly Dictionary<Type, TypeAccessor> _accessors = new Dictionary<Type, TypeAccessor>();
 
@@ -59,6 +59,16 @@ namespace BLToolkit.Reflection
 		public static object CreateInstanceEx(Type type)
 		{
 			return GetAccessor(type).CreateInstance();
+		}
+
+		/// <summary>The accessors of the type's public instance properties and fields.</summary>
+		public System.Collections.IEnumerator GetEnumerator()
+		{
+			foreach (var p in OriginalType.GetProperties(BindingFlags.Instance | BindingFlags.Public))
+				if (p.GetIndexParameters().Length == 0)
+					yield return new MemberAccessor(this, p);
+			foreach (var f in OriginalType.GetFields(BindingFlags.Instance | BindingFlags.Public))
+				yield return new MemberAccessor(this, f);
 		}
 
 		/// <summary>The accessor of a public property or field of the type.</summary>
@@ -127,6 +137,13 @@ namespace BLToolkit.Reflection
 
 	public static class TypeHelper
 	{
+		public static bool IsScalar(Type type)
+		{
+			type = Nullable.GetUnderlyingType(type) ?? type;
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+				|| type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(byte[]) || type == typeof(DateTimeOffset);
+		}
+
 		public static bool IsSameOrParent(Type parent, Type child)
 		{
 			return parent.IsAssignableFrom(child);
