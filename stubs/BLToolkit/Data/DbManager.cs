@@ -2,6 +2,8 @@
 // DataConnection to PostgreSQL (Npgsql) that maps the BLToolkit attributes (BLToolkit.Mapping.MappingSchema).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
@@ -51,6 +53,47 @@ namespace BLToolkit.Data
 						.UseInterceptor(new ObjectFactoryInterceptor()));
 				}
 			}
+		}
+
+		DataProvider.DataProviderBase _dataProvider;
+
+		public new DataProvider.DataProviderBase DataProvider
+		{
+			get { return _dataProvider ?? (_dataProvider = new DataProvider.DataProviderBase(this)); }
+		}
+
+		string      _commandText;
+		DataParameter[] _parameters;
+
+		/// <summary>The statement that the Execute methods run next.</summary>
+		public DbManager SetCommand(string commandText, params DataParameter[] parameters)
+		{
+			_commandText = commandText;
+			_parameters  = parameters ?? new DataParameter[0];
+			return this;
+		}
+
+		public List<T> ExecuteList<T>()
+		{
+			return ExecuteList(typeof(T)).Cast<T>().ToList();
+		}
+
+		/// <summary>The rows as objects of the type (of the class TypeAccessor builds for an abstract one).</summary>
+		public System.Collections.ArrayList ExecuteList(Type type)
+		{
+			var query = typeof(DbManager).GetMethod("Query", BindingFlags.NonPublic | BindingFlags.Instance)
+				.MakeGenericMethod(TypeBuilder.TypeFactory.GetType(type));
+			return new System.Collections.ArrayList((System.Collections.ICollection)query.Invoke(this, null));
+		}
+
+		List<T> Query<T>()
+		{
+			return DataContextExtensions.Query<T>(this, _commandText, _parameters).ToList();
+		}
+
+		public T ExecuteScalar<T>()
+		{
+			return DataContextExtensions.Execute<T>(this, _commandText, _parameters);
 		}
 
 		public new Mapping.MappingSchema MappingSchema

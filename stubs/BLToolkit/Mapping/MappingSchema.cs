@@ -176,6 +176,11 @@ namespace BLToolkit.Mapping
 		public MappingSchema                       MappingSchema { get; private set; }
 		protected Reflection.Extension.TypeExtension Extension   { get; private set; }
 
+		public MemberMapper this[string fieldName]
+		{
+			get { return this[fieldName, false]; }
+		}
+
 		/// <summary>The mapper of a member by its field name (or, with byPropertyName, by its member name).</summary>
 		public MemberMapper this[string name, bool byPropertyName]
 		{

@@ -129,6 +129,17 @@ namespace BLToolkit.Reflection
 			else                            ((FieldInfo)MemberInfo).SetValue(o, value);
 		}
 
+		public T[] GetAttributes<T>() where T : Attribute
+		{
+			return (T[])Attribute.GetCustomAttributes(MemberInfo, typeof(T), true);
+		}
+
+		/// <summary>The member as a property descriptor of its type (ComponentType: the type that declares it).</summary>
+		public System.ComponentModel.PropertyDescriptor PropertyDescriptor
+		{
+			get { return System.ComponentModel.TypeDescriptor.GetProperties(MemberInfo.DeclaringType)[Name]; }
+		}
+
 		public T GetAttribute<T>() where T : Attribute
 		{
 			return (T)Attribute.GetCustomAttribute(MemberInfo, typeof(T), true);

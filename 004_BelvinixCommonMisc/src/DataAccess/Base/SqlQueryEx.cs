@@ -334,7 +334,7 @@ namespace Belvinix.Common.Misc.DataAccess.Base
             const string cteChildTable = "cte_child";
             string cteTableAsChild = db.DataProvider.Convert(GetTableName(type) + '_' + cteChildTable, ConvertType.NameToQueryTableAlias).ToString();
 
-            sb.AppendFormat("WITH {0}\n", cteTable);
+            sb.AppendFormat(db.DataProvider.Name == "PostgreSQL" ? "WITH RECURSIVE {0}\n" : "WITH {0}\n", cteTable);
             sb.AppendLine("(");
             foreach (MemberMapper mm in GetFieldList(om))
             sb.AppendFormat("\t{0},\n", db.DataProvider.Convert(mm.Name, ConvertType.NameToQueryField));
@@ -550,7 +550,7 @@ namespace Belvinix.Common.Misc.DataAccess.Base
         {
             TypeExtension te = TypeExtension.GetTypeExtension(type, Extensions);
 
-            Relations relations = RelationsHelper.GetRelations(type, db.MappingSchema);
+            var relations = RelationsHelper.GetRelations(type, db.MappingSchema);
 
             foreach (Relation relation in relations)
             {
@@ -594,7 +594,7 @@ namespace Belvinix.Common.Misc.DataAccess.Base
         /// </summary>
         void FillLists(SqlQueryEx query, Type type, Type top, Dictionary<Type, IList> lists, params object[] keys)
         {
-            Relations relations = RelationsHelper.GetRelations(type);
+            var relations = RelationsHelper.GetRelations(type);
         
                 foreach (Relation relation in relations)
                 {
