@@ -2,6 +2,8 @@
 // DataConnection to PostgreSQL (Npgsql) that maps the BLToolkit attributes (BLToolkit.Mapping.MappingSchema).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
@@ -53,14 +55,72 @@ namespace BLToolkit.Data
 			}
 		}
 
+		DataProvider.DataProviderBase _dataProvider;
+
+		public new DataProvider.DataProviderBase DataProvider
+		{
+			get { return _dataProvider ?? (_dataProvider = new DataProvider.DataProviderBase(this)); }
+		}
+
+		string      _commandText;
+		DataParameter[] _parameters;
+
+		/// <summary>The statement that the Execute methods run next.</summary>
+		public DbManager SetCommand(string commandText, params DataParameter[] parameters)
+		{
+			_commandText = commandText;
+			_parameters  = parameters ?? new DataParameter[0];
+			return this;
+		}
+
+		public List<T> ExecuteList<T>()
+		{
+			return ExecuteList(typeof(T)).Cast<T>().ToList();
+		}
+
+		/// <summary>The rows as objects of the type (of the class TypeAccessor builds for an abstract one).</summary>
+		public System.Collections.ArrayList ExecuteList(Type type)
+		{
+			var query = typeof(DbManager).GetMethod("Query", BindingFlags.NonPublic | BindingFlags.Instance)
+				.MakeGenericMethod(TypeBuilder.TypeFactory.GetType(type));
+			return new System.Collections.ArrayList((System.Collections.ICollection)query.Invoke(this, null));
+		}
+
+		List<T> Query<T>()
+		{
+			return DataContextExtensions.Query<T>(this, _commandText, _parameters).ToList();
+		}
+
+		public T ExecuteScalar<T>()
+		{
+			return DataContextExtensions.Execute<T>(this, _commandText, _parameters);
+		}
+
 		public new Mapping.MappingSchema MappingSchema
 		{
 			get { return Mapping.MappingSchema.Default; }
 		}
 
+		static readonly Dictionary<Type, Func<IDataContext, object>> _tables = new Dictionary<Type, Func<IDataContext, object>>();
+
+		/// <summary>The table of T; for an abstract T the table of the class TypeAccessor builds for it (ITable is covariant).</summary>
 		public ITable<T> GetTable<T>() where T : class
 		{
-			return DataExtensions.GetTable<T>(this);
+			return GetTable<T>(this);
+		}
+
+		internal static ITable<T> GetTable<T>(IDataContext context) where T : class
+		{
+			var type = TypeBuilder.TypeFactory.GetType(typeof(T));
+			if (type == typeof(T))
+				return DataExtensions.GetTable<T>(context);
+
+			Func<IDataContext, object> f;
+			lock (_tables)
+				if (!_tables.TryGetValue(type, out f))
+					_tables.Add(type, f = (Func<IDataContext, object>)Delegate.CreateDelegate(typeof(Func<IDataContext, object>),
+						typeof(DataExtensions).GetMethod("GetTable", new[] { typeof(IDataContext) }).MakeGenericMethod(type)));
+			return (ITable<T>)f(context);
 		}
 
 		public int Insert<T>(T obj) where T : class
@@ -88,7 +148,12 @@ namespace BLToolkit.Data
 				if (!_factories.TryGetValue(type, out attr))
 					_factories.Add(type, attr = (ObjectFactoryAttribute)Attribute.GetCustomAttribute(type, typeof(ObjectFactoryAttribute), true));
 			if (attr == null)
+			{
+				var editable = entity as EditableObjects.EditableObject;
+				if (editable != null)
+					editable.AcceptChanges();
 				return entity;
+			}
 
 			var mapper = Map.GetObjectMapper(type);
 			var obj    = attr.ObjectFactory.CreateInstance(mapper.TypeAccessor, new InitContext { DataSource = mapper, SourceObject = entity, ObjectMapper = mapper });
@@ -96,6 +161,9 @@ namespace BLToolkit.Data
 				return entity;
 
 			mapper.CopyTo(entity, obj);
+			var e = obj as EditableObjects.EditableObject;
+			if (e != null)
+				e.AcceptChanges();
 			return obj;
 		}
 	}
