@@ -53,9 +53,9 @@ CREATE TABLE GlobalConfig (
     Config      text         NOT NULL
 );
 
-CREATE TABLE Storage (
-    Key         varchar(256) PRIMARY KEY,
-    Object      text         NULL
+CREATE TABLE "Storage" (
+    "Key"       varchar(256) PRIMARY KEY,
+    "Object"    text         NULL
 );
 
 -- 006 Data.Access

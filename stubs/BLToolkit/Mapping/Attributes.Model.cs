@@ -56,19 +56,6 @@ namespace BLToolkit.DataAccess
 	public sealed class SqlIgnoreAttribute : Attribute
 	{
 	}
-
-	/// <summary>The parameter type of a column (an enum stored as a byte).</summary>
-	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
-	public sealed class DbTypeAttribute : Attribute
-	{
-		public DbTypeAttribute(System.Data.DbType dbType)
-		{
-			DbType = dbType;
-		}
-
-		public System.Data.DbType DbType { get; private set; }
-		public int? Size { get; set; }
-	}
 }
 
 namespace BLToolkit.Data.Linq
