@@ -10,9 +10,9 @@ namespace Belvinix.Core.Data.Model.Base
     /// <summary>
     /// Static lookups over a parent's AccountStocks, matching stocks by their category.
     /// </summary>
-    public class AccountStockHelper
+    public static class AccountStockHelper
 	{
-		public static T FindAccountStockWithPrimaryProperty<T> (ParentStockBase parentStockBase, Stock primaryProperty, Func<T, bool> predicate = null)
+		public static T FindAccountStockWithPrimaryProperty<T> (this ParentStockBase parentStockBase, Stock primaryProperty, Func<T, bool> predicate = null)
 			where T : AccountStock
         {
 
@@ -81,7 +81,7 @@ namespace Belvinix.Core.Data.Model.Base
 		/// The pattern's own runtime type is the filter, so a subclass pattern never matches a
 		/// base-type stock.
 		/// </summary>
-		public static AccountStock FindAccountStockWithSamePrimaryProperty(ParentStockBase parentStockBase, AccountStock patternAccountStock, Func<AccountStock, bool> predicate = null)
+		public static AccountStock FindAccountStockWithSamePrimaryProperty(this ParentStockBase parentStockBase, AccountStock patternAccountStock, Func<AccountStock, bool> predicate = null)
         {
             Category category = patternAccountStock.StockCategory;
 

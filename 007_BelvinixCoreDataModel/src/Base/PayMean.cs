@@ -12,10 +12,9 @@ namespace Belvinix.Core.Data.Model.Base
     /// <summary>
     /// Средство оплаты, действующее по временному шаблону (абонементы и билеты)
     /// </summary>
-    [BLToolkit.Mapping.MapField("TimePatternId", "TimePattern.Id")]
     public abstract class TimablePayMean : PayMean
     {
-        /// <summary>Временной шаблон</summary>
+        /// <summary>Временной шаблон (его Id хранят наследники как TimePatternId)</summary>
         public abstract TimePattern TimePattern { get; set; }
     }
 }

@@ -2,6 +2,7 @@
 // DataConnection to PostgreSQL (Npgsql) that maps the BLToolkit attributes (BLToolkit.Mapping.MappingSchema).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
@@ -80,14 +81,33 @@ namespace BLToolkit.Data
 			return (ITable<T>)f(context);
 		}
 
+		/// <summary>Inserts the object into the table of its own (run-time) type, with all of that type's columns.</summary>
 		public int Insert<T>(T obj) where T : class
 		{
+			if (obj.GetType() != typeof(T))
+				return (int)RuntimeTypeCall("Insert", obj);
 			return DataExtensions.Insert(this, obj);
 		}
 
 		public object InsertWithIdentity<T>(T obj) where T : class
 		{
+			if (obj.GetType() != typeof(T))
+				return RuntimeTypeCall("InsertWithIdentity", obj);
 			return DataExtensions.InsertWithIdentity(this, obj);
+		}
+
+		object RuntimeTypeCall(string name, object obj)
+		{
+			try
+			{
+				return typeof(DbManager).GetMethods().Single(m => m.Name == name && m.IsGenericMethodDefinition)
+					.MakeGenericMethod(obj.GetType()).Invoke(this, new[] { obj });
+			}
+			catch (System.Reflection.TargetInvocationException ex)
+			{
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+				throw;
+			}
 		}
 	}
 
@@ -113,9 +133,14 @@ namespace BLToolkit.Data
 			}
 
 			var mapper = Map.GetObjectMapper(type);
-			var obj    = attr.ObjectFactory.CreateInstance(mapper.TypeAccessor, new InitContext { DataSource = mapper, SourceObject = entity, ObjectMapper = mapper });
+			var obj    = attr.ObjectFactory.CreateInstance(mapper.TypeAccessor, new InitContext { DataSource = mapper, SourceObject = entity, ObjectMapper = mapper, MappingSchema = Mapping.MappingSchema.Default });
 			if (obj == null || obj.GetType() == type || !type.IsInstanceOfType(obj))
+			{
+				var loaded = entity as EditableObjects.EditableObject;
+				if (loaded != null)
+					loaded.AcceptChanges();
 				return entity;
+			}
 
 			mapper.CopyTo(entity, obj);
 			var e = obj as EditableObjects.EditableObject;

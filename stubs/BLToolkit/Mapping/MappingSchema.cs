@@ -84,7 +84,7 @@ namespace BLToolkit.Mapping
 		{
 			TypeAccessor = TypeAccessor.GetAccessor(type);
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public;
-			var members = type.GetProperties(flags).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0).Cast<MemberInfo>()
+			var members = type.GetProperties(flags).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && !TypeBuilder.TypeFactory.IsPathProperty(p)).Cast<MemberInfo>()
 				.Concat(type.GetFields(flags))
 				.Where(m => !m.IsDefined(typeof(MapIgnoreAttribute), true));
 			foreach (var m in members)

@@ -45,9 +45,11 @@ namespace BLToolkit.Mapping
 			else if (type != src)
 				list.Add(new TableAttribute(src.IsGenericType ? src.Name.Split('`')[0] : src.Name) { IsColumnAttributeRequired = false });
 
-			// class-level MapField("UserId", "User.Id"): a column of a nested object's member
-			foreach (var mf in Attrs<MapFieldAttribute>(src).Where(a => a.OrigName != null))
-				list.Add(new ColumnAttribute(mf.MapName, mf.OrigName));
+			// class-level MapField("UserId", "User.Id"): a column of a nested object's member (a plain "Id" renames a member, see ReadMember)
+			// (where TypeFactory builds a class for the type, its path properties map them instead, see TypeFactory.Paths.cs)
+			foreach (var mf in Attrs<MapFieldAttribute>(src).Where(a => a.OrigName != null && a.OrigName.Contains(".")))
+				if (!src.IsInterface && TypeFactory.GetType(src).GetProperty(TypeFactory.PathPropertyPrefix + mf.MapName) == null)
+					list.Add(new ColumnAttribute(mf.MapName, mf.OrigName));
 
 			return list.ToArray();
 		}
@@ -56,6 +58,13 @@ namespace BLToolkit.Mapping
 		{
 			var src = TypeFactory.GetOriginalType(type);
 			var notColumn = new MappingAttribute[] { new NotColumnAttribute() };
+
+			var path = member as PropertyInfo;
+			if (path != null && TypeFactory.IsPathProperty(path))
+				return new MappingAttribute[] { new ColumnAttribute(path.Name.Substring(TypeFactory.PathPropertyPrefix.Length)) { CanBeNull = true } };
+			var association = TypeFactory.PathMapFields(src).Length == 0 ? null : PathAssociation(TypeFactory.GetType(src), src, member);
+			if (association != null)
+				return new MappingAttribute[] { association };
 
 			if (Attrs<MapIgnoreAttribute>(member).Any(a => a.Ignore) || member.DeclaringType == typeof(EditableObjects.EditableObject))
 				return notColumn;
@@ -75,11 +84,13 @@ namespace BLToolkit.Mapping
 				return nested ? new MappingAttribute[0] : notColumn;
 			}
 
-			var mapField = Attrs<MapFieldAttribute>(member).FirstOrDefault();
+			// member attributes, or class-level ones naming the member (MapField("SuperAccountId", "Id"), Identity(FieldName = "Id"))
+			var mapField = Attrs<MapFieldAttribute>(member).FirstOrDefault()
+				?? Attrs<MapFieldAttribute>(src).FirstOrDefault(a => a.OrigName == member.Name);
 			var col = new ColumnAttribute { Name = mapField != null ? mapField.MapName : member.Name };
 			if (Attrs<DataAccess.PrimaryKeyAttribute>(member).Length > 0)
 				col.IsPrimaryKey = true;
-			if (Attrs<DataAccess.IdentityAttribute>(member).Length > 0)
+			if (Attrs<DataAccess.IdentityAttribute>(member).Length > 0 || Attrs<DataAccess.IdentityAttribute>(src).Any(a => a.FieldName == member.Name))
 			{
 				col.IsIdentity   = true;
 				col.SkipOnInsert = true;
@@ -87,7 +98,8 @@ namespace BLToolkit.Mapping
 			}
 			if (Attrs<NullableAttribute>(member).Length > 0)
 				col.CanBeNull = true;
-			var nonUpdatable = Attrs<NonUpdatableAttribute>(member).FirstOrDefault();
+			var nonUpdatable = Attrs<NonUpdatableAttribute>(member).FirstOrDefault()
+				?? Attrs<NonUpdatableAttribute>(src).FirstOrDefault(a => a.FieldName == member.Name);
 			if (nonUpdatable != null)
 			{
 				col.SkipOnInsert = nonUpdatable.OnInsert;
@@ -95,6 +107,40 @@ namespace BLToolkit.Mapping
 			}
 
 			return new MappingAttribute[] { col };
+		}
+
+		static readonly MethodInfo _getTable = typeof(LinqToDB.DataExtensions).GetMethod("GetTable", new[] { typeof(LinqToDB.IDataContext) });
+
+		/// <summary>
+		/// The member that holds the nested object of a path column (Owner of "Owner.Id") is an association of the generated
+		/// class: (t, db) => db.GetTable&lt;generated Owner type&gt;().Where(o => o.Id == t.$SuperAccountId), so queries may use
+		/// c.Owner.Id (linq2db joins the table of the object).
+		/// </summary>
+		static LinqToDB.Mapping.AssociationAttribute PathAssociation(Type type, Type src, MemberInfo member)
+		{
+			var pi = member as PropertyInfo;
+			if (pi == null || !pi.PropertyType.IsClass || pi.PropertyType == typeof(string))
+				return null;
+			var mf = TypeFactory.PathMapFields(src).FirstOrDefault(a => a.OrigName.StartsWith(member.Name + ".", StringComparison.Ordinal)
+				&& a.OrigName.IndexOf('.') == a.OrigName.LastIndexOf('.'));
+			var thisKey = mf == null ? null : type.GetProperty(TypeFactory.PathPropertyPrefix + mf.MapName);
+			if (thisKey == null)
+				return null;
+
+			var otherType = TypeFactory.GetType(pi.PropertyType);
+			var otherKey  = otherType.GetProperty(mf.OrigName.Substring(member.Name.Length + 1));
+			if (otherKey == null || otherKey.PropertyType != thisKey.PropertyType)
+				return null;
+
+			var t  = System.Linq.Expressions.Expression.Parameter(pi.DeclaringType, "t");
+			var db = System.Linq.Expressions.Expression.Parameter(typeof(LinqToDB.IDataContext), "db");
+			var o  = System.Linq.Expressions.Expression.Parameter(otherType, "o");
+			var eq = System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Property(o, otherKey), System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Convert(t, type), thisKey));
+			var table = System.Linq.Expressions.Expression.Call(_getTable.MakeGenericMethod(otherType), db);
+			var where = System.Linq.Expressions.Expression.Call(typeof(Queryable), "Where", new[] { otherType }, table,
+				System.Linq.Expressions.Expression.Quote(System.Linq.Expressions.Expression.Lambda(eq, o)));
+			var func  = typeof(Func<,,>).MakeGenericType(pi.DeclaringType, typeof(LinqToDB.IDataContext), typeof(IQueryable<>).MakeGenericType(pi.PropertyType));
+			return new LinqToDB.Mapping.AssociationAttribute { QueryExpression = System.Linq.Expressions.Expression.Lambda(func, where, t, db), CanBeNull = true };
 		}
 
 		static bool IsScalar(Type t)

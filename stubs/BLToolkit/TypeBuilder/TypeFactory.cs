@@ -20,7 +20,7 @@ namespace BLToolkit.TypeBuilder
 		public TypeBuilderException(string message) : base(message) { }
 	}
 
-	public static class TypeFactory
+	public static partial class TypeFactory
 	{
 		const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
@@ -121,6 +121,7 @@ namespace BLToolkit.TypeBuilder
 			var props = AbstractProperties(baseType);
 			foreach (var prop in props)
 				BuildProperty(tb, prop);
+			BuildPathProperties(tb, baseType);
 
 			var baseCalls = new List<KeyValuePair<InterceptedMethod, string>>();
 
