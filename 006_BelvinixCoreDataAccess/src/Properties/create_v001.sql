@@ -149,7 +149,7 @@ CREATE TABLE Tag (
 );
 
 CREATE TABLE TimePattern (
-    TimePatternId        integer      PRIMARY KEY,
+    TimePatternId        serial       PRIMARY KEY,
     Name                 varchar(256) NULL,
     Type                 integer      NULL,
     FromDate             timestamp    NULL,
@@ -234,7 +234,7 @@ CREATE TABLE Calendar (
 CREATE TABLE CalendarDay (
     CalendarDayId serial       PRIMARY KEY,
     CalendarId    integer      NULL,
-    Date          timestamp    NULL,
+    "Date"        timestamp    NULL,
     DayTypeId     integer      NULL
 );
 
@@ -261,7 +261,7 @@ CREATE TABLE Defect (
     NewCardCode    varchar(256) NULL,
     TicketSet      varchar(256) NULL,
     TicketNumber   integer      NULL,
-    Time           timestamp    NULL,
+    "Time"         timestamp    NULL,
     UserId         integer      NULL,
     DefectReasonId integer      NULL
 );
@@ -276,14 +276,14 @@ CREATE TABLE TariffExtension (
     Amount                  numeric(18,2) NULL,
     AttendantAmount         numeric(18,2) NULL,
     Overdraft               numeric(18,2) NULL,
-    Min                     numeric(18,2) NULL,
-    Max                     numeric(18,2) NULL,
+    "Min"                   numeric(18,2) NULL,
+    "Max"                   numeric(18,2) NULL,
     Coeff                   numeric(18,2) NULL,
     Round                   integer      NULL,
     OrderOfPayments         integer      NULL,
     IsCompletePay           boolean      NULL,
     CanAddBonus             boolean      NULL,
-    Number                  integer      NULL,
+    "Number"                integer      NULL,
     TagId                   integer      NULL,
     DayTypeId               integer      NULL,
     ScheduleId              integer      NULL,
