@@ -24,6 +24,27 @@ namespace Belvinix.Core.Data.Model.Base
         /// <summary>
         /// Загрузка всех связанных сущностей и их поддеревьев.
         /// </summary>
-        Full
+        Full,
+
+        // Те же уровни под именами, которыми их задают слои доступа и логики
+        NONE = None,
+        NoLoad = None,
+        NotLoaded = None,
+        Pending = None,
+        Minimal = Plain,
+        ReadOnly = Plain,
+        Child = Plain,
+        Inserted = Plain,
+        IsState = Plain,
+        done = Plain,
+        Partial = SemiFull,
+        Detailed = SemiFull,
+        Loaded = Full,
+        FullLoaded = Full,
+        FullyLoaded = Full,
+        AllLoaded = Full,
+        ALL = Full,
+        Deep = Full,
+        SwitchStatesOnLoaded = Full
     }
 }

@@ -12,6 +12,30 @@ namespace Belvinix.Core.Data.Model.Seller
     {
         Decent,
         Strict,
+        /// <summary>Сток клиента должен уже быть (не создаётся)</summary>
+        CheckDest,
+        /// <summary>Счёт (деньги) клиента должен уже быть</summary>
+        DepositShouldExists,
+        /// <summary>Берётся имеющийся сток клиента, новый не создаётся</summary>
+        UseExisting,
+        CheckSource,
+        CreateIfNotExists,
+        AssertActivate,
+        BlockSellOnDeposit,
+        CalculatePrice,
+        Canceling,
+        IsSignatoryClient,
+        OnlyClientMayUse,
+        Payer,
+        PlaceOnly,
+        RegularAudit,
+        WithCurrentClient,
+
+        // Те же проверки под другими именами
+        None = Decent,
+        NoCheck = Decent,
+        Check = Strict,
+        Throw = Strict,
     }
 
     public enum DiscountSource
@@ -19,6 +43,20 @@ namespace Belvinix.Core.Data.Model.Seller
         None = 0,
         ServicePoint = 1,
         Client = 2,
+
+        // Источники скидки под именами, которыми их задают продажи: скидка точки обслуживания или клиента
+        NotUsingDiscount = None,
+        Sp = ServicePoint,
+        Seller = ServicePoint,
+        Server = ServicePoint,
+        Rule = ServicePoint,
+        Procat = ServicePoint,
+        ExternalDiscount = ServicePoint,
+        UsedServicePointTypeDiscount = ServicePoint,
+        ClientDiscount = Client,
+        ClientDiscountStock = Client,
+        ClientStock = Client,
+        CardDiscount = Client,
     }
 
     public interface ICheckDetailId

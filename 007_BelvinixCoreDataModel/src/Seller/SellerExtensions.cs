@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Belvinix.Common.Misc;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
@@ -13,23 +14,48 @@ namespace Belvinix.Core.Data.Model.Seller
     public static class SellerExtensions
     {
         /// <summary>
-        /// Находит сток точки обслуживания и сток клиента той же категории: переданный или найденный у владельца
+        /// Стоки точки обслуживания и клиента одной категории: переданные или найденные у владельцев. Точка обслуживания
+        /// без такого стока не настроена на эту категорию (строгая проверка - ошибка); клиенту без такого стока он
+        /// создаётся (кроме UseExisting; CheckDest и DepositShouldExists требуют, чтобы он уже был)
         /// </summary>
-        public static AssertSpRightsResult<T> AssertSpRights<T>(this T spStock, T clientStock, ServicePoint servicePoint, SuperAccount client, CheckRightParam checkRight)
+        public static AssertSpRightsResult<T> AssertSpRights<T>(this T spStock, T clientStock, ServicePoint servicePoint, SuperAccount client,
+            CheckRightParam checkRight = CheckRightParam.None)
             where T : AccountStock
         {
+            var result = AssertSpRights(typeof(T), spStock, clientStock, servicePoint, client, checkRight);
+            return new AssertSpRightsResult<T> { FoundSpStock = (T)result.FoundSpStock, FoundClientStock = (T)result.FoundClientStock };
+        }
+
+        public static AssertSpRightsResult<AccountStock> AssertSpRights(Type stockType, AccountStock spStock, AccountStock clientStock, ServicePoint servicePoint,
+            SuperAccount client, CheckRightParam checkRight = CheckRightParam.None)
+        {
             var sample = spStock ?? clientStock;
-            var result = new AssertSpRightsResult<T> { FoundSpStock = spStock, FoundClientStock = clientStock };
             if (sample == null)
-                return result;
+                throw new ArgumentNullException("spStock");
 
-            if (result.FoundSpStock == null && servicePoint != null && servicePoint.SuperAccount != null)
-                result.FoundSpStock = servicePoint.SuperAccount.AccountStocks.OfType<T>().FirstOrDefault(s => Equals(s.StockCategory, sample.StockCategory));
+            var result = new AssertSpRightsResult<AccountStock> { FoundSpStock = spStock, FoundClientStock = clientStock };
+            if (result.FoundSpStock == null && servicePoint != null)
+                result.FoundSpStock = servicePoint.FindAccountStockWithSamePrimaryProperty(sample, stockType.IsInstanceOfType);
+            if (result.FoundSpStock == null && servicePoint != null && checkRight == CheckRightParam.Strict)
+                throw new TerminateException(
+                    string.Format(Properties.Resources.CheckServicePointRightActivity_AssertSpRights_SpInNotConfiguredLong, servicePoint.Name),
+                    string.Format(Properties.Resources.CheckServicePointRightActivity_AssertSpRights_SpInNotConfiguredShort, servicePoint.Name));
+
             if (result.FoundClientStock == null && client != null)
-                result.FoundClientStock = client.AccountStocks.OfType<T>().FirstOrDefault(s => Equals(s.StockCategory, sample.StockCategory));
-
-            if (checkRight == CheckRightParam.Strict && result.FoundSpStock == null)
-                throw new InvalidOperationException(string.Format("Точка обслуживания {0} не работает со стоком {1}", servicePoint, sample));
+            {
+                result.FoundClientStock = client.FindAccountStockWithSamePrimaryProperty(sample, stockType.IsInstanceOfType);
+                if (result.FoundClientStock == null)
+                {
+                    if (checkRight == CheckRightParam.CheckDest || checkRight == CheckRightParam.DepositShouldExists)
+                        throw new RightNotExistException(string.Format("Проверка прав завершена с ошибкой. Параметр проверки:'{0}', тип стока '{1}' ",
+                            checkRight, sample.GetType().Name));
+                    if (checkRight != CheckRightParam.UseExisting)
+                    {
+                        result.FoundClientStock = sample.Clone(sample.GetType(), client);
+                        result.FoundClientStock.IsActive = true;
+                    }
+                }
+            }
             return result;
         }
 

@@ -4,6 +4,8 @@ using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.MoneyStocks;
+using Belvinix.Core.Data.Model.Seller;
+using Belvinix.Core.Data.Model.ServicePoints;
 using Xunit;
 
 namespace Belvinix.Tests.Model
@@ -45,6 +47,28 @@ namespace Belvinix.Tests.Model
             Assert.Equal("№ 7001", card.DisplayName);
             card.MediaType.DisplayFormat = null;
             Assert.Equal("7001", card.DisplayName);
+        }
+
+        [Fact]
+        public void SellDestination_ClientGetsTheStockOfTheCategory_UnconfiguredPointFailsStrictCheck()
+        {
+            var currency = Stock.CreateInstance<Currency>();
+            currency.Id = 77;
+            var cashDesk = Stock.CreateInstance<CashDesk>();
+            cashDesk.Name = "Касса 1";
+            var spMoney = Stock.CreateInstance<Money>();
+            spMoney.StockCategory = currency;
+            spMoney.Owner = cashDesk.SuperAccount;
+            var client = SuperAccount.CreateInstance();
+
+            var result = spMoney.AssertSpRights(null, cashDesk, client);
+            Assert.Same(spMoney, result.FoundSpStock);
+            Assert.Same(client, result.FoundClientStock.Owner);
+            Assert.Equal(currency.Id, result.FoundClientStock.StockCategory.Id);
+            Assert.Null(spMoney.AssertSpRights(null, cashDesk, SuperAccount.CreateInstance(), CheckRightParam.UseExisting).FoundClientStock);
+
+            var otherDesk = Stock.CreateInstance<CashDesk>();
+            Assert.Throws<Belvinix.Common.Misc.TerminateException>(() => SellerExtensions.AssertSpRights<Money>(null, result.FoundClientStock, otherDesk, client, CheckRightParam.Strict));
         }
 
         [Theory]
