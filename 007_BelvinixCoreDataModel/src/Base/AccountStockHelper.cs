@@ -81,7 +81,7 @@ namespace Belvinix.Core.Data.Model.Base
 		/// The pattern's own runtime type is the filter, so a subclass pattern never matches a
 		/// base-type stock.
 		/// </summary>
-		public static AccountStock FindAccountStockWithSamePrimaryProperty(ParentStockBase parentStockBase, AccountStock patternAccountStock, Func<AccountStock, bool> predicate = null)
+		public static AccountStock FindAccountStockWithSamePrimaryProperty(this ParentStockBase parentStockBase, AccountStock patternAccountStock, Func<AccountStock, bool> predicate = null)
         {
             Category category = patternAccountStock.StockCategory;
 

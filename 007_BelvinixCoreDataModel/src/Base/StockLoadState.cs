@@ -26,20 +26,25 @@ namespace Belvinix.Core.Data.Model.Base
         /// </summary>
         Full,
 
-        // Имена состояний, которыми пользуются классы доступа к данным (006)
-        Partial = Plain,
+        // Те же уровни под именами, которыми их задают слои доступа и логики
+        NONE = None,
+        NoLoad = None,
+        NotLoaded = None,
+        Pending = None,
         Minimal = Plain,
         ReadOnly = Plain,
-        IsState = Plain,
+        Child = Plain,
         Inserted = Plain,
+        IsState = Plain,
         done = Plain,
-        Child = SemiFull,
-        SwitchStatesOnLoaded = SemiFull,
+        Partial = SemiFull,
+        Detailed = SemiFull,
         Loaded = Full,
-        FullyLoaded = Full,
         FullLoaded = Full,
+        FullyLoaded = Full,
         AllLoaded = Full,
+        ALL = Full,
         Deep = Full,
-        Detailed = Full
+        SwitchStatesOnLoaded = Full
     }
 }
