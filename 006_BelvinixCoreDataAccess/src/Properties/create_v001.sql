@@ -1025,6 +1025,11 @@ ALTER TABLE TimingSchedule
     ADD COLUMN IF NOT EXISTS TargetType integer NULL,
     ADD COLUMN IF NOT EXISTS TimingIntervalId integer NULL;
 
+CREATE TABLE IF NOT EXISTS GlobalId (
+    Id                           serial PRIMARY KEY,
+    StockType                    integer NOT NULL DEFAULT 0
+);
+
 CREATE TABLE IF NOT EXISTS OrderDetail (
     OrderDetailId                serial PRIMARY KEY,
     OrderId                      integer NULL,

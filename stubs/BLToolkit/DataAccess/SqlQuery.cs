@@ -18,7 +18,7 @@ namespace BLToolkit.DataAccess
 
 		public virtual int Insert(DbManager db, T obj)
 		{
-			return LinqToDB.DataExtensions.Insert(db, obj);
+			return base.Insert(db, obj);
 		}
 
 		public virtual int Insert(T obj)
@@ -33,7 +33,7 @@ namespace BLToolkit.DataAccess
 
 		public virtual T SelectByKey(DbManager db, params object[] keys)
 		{
-			return (T)SelectByKey(db, typeof(T), keys);
+			return (T)base.SelectByKey(db, typeof(T), keys);
 		}
 
 		public virtual T SelectByKey(params object[] keys)
@@ -43,7 +43,7 @@ namespace BLToolkit.DataAccess
 
 		public virtual List<T> SelectAll(DbManager db)
 		{
-			return SelectAll(db, typeof(T)).Cast<T>().ToList();
+			return base.SelectAll(db, typeof(T)).Cast<T>().ToList();
 		}
 
 		public virtual List<T> SelectAll()

@@ -186,6 +186,7 @@ namespace BLToolkit.DataAccess
 			AppendSelectFieldList(sb, db, info);
 			sb.Append("FROM\n\t");
 			AppendTableName(sb, db, type);
+			sb.Append("\n");
 			AddWherePK(db, info, sb, -1);
 			info.QueryText = sb.ToString();
 			return info;

@@ -7,7 +7,7 @@ namespace BLToolkit.EditableObjects
 		/// <summary>Adds an item given as object (a derived list may convert it first).</summary>
 		public virtual int Add(object value)
 		{
-			Add((T)value);
+			base.Add((T)value);
 			return Count - 1;
 		}
 

@@ -23,7 +23,9 @@ namespace BLToolkit.Mapping
 				if (_columns == null)
 				{
 					var ed = MappingSchema.Default.GetEntityDescriptor(TypeAccessor.Type);
-					_columns = ed.Columns.Select(c => (MemberMapper)new ColumnMemberMapper(c, TypeAccessor)).ToList();
+					// one column per name (a class-level MapField and a member of the same name map one column)
+					_columns = ed.Columns.GroupBy(c => c.ColumnName, StringComparer.OrdinalIgnoreCase)
+						.Select(g => (MemberMapper)new ColumnMemberMapper(g.OrderBy(c => c.MemberName.IndexOf('.') >= 0 ? 1 : 0).First(), TypeAccessor)).ToList();
 				}
 				return _columns;
 			}
