@@ -52,7 +52,7 @@ namespace Belvinix.Tests.DataAccess
             }
         }
 
-        [Fact(Skip = "needs the associations of the model's path columns (Owner, StockCategory), branch model")]
+        [Fact(Skip = "the card lookup reads the client's Type through the Owner path column: not mapped yet")]
         public void ClientAndCardFoundByCode()
         {
             var code = AccessDb.NewCode();
@@ -79,7 +79,7 @@ namespace Belvinix.Tests.DataAccess
             Assert.True(code.All(char.IsDigit));
         }
 
-        [Fact(Skip = "needs the associations of the model's path columns (Owner, StockCategory), branch model")]
+        [Fact]
         public void PaidZoneStatisticsCountClientsInside()
         {
             var zone = AccessDb.Category(StockName.PaidZone, "Бассейн");
@@ -94,7 +94,7 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal("Бассейн", view.CategoryName);
         }
 
-        [Fact(Skip = "reading back needs the model's path columns of abstract nested objects (MasterTransaction.Place: Geography), branch model")]
+        [Fact(Skip = "reading back needs the abstract nested object MasterTransaction.Place (Geography) built by linq2db: not yet")]
         public void TransactionSavedAndReadBack()
         {
             var from = AccessDb.Client("Касса");
