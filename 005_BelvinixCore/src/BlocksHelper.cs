@@ -2,7 +2,6 @@ using DordaRex;
 using System;
 using System.Linq;
 using Belvinix.Core.Data.Model;
-using Belvinix.Core.Data.Model.Controls;
 using Belvinix.Core.Data.Model.Hardware;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Base;
@@ -10,7 +9,6 @@ using Belvinix.Core.Data.Access.Helpers;
 using BLToolkit.EditableObjects;
 using Belvinix.Common;
 using Belvinix.Common.Misc;
-using Belvinix.Common.ActionPlugin;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Bookings;
 using Belvinix.Core.Data.Model.Procat;
@@ -18,17 +16,12 @@ using Belvinix.Core.Properties;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Helpers;
-using Belvinix.Core.ObliteratingSteamroller.WeightDotWare;
-using Belvinix.Core.ObliteratingSteamroller;
-using Belvinix.Core.ObliteratingSteamroller.MoneyWare;
 using Belvinix.Core.Data.Model.Facilities;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.PaidZones;
-using Belvinix.Core.Data.Model.Parkings;
 using Belvinix.Core.Composite;
 using Belvinix.Core.Composite.Stirrup.Determination;
-using Belvinix.Core.Composite.Stirrup.Writing;
 
 namespace Belvinix.Core
 {

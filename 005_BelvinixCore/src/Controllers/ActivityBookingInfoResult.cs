@@ -3,7 +3,6 @@ using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.Tariffs;
-using Belvinix.Core.Utils;
 
 namespace Belvinix.Core.Controllers
 {

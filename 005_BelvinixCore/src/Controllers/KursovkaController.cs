@@ -10,7 +10,6 @@ using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Kursovki;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
-using Belvinix.Core.Data.Model.ServicePoints.SellPoint;
 using Belvinix.Core.Transaction;
 
 namespace Belvinix.Core.Controllers

@@ -19,7 +19,6 @@ using Belvinix.Core.Data.Model.Discounts;
 using Belvinix.Core.Data.Model.Insurance;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.MoneyStocks;
-using Belvinix.Core.Data.Model.ObjectsOperable;
 using Belvinix.Core.Data.Model.PaidZones;
 using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.Resources;

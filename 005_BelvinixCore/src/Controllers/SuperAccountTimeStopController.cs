@@ -11,7 +11,6 @@ using Belvinix.Core.Properties;
 using BLToolkit.Data;
 using BLToolkit.Data.Linq;
 using BLToolkit.DataAccess;
-using ALVITIA.Common.Misc;
 
 namespace Belvinix.Core.Controllers
 {

@@ -11,7 +11,6 @@ using Belvinix.Core.Helpers;
 using Belvinix.Core.Properties;
 using BLToolkit.DataAccess;
 using ALVITIA.Common.Caption;
-using ALVITIA.Common.Misc;
 
 namespace Belvinix.Core.Controllers
 {

@@ -4,7 +4,6 @@ using BLToolkit.Data.Linq;
 using BLToolkit.DataAccess;
 using Belvinix.Common;
 using Belvinix.Common.Misc.Extensions.System;
-using Belvinix.Core.Commercial.NBKI.Cumulative;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Base;
@@ -22,7 +21,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Transactions;
-using Belvinix.Common.Export.SkiExportData;
+using static Belvinix.Common.Export.SkiExportData;
 
 namespace Belvinix.Core.Jackpot
 {

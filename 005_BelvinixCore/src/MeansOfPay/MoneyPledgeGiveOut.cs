@@ -1,8 +1,6 @@
 using System;
 using Belvinix.Common;
 using Belvinix.Common.Misc.JetBrains.Annotations;
-using Belvinix.Core.Bk.Misc;
-using Belvinix.Core.CheckTransNumber;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
@@ -11,7 +9,6 @@ using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Data.Model.Transactions;
 using Belvinix.Core.Transaction;
-using Belvinix.Core.Transaction.PriceRules.Implementations.Money;
 using Belvinix.Core.Transaction.Terminators;
 
 namespace Belvinix.Core.MeansOfPay

@@ -1,6 +1,5 @@
 using System;
 using Belvinix.Common;
-using Belvinix.Core.Bk.Misc;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;

@@ -1,16 +1,12 @@
 using Belvinix.Common;
-using Belvinix.Common.Security;
 using Belvinix.Core.Composite.Cashdesk;
 using Belvinix.Core.Controllers;
-using Belvinix.Core.Controllers.VhlRight;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.MoneyStocks;
-using Belvinix.Core.Data.Model.MoneyStocks.ServicePoints;
 using Belvinix.Core.Data.Model.Seller;
 using Belvinix.Core.Data.Model.Ticket;
-using Belvinix.Core.Data.Model.Ticket.ServicePoints;
 using BLToolkit.Data;
 
 namespace Belvinix.Core.Seller

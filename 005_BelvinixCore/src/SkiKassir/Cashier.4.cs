@@ -13,32 +13,17 @@ using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Controllers;
-using Belvinix.Core.Data.Model.ElectronicTariffication;
-using Belvinix.Core.Data.Model.Tariffs.Templates;
 using Belvinix.Common;
-using Belvinix.Common.Data;
-using Belvinix.Core.Devices.Drivers;
-using Belvinix.Core.Data.Model.Skipass;
-using Belvinix.Core.Reports;
-using Belvinix.Core.Utility;
 using Belvinix.Core.Data.Model.PaidZones;
-using Belvinix.Core.Factory;
-using Belvinix.Core.Controllers.ReturnConditions;
 using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Ticket;
 using Belvinix.Core.Data.Model.ScheduleObjects;
-using Belvinix.Core.Data.Model.Security;
-using Belvinix.Core.SkiKassir.XReportDataSets;
-using default_cashReportDS = Belvinix.Core.SkiKassir.BLL.default_cashReportDS;
 using Belvinix.Core.Data;
 using Belvinix.Core.Data.Model;
 using Belvinix.Core.Composite.Cashdesk;
 using Belvinix.Core.Composite;
 using MICashdesk = Belvinix.Core.Data.Model.ServicePoints.CashDesk;
-using Belvinix.Core.Data.Model.Forfeits;
 using Belvinix.Core.Properties;
-using Belvinix.Core.XMLProcess;
-using Belvinix.Core.Data.Model.Badges;
 
 namespace Belvinix.Core.SkiKassir
 {

@@ -1,4 +1,3 @@
-using Belvinix.Core.SkiLease.Utility;
 using System;
 using System.Collections.Concurrent;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Belvinix.Common.Infocards.ServiceModel.Datariver;
-using Belvinix.Common.Infocards.ServiceModel.DataTypes;
 
 namespace Belvinix.Core.SkiLease
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using Belvinix.Common.Infocards.ServiceModel.Datariver;
 
 namespace Belvinix.Core.SkiLease
 {

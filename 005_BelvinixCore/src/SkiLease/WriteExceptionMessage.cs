@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using ALVITIA.Common.Exceptions;
-using ALVITIA.Common.Shared;
 
 namespace Belvinix.Core.SkiLease
 {

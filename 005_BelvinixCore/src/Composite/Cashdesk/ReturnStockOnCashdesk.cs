@@ -7,28 +7,21 @@ namespace Belvinix.Core.Composite.Cashdesk
     using BLToolkit.Data.Linq;
 
     using Common;
-    using Common.Extensions.System;
     using Common.Misc;
 
     using Controllers;
     using Data.Access.Helpers;
     using Data.Model.Abonements;
     using Data.Model.Accounting;
-    using Data.Model.Accounting.Reports;
     using Data.Model.Base;
     using Data.Model.CountGoods;
     using Data.Model.Kursovki;
     using Data.Model.MoneyStocks;
     using Data.Model.PlaceBooking;
-    using Data.Model.Projections.Kursovki;
     using Data.Model.Seller;
     using Data.Model.ServicePoints.Base;
-    using Data.Model.Services;
-    using Data.Model.Services.Numbering;
-    using Data.Model.Services.Telefony;
     using Data.Model.Tariffs;
     using Data.Model.Ticket;
-    using Data.Model.Tickets;
 
     using Goods;
 

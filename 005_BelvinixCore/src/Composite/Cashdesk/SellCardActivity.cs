@@ -4,13 +4,11 @@ namespace Belvinix.Core.Composite.Cashdesk
     using System.Linq;
 
     using Common;
-    using Common.Extensions.System;
     using Common.Misc;
 
     using Controllers;
     using Data.Model.Accounting;
     using Data.Model.Base;
-    using Data.Model.Cards;
     using Data.Model.MoneyStocks;
     using Data.Model.ServicePoints.Base;
     using Data.Model.Seller;

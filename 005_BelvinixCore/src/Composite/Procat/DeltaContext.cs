@@ -1,5 +1,3 @@
-using Belvinix.Core.Composite.Ocp.Dto.Scan;
-using Belvinix.Core.Composite.Ocp.Utils;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Discounts;

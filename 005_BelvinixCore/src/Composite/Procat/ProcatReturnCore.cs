@@ -10,23 +10,15 @@ using Belvinix.Core.MeansOfPay;
 using Belvinix.Core.MeansOfPay.ServicePointActivities;
 using Belvinix.Core.Tarifficators;
 using Belvinix.Core.Data.Model.Abonements;
-using Belvinix.Core.Data.Model.Abonements.Accounting;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
-using Belvinix.Core.Data.Model.DetailBase;
 using Belvinix.Core.Data.Model.Discounts;
-using Belvinix.Core.Data.Model.Discounts.Accounting;
-using Belvinix.Core.Data.Model.Logics;
 using Belvinix.Core.Data.Model.MoneyStocks;
-using Belvinix.Core.Data.Model.MoneyStocks.Accounting;
 using Belvinix.Core.Data.Model.Procat;
-using Belvinix.Core.Data.Model.ProcatModule.Rules.Activation;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.Seller;
-using Belvinix.Core.Data.Model.ServicePoints.Accounting;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Tariffs;
-using Belvinix.Core.Data.Model.Tariffs.Accounting;
 
 namespace Belvinix.Core.Composite.Procat
 {

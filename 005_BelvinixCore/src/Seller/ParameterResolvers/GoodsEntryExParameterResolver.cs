@@ -8,11 +8,7 @@
  using Belvinix.Core.Data.Model.Misc;
  using Belvinix.Core.Data.Model.Seller;
  using Belvinix.Core.Data.Model.ServicePoints.Base;
- using Belvinix.Core.Data.Model.SkiRules.DTO;
  using Belvinix.Core.Data.Model.Tariffs;
- using Belvinix.Core.Data.Services.PDKD;
- using Belvinix.Core.Data.Services.PDKD.Models;
- using Belvinix.Core.Data.Services.Tariffs.Base;
  using Belvinix.Core.SkiKassir;
  
  namespace Belvinix.Core.Seller.ParameterResolvers

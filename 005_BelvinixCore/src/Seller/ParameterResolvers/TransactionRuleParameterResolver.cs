@@ -13,17 +13,9 @@
  using Belvinix.Core.Data.Model.Seller;
  using Belvinix.Core.Data.Model.ServicePoints.Base;
  using Belvinix.Core.Data.Model.SkiRules;
- using Belvinix.Core.Data.Model.SkiRules.DTO;
  using Belvinix.Core.Data.Model.Tariffs;
  using Belvinix.Core.Data.Model.Ticket;
  using Belvinix.Core.Data.Model.Transactions;
- using Belvinix.Core.Data.Services.Abonements.Interfaces;
- using Belvinix.Core.Data.Services.Abonements.Models;
- using Belvinix.Core.Data.Services.PDKD;
- using Belvinix.Core.Data.Services.PDKD.Models;
- using Belvinix.Core.Data.Services.Tariffs;
- using Belvinix.Core.Data.Services.Tariffs.Base;
- using Belvinix.Core.Interops;
  using Belvinix.Core.Data.Model.Base;
  
  namespace Belvinix.Core.Seller.ParameterResolvers

@@ -9,7 +9,6 @@ using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Data.Model.Ticket;
 using Belvinix.Core.Goods;
 using Belvinix.Core.Helpers;
-using Belvinix.Core.Helpers.Logging;
 using Belvinix.Core.MeansOfPay;
 using Belvinix.Core.Tarifficators;
 using Belvinix.Core.Transaction.Terminators;

@@ -24,7 +24,6 @@ using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.Seller;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Tariffs;
-using Belvinix.Core.Data.Model.Tariffs.Classic;
 using Belvinix.Core.Goods;
 using Belvinix.Core.Helpers;
 using Belvinix.Core.MeansOfPay.ServicePointActivities;
