@@ -5,6 +5,7 @@ using Belvinix.Common;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Model.Abonements;
+using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Discounts;
 using Belvinix.Core.Data.Model.StrictTickets;

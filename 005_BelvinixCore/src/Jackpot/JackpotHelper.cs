@@ -21,7 +21,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Transactions;
-using static Belvinix.Common.Export.SkiExportData;
 
 namespace Belvinix.Core.Jackpot
 {

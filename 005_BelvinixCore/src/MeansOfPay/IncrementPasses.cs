@@ -1,5 +1,6 @@
 using System;
 using Belvinix.Common.Misc.Extensions.System;
+using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 
 namespace Belvinix.Core.MeansOfPay

@@ -13,7 +13,7 @@ namespace Belvinix.Core.Composite.Cashdesk
     using Belvinix.Core.Data.Model.ServicePoints.Base;
     using Belvinix.Core.Goods;
     using Belvinix.Core.Transaction;
-    using JetBrains.Annotations;
+    using Belvinix.Common.Misc.JetBrains.Annotations;
 
 
     /// <summary>

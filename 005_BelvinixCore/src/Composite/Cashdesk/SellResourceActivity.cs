@@ -19,7 +19,7 @@ namespace Belvinix.Core.Composite.Cashdesk
     using Belvinix.Core.Goods;
     using Belvinix.Core.MeansOfPay;
     using Composite;
-    using JetBrains.Annotations;
+    using Belvinix.Common.Misc.JetBrains.Annotations;
     using Properties;
     using Transaction;
 

@@ -2,6 +2,7 @@ using System;
 using Belvinix.Common;
 using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.Extensions.System;
+using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 
 namespace Belvinix.Core.Transaction.Terminators

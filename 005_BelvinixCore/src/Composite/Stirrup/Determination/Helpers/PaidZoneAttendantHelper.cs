@@ -6,6 +6,7 @@ using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Accounting;
+using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.PaidZones;
 using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.Tariffs;
