@@ -1102,7 +1102,7 @@ namespace Belvinix.Core.Controllers
             try
             {
                 // в этом месте мы получаем код карты, в постоянном представлении разных моделей считывателей. 
-                if (inPass.Reader.CodeConvert != CardStuff.CodeConvert.No)
+                if (inPass.Reader.CodeConvert != ALVITIA.Common.CardStuff.CodeConvert.No)
                 {
                     cardCode = CardHelper.CodeConvert(inPass.CardData.CardCode, inPass.Reader.CodeConvert, inPass.Mediatype);
                     _logger.ToLog(inPass.GetLogName(), "GetPassContext", String.Format(Resources.CardCodeConvertResultFormat, inPass.Reader.CodeConvert, inPass.CardData.CardCode, cardCode));

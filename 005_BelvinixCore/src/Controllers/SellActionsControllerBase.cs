@@ -695,7 +695,7 @@ namespace Belvinix.Core.Controllers
                 // transaction's delegate, while that stack is still uncommitted.
                 ValidateMoney(priceStack.Amount, cashDesk, client);
 
-                var parameter = ParameterResolvers.ConstantParameterResolver.Resolve
+                var parameter = Seller.ParameterResolvers.ConstantParameterResolver.Resolve
                     (cashDesk.FindFirst<Data.Model.Insurance.Insurance>(insuranceCategory), cashDesk, client, now, new PayData(client.Money, priceStack.Amount, MoneyNotEnough, priceStack.Overdraft),
                      false, Place, priceStack.Amount, null, client, now, null);
                 TransactionStackBuilder.Default.Get(StockName.Insurance).Build

@@ -262,7 +262,7 @@ namespace Belvinix.Core.Controllers
             transactionStack.Add(ti);
         }
 
-        public static void ValidateSoftwareLicense(TransactionInfo transactionInfo)
+        public static void ValidateSoftwareLicense(TransactionInfo transactionInfo = null)
         {
             if (!SoftwareLicensing.Instance.IsEnabled)
                 return;

@@ -22,7 +22,7 @@ namespace Belvinix.Core.Composite.Stirrup.AllInOne
 		{
 			var result = DecidePaidZoneExit.Decide(sp, client, zone, discountSource, operationTime, isOffline, failIfNotEnoughMoneyOnDecide, (Geography)null, 0, 0, expectClose);
 			decimal amountToPay = result.PriceStack.Amount;
-			CalculateMixPayResult mix = ServicePointActivities.MixPayControllerActivity.CalculateMixPay(operationTime, sp, client, zone, amountToPay, decimal.Zero, decimal.Zero, null);
+			CalculateMixPayResult mix = MixPayControllerActivity.CalculateMixPay(operationTime, sp, client, zone, amountToPay, decimal.Zero, decimal.Zero, null);
 
 			// Zero means no place or activity is involved.
 			int placeId = 0;

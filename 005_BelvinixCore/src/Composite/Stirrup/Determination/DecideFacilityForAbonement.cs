@@ -8,6 +8,7 @@ using Belvinix.Core.Data.Model.Facilities;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Goods;
+using Belvinix.Core.Helpers;
 using Belvinix.Core.MeansOfPay;
 using Belvinix.Core.Tarifficators;
 using Belvinix.Core.Transaction.Terminators;

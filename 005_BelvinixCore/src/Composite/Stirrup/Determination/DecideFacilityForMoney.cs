@@ -8,6 +8,7 @@ using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Facilities;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.MoneyStocks;
+using Belvinix.Core.Data.Model.Seller;
 using Belvinix.Core.Data.Model.ServicePoints;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Tariffs;
