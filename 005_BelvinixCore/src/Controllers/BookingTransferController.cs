@@ -38,6 +38,7 @@ using Belvinix.Core.Transaction.Terminators;
 using Belvinix.Core.MeansOfPay;
 using ALVITIA.Common.Caption;
 using System.Diagnostics;
+using Activity = Belvinix.Core.Data.Model.PlaceBooking.Activity;
 
 namespace Belvinix.Core.Controllers
 {
