@@ -158,14 +158,14 @@ namespace Belvinix.Core.Controllers
         /// <param name="from">Откудова перемещаем.</param>
         /// <param name="to">Куда перемещаем.</param>
         /// <param name="amount">Сколько перемещаем.</param>
-        /// <param name="dateTime">Время перемещения.</param>
+        /// <param name="operationTime">Время перемещения.</param>
         /// <param name="isOffline">Перемещение было проведено не в сети.</param>
-        /// <param name="needOmChange">Показывает необходимость изменения количества у стока перемещения. Обычно от этого элемента отказываются при загузске из офлайна.</param>
-        public static void AddToStack([NotNull]TransactionStack stack, ServicePoint sp, TransactionType type, [CanBeNull]AccountStock from, [CanBeNull]AccountStock to, decimal amount, DateTime dateTime = default(DateTime), bool isOffline = false, bool needOmChange = true, PriceStack priceStack = null, PriceContext priceContext = null)
+        /// <param name="isAllowChanges">Показывает необходимость изменения количества у стока перемещения. Обычно от этого элемента отказываются при загузске из офлайна.</param>
+        public static void AddToStack([NotNull]TransactionStack stack, ServicePoint sp, TransactionType type, [CanBeNull]AccountStock from, [CanBeNull]AccountStock to, decimal amount, DateTime operationTime = default(DateTime), bool isOffline = false, bool isAllowChanges = true, PriceStack priceStack = null, PriceContext priceContext = null)
         {
             // The default DateTime means "now".
-            if (dateTime == default(DateTime))
-                dateTime = DateTimeExtensions.Now;
+            if (operationTime == default(DateTime))
+                operationTime = DateTimeExtensions.Now;
 
             // The first entry added to an empty stack opens a master transaction automatically. A
             // service point is therefore required for it.
@@ -174,7 +174,7 @@ namespace Belvinix.Core.Controllers
                 SuperAccount ms = from != null ? from.Owner : stack.From;
                 SuperAccount mb = to != null ? to.Owner : stack.To;
                 if (sp == null) throw new ArgumentNullException(nameof(sp));
-                StartMasterTransaction(stack, sp, ms, mb, null, dateTime, isOffline);
+                StartMasterTransaction(stack, sp, ms, mb, null, operationTime, isOffline);
             }
 
             AccountStock sFrom;
@@ -230,7 +230,7 @@ namespace Belvinix.Core.Controllers
             }
 
             // Добавление транзакции для выполнения
-            stack.Add(sp, type, sFrom, sTo, amount, dateTime, isOffline, needOmChange, priceStack, priceContext);
+            stack.Add(sp, type, sFrom, sTo, amount, operationTime, isOffline, isAllowChanges, priceStack, priceContext);
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace Belvinix.Core.Controllers
         /// <param name="isOffline">Является ли данное перемещение оффлайновым.</param>
         /// <param name="checkDetailId">Номер чека, по которому было сформрована транзакция. Если не задано - null.</param>
         /// <param name="goods">Связанный с транкзакцией товар. Морда заказов ждет его для печати.</param>
-        public static void StartMasterTransaction(TransactionStack transactionStack, ServicePoint sp, SuperAccount seller, SuperAccount payer, Geography place, DateTime operationTime, bool isOffline, int? checkDetailId = null, ICheckDetailId goods = null)
+        public static void StartMasterTransaction(TransactionStack transactionStack, ServicePoint sp, SuperAccount seller, SuperAccount payer, Geography place = null, DateTime operationTime = default(DateTime), bool isOffline = false, int? checkDetailId = null, ICheckDetailId goods = null)
         {
             if (operationTime == default(DateTime))
                 operationTime = DateTimeExtensions.Now;
