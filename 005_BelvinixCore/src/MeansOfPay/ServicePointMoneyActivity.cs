@@ -29,7 +29,7 @@ namespace Belvinix.Core.MeansOfPay
             CheckRightParam checkRightParam,
             MoneyNotEnoughPolitics policy, 
             bool isFromClient, DateTime operationTime, bool isOffline,
-            PriceStack ps, PriceContext pc)
+            PriceStack ps = null, PriceContext pc = null)
 		{
 			// Source and destination are the stocks the rights check resolved, not the stocks
 			// passed in.

@@ -53,7 +53,7 @@ namespace Belvinix.Core.Composite.Cashdesk
         /// <param name="isOffline"></param>
         public static void Return(
             TransactionStack transactionStack, SuperAccount client, ServicePoint servicePoint, 
-            AccountStock stockToReturn, decimal moneyAmount, bool returnToCash, DateTime operationTime, bool isOffline,
+            AccountStock stockToReturn, decimal moneyAmount, bool returnToCash, DateTime operationTime, bool isOffline = false,
             ICheckDetailId goods = null)
         {
             // Client may be null for an anonymous sale; the master transaction then has no source

@@ -42,8 +42,8 @@ namespace Belvinix.Core.Controllers.TransactionStuff
     /// <param name="priceStack">Стек объектов, который определяет цену.</param>
     /// <param name="priceContext">Контекст определения цены.</param>
     public TransactionInfo(ServicePoint sp, AccountStock from, AccountStock to, decimal amount, Geography place,
-                           TransactionType transactionType, SuperAccount fromSa, SuperAccount toSa, DateTime time, bool isOffline, bool needOmChange,
-                           PriceStack priceStack, PriceContext priceContext)
+                           TransactionType transactionType, SuperAccount fromSa, SuperAccount toSa, DateTime time, bool isOffline, bool needOmChange = true,
+                           PriceStack priceStack = null, PriceContext priceContext = null)
     {
       ServicePoint = sp;
       _from = from;

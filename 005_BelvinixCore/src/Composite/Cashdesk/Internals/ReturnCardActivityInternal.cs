@@ -31,7 +31,7 @@ namespace Belvinix.Core.Composite.Cashdesk.Internals
             Money clientMoney, 
             DateTime operationTime,
             bool isOffline,
-            Geography place)
+            Geography place = null)
         {
             // An unset operationTime is replaced by the current time, so callers may pass
             // default(DateTime).

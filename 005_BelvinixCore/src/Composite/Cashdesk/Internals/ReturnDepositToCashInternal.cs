@@ -30,8 +30,8 @@ namespace Belvinix.Core.Composite.Cashdesk.Internals
             decimal amount,
             MoneyNotEnoughPolitics moneyNotEnoughPolitics,
             DateTime operationTime,
-            bool isOffline,
-            Geography place,
+            bool isOffline = false,
+            Geography place = null,
             ICheckDetailId goods = null)
         {
             // If the client has no Money stock, or amount is zero, this returns before any
