@@ -18,7 +18,7 @@ namespace Belvinix.Core.MeansOfPay.ServicePointActivities
         /// The rights check runs first and chooses the destination stock. The balance check happens
         /// only when asked, and isStackCheck decides whether queued entries count toward it.
         /// </summary>
-        public static void Transfer(ServicePoint sp, Type accountStockType, Money source, Money dest, SuperAccount destSuperAccount, TransactionStack ts, decimal amount, DateTime operationTime, bool isStackCheck, PriceContext priceContext, PriceStack priceStack, bool isOffline, bool isCheckMoneyEnough, CheckRightParam checkRightParam)
+        public static void Transfer(ServicePoint sp, Type accountStockType, Money source, Money dest, SuperAccount destSuperAccount, TransactionStack ts, decimal amount, DateTime operationTime, bool isStackCheck = false, PriceContext priceContext = null, PriceStack priceStack = null, bool isOffline = false, bool isCheckMoneyEnough = false, CheckRightParam checkRightParam = CheckRightParam.Decent)
         {
             AccountStock destStockToLook = CheckRightActivity.CheckRight(source, dest, destSuperAccount, checkRightParam);
             if (isCheckMoneyEnough)
