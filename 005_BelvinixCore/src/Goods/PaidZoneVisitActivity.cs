@@ -57,7 +57,7 @@ namespace Belvinix.Core.Goods
         /// Looks up the visit stocks for an exit without moving any amount; with isAllowChanges it
         /// records the expected exit time as an update on the stack.
         /// </summary>
-        public static PaidZoneVisitResult PlanExitZone(ServicePoint sp, PaidZone zone, SuperAccount client, bool isAllowChanges, DateTime operationTime, bool isOffline, TransactionStack ts, decimal attendantAmount)
+        public static PaidZoneVisitResult PlanExitZone(ServicePoint sp, PaidZone zone, SuperAccount client, bool isAllowChanges, DateTime operationTime, bool isOffline, TransactionStack ts, decimal attendantAmount = 0)
         {
             PaidZoneVisit foundSpVisit;
             PaidZoneVisit foundClVisit;

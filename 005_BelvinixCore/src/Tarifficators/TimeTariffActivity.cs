@@ -23,7 +23,7 @@ namespace Belvinix.Core.Tarifficators
             TimeSpan shift,
             out PriceContext pc, out PriceStack ps,
             DateTime operationTime,
-            TimingScheduleTime? timingScheduleTime,
+            TimingScheduleTime? timingScheduleTime = null,
             bool throwPriceManagerException = true,
             System.Collections.Generic.IEnumerable<BookingPayMethod> payMethods = null,
             int? placetypeId = null)

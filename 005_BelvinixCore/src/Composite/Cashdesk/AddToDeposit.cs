@@ -24,7 +24,7 @@ namespace Belvinix.Core.Composite.Cashdesk
         public static void Add(
                 TransactionStack transactionStack, ServicePoint servicePoint,
                 SuperAccount sAccountTo, Money servicePointMoney, decimal amount, CheckRightParam moneyCheckRight,
-                DateTime operationTime, bool canAddBonus, Bonus servicePointBonus, decimal bonusAmount, 
+                DateTime operationTime, bool canAddBonus = false, Bonus servicePointBonus = null, decimal bonusAmount = 0, 
                 Data.Model.Seller.ICheckDetailId goods = null)
         {
             // Negative amounts are rejected before any transaction is opened.
