@@ -83,39 +83,39 @@ namespace Belvinix.Core.Helpers
                 MessageType.DeniedByTariif, good.Name, payMean.Name);
         }
 
-        public static string Abonement15Min(AbonementType abonementType, double round)
+        public static string Abonement15Min(this AbonementType abonementType, double round)
         {
             return SafeFormat(MessageType.Abonement15Min, abonementType.Name, round);
         }
 
-        public static string AbonementToday(Abonement abonement)
+        public static string AbonementToday(this Abonement abonement)
         {
             return SafeFormat(
                 MessageType.AbonementToday, abonement.AbonementType.Name, abonement.End);
         }
-        public static string Abonement(Abonement abonement)
+        public static string Abonement(this Abonement abonement)
         {
             return SafeFormat(
                 MessageType.Abonement, abonement.AbonementType.Name, abonement.End);
         }
-        public static string AbonementLimitedToday(Abonement abonement, DateTime end)
+        public static string AbonementLimitedToday(this Abonement abonement, DateTime end)
         {
             return SafeFormat(
                 MessageType.AbonementLimitedToday, abonement.AbonementType.Name, abonement.PassesLeft, end);
         }
-        public static string AbonementLimited(Abonement abonement, DateTime end)
+        public static string AbonementLimited(this Abonement abonement, DateTime end)
         {
             return SafeFormat(
                 MessageType.AbonementLimited, abonement.AbonementType.Name, abonement.PassesLeft, end);
         }
 
-        public static string TicketLastTime(CountTicketType cct)
+        public static string TicketLastTime(this CountTicketType cct)
         {
             return SafeFormat(
                 MessageType.TicketLastTime, cct.Name);
         }
 
-        public static string Ticket(CountTicket countTicket, decimal totalAmount)
+        public static string Ticket(this CountTicket countTicket, decimal totalAmount)
         {
             return SafeFormat(
                 MessageType.Ticket, countTicket.TicketType.Name, totalAmount, countTicket.Amount);
