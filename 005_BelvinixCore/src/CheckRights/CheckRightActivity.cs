@@ -45,7 +45,7 @@ namespace Belvinix.Core.CheckRights
         /// The cast throws InvalidCastException if the resolved stock is not a TStock.
         /// </summary>
         public static TStock CheckRight<TStock>(AccountStock source, [CanBeNull] AccountStock dest, 
-            ParentStockBase destSa, CheckRightParam checkDest) where TStock : AccountStock
+            ParentStockBase destSa, CheckRightParam checkDest = CheckRightParam.Decent) where TStock : AccountStock
         {
             return (TStock)CheckRight(source, dest, destSa, checkDest);
         }

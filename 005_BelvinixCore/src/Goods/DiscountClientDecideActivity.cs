@@ -27,7 +27,7 @@ namespace Belvinix.Core.Goods
         /// </summary>
         public static DecideClientDiscountResult DecideClientDiscount(Discount spDiscount, Discount clientDiscount, ServicePoint sp,
                                                                                 SuperAccount client, bool applyDiscount,
-                                                                                PriceContext pc, PriceStack ps, CheckRightParam checkRightParam, decimal amount = 0.0m)
+                                                                                PriceContext pc, PriceStack ps, CheckRightParam checkRightParam = CheckRightParam.Decent, decimal amount = 0.0m)
         {
             if (clientDiscount == null)
             {

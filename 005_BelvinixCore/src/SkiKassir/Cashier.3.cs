@@ -109,6 +109,20 @@ namespace Belvinix.Core.SkiKassir
 		}
 
 		/// <summary>
+		/// Незакрытые периоды бронирования ресурсов клиента: начало периода и название стока клиента
+		/// </summary>
+		internal static List<Tuple<DateTime, string>> GetOpenSpans( DbManager db, SuperAccount client )
+		{
+			var stocks = client.AccountStocks.Where( a => !a.IsNotCommitted ).ToDictionary( a => a.Id );
+			var ids = stocks.Keys.ToList();
+			return db.GetTable<Belvinix.Core.Data.Model.Bookings.BookingSpan>()
+				.Where( s => s.To == null && ids.Contains( s.ClientAccountStock.Id ) )
+				.ToList()
+				.Select( s => Tuple.Create( s.From, stocks[s.ClientAccountStock.Id].Name ) )
+				.ToList();
+		}
+
+		/// <summary>
 		/// Получить сумму выделенных денег, без учёта долгов
 		/// </summary>
 		public static decimal Nashete( Card card )
