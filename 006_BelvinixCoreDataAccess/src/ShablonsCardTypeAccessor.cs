@@ -83,6 +83,24 @@ namespace Belvinix.Core.Data.Access
 		}
 
         /// <summary>
+        /// получение для точки услуг: шаблоны категорий её товаров
+        /// </summary>
+        public static List<ShablonCardTypeDto> GetForServicePoint(DbManager db, int servicePointId)
+        {
+            var result = new List<ShablonCardTypeDto>();
+            foreach (var stock in AccountStockAccessor.CreateInstance().SelectForServicePoint(db, servicePointId))
+            {
+                var dto = GetForCategory(db, stock.StockCategory.Id);
+                if (dto.CategoryId == 0)
+                    continue;
+                dto.ServicePointId = servicePointId;
+                dto.ServicePointAccountStockId = stock.Id;
+                result.Add(dto);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// получение для точки услуг
         /// </summary>
         public static List<ShablonCardTypeDto> GetForServicePoint(int servicePointId)

@@ -396,14 +396,14 @@ namespace Belvinix.Core.Data.Access.Export
     {
       bool ret = true;
       //старые данные
-      var oldIncomes = list.SelectMany(a => a.Income).ToList(),
+      List<Operation.Entry> oldIncomes = list.SelectMany(a => a.Income).ToList(),
         oldOutcomes = list.SelectMany(a => a.Outcome).ToList(),
         oldSells = list.SelectMany(a => a.Sell).ToList(),
         oldPays = list.SelectMany(a => a.Pay).ToList(),
         oldReturns = list.SelectMany(a => a.Return).ToList();
 
       //новые данные
-      var newIncome = grouped.SelectMany(a => a.Income).ToList(),
+      List<Operation.Entry> newIncome = grouped.SelectMany(a => a.Income).ToList(),
         newOutcome = grouped.SelectMany(a => a.Outcome).ToList(),
         newSell = grouped.SelectMany(a => a.Sell).ToList(),
         newPay = grouped.SelectMany(a => a.Pay).ToList(),

@@ -429,6 +429,7 @@ CREATE TABLE IF NOT EXISTS Category (
     Days                         integer NULL,
     DisplayFormat                text NULL,
     ExpectedExitMinutes          real NULL,
+    ExtendedData                 text NULL,
     IsPercent                    boolean NULL,
     LinkedCategoryId             integer NULL,
     MaxTimes                     integer NULL,

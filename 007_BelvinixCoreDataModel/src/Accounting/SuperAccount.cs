@@ -462,6 +462,10 @@ namespace Belvinix.Core.Data.Model.Accounting
             CountTicket,
             Other,
             Booking,
+            /// <summary>Билет на число проходов (то же, что CountTicket)</summary>
+            Ticket = CountTicket,
+            /// <summary>Знак того, что прав больше, чем показано</summary>
+            AndMore,
         }
 
         public InfoType Type { get; set; }

@@ -16,5 +16,9 @@ namespace Belvinix.Core.Data.Model.Base
     {
         /// <summary>Временной шаблон (его Id хранят наследники как TimePatternId)</summary>
         public abstract TimePattern TimePattern { get; set; }
+
+        /// <summary>Расширенные параметры (хранятся сериализованными)</summary>
+        [BLToolkit.Mapping.MemberMapper(typeof(Belvinix.Common.Misc.DataAccess.SerializationMapper))]
+        public abstract PayMeanExtendedData ExtendedData { get; set; }
     }
 }

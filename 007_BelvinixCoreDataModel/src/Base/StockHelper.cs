@@ -19,6 +19,15 @@ namespace Belvinix.Core.Data.Model.Base
                 + " " + string.Format(Properties.Resources.StockHelper_GetTicketOrAbonementDesctiption_ToTime, string.Format(format, timeable.End));
         }
 
+        /// <summary>Имя права и срок его действия (если оно по времени)</summary>
+        public static void GetTicketOrAbonementDesctiption(System.Text.StringBuilder sb, AccountStock right, bool withTime)
+        {
+            sb.Append(right.Name);
+            var timeable = right as ITimeable;
+            if (timeable != null)
+                sb.Append(' ').Append(GetTicketOrAbonementDesctiption(timeable, withTime));
+        }
+
         /// <summary>
         /// Приводит телефон к виду +7XXXXXXXXXX (для региона RU); нераспознанный номер возвращается как есть
         /// </summary>

@@ -28,6 +28,12 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
             get { return _timingIntervals; }
         }
 
+        /// <summary>Перебор интервалов расписания</summary>
+        public System.Collections.IEnumerator GetEnumerator()
+        {
+            return _timingIntervals.GetEnumerator();
+        }
+
         public override void AcceptChanges()
         {
             base.AcceptChanges();

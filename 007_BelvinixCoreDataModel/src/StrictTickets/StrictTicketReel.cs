@@ -31,6 +31,20 @@ namespace Belvinix.Core.Data.Model.StrictTickets
         [Nullable]
         public abstract int? UserId { get; set; }
 
+        private AAASecurity.User _owner;
+
+        /// <summary>Кассир, за которым бобина (его Id - UserId)</summary>
+        [MapIgnore]
+        public AAASecurity.User Owner
+        {
+            get { return _owner; }
+            set
+            {
+                _owner = value;
+                UserId = value == null ? (int?)null : value.Id;
+            }
+        }
+
         /// <summary>Номер последнего бланка</summary>
         [MapIgnore]
         public int End

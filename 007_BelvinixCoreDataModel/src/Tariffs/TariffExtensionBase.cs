@@ -45,8 +45,8 @@ namespace Belvinix.Core.Data.Model.Tariffs
         [MapField("ParentTariffExtensionId"), Nullable]
         public abstract int? ParentId { get; set; }
 
-        [Parameter(true)]
-        public abstract bool Enable { get; set; }
+        [Parameter(true), MapField("Enable")]
+        public abstract bool Enabled { get; set; }
         public abstract bool Allow { get; set; }
         public abstract decimal Amount { get; set; }
         public abstract decimal AttendantAmount { get; set; }
@@ -56,7 +56,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
         [Parameter(1.0)]
         public abstract decimal Coeff { get; set; }
         public abstract int Round { get; set; }
-        public abstract int OrderOfPayments { get; set; }
+        public abstract OrderOfPayments OrderOfPayments { get; set; }
         public abstract bool IsCompletePay { get; set; }
         public abstract bool CanAddBonus { get; set; }
         /// <summary>Тег (для расширения по числовому тегу)</summary>
@@ -80,6 +80,22 @@ namespace Belvinix.Core.Data.Model.Tariffs
             get { return _extensions; }
         }
 
+        /// <summary>Дочернее расширение по номеру</summary>
+        [MapIgnore]
+        public TariffExtensionBase this[int index]
+        {
+            get { return _extensions[index]; }
+        }
+
+        /// <summary>Включить расширение и всё его дерево: цена считается и разрешена в любой ветке</summary>
+        public void Enable()
+        {
+            Enabled = true;
+            Allow = true;
+            foreach (var e in Extensions)
+                e.Enable();
+        }
+
         /// <summary>Добавить дочернее расширение</summary>
         public void Add(TariffExtensionBase extension)
         {
@@ -97,7 +113,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
         /// <summary>Рассчитать стоимость по ветке этого расширения</summary>
         public void Calculate(TariffExtensionBase ext, BaseTariff tariff, PriceContext context, PriceStack price)
         {
-            if (!Enable)
+            if (!Enabled)
                 return;
             CalculatePrice(ext ?? this, tariff, context, price);
         }

@@ -4,6 +4,12 @@ namespace BLToolkit.EditableObjects
 {
 	public partial class EditableList<T>
 	{
+		/// <summary>BLToolkit's EditableList is an ArrayList: the list seen as one (changes go into this list).</summary>
+		public static explicit operator System.Collections.ArrayList(EditableList<T> list)
+		{
+			return System.Collections.ArrayList.Adapter(list);
+		}
+
 		/// <summary>Adds an item given as object (a derived list may convert it first).</summary>
 		public virtual int Add(object value)
 		{
