@@ -204,6 +204,81 @@ namespace Belvinix.Core.Data.Access.Export
     }
 
     /// <summary>
+    /// Операции по транзакциям: по одной на мастер-транзакцию. Перемещение товара клиенту - продажа (Sell), от
+    /// клиента - возврат (Return); средство оплаты, ушедшее со счёта на счёт, - оплата (Pay), появившееся на
+    /// счёте - приход (Income), списанное - расход (Outcome). Категории без NN (при useIdAsNn - с Id вместо NN)
+    /// не выгружаются.
+    /// </summary>
+    public List<Operation> SelectOperations(DbManager db, IQueryable<MasterTransaction> transactions, bool useIdAsNn)
+    {
+      try
+      {
+        var categories = new HashSet<int>(Categories(db, useIdAsNn).Where(_ => _.NN != null && _.NN != "").Select(_ => _.Id));
+        var stocks = db.GetTable<Belvinix.Core.Data.Model.Base.AccountStock>();
+        var details = (from d in db.GetTable<TransactionDetail>()
+                       join m in transactions on d.MasterTransactionId equals m.Id
+                       from sf in stocks.Where(_ => _.Id == d.StockInfoFrom.Id).DefaultIfEmpty()
+                       from st in stocks.Where(_ => _.Id == d.StockInfoTo.Id).DefaultIfEmpty()
+                       select new
+                       {
+                         m.Id, m.TransTime, ServicePointId = (int?)m.ServicePoint.Id, m.CheckDetailId, d.Amount,
+                         d.SuperAccountIdFrom, d.SuperAccountIdTo,
+                         FromType = (StockName?)sf.StockType, FromCategory = (int?)sf.StockCategory.Id,
+                         ToType = (StockName?)st.StockType, ToCategory = (int?)st.StockCategory.Id
+                       }).ToList();
+        var servicePoints = SelectServicePoints(db).ToDictionary(_ => _.Id, _ => _.OrganizationId);
+
+        var result = new List<Operation>();
+        foreach (var group in details.GroupBy(_ => _.Id).OrderBy(_ => _.Key))
+        {
+          var first = group.First();
+          var operation = new Operation { Id = first.Id, TransTime = first.TransTime, CheckDetailId = first.CheckDetailId ?? 0 };
+          if (first.ServicePointId != null && servicePoints.ContainsKey(first.ServicePointId.Value))
+          {
+            operation.ServicePointId = first.ServicePointId.Value;
+            operation.OrganizationId = servicePoints[operation.ServicePointId];
+          }
+          foreach (var d in group)
+          {
+            var type = GetGoodStockType((d.FromType ?? d.ToType).Value, (d.ToType ?? d.FromType).Value);
+            var toGood = d.ToType == type;
+            var entry = new Operation.Entry
+                        {
+                          StockType = type,
+                          CategoryId = (toGood ? d.ToCategory : d.FromCategory) ?? 0,
+                          Amount = d.Amount,
+                          ClientId = toGood ? d.SuperAccountIdTo : d.SuperAccountIdFrom
+                        };
+            if (!categories.Contains(entry.CategoryId))
+              continue;
+            if (type.IsGood())
+              (toGood ? operation.Sell : operation.Return).Add(entry);
+            else if (d.FromType == null)
+              operation.Income.Add(entry);
+            else if (d.ToType == null)
+              operation.Outcome.Add(entry);
+            else
+            {
+              entry.ClientId = d.SuperAccountIdFrom;
+              operation.Pay.Add(entry);
+            }
+          }
+          if (operation.Sell.Count + operation.Return.Count + operation.Pay.Count + operation.Income.Count + operation.Outcome.Count > 0)
+            result.Add(operation);
+        }
+        return result;
+      }
+      catch (ExportException)
+      {
+        throw;
+      }
+      catch (Exception ex)
+      {
+        throw new ExportException(string.Format(Resources.ExportAccessor_SelectOperations_GeneralError, ex.Message));
+      }
+    }
+
+    /// <summary>
     /// When the two differ and the first is a pay while the second is a good, the good wins. In
     /// every other case the first is returned.
     /// </summary>

@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using Belvinix.Common;
+using Belvinix.Core.Data.Access.Export;
+using BLToolkit.Data;
+using Xunit;
+
+namespace Belvinix.Tests.DataAccess
+{
+    [Collection("DataAccess")]
+    public class ExportTests
+    {
+        public ExportTests()
+        {
+            AccessDb.Init();
+        }
+
+        [Fact]
+        public void SaleIsExportedAsSellAndPay()
+        {
+            var cash = AccessDb.Client("Касса");
+            var client = AccessDb.Client("Клиент");
+            var money = AccessDb.Category(StockName.Money, "Рубль");
+            var goods = AccessDb.Category(StockName.CountGoodsCategory, "Шоколад");
+            var cashMoney = AccessDb.Stock(StockName.Money, cash, money);
+            var clientMoney = AccessDb.Stock(StockName.Money, client, money);
+            var clientGoods = AccessDb.Stock(StockName.CountGoods, client, goods);
+            var time = new DateTime(2030, 1, 1).AddMinutes(AccessDb.NewId());
+            AccessDb.Execute("INSERT INTO MasterTransaction (SuperAccountFrom, SuperAccountTo, TransTime) VALUES (@p0, @p1, @p2)", cash, client, time);
+            AccessDb.Execute("INSERT INTO TransactionDetail (MasterTransactionId, StockInfoIdFrom, StockInfoIdTo, SuperAccountIdFrom, SuperAccountIdTo, Amount) " +
+                "SELECT max(MasterTransactionId), @p0, @p1, @p2, @p3, 300 FROM MasterTransaction", clientMoney, cashMoney, client, cash);
+            AccessDb.Execute("INSERT INTO TransactionDetail (MasterTransactionId, StockInfoIdTo, SuperAccountIdTo, Amount) " +
+                "SELECT max(MasterTransactionId), @p0, @p1, 1 FROM MasterTransaction", clientGoods, client);
+
+            var operation = ExportAccessor.CreateInstance().SelectOperations(time, time.AddMinutes(1), true).Single();
+
+            var sell = operation.Sell.Single();
+            var pay = operation.Pay.Single();
+            Assert.Equal(goods, sell.CategoryId);
+            Assert.Equal(client, sell.ClientId);
+            Assert.Equal(StockName.Money, pay.StockType);
+            Assert.Equal(300m, pay.Amount);
+            Assert.Equal(client, pay.ClientId);
+        }
+    }
+}
