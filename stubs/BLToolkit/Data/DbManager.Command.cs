@@ -121,7 +121,7 @@ namespace BLToolkit.Data
 		public List<T> ExecuteList<T>()
 		{
 			RaiseInitCommand();
-			return ((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(typeof(T)).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<T>().ToList();
+			return ((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(typeof(T)).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => (T)ObjectFactoryInterceptor.Create(o, typeof(T))).ToList();
 		}
 
 		public L ExecuteList<L, T>(L list) where L : IList<T>

@@ -119,6 +119,13 @@ namespace BLToolkit.Data
 
 		public override object EntityCreated(EntityCreatedEventData eventData, object entity)
 		{
+			return Create(entity, entity.GetType());
+		}
+
+		/// <summary>The object of the type the factory picks, if it is a resultType (a query reading into an abstract
+		/// base, as ExecuteList does, takes any derived type; a LINQ query only the type it reads).</summary>
+		internal static object Create(object entity, Type resultType)
+		{
 			var type = entity.GetType();
 			ObjectFactoryAttribute attr;
 			lock (_factories)
@@ -134,7 +141,7 @@ namespace BLToolkit.Data
 
 			var mapper = Map.GetObjectMapper(type);
 			var obj    = attr.ObjectFactory.CreateInstance(mapper.TypeAccessor, new InitContext { DataSource = mapper, SourceObject = entity, ObjectMapper = mapper, MappingSchema = Mapping.MappingSchema.Default });
-			if (obj == null || obj.GetType() == type || !type.IsInstanceOfType(obj))
+			if (obj == null || obj.GetType() == type || !resultType.IsInstanceOfType(obj))
 			{
 				var loaded = entity as EditableObjects.EditableObject;
 				if (loaded != null)

@@ -121,10 +121,15 @@ namespace BLToolkit.Mapping
 			get { return MappingSchema.Default; }
 		}
 
-		/// <summary>The extension of each member (the replacement has no XML extensions: none).</summary>
-		protected IDictionary<string, object> Extension
+		/// <summary>The extension of each member (the replacement has no XML extensions: none, as BLToolkit gives for a member without one).</summary>
+		protected NoMemberExtensions Extension
 		{
-			get { return new Dictionary<string, object>(); }
+			get { return new NoMemberExtensions(); }
+		}
+
+		protected class NoMemberExtensions
+		{
+			public object this[string memberName] { get { return null; } }
 		}
 
 		protected string GetFieldName(MemberAccessor ma)

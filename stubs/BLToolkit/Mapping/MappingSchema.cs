@@ -117,6 +117,13 @@ namespace BLToolkit.Mapping
 				if (!destMapper._members.TryGetValue(m.Name, out d))
 					continue;
 				var v = m is PropertyInfo ? ((PropertyInfo)m).GetValue(source, null) : ((FieldInfo)m).GetValue(source);
+				// a nested object (e.g. the category read by its Id) fills the dest's own one where that is of a derived type
+				var cur = v == null || v is string || v.GetType().IsValueType ? null : d is PropertyInfo ? ((PropertyInfo)d).GetValue(dest, null) : ((FieldInfo)d).GetValue(dest);
+				if (cur != null && cur.GetType() != v.GetType() && TypeBuilder.TypeFactory.GetOriginalType(v.GetType()).IsInstanceOfType(cur))
+				{
+					Map.GetObjectMapper(v.GetType()).CopyTo(v, cur);
+					continue;
+				}
 				if (d is PropertyInfo) ((PropertyInfo)d).SetValue(dest, v, null);
 				else                   ((FieldInfo)d).SetValue(dest, v);
 			}
