@@ -30,7 +30,7 @@ namespace Belvinix.Core.Data.Access
         /// Serialises the one-time startup check so that only the first constructed accessor runs
         /// it, even when several are created at once on different threads.
         /// </summary>
-        private static readonly object CheckSyncRoot;
+        private static readonly object CheckSyncRoot = new object();
 
         /// <summary>
         /// Holds the pending startup check. Once it has run it is reset to null, so later
@@ -57,6 +57,17 @@ namespace Belvinix.Core.Data.Access
         private static readonly CategoryAccessor _categoryAccessor;
 
         private static readonly PlaceTypeAccessor _placeTypeAccessor;
+
+        static BaseTariffAccessor()
+        {
+            GetTariff = (db, goodId, payId) => db.GetTable<BaseTariff>().FirstOrDefault(t => t.Good.Id == goodId && t.PayRight.Id == payId);
+            _dayTypeAccessor = DayTypeAccessor.CreateInstance();
+            _tagAccessor = TagAccessor.CreateInstance();
+            _clientCategoryAccessor = ClientCategoryAccessor.CreateInstance();
+            _extensionQuery = new SqlQuery<TariffExtensionBase>();
+            _categoryAccessor = CategoryAccessor.CreateInstance();
+            _placeTypeAccessor = PlaceTypeAccessor.CreateInstance();
+        }
 
         /// <summary>
         /// Конструктор.

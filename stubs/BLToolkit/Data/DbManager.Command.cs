@@ -134,7 +134,7 @@ namespace BLToolkit.Data
 		public ArrayList ExecuteList(Type type)
 		{
 			RaiseInitCommand();
-			return new ArrayList(((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(type).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().ToList());
+			return new ArrayList(((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(type).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => ObjectFactoryInterceptor.Create(o, type)).ToList());
 		}
 
 		public T ExecuteObject<T>()
@@ -179,7 +179,7 @@ namespace BLToolkit.Data.DataProvider
 		ParameterToName,
 	}
 
-	/// <summary>The PostgreSQL provider: names are written unquoted (lower case in the database), parameters as @name.</summary>
+	/// <summary>The PostgreSQL provider: names are written unquoted (lower case in the database) but for reserved words, parameters as @name.</summary>
 	public class DataProviderBase
 	{
 		internal static readonly DataProviderBase Instance = new DataProviderBase();
@@ -197,6 +197,9 @@ namespace BLToolkit.Data.DataProvider
 					return "@" + value;
 				case ConvertType.ParameterToName:
 					return value.ToString().TrimStart('@');
+				case ConvertType.NameToQueryField:
+					// as linq2db writes them: a reserved word quoted (the create script names these columns so), others unquoted
+					return LinqToDB.Internal.DataProvider.ReservedWords.IsReserved(value.ToString(), "PostgreSQL") ? "\"" + value + "\"" : value;
 			}
 			return value;
 		}

@@ -90,7 +90,7 @@ namespace BLToolkit.Mapping
 			foreach (var m in members)
 			{
 				_members[m.Name] = m;
-				var mf = (MapFieldAttribute)Attribute.GetCustomAttribute(m, typeof(MapFieldAttribute), true);
+				var mf = (MapFieldAttribute)Attribute.GetCustomAttributes(m, typeof(MapFieldAttribute), true).FirstOrDefault();
 				if (mf != null && !_members.ContainsKey(mf.MapName))
 					_members[mf.MapName] = m;
 			}

@@ -20,7 +20,7 @@ namespace Belvinix.Tests.DataAccess
         {
             var cash = AccessDb.Client("Касса");
             var client = AccessDb.Client("Клиент");
-            var money = AccessDb.Category(StockName.Money, "Рубль");
+            var money = AccessDb.Category(StockName.Currency, "Рубль");
             var goods = AccessDb.Category(StockName.CountGoodsCategory, "Шоколад");
             var cashMoney = AccessDb.Stock(StockName.Money, cash, money);
             var clientMoney = AccessDb.Stock(StockName.Money, client, money);
