@@ -30,7 +30,7 @@ namespace ALVITIA.Common.Exceptions
         {
             using (var logger = new SimpleLogger())
             {
-                logger.ToLog(_description.Source ?? this, _description.IsTerminating ? "Terminating" : "Save", _description.Exception);
+                logger.ToLog(_description.Source ?? this, _description.IsTerminating ? "Terminating" : "Save", _description.Exception + ErrorMessageReporter.GetReportParts());
             }
         }
     }
