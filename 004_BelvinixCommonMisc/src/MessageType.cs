@@ -294,6 +294,19 @@ namespace Belvinix.Common.Misc
         EndClientTimeStop = Undefined + 24,
         /// <summary> слайд 27 нет останова по времени</summary>
         [Caption(typeof(MessageTypeCaptions), "NoTimeStopBegin")]
-        NoTimeStopBegin = Undefined + 25
+        NoTimeStopBegin = Undefined + 25,
+        // имена, под которыми MessageHelper берёт эти сообщения
+        [Caption(typeof(MessageTypeCaptions), "NotActive")]
+        InActMessage = NotActive,
+        [Caption(typeof(MessageTypeCaptions), "DeniedByTariff")]
+        DeniedByTariif = DeniedByTariff,
+        [Caption(typeof(MessageTypeCaptions), "NoFacility")]
+        NoFacilityForServicePoint = NoFacility,
+        [Caption(typeof(MessageTypeCaptions), "BookingNotInTime1")]
+        BookingNotInTime = BookingNotInTime1,
+        [Caption(typeof(MessageTypeCaptions), "BookingNotInTime2")]
+        BookingNotIntTimeFrom = BookingNotInTime2,
+        [Caption(typeof(MessageTypeCaptions), "WrongPlaceForActivity")]
+        WrongForActivity = WrongPlaceForActivity
     }
 }

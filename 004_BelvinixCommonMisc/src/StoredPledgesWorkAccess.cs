@@ -12,6 +12,10 @@ namespace Belvinix.Common.Misc
         [Caption("Разрешить")]
         Allow = 1,
         [Caption("Автоматически брать и возвращать")]
-        Auto = 2
+        Auto = 2,
+        [Caption("Запретить")]
+        NoAccess = Deny,
+        [Caption("Автоматически брать и возвращать")]
+        EnabledAll = Auto
     }
 }

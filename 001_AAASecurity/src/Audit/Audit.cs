@@ -70,7 +70,13 @@ namespace AAASecurity.Audit
                 /// Other events
                 /// </summary>
                 [Caption("Другое")]
-                Other = 0x10
+                Other = 0x10,
+
+                /// <summary>
+                /// Events relating to cash operations
+                /// </summary>
+                [Caption("Операция")]
+                Operation = 0x20
             }
 
             /// <summary>

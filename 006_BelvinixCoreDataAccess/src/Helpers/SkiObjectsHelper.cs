@@ -136,12 +136,12 @@ namespace Belvinix.Core.Data.Access.Helpers
             return AccountStockHelper.FindAccountStockWithPrimaryProperty<T>(parent, category, null);
         }
 
-        public static Bonus FindBonus(ParentStockBase parent)
+        public static Bonus FindBonus(this ParentStockBase parent)
         {
             return FindByCategory<Bonus>(parent, Bonus);
         }
 
-        public static Money FindMoney(ParentStockBase parent)
+        public static Money FindMoney(this ParentStockBase parent)
         {
             return FindByCategory<Money>(parent, Currency);
         }
