@@ -31,6 +31,7 @@ namespace Belvinix.Core.Data.Model.Base
         NoLoad = None,
         NotLoaded = None,
         Pending = None,
+        Empty = None,
         Minimal = Plain,
         ReadOnly = Plain,
         Child = Plain,

@@ -104,6 +104,12 @@ namespace Belvinix.Core.Data.Model.Procat
             return false;
         }
 
+        /// <summary>Привязан ли инвентарь к карте (атрибут Linked его класса)</summary>
+        public bool IsLinked()
+        {
+            return LinkedAttribute.IsLinked(this);
+        }
+
         /// <summary>
         /// Blocks client deletion whenever any amount remains, positive or negative, regardless of
         /// the delete mode or date.

@@ -14,6 +14,9 @@ namespace Belvinix.Core.Data.Model.Tariffs
         BookingOnly = 1,
 
         [Caption("Запрет оплаты бронью")]
-        DenyBooking = 2
+        DenyBooking = 2,
+
+        [Caption("Запрет оплаты бронью")]
+        Denied = DenyBooking
     }
 }

@@ -42,7 +42,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
         /// <summary>Учётный период; null - берётся из тарифа</summary>
         public TimingScheduleTime? TimingScheduleTime { get; set; }
         /// <summary>Допустимые способы оплаты брони (категории клиента); null - любые</summary>
-        public ICollection<BookingPayMethod> PayMeanMethods { get; set; }
+        public IEnumerable<BookingPayMethod> PayMeanMethods { get; set; }
         public int? PlaceTypeId { get; set; }
         public bool IsPayByBooking { get; set; }
 

@@ -9,14 +9,14 @@ namespace Belvinix.Core.Data.Model.Tariffs
     /// </summary>
     public class PriceStack
     {
-        private List<PriceItem> _details = new List<PriceItem>();
+        private List<Entry> _details = new List<Entry>();
 
         public static PriceStack CreateInstance()
         {
             return new PriceStack { Count = 1 };
         }
 
-        public static PriceStack CreateInstance(bool allow, decimal? price)
+        public static PriceStack CreateInstance(bool allow, decimal? price = null)
         {
             var stack = CreateInstance();
             stack.Allow = allow;
@@ -24,17 +24,21 @@ namespace Belvinix.Core.Data.Model.Tariffs
             return stack;
         }
 
-        /// <summary>Строка расчёта: сумма за количество</summary>
+        /// <summary>Строка расчёта: сумма за количество (минут) по учётному интервалу и позиции тарифа</summary>
         public class Entry
         {
             public decimal Count { get; set; }
             public decimal Amount { get; set; }
+            public decimal AttendantAmount { get; set; }
+            public ScheduleObjects.TimingInterval Interval { get; set; }
+            public PriceItem PriceItem { get; set; }
         }
 
         /// <summary>Добавляет строку расчёта к итогу</summary>
         public void Add(Entry entry)
         {
             Amount += entry.Amount;
+            _details.Add(entry);
         }
 
         public bool Allow { get; set; }
@@ -46,7 +50,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
         public BookingPayMethod PayBookingMethod { get; set; }
 
         /// <summary>Позиции расчёта</summary>
-        public List<PriceItem> Details
+        public List<Entry> Details
         {
             get { return _details; }
         }
