@@ -26,6 +26,13 @@ namespace Belvinix.Common.Misc
     }
 
     /// <summary>
+    /// Глобальная конфигурация без локальной части
+    /// </summary>
+    public class Configuration : Configuration<GlobalConfiguration>
+    {
+    }
+
+    /// <summary>
     /// Представляет одну, возможно, локальную глобальную конфигурацию
     /// </summary>
     [XmlTypeAttribute(AnonymousType = true)]

@@ -316,5 +316,16 @@ namespace Belvinix.Core.Data.Access
 			return Exec(ExcistsForGood, categoryId);
 		}
 
+		public Activity LoadActivityBySchedule(int scheduleId)
+		{
+			return Exec(LoadActivityBySchedule, scheduleId);
+		}
+
+		public Activity LoadActivityBySchedule(DbManager db, int scheduleId)
+		{
+			ActivitySchedule schedule = ActivityScheduleAccessor.CreateInstance().SelectByKey(db, scheduleId);
+			return schedule == null ? null : schedule.Activity;
+		}
+
 	}
 }

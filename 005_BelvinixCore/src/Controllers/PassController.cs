@@ -1417,7 +1417,7 @@ namespace Belvinix.Core.Controllers
         public IControlCommunicationConfig GetCtrlCommConfig(out SecurityMode outWcfSecMode)
         {
             outWcfSecMode = GlobalConfiguration.Global.WCFSecurityMode;
-            return GlobalConfiguration.Global.GetDashConfigItem(SkiModule.SlaveTerminal, Environment.MachineName);
+            return GlobalConfiguration.Global.GetDashConfigItem(Belvinix.Common.Misc.ControlCommunication.SkiModule.SlaveTerminal, Environment.MachineName);
         }
 
         #endregion
@@ -1493,12 +1493,12 @@ namespace Belvinix.Core.Controllers
                     {
                         var activityId = skiReader.ActivityId;
                         var activityPlaceId = skiReader.ActivityPlaceId;
-                        dr = DecidePaidZoneExit.Decide(_servicepoint, client, inPaidZone, inPassTime, offline, place, activityPlaceId, activityId, true, closeClientAccount: closeClientAccount);
+                        dr = DecidePaidZoneExit.Decide(_servicepoint, client, inPaidZone, inPassTime, offline, place, activityPlaceId, activityId, true, expectClose: closeClientAccount);
                         skiPassContext.AccessType = dr.BookingAccessType;
                     }
                     if (skiPassContext.AccessType == null)
                     {
-                        dr = DecidePaidZoneExit.Decide(_servicepoint, client, inPaidZone, null, inPassTime, offline, true, closeClientAccount: closeClientAccount);
+                        dr = DecidePaidZoneExit.Decide(_servicepoint, client, inPaidZone, null, inPassTime, offline, true, expectClose: closeClientAccount);
                         skiPassContext.AccessType = dr.ClassicAccessType;
                     }
 
@@ -1610,7 +1610,7 @@ namespace Belvinix.Core.Controllers
                     {
                         var activityId = skiReader.ActivityId;
                         var activityPlaceId = skiReader.ActivityPlaceId;
-                        dr = FullPaidZoneExit.Sell(_servicepoint, client, inPaidZone, inPassTime, offline, place, activityPlaceId, activityId, closeClientAccount: closeClientAccount);
+                        dr = FullPaidZoneExit.Sell(_servicepoint, client, inPaidZone, inPassTime, offline, place, activityPlaceId, activityId, expectClose: closeClientAccount);
                         accessType = dr.BookingAccessType;
                     }
                     if (accessType == null)

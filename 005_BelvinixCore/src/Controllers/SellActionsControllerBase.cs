@@ -181,7 +181,7 @@ namespace Belvinix.Core.Controllers
             {
                 // The bonus controller is given the price after subtracting discountAmount, so
                 // bonuses are judged on the discounted cost.
-                var bonusController = new BonusControllerExplicit(priceContext, client, cd, abonementCost - discountAmount);
+                var bonusController = new BonusControllerExplicit(priceContext, client, cd, abonementCost - discountAmount, 0, 0);
                 bonusController.Determine();
                 canPayBonus = BonusAutoPay && bonusController.IsCanPayByBonuses;
                 bonusAmountToPay = canPayBonus ? bonusController.BonusAmount : 0;
@@ -242,7 +242,8 @@ namespace Belvinix.Core.Controllers
                         var ticketTypeStock = cd.FindAccountStockWithPrimaryProperty<CountTicketTypeStock>(ticket);
                         var result = SellTicketForDeposit.Sell(ref ts, operationTime, cd, client, ticketTypeStock, ps.Amount,
                                                                sellTime, schedules, client.Money,
-                                                               ps.Amount, DiscountSource.NotUsingDiscount, null);
+                                                               ps.Amount, DiscountSource.NotUsingDiscount, null, null, 0,
+                                                               cd.FindBonus(), client, 0, 0, false, false, false);
 
                         return result.Created;
                     });

@@ -310,7 +310,7 @@ namespace Belvinix.Core.Helpers
 						try
 						{
 						    ActivitySchedule activitySchedule = bas.ActivityBookingInfo.ActivitySchedule;
-						    // Run with stub transaction maker and validator and drop false, so
+						    // Run with stub transaction maker and validator and expectClose false, so
 						    // this is a price preview only.
 						    var aControl = DecidePaidZoneExit.Decide(
 						        servicePoint,
@@ -322,11 +322,11 @@ namespace Belvinix.Core.Helpers
                                 activitySchedule.Place.Id,
                                 activitySchedule.Activity.Id,
                                 false,
-						        transactionStack: null,
-                                returnOrderState: false,
-						        tranMaker: new DecideExitTranMakerStub(),
+						        ts: null,
+                                isThrowTerminateException: false,
+						        maker: new DecideExitTranMakerStub(),
                                 validator: new DecideExitValidatorStub(sa),
-                                drop: false
+                                expectClose: false
                             );
 
 							var scheduleAccountStock = aControl.BookingAccessType as BookingAccountStock;
@@ -381,7 +381,7 @@ namespace Belvinix.Core.Helpers
 							allowNegative,
 							new DecideExitTranMakerStub(),
                             new DecideExitValidatorStub(sa),
-                            drop: false
+                            expectClose: false
                         );
 
 					    aboneSubstraction = c.AbonementSubstracts;

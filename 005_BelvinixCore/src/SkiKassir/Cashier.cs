@@ -209,8 +209,7 @@ namespace Belvinix.Core.SkiKassir
 			GoodsEntryEx g = null;
 			if (!noneregzone || isAttendantPass)
 			{
-				g = AddTovar(AccountStockMoney, clientCard, zonePrice, stack, decideResult.PriceContext, goodType, String.Empty, isCheckEntry: true,
-					doNotCalculatePrice: !isAttendantPass);
+				g = AddTovar(AccountStockMoney, clientCard, zonePrice, stack, decideResult.PriceContext, goodType, String.Empty);
 
 				if (isAttendantPass)
 				{
@@ -293,7 +292,7 @@ namespace Belvinix.Core.SkiKassir
 			// at the current time. The forced sum is then fixed on it.
 			var priceContext = decideResult.PriceContext ??
 			                   _priceManager.InitPriceContext(_cashDesk.Money.StockCategory, null, null,
-				                   1, DT, DT, TimeCheck);
+				                   1, DT, DT, TimeCheck, null);
 			priceContext.FixedAmount = sum;
 			var ge = AddCheckEntry(AccountStockMoney, c, priceContext,
 				GoodsEntryEx.TypeGood.TGZonePaidOutByForce);

@@ -46,7 +46,7 @@ namespace Belvinix.Core.Data.Access.Helpers
 			Contract.Requires<ArgumentNullException>(null != client, "Не задан владелец брони");
 		}
 
-		public static void AssertDecideSellBookingParameters(ActivitySchedule schedule, 
+		public static bool AssertDecideSellBookingParameters(ActivitySchedule schedule, 
 			DateTime operationTime, Place place, decimal quantity)
 		{
 			Contract.Requires<ArgumentException>(
@@ -59,6 +59,7 @@ namespace Belvinix.Core.Data.Access.Helpers
 			// Quantity must be strictly positive; zero is rejected.
 			Contract.Requires<ArgumentException>(
 				quantity > decimal.Zero, "Нужно бронировать количество большее нуля");
+			return true;
 		}
 
 		/// <summary>

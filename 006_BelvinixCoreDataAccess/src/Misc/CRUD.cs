@@ -11,5 +11,5 @@ namespace Belvinix.Core.Data.Access.Misc
     /// <summary>
     /// Chooses whether a record is written as a new row or as an update to an existing one.
     /// </summary>
-    public enum CRUD { Insert, Update }
+    public enum CRUD { Insert, Update, Create = Insert }
 }

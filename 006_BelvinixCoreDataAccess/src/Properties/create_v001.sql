@@ -1340,12 +1340,12 @@ CREATE FUNCTION sp_reportSuperAccountTransactions(sa integer, date_from timestam
 RETURNS TABLE (MasterTransactionId integer, TransTime timestamp, StockTypeIdFrom integer, StockInfoIdFrom integer,
                Amount numeric, AbsAmount numeric, Comment text, PayName text, GoodStockTypeIdTo integer,
                GoodStockInfoIdFrom integer, GoodStockInfoIdTo integer, GoodSuperAccountIdTo integer,
-               GoodAmount numeric, GoodName text, ContractorType integer)
+               GoodAmount numeric, GoodName text, ContractorType integer, TransactionSuperAccountIdFrom integer)
 LANGUAGE sql AS $$
     SELECT mt.MasterTransactionId, mt.TransTime, sf.StockType, pay.StockInfoIdFrom,
            CASE WHEN pay.SuperAccountIdFrom = sa THEN -pay.Amount ELSE pay.Amount END, abs(pay.Amount),
            mt.ExternalId, sf.Name, gt.StockType, good.StockInfoIdFrom, good.StockInfoIdTo, good.SuperAccountIdTo,
-           good.Amount, gt.Name, c.Type
+           good.Amount, gt.Name, c.Type, pay.SuperAccountIdFrom
     FROM MasterTransaction mt
     JOIN TransactionDetail pay ON pay.MasterTransactionId = mt.MasterTransactionId
     LEFT JOIN AccountStock sf ON sf.AccountStockId = pay.StockInfoIdFrom

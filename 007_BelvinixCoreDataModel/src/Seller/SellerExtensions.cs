@@ -16,18 +16,20 @@ namespace Belvinix.Core.Data.Model.Seller
         /// <summary>
         /// Стоки точки обслуживания и клиента одной категории: переданные или найденные у владельцев. Точка обслуживания
         /// без такого стока не настроена на эту категорию (строгая проверка - ошибка); клиенту без такого стока он
-        /// создаётся (кроме UseExisting; CheckDest и DepositShouldExists требуют, чтобы он уже был)
+        /// создаётся (кроме UseExisting и OnlyClientMayUse; CheckDest и DepositShouldExists требуют, чтобы он уже был).
+        /// Сток клиента ищется среди удовлетворяющих condition; не найден и задано message - ошибка с этим сообщением
         /// </summary>
         public static AssertSpRightsResult<T> AssertSpRights<T>(this T spStock, T clientStock, ServicePoint servicePoint, SuperAccount client,
-            CheckRightParam checkRight = CheckRightParam.None)
+            CheckRightParam checkRight = CheckRightParam.None, string message = null, Func<T, bool> condition = null)
             where T : AccountStock
         {
-            var result = AssertSpRights(typeof(T), spStock, clientStock, servicePoint, client, checkRight);
+            var result = AssertSpRights(typeof(T), spStock, clientStock, servicePoint, client, checkRight, message,
+                condition == null ? (Func<AccountStock, bool>)null : a => condition((T)a));
             return new AssertSpRightsResult<T> { FoundSpStock = (T)result.FoundSpStock, FoundClientStock = (T)result.FoundClientStock };
         }
 
         public static AssertSpRightsResult<AccountStock> AssertSpRights(Type stockType, AccountStock spStock, AccountStock clientStock, ServicePoint servicePoint,
-            SuperAccount client, CheckRightParam checkRight = CheckRightParam.None)
+            SuperAccount client, CheckRightParam checkRight = CheckRightParam.None, string message = null, Func<AccountStock, bool> condition = null)
         {
             var sample = spStock ?? clientStock;
             if (sample == null)
@@ -43,13 +45,16 @@ namespace Belvinix.Core.Data.Model.Seller
 
             if (result.FoundClientStock == null && client != null)
             {
-                result.FoundClientStock = client.FindAccountStockWithSamePrimaryProperty(sample, stockType.IsInstanceOfType);
+                result.FoundClientStock = client.FindAccountStockWithSamePrimaryProperty(sample,
+                    a => stockType.IsInstanceOfType(a) && (condition == null || condition(a)));
                 if (result.FoundClientStock == null)
                 {
+                    if (message != null)
+                        throw new RightNotExistException(message, message, true);
                     if (checkRight == CheckRightParam.CheckDest || checkRight == CheckRightParam.DepositShouldExists)
                         throw new RightNotExistException(string.Format("Проверка прав завершена с ошибкой. Параметр проверки:'{0}', тип стока '{1}' ",
                             checkRight, sample.GetType().Name));
-                    if (checkRight != CheckRightParam.UseExisting)
+                    if (checkRight != CheckRightParam.UseExisting && checkRight != CheckRightParam.OnlyClientMayUse)
                     {
                         result.FoundClientStock = sample.Clone(sample.GetType(), client);
                         result.FoundClientStock.IsActive = true;

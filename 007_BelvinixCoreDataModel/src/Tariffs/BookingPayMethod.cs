@@ -17,6 +17,39 @@ namespace Belvinix.Core.Data.Model.Tariffs
         DenyBooking = 2,
 
         [Caption("Запрет оплаты бронью")]
-        Denied = DenyBooking
+        Denied = DenyBooking,
+
+        [Caption("Смешанная оплата")]
+        AllowBooking = Mixed,
+
+        [Caption("Смешанная оплата")]
+        BookingPrice = Mixed,
+
+        [Caption("Смешанная оплата")]
+        Abonement = Mixed,
+
+        [Caption("Смешанная оплата")]
+        AbonementMoney = Mixed,
+
+        [Caption("Смешанная оплата")]
+        Cash = Mixed,
+
+        [Caption("Оплата только бронью")]
+        Cashless = BookingOnly,
+
+        [Caption("Оплата только бронью")]
+        Black = BookingOnly,
+
+        [Caption("Запрет оплаты бронью")]
+        PayInAdvance = DenyBooking,
+
+        [Caption("Запрет оплаты бронью")]
+        OnArrival = DenyBooking,
+
+        [Caption("Запрет оплаты бронью")]
+        Money = DenyBooking,
+
+        [Caption("Запрет оплаты бронью")]
+        Robot = DenyBooking
     }
 }

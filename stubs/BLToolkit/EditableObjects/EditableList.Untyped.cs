@@ -17,6 +17,15 @@ namespace BLToolkit.EditableObjects
 			return Count - 1;
 		}
 
+		/// <summary>The first item that matches, or the default when none does.</summary>
+		public T Find(System.Predicate<T> match)
+		{
+			foreach (T item in this)
+				if (match(item))
+					return item;
+			return default(T);
+		}
+
 		public T[] ToArray()
 		{
 			var array = new T[Count];

@@ -51,11 +51,11 @@ namespace Belvinix.Core.Composite.Cashdesk
                               : clientDiscount.Owner;
 
             ClientPayActivity.ClientPay(
-                transactionStack, operationTime, default(DateTime), servicePoint, client, null, custumerAccount: col, 
-                servicePointDiscount: servicePointDiscount, servicePointDiscountDiscountSource: discountSource,
-                discountAmount: discountAmount, canAddBonus: canAddBonus, bonusAmountToAdd: bonusAmountToAdd,
-                bonusAmountFromAccount: bonusAmountToPay, calcMoneyAmount: moneyToAccount, 
-                politics: MoneyNotEnoughPolitics.Exception);
+                transactionStack, operationTime, default(DateTime), servicePoint, client, null, null, discountSource: col, 
+                spDiscount: servicePointDiscount, clientDiscount: clientDiscount, discountSourceDir: discountSource,
+                discountAmount: discountAmount, addBonuses: canAddBonus, bonusAmountToAdd: bonusAmountToAdd,
+                bonusAmountToPay: bonusAmountToPay, moneyAmount: moneyToAccount, isOffline: isOffline,
+                moneyPolicy: MoneyNotEnoughPolitics.Exception, abonementSubstracts: null, increaseAbonementLimits: false);
         }
     }
 }

@@ -80,7 +80,7 @@ namespace Belvinix.Core.Composite.Cashdesk
                 sp, client, priceContext, priceStack, discountSource, null, null, DiscountSource.ClientStock, discount,
                 canAddBonuses, bonusAmountToAdd, bonusAmountToPay,
                 moneyNotEnoughPolitics, moneyAmountToPay,
-                isOffline, zoneDecideResult.AbonementSubstracts, expectOpen: true, additionalPrepay: ef);
+                isOffline, zoneDecideResult.AbonementSubstracts, increaseAbonementLimits: true, overdraft: ef);
 
             // The stack is provided here only when it was created in this method.
             if (!externalTs)

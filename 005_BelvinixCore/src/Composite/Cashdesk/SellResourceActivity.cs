@@ -146,7 +146,7 @@ namespace Belvinix.Core.Composite.Cashdesk
                     if (canAddBonus)
                     {
                         var spAddBonusResult = MeansOfPay.ServicePointActivities.AddBonusActivity.Add(ts, spBonus, clientBonus, cashDesk,
-                            client, bonusAdd, operationTime: operationTime);
+                            client, bonusAdd, CheckRightParam.CheckSource, operationTime, false);
 
                         var foundClientBonusStock = spAddBonusResult.FoundClientStock;
                         // The bonus add may find or create the client's bonus stock; that stock is
@@ -159,10 +159,10 @@ namespace Belvinix.Core.Composite.Cashdesk
 
                     if (canPayBonus)
                     {
-                        MeansOfPay.ServicePointActivities.PayBonusActivity.RegisterBonusMove(ts, spBonus, clientBonus, cashDesk, client, bonusPay, false, CheckRightParam.Canceling, operationTime: operationTime);
+                        MeansOfPay.ServicePointActivities.PayBonusActivity.RegisterBonusMove(ts, spBonus, clientBonus, cashDesk, client, bonusPay, false, CheckRightParam.Canceling, operationTime, false);
                     }
 
-                    ServicePointMoneyActivity.RegisterMoneyMove(ts, spMoney, clientMoney, cashDesk, client, price, 0, operationTime: operationTime);
+                    ServicePointMoneyActivity.RegisterMoneyMove(ts, spMoney, clientMoney, cashDesk, client, price, 0, CheckRightParam.CheckSource, MoneyNotEnoughPolitics.Exception, true, operationTime, false);
                 }
 
                 var nowClientMoneyAmount = client == null ? 0 : client.MoneyAmount;

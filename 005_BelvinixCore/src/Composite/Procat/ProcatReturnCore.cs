@@ -247,7 +247,7 @@ namespace Belvinix.Core.Composite.Procat
             // One unit moves from the client back to the rental point's account.
             InventoryController.PrepareInventoryMove(ts, procatService, inventory, procatSA, 1, operationTime);
 
-            ProcatCategoryStockActivity.Execute(procatService, minutesPayed, ts, procatCategoryStock, client);
+            ProcatCategoryStockActivity.Execute(procatService, minutesPayed, ts, procatCategoryStock, client, null);
 
             ClientPayActivity.ClientPay(ts, 
             operationTime, 
@@ -260,7 +260,7 @@ namespace Belvinix.Core.Composite.Procat
             null,
             null,DiscountSource.ExternalDiscount, discount,
             true, procatResult.BonusAmountToAdd, procatResult.BonusAmountToPay, MoneyNotEnoughPolitics.Deny, 
-            procatResult.MoneyAmountToPay, false, substracts);
+            procatResult.MoneyAmountToPay, false, substracts, false);
 
 
             return procatResult;

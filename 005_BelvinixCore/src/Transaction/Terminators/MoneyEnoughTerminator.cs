@@ -79,7 +79,7 @@ namespace Belvinix.Core.Transaction.Terminators
         public static decimal? MinOverdraft(TransactionStack stack, StockName type = StockName.TMoney)
         {
             IEnumerable<Controllers.TransactionStuff.TransactionInfo> rentStockOuts = stack.Where(
-                    entry => entry.TransactionType == TransactionParams.Type.Outgo
+                    entry => entry.TransactionType == TransactionType.DoubleSided
                              && entry.From.StockType == type 
                              && entry.From.Owner.IsOperatable
                              && entry.PriceStack != null

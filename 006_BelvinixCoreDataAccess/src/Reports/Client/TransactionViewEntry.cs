@@ -20,6 +20,7 @@ namespace Belvinix.Core.Data.Access.Reports.Client
         /// </summary>
         [Nullable, NullValue(StockName.Undefined)] public StockName StockTypeIdFrom;
         public int StockInfoIdFrom;
+        public int TransactionSuperAccountIdFrom;
 
         public decimal Amount;
         public decimal AbsAmount;

@@ -80,8 +80,7 @@ namespace Belvinix.Core.Composite.Cashdesk.Internals
                 null,
                 amount,
                 operationTime: operationTime,
-                isOffline: isOffline,
-                isMoneyTransaction: true);
+                isOffline: isOffline);
         }
     }
 }

@@ -16,6 +16,7 @@ using Belvinix.Core.Data.Model.Discounts;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.PaidZones;
 using Belvinix.Core.Data.Model.PlaceBooking;
+using Belvinix.Core.Data.Model.Seller;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Goods;
@@ -103,7 +104,7 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
             {
                 attendantAmount = PaidZoneAttendantHelper.GetAttendantAmount(bookingAccessType, zoneId);
                 TransactionController.StartMasterTransaction(transactionStack, sp, sp.SuperAccount, client, operationTime: operationTime, isOffline:isOffline);
-                TransactionController.AddToStack(transactionStack, sp, TransactionType.DoubleSided, zoneStock, clientZoneStock, operationTime: operationTime);
+                TransactionController.AddToStack(transactionStack, sp, TransactionType.DoubleSided, zoneStock, clientZoneStock, 1, operationTime: operationTime);
                 accessType = bookingAccessType;
             }
             else
@@ -159,7 +160,7 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
                     // Any failure of the amount check is reported to the visitor as already being
                     // in the zone.
                     throw new TerminateException(MessageHelper.AlreadyInZone(), 
-                        MessageHelper.AlreadyInZone(), sendToDisplay: false, innerEx: ex);
+                        MessageHelper.AlreadyInZone(), false, ex);
                 }
                 // пропускает(отпускает)
                 if (PaidZoneVisitActivity.IsAttendantPassOnEnter(attendantAmount, clientZoneStock))
@@ -261,7 +262,8 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
             zoneTime.AssertSpRights(null, sp, client);
 
             var visitResult = PaidZoneVisitActivity.EnterZone(sp, zone, client,
-                                                              forceMove: false,
+                                                              isAllowChanges: false,
+                                                              ts: null,
                                                               operationTime: operationTime,
                                                               isOffline: isOffline,
                                                               attendantAmount: retval.AttendantAmount);

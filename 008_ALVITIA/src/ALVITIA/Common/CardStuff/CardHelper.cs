@@ -9,7 +9,7 @@ namespace ALVITIA.Common.CardStuff
 {
     public static class CardHelper
     {
-        public static bool Same(string code1, string code2)
+        public static bool Same(this string code1, string code2)
         {
             return code1.Equals( code2, StringComparison.InvariantCultureIgnoreCase );
         }
@@ -78,7 +78,7 @@ namespace ALVITIA.Common.CardStuff
 
         #region Сonvert
 
-        public static string CodeConvert(string code, CodeConvert convert, params object[] pars)
+        public static string CodeConvert(this string code, CodeConvert convert, params object[] pars)
         {
             switch ( convert )
             {
