@@ -43,7 +43,8 @@ namespace BLToolkit.Data
 			return new DataOptions()
 				.UsePostgreSQL(connectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
 				.UseMappingSchema(Mapping.MappingSchema.Default)
-				.UseInterceptor(new ObjectFactoryInterceptor());
+				.UseInterceptor(new ObjectFactoryInterceptor())
+				.UseInterceptor(new AbstractTypeInterceptor());
 		}
 
 		public string ConfigurationString

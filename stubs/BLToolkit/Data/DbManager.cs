@@ -10,6 +10,7 @@ using BLToolkit.Reflection;
 using LinqToDB;
 using LinqToDB.Data;
 using LinqToDB.DataProvider.PostgreSQL;
+using LinqToDB.Internal.Expressions;
 using LinqToDB.Interceptors;
 
 namespace BLToolkit.Data
@@ -49,7 +50,8 @@ namespace BLToolkit.Data
 					return _options ?? (_options = new DataOptions()
 						.UsePostgreSQL(_connectionString, o => new PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, PostgreSQLIdentifierQuoteMode.Needed))
 						.UseMappingSchema(Mapping.MappingSchema.Default)
-						.UseInterceptor(new ObjectFactoryInterceptor()));
+						.UseInterceptor(new ObjectFactoryInterceptor())
+						.UseInterceptor(new AbstractTypeInterceptor()));
 				}
 			}
 		}
@@ -108,6 +110,17 @@ namespace BLToolkit.Data
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
 				throw;
 			}
+		}
+	}
+
+	/// <summary>An object of an abstract type that a row fills (the nested Place of a MasterTransaction, "Place.Id") is
+	/// built as the class TypeAccessor builds for that type.</summary>
+	sealed class AbstractTypeInterceptor : LinqToDB.Internal.Interceptors.EntityBindingInterceptor
+	{
+		public override SqlGenericConstructorExpression ConvertConstructorExpression(SqlGenericConstructorExpression e)
+		{
+			var type = e.ObjectType.IsAbstract ? TypeBuilder.TypeFactory.GetType(e.ObjectType) : e.ObjectType;
+			return type == e.ObjectType ? e : new SqlGenericConstructorExpression(e.ConstructType, type, e.Parameters, e.Assignments, e.MappingSchema, e.ConstructionRoot);
 		}
 	}
 

@@ -5,6 +5,8 @@ using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.DbMaintenance;
 using Belvinix.Core.Data.Access.QueryObjects;
 using Belvinix.Core.Data.Access.Statistics;
+using Belvinix.Core.Data.Model.Base;
+using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.Transactions;
 using BLToolkit.DataAccess;
 using BLToolkit.Data;
@@ -92,14 +94,17 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal("Бассейн", view.CategoryName);
         }
 
-        [Fact(Skip = "reading back needs the abstract nested object MasterTransaction.Place (Geography) built by linq2db: not yet")]
+        [Fact]
         public void TransactionSavedAndReadBack()
         {
             var from = AccessDb.Client("Касса");
             var to = AccessDb.Client("Клиент");
-            var mt = new MasterTransaction { SuperAccountFrom = from, SuperAccountTo = to, TransTime = DateTime.Now, ServerTime = DateTime.Now, ExternalId = "ext" };
+            var place = Stock.CreateInstance<Geography>();
+            place.Name = "Склон";
+            var mt = new MasterTransaction { SuperAccountFrom = from, SuperAccountTo = to, TransTime = DateTime.Now, ServerTime = DateTime.Now, ExternalId = "ext", Place = place };
             using (var db = new DbManager())
             {
+                GeographyAccessor.CreateInstance().Insert(db, place);
                 new AutoIncrQuery<MasterTransaction>().Insert(db, mt);
                 new SqlQuery<TransactionDetail>().Insert(db, new TransactionDetail { MasterTransactionId = mt.Id, SuperAccountIdFrom = from, SuperAccountIdTo = to, Amount = 150m });
             }
@@ -110,6 +115,7 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal("ext", read.ExternalId);
             Assert.Equal(150m, read.Details.Single().Amount);
             Assert.Same(read, read.Details[0].MasterTransaction);
+            Assert.Equal("Склон", read.Place.Name);
         }
 
         [Fact]
