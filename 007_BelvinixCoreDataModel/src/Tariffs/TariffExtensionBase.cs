@@ -19,6 +19,12 @@ namespace Belvinix.Core.Data.Model.Tariffs
     [TableName("TariffExtension")]
     [MapField("TariffExtensionId", "Id")]
     [MapField("TagId", "Tag.Id")]
+    [InheritanceMapping(Code = ExtensionType.None, Type = typeof(TariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.Day, Type = typeof(DayTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.Schedule, Type = typeof(ScheduleTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.Tag, Type = typeof(AccountTagTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.ClientCategory, Type = typeof(ClientCategoryTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.PlaceType, Type = typeof(PlaceTypeTariffExtension))]
     public abstract class TariffExtensionBase : Stock, IPrice, IEnumerable<TariffExtensionBase>
     {
         /// <summary>Тип расширения</summary>
@@ -36,14 +42,21 @@ namespace Belvinix.Core.Data.Model.Tariffs
 
         private readonly StockList<TariffExtensionBase> _extensions = new StockList<TariffExtensionBase>();
 
-        [MapField("ExtensionType")]
+        [MapField("ExtensionType", IsInheritanceDiscriminator = true)]
         public abstract ExtensionType Type { get; set; }
 
         [Nullable]
         public abstract int? TariffId { get; set; }
 
+        private int? _parentId;
+
+        /// <summary>Родительское расширение (Id): у добавленного в дерево - Id его родителя</summary>
         [MapField("ParentTariffExtensionId"), Nullable]
-        public abstract int? ParentId { get; set; }
+        public int? ParentId
+        {
+            get { return Parent != null ? Parent.Id : _parentId; }
+            set { _parentId = value; }
+        }
 
         [Parameter(true), MapField("Enable")]
         public abstract bool Enabled { get; set; }

@@ -44,7 +44,8 @@ namespace BLToolkit.Data
 				.UsePostgreSQL(connectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
 				.UseMappingSchema(Mapping.MappingSchema.Default)
 				.UseInterceptor(new ObjectFactoryInterceptor())
-				.UseInterceptor(new AbstractTypeInterceptor());
+				.UseInterceptor(new AbstractTypeInterceptor())
+				.UseInterceptor(new PathKeyInterceptor());
 		}
 
 		public string ConfigurationString

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 
 using BLToolkit.Mapping;
 using BLToolkit.Reflection;
@@ -51,7 +52,8 @@ namespace BLToolkit.Data
 						.UsePostgreSQL(_connectionString, o => new PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, PostgreSQLIdentifierQuoteMode.Needed))
 						.UseMappingSchema(Mapping.MappingSchema.Default)
 						.UseInterceptor(new ObjectFactoryInterceptor())
-						.UseInterceptor(new AbstractTypeInterceptor()));
+						.UseInterceptor(new AbstractTypeInterceptor())
+						.UseInterceptor(new PathKeyInterceptor()));
 				}
 			}
 		}
@@ -63,7 +65,8 @@ namespace BLToolkit.Data
 
 		static readonly Dictionary<Type, Func<IDataContext, object>> _tables = new Dictionary<Type, Func<IDataContext, object>>();
 
-		/// <summary>The table of T; for an abstract T the table of the class TypeAccessor builds for it (ITable is covariant).</summary>
+		/// <summary>The table of T; for an abstract T the table of the class TypeAccessor builds for it (ITable is covariant),
+		/// unless T maps the classes of its rows (InheritanceMapping).</summary>
 		public ITable<T> GetTable<T>() where T : class
 		{
 			return GetTable<T>(this);
@@ -72,7 +75,7 @@ namespace BLToolkit.Data
 		internal static ITable<T> GetTable<T>(IDataContext context) where T : class
 		{
 			var type = TypeBuilder.TypeFactory.GetType(typeof(T));
-			if (type == typeof(T))
+			if (type == typeof(T) || typeof(T).IsDefined(typeof(InheritanceMappingAttribute), false))
 				return DataExtensions.GetTable<T>(context);
 
 			Func<IDataContext, object> f;
@@ -119,8 +122,33 @@ namespace BLToolkit.Data
 	{
 		public override SqlGenericConstructorExpression ConvertConstructorExpression(SqlGenericConstructorExpression e)
 		{
-			var type = e.ObjectType.IsAbstract ? TypeBuilder.TypeFactory.GetType(e.ObjectType) : e.ObjectType;
+			var type = e.ObjectType.IsAbstract && !e.ObjectType.IsDefined(typeof(InheritanceMappingAttribute), false) ? TypeBuilder.TypeFactory.GetType(e.ObjectType) : e.ObjectType;
 			return type == e.ObjectType ? e : new SqlGenericConstructorExpression(e.ConstructType, type, e.Parameters, e.Assignments, e.MappingSchema, e.ConstructionRoot);
+		}
+	}
+
+	/// <summary>A query reads the key of a nested object mapped by a class-level MapField("TargetGoodId", "Good.Id")
+	/// (t.Good.Id) from the column, through the generated class's path property ($TargetGoodId), not by joining the
+	/// table of the object (Good is any Stock, which has no table of its own).</summary>
+	sealed class PathKeyInterceptor : ExpressionVisitor, IQueryExpressionInterceptor
+	{
+		public Expression ProcessExpression(Expression expression, QueryExpressionArgs args)
+		{
+			return Visit(expression);
+		}
+
+		protected override Expression VisitMember(MemberExpression node)
+		{
+			var nested = node.Expression as MemberExpression;
+			if (nested != null && nested.Expression != null)
+			{
+				var owner = nested.Expression.Type;
+				var mf    = TypeBuilder.TypeFactory.PathMapFields(owner).FirstOrDefault(a => a.OrigName == nested.Member.Name + "." + node.Member.Name);
+				var path  = mf == null ? null : TypeBuilder.TypeFactory.GetType(owner).GetProperty(TypeBuilder.TypeFactory.PathPropertyPrefix + mf.MapName);
+				if (path != null && path.PropertyType == node.Type)
+					return Expression.Property(Expression.Convert(Visit(nested.Expression), path.DeclaringType), path);
+			}
+			return base.VisitMember(node);
 		}
 	}
 

@@ -18,6 +18,16 @@ namespace BLToolkit.Mapping
 		public bool   CanBeNull { get; set; }
 	}
 
+	/// <summary>The class of a row of the table of an abstract base, picked by its discriminator column (MapField with
+	/// IsInheritanceDiscriminator): Code is the column's value for Type.</summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class InheritanceMappingAttribute : Attribute
+	{
+		public object Code      { get; set; }
+		public Type   Type      { get; set; }
+		public bool   IsDefault { get; set; }
+	}
+
 	/// <summary>String column: trailing blanks are cut off when read.</summary>
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 	public sealed class TrimmableAttribute : Attribute

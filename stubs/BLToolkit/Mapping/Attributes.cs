@@ -21,6 +21,9 @@ namespace BLToolkit.Mapping
 
 		public string MapName  { get; private set; }
 		public string OrigName { get; private set; }
+
+		/// <summary>The column that tells the classes of an InheritanceMapping apart.</summary>
+		public bool IsInheritanceDiscriminator { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]

@@ -1,5 +1,5 @@
 // Stand-in for BLToolkit (not served by any registry): turns the BLToolkit mapping attributes (TableName, MapField,
-// MapIgnore, PrimaryKey, Identity, Nullable) into linq2db mapping attributes.
+// MapIgnore, PrimaryKey, Identity, Nullable, InheritanceMapping) into linq2db mapping attributes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -46,6 +46,11 @@ namespace BLToolkit.Mapping
 				// the class name, written unquoted like the names of [TableName] (generated classes: the name of their original)
 				list.Add(new TableAttribute(src.IsGenericType ? src.Name.Split('`')[0] : src.Name) { IsColumnAttributeRequired = false });
 
+			// the classes of the rows of an abstract base's table (built by TypeFactory), named on the base itself
+			if (type == src)
+				foreach (InheritanceMappingAttribute im in src.GetCustomAttributes(typeof(InheritanceMappingAttribute), false))
+					list.Add(new LinqToDB.Mapping.InheritanceMappingAttribute { Code = im.Code, Type = TypeFactory.GetType(im.Type), IsDefault = im.IsDefault });
+
 			// class-level MapField("UserId", "User.Id"): a column of a nested object's member (a plain "Id" renames a member, see ReadMember)
 			// (where TypeFactory builds a class for the type, its path properties map them instead, see TypeFactory.Paths.cs)
 			foreach (var mf in Attrs<MapFieldAttribute>(src).Where(a => a.OrigName != null && a.OrigName.Contains(".")))
@@ -89,6 +94,8 @@ namespace BLToolkit.Mapping
 			var mapField = Attrs<MapFieldAttribute>(member).FirstOrDefault()
 				?? Attrs<MapFieldAttribute>(src).FirstOrDefault(a => a.OrigName == member.Name);
 			var col = new ColumnAttribute { Name = mapField != null ? mapField.MapName : member.Name };
+			if (mapField != null && mapField.IsInheritanceDiscriminator && type == src)
+				col.IsDiscriminator = true;
 			if (Attrs<DataAccess.PrimaryKeyAttribute>(member).Length > 0)
 				col.IsPrimaryKey = true;
 			if (Attrs<DataAccess.IdentityAttribute>(member).Length > 0 || Attrs<DataAccess.IdentityAttribute>(src).Any(a => a.FieldName == member.Name))
