@@ -122,7 +122,7 @@ namespace BLToolkit.Mapping
 		/// <summary>
 		/// The member that holds the nested object of a path column (Owner of "Owner.Id") is an association of the generated
 		/// class: (t, db) => db.GetTable&lt;generated Owner type&gt;().Where(o => o.Id == t.$SuperAccountId), so queries may use
-		/// c.Owner.Id (linq2db joins the table of the object).
+		/// c.Owner.Name (linq2db joins the table of the object; c.Owner.Id reads the column, see DbManager's PathKeyInterceptor).
 		/// </summary>
 		static LinqToDB.Mapping.AssociationAttribute PathAssociation(Type type, Type src, MemberInfo member)
 		{
