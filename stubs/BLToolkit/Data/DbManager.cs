@@ -129,7 +129,8 @@ namespace BLToolkit.Data
 
 	/// <summary>A query reads the key of a nested object mapped by a class-level MapField("TargetGoodId", "Good.Id")
 	/// (t.Good.Id) from the column, through the generated class's path property ($TargetGoodId), not by joining the
-	/// table of the object (Good is any Stock, which has no table of its own).</summary>
+	/// table of the object (Good is any Stock, which has no table of its own). The owner is abstract, so its objects are
+	/// all of the generated class.</summary>
 	sealed class PathKeyInterceptor : ExpressionVisitor, IQueryExpressionInterceptor
 	{
 		public Expression ProcessExpression(Expression expression, QueryExpressionArgs args)
@@ -140,7 +141,7 @@ namespace BLToolkit.Data
 		protected override Expression VisitMember(MemberExpression node)
 		{
 			var nested = node.Expression as MemberExpression;
-			if (nested != null && nested.Expression != null)
+			if (nested != null && nested.Expression != null && nested.Expression.Type.IsAbstract)
 			{
 				var owner = nested.Expression.Type;
 				var mf    = TypeBuilder.TypeFactory.PathMapFields(owner).FirstOrDefault(a => a.OrigName == nested.Member.Name + "." + node.Member.Name);
