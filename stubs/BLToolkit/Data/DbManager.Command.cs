@@ -121,7 +121,30 @@ namespace BLToolkit.Data
 		public List<T> ExecuteList<T>()
 		{
 			RaiseInitCommand();
-			return ((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(typeof(T)).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => (T)ObjectFactoryInterceptor.Create(o, typeof(T))).ToList();
+			return ReadList(typeof(T)).Cast<T>().ToList();
+		}
+
+		/// <summary>
+		/// The rows as objects of the type; a row that the type's object factory turns into a derived type is read again as
+		/// that type, since a query into the base reads only the base's columns (the Code of a card among a client's stocks).
+		/// </summary>
+		List<object> ReadList(Type type)
+		{
+			Func<Type, IEnumerable<object>> query = t => ((IEnumerable)QueryMethod.MakeGenericMethod(t).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>();
+			var baseType = TypeAccessor.GetAccessor(type).Type;
+			var rows = query(baseType).Select(o => ObjectFactoryInterceptor.Create(o, type)).ToList();
+			foreach (var derived in rows.Select(o => o.GetType()).Where(t => t != baseType && t.GetProperty("Id") != null).Distinct().ToList())
+			{
+				var id   = derived.GetProperty("Id");
+				var full = query(derived).GroupBy(o => id.GetValue(o, null)).ToDictionary(g => g.Key, g => g.First());
+				for (var i = 0; i < rows.Count; i++)
+				{
+					object row;
+					if (rows[i].GetType() == derived && full.TryGetValue(id.GetValue(rows[i], null), out row))
+						rows[i] = row;
+				}
+			}
+			return rows;
 		}
 
 		public L ExecuteList<L, T>(L list) where L : IList<T>
@@ -134,7 +157,7 @@ namespace BLToolkit.Data
 		public ArrayList ExecuteList(Type type)
 		{
 			RaiseInitCommand();
-			return new ArrayList(((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(type).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => ObjectFactoryInterceptor.Create(o, type)).ToList());
+			return new ArrayList(ReadList(type));
 		}
 
 		public T ExecuteObject<T>()
