@@ -137,10 +137,11 @@ namespace BLToolkit.Mapping
 			if (otherKey == null || otherKey.PropertyType != thisKey.PropertyType)
 				return null;
 			var t  = System.Linq.Expressions.Expression.Parameter(pi.DeclaringType, "t");
-			// a target without a table of its own (Good of the abstract Stock) is an object of the key read from the row itself:
+			// a target without a table or columns of its own (Good of the abstract Stock) is an object of the key read from the row itself:
 			// (t, db) => db.GetTable<generated type>().Where(s => s.Id == t.Id).Select(s => new generated Stock { Id = s.$TargetGoodId })
 			var self = type.GetProperty("Id");
-			if (Attrs<TableNameAttribute>(TypeFactory.GetOriginalType(otherType)).Length == 0 && self != null)
+			var target = TypeFactory.GetOriginalType(otherType);
+			if (Attrs<TableNameAttribute>(target).Length == 0 && Attrs<MapFieldAttribute>(target).Length == 0 && self != null)
 			{
 				var sp  = System.Linq.Expressions.Expression.Parameter(type, "s");
 				var db0 = System.Linq.Expressions.Expression.Parameter(typeof(LinqToDB.IDataContext), "db");
