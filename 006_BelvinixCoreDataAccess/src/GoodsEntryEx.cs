@@ -440,7 +440,7 @@ namespace Belvinix.Core.Data.Access
             CloseAccount = Close,
             For_zakrit = Close,
             Booking = 17,
-            Good = 18,
+            Good = None,
             Card = 19,
             ActivityAddto = 20,
             Service = 21,
