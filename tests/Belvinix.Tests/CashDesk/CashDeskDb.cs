@@ -1,0 +1,126 @@
+using System;
+using Xunit;
+
+namespace Belvinix.Tests.CashDesk
+{
+    using Belvinix.Common;
+    using Belvinix.Core.Data.Access;
+    using Belvinix.Core.Data.Access.Helpers;
+    using Belvinix.Core.Data.Model.Abonements;
+    using Belvinix.Core.Data.Model.Accounting;
+    using Belvinix.Core.Data.Model.Base;
+    using Belvinix.Core.Data.Model.MoneyStocks;
+    using Belvinix.Core.Data.Model.ScheduleObjects;
+    using Belvinix.Core.Data.Model.ServicePoints;
+    using Belvinix.Core.Data.Model.Tariffs;
+    using Belvinix.Core.SkiKassir;
+    using Belvinix.Tests.DataAccess;
+
+    [CollectionDefinition("CashDesk", DisableParallelization = true)]
+    public class CashDeskCollection
+    {
+    }
+
+    /// <summary>
+    /// A cash desk as the administration sets it up, written through the accessors: organisation, desk with its money and
+    /// season-pass stocks, card media type and tariffs in the default currency, a calendar covering today.
+    /// </summary>
+    public class Desk
+    {
+        public const decimal Pledge = 100, AbonementPrice = 300;
+
+        public readonly CashDesk CashDesk;
+        public readonly CardMediaType Media;
+        public readonly AbonementTypeStock Abonements;
+
+        public Desk()
+        {
+            AccessDb.Init();
+            var currency = SkiObjectsHelper.Currency;
+            if (currency == null)
+            {
+                currency = Stock.CreateInstance<Currency>();
+                currency.Name = "Рубль";
+                CurrencyAccessor.CreateInstance().Insert(currency);
+            }
+            if (SkiObjectsHelper.DayTypeByDate(DateTime.Now) == null)
+            {
+                var day = Stock.CreateInstance<DayType>();
+                day.Name = "Будний";
+                DayTypeAccessor.CreateInstance().Insert(day);
+                var calendar = Stock.CreateInstance<Calendar>();
+                calendar.Name = "Сезон";
+                calendar.Start = DateTime.Today.AddDays(-30);
+                calendar.End = DateTime.Today.AddDays(30);
+                CalendarAccessor.CreateInstance().Insert(calendar, day);
+                SkiObjectsHelper.ResetCalendar();
+            }
+
+            var org = Stock.CreateInstance<SuperAccount>();
+            org.Type = SuperAccountType.Organization;
+            org.Name = "Курорт";
+            SuperAccountAccessor.CreateInstance().Insert(org);
+            var desk = Belvinix.Core.Data.Model.ServicePoints.CashDesk.CreateInstance();
+            desk.Name = "Касса " + AccessDb.NewCode();
+            desk.SuperAccount = org;
+            var deskAccessor = CashDeskAccessor.CreateInstance();
+            deskAccessor.Insert(desk);
+            deskAccessor.InsertDetail(desk, Money.Create(0, SkiObjectsHelper.Currency));
+
+            Media = Stock.CreateInstance<CardMediaType>();
+            Media.Name = "Карта " + desk.Name;
+            Media.SellAction = CardSellAction.Pledge;
+            Media.CodeEmitType = CodeEmit.Read;
+            CardMediaTypeAccessor.CreateInstance().Insert(Media);
+            Tariff(Media, Pledge);
+
+            var abonementType = AbonementType.CreateInstance();
+            abonementType.Name = "Абонемент " + desk.Name;
+            abonementType.DefaultAmountInMinutes = 120;
+            AbonementTypeAccessor.CreateInstance().Insert(abonementType);
+            Tariff(abonementType, AbonementPrice);
+            var abonements = Stock.CreateInstance<AbonementTypeStock>();
+            abonements.AbonementType = abonementType;
+            abonements.IsActive = true;
+            deskAccessor.InsertDetail(desk, abonements);
+
+            CashDesk = deskAccessor.SelectByKey(desk.Id);
+            Abonements = CashDesk.FindFirst<AbonementTypeStock>();
+        }
+
+        static void Tariff(Category good, decimal amount)
+        {
+            var tariff = Stock.CreateInstance<BaseTariff>();
+            tariff.Good = good;
+            tariff.PayRight = SkiObjectsHelper.Currency;
+            tariff.Extension.Allow = true;
+            tariff.Extension.Amount = amount;
+            BaseTariffAccessor.CreateInstance().Insert(tariff);
+        }
+
+        /// <summary>The cashier of this desk, registering new cards at sale time, as the cash-desk program opens it.</summary>
+        public Cashier Cashier()
+        {
+            return new Cashier(CashDesk, CashDesk, null, 1, null);
+        }
+
+        /// <summary>A client's card (the desk's media type) with a deposit, as a pledge sale leaves them.</summary>
+        public Card ClientCard(decimal deposit)
+        {
+            var client = Stock.CreateInstance<SuperAccount>();
+            client.Type = SuperAccountType.Client;
+            client.Name = "Иванов";
+            SuperAccountAccessor.CreateInstance().Insert(client);
+            MoneyAccessor.CreateInstance().Insert(Money.Create(deposit, SkiObjectsHelper.Currency, client));
+            var card = Card.CreateInstance(AccessDb.NewCode());
+            card.MediaType = Media;
+            CardAccessor.RegisterCard(card, client);
+            return Load(card);
+        }
+
+        public static Card Load(Card card)
+        {
+            return CardAccessor.CreateInstance().SelectByCode(card.Code);
+        }
+    }
+}
