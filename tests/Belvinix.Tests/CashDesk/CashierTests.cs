@@ -2,12 +2,15 @@ using Xunit;
 
 namespace Belvinix.Tests.CashDesk
 {
+    using Belvinix.Core.Data.Access;
+    using Belvinix.Core.SkiKassir;
+
     [Collection("CashDesk")]
     public class CashierTests
     {
-        /// <summary>A receipt at the desk: money onto a client's card deposit, paid in cash.</summary>
+        /// <summary>Receipts at the desk: money onto a client's card deposit for cash, then the card back and the account closed.</summary>
         [Fact]
-        public void DepositTopUpForCash()
+        public void DepositTopUpForCash_ThenReturnClosesTheAccount()
         {
             var desk = new Desk();
             var card = desk.ClientCard(200);
@@ -16,7 +19,14 @@ namespace Belvinix.Tests.CashDesk
             cashier.AddTovar(cashier.AccountStockMoney, card, 500);
             cashier.Sell(null, null, 500, 0);
 
-            Assert.Equal(700, Desk.Load(card).Owner.Money.Amount);
+            card = Desk.Load(card);
+            Assert.Equal(700, Cashier.Vsego(card));
+
+            cashier = desk.Cashier();
+            cashier.AddTovar(cashier.AccountStockMoney, card, 0, GoodsEntryEx.TypeGood.Close);
+            cashier.Return();
+            card = Desk.Load(card);
+            Assert.Equal(0, Cashier.Vsego(card));
         }
     }
 }
