@@ -118,6 +118,14 @@ namespace Belvinix.Tests.CashDesk
             return Load(card);
         }
 
+        /// <summary>The licence server's address in the settings (Storage), or none.</summary>
+        public static void SetLicenceServer(string url)
+        {
+            AccessDb.Execute("DELETE FROM \"Storage\" WHERE \"Key\" = @p0", "DK.License.Server.Host");
+            if (url != null)
+                AccessDb.Execute("INSERT INTO \"Storage\" (\"Key\", \"Object\") VALUES (@p0, @p1)", "DK.License.Server.Host", url);
+        }
+
         public static Card Load(Card card)
         {
             return CardAccessor.CreateInstance().SelectByCode(card.Code);

@@ -28,5 +28,56 @@ namespace Belvinix.Tests.CashDesk
             card = Desk.Load(card);
             Assert.Equal(0, Cashier.Vsego(card));
         }
+
+        public class LicensedSale : System.MarshalByRefObject
+        {
+            /// <summary>A top-up at a desk whose program found a licence server: [the refusal, the deposit after it].</summary>
+            public string[] Run()
+            {
+                var desk = new Desk();
+                var card = desk.ClientCard(200);
+                var cashier = desk.Cashier();
+                cashier.AddTovar(cashier.AccountStockMoney, card, 500);
+                var refusal = Record.Exception(() => cashier.Sell(null, null, 500, 0));
+                return new[] { refusal == null ? null : refusal.GetType().Name + ": " + refusal.Message, Cashier.Vsego(Desk.Load(card)).ToString(System.Globalization.CultureInfo.InvariantCulture) };
+            }
+        }
+
+        /// <summary>With a licence server in the settings the sale asks it first; the refusing server stops the sale unposted.</summary>
+        [Fact]
+        public void SaleRefusedByTheLicenceServer()
+        {
+            const string url = "net.tcp://localhost:18771/License";
+            // the stand-in runs as its own program, as the licence server does
+            var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",
+                "\"" + System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "LicenseServer.exe") + "\" " + url)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true,
+            });
+            server.StandardOutput.ReadLine();
+            Desk.SetLicenceServer(url);
+            try
+            {
+                // SoftwareLicensing reads the server once per program: the sale runs in a new AppDomain, as a new program
+                var domain = System.AppDomain.CreateDomain("licensed", null, new System.AppDomainSetup
+                {
+                    ApplicationBase = System.AppDomain.CurrentDomain.BaseDirectory,
+                    ConfigurationFile = typeof(LicensedSale).Assembly.Location + ".config",
+                });
+                var result = ((LicensedSale)domain.CreateInstanceAndUnwrap(typeof(LicensedSale).Assembly.FullName, typeof(LicensedSale).FullName)).Run();
+
+                Assert.StartsWith("SoftwareLicenseTerminateException", result[0]);
+                Assert.Contains(LicenseServer.RefusingLicenseServer.RefusalMessage, result[0]);
+                Assert.Equal("200.00", result[1]);
+            }
+            finally
+            {
+                Desk.SetLicenceServer(null);
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
     }
 }
