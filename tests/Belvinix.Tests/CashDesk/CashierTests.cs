@@ -2,7 +2,11 @@ using Xunit;
 
 namespace Belvinix.Tests.CashDesk
 {
+    using System.Collections.Generic;
+    using Belvinix.Common.Misc;
     using Belvinix.Core.Data.Access;
+    using Belvinix.Core.Data.Model.Base;
+    using Belvinix.Core.Data.Model.Pos;
     using Belvinix.Core.SkiKassir;
 
     [Collection("CashDesk")]
@@ -27,6 +31,27 @@ namespace Belvinix.Tests.CashDesk
             cashier.Return();
             card = Desk.Load(card);
             Assert.Equal(0, Cashier.Vsego(card));
+        }
+
+        /// <summary>
+        /// One client pays onto another's deposit from his own (a receipt with an extra payer): the posting engine moves the
+        /// money when it is there and refuses the whole receipt when the payer's deposit is short.
+        /// </summary>
+        [Theory]
+        [InlineData(150, null)]
+        [InlineData(250, typeof(NotEnoughMoneyException))]
+        public void PayFromAnotherClientsDeposit(int amount, System.Type refusal)
+        {
+            var desk = new Desk();
+            var payer = desk.ClientCard(200).Owner;
+            var card = desk.ClientCard(0);
+
+            var error = Record.Exception(() => desk.Cashier().Sell(card.Owner, new List<SuperAccountSumm> { new SuperAccountSumm { SA = payer, Summa = amount } }, 0, 0));
+
+            Assert.Equal(refusal, error == null ? null : error.GetType());
+            var moved = refusal == null ? amount : 0;
+            Assert.Equal(moved, Cashier.Vsego(Desk.Load(card)));
+            Assert.Equal(200 - moved, Cashier.Vsego(Desk.Load(payer.FindFirst<Card>())));
         }
 
         public class LicensedSale : System.MarshalByRefObject
