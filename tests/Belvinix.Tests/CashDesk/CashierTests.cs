@@ -3,11 +3,13 @@ using Xunit;
 namespace Belvinix.Tests.CashDesk
 {
     using System.Collections.Generic;
+    using Belvinix.Common;
     using Belvinix.Common.Misc;
     using Belvinix.Core.Data.Access;
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Data.Model.Pos;
     using Belvinix.Core.SkiKassir;
+    using Belvinix.Tests.DataAccess;
 
     [Collection("CashDesk")]
     public class CashierTests
@@ -52,6 +54,34 @@ namespace Belvinix.Tests.CashDesk
             var moved = refusal == null ? amount : 0;
             Assert.Equal(moved, Cashier.Vsego(Desk.Load(card)));
             Assert.Equal(200 - moved, Cashier.Vsego(Desk.Load(payer.FindFirst<Card>())));
+        }
+
+        /// <summary>
+        /// Lines the desk refuses: closing an account while the client is in a paid zone, selling onto a discount card,
+        /// closing the same account twice in one receipt.
+        /// </summary>
+        [Theory]
+        [InlineData("zone", "Cashier_NoClose1")]
+        [InlineData("discount", "Cashier_DiscountCard")]
+        [InlineData("twice", "Cashier_DublClose")]
+        public void RefusedLines(string what, string message)
+        {
+            var desk = new Desk();
+            var card = desk.ClientCard(100);
+            var cashier = desk.Cashier();
+            var type = what == "discount" ? GoodsEntryEx.TypeGood.None : GoodsEntryEx.TypeGood.Close;
+            if (what == "zone")
+                AccessDb.Stock(StockName.PaidZoneVisit, card.Owner.Id, AccessDb.Category(StockName.PaidZone, "Бассейн"), null, 1);
+            if (what == "discount")
+            {
+                card.Owner.DiscountCard = true;
+                SuperAccountAccessor.CreateInstance().Update(card.Owner);
+            }
+            if (what == "twice")
+                cashier.AddTovar(cashier.AccountStockMoney, card, 0, type);
+
+            var error = Assert.Throws<CashierException>(() => cashier.AddTovar(cashier.AccountStockMoney, Desk.Load(card), 0, type));
+            Assert.Equal(Belvinix.Core.Properties.Resources.ResourceManager.GetString(message), error.Message);
         }
 
         public class LicensedSale : System.MarshalByRefObject
