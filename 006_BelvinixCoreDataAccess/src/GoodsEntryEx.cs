@@ -433,7 +433,7 @@ namespace Belvinix.Core.Data.Access
             TGZonePaidOutByForce = ZoneOutputReal,
             CardSell = Sell,
             CardSellExisting = OpenSell,
-            Sale = Sell,
+            Sale = None,
             Selling = Sell,
             CardPledge = Pledge,
             PledgeExisting = OpenPledge,
