@@ -118,6 +118,15 @@ namespace Belvinix.Tests.CashDesk
             return Load(card);
         }
 
+        /// <summary>A counted good (a restaurant bill, as the card interface sells it) on the desk, and the desk read anew.</summary>
+        public CashDesk WithGood()
+        {
+            var category = AccessDb.Category(StockName.CountGoodsCategory, "Ресторан " + CashDesk.Name);
+            var good = AccessDb.Stock(StockName.CountGoods, CashDesk.SuperAccount.Id, category);
+            ServicePointDetailAccessor.CreateInstance<ServicePointDetailAccessor>().Insert(CashDesk.Id, good, StockName.CashDesk);
+            return CashDeskAccessor.CreateInstance().SelectByKey(CashDesk.Id);
+        }
+
         /// <summary>The licence server's address in the settings (Storage), or none.</summary>
         public static void SetLicenceServer(string url)
         {

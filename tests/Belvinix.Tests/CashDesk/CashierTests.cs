@@ -2,11 +2,14 @@ using Xunit;
 
 namespace Belvinix.Tests.CashDesk
 {
+    using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Belvinix.Common;
     using Belvinix.Common.Misc;
     using Belvinix.Core.Data.Access;
     using Belvinix.Core.Data.Model.Base;
+    using Belvinix.Core.Data.Model.CountGoods;
     using Belvinix.Core.Data.Model.Pos;
     using Belvinix.Core.SkiKassir;
     using Belvinix.Tests.DataAccess;
@@ -33,6 +36,32 @@ namespace Belvinix.Tests.CashDesk
             cashier.Return();
             card = Desk.Load(card);
             Assert.Equal(0, Cashier.Vsego(card));
+        }
+
+        /// <summary>
+        /// A bill charged to a card on credit, as the card interface (AXFarCards.Sell) posts it: a line of the desk's counted
+        /// good at the fixed amount, bonuses counted and not paid, then Debt for the card's owner.
+        /// </summary>
+        [Fact]
+        public void DebtAsTheCardInterfaceSells()
+        {
+            var desk = new Desk();
+            var cashDesk = desk.WithGood();
+            var client = desk.ClientCard(100).Owner;
+            var cashier = new Cashier(cashDesk, cashDesk, null, 1, null);
+            var good = cashDesk.AccountStocks.OfType<CountGood>().First(a => a.IsActive);
+            var dt = DateTime.Now;
+            var pc = PriceManager.Instance.InitPriceContext(good.StockCategory, null, null, decimal.One, dt, dt, dt, client);
+            pc.FixedAmount = 250;
+
+            cashier.AddCheckEntry(good, client.FindFirst<Card>(), pc, GoodsEntryEx.TypeGood.Sale);
+            cashier.CountBonus(client);
+            cashier.ClearBonusToPay();
+            var ts = cashier.Debt(client, null);
+            cashier.ClearCheck();
+
+            Assert.NotEmpty(ts.MasterTransactions);
+            Assert.Equal(-150, Cashier.Vsego(Desk.Load(client.FindFirst<Card>())));
         }
 
         /// <summary>
