@@ -70,7 +70,8 @@ namespace BLToolkit.Data
 		internal static ITable<T> GetTable<T>(IDataContext context) where T : class
 		{
 			var type = TypeBuilder.TypeFactory.GetType(typeof(T));
-			if (type == typeof(T))
+			// a class whose subclasses share its table is read as itself: each row becomes the subclass it names
+			if (type == typeof(T) || typeof(T).IsDefined(typeof(Mapping.InheritanceMappingAttribute), false))
 				return DataExtensions.GetTable<T>(context);
 
 			Func<IDataContext, object> f;

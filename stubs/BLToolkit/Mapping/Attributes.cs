@@ -21,6 +21,18 @@ namespace BLToolkit.Mapping
 
 		public string MapName  { get; private set; }
 		public string OrigName { get; private set; }
+
+		/// <summary>The column that tells which class of an InheritanceMapping a row is.</summary>
+		public bool IsInheritanceDiscriminator { get; set; }
+	}
+
+	/// <summary>On a class whose subclasses share its table: the class of the rows whose discriminator holds Code.</summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class InheritanceMappingAttribute : Attribute
+	{
+		public object Code      { get; set; }
+		public Type   Type      { get; set; }
+		public bool   IsDefault { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]

@@ -52,6 +52,10 @@ namespace BLToolkit.Mapping
 				if (!src.IsInterface && TypeFactory.GetType(src).GetProperty(TypeFactory.PathPropertyPrefix + mf.MapName) == null)
 					list.Add(new ColumnAttribute(mf.MapName, mf.OrigName));
 
+			// the subclasses that share the table, as the classes TypeFactory builds for them
+			foreach (InheritanceMappingAttribute im in Attribute.GetCustomAttributes(src, typeof(InheritanceMappingAttribute), false))
+				list.Add(new LinqToDB.Mapping.InheritanceMappingAttribute { Code = im.Code, Type = TypeFactory.GetType(im.Type), IsDefault = im.IsDefault });
+
 			return list.ToArray();
 		}
 
@@ -103,6 +107,8 @@ namespace BLToolkit.Mapping
 			}
 			if (Attrs<NullableAttribute>(member).Length > 0)
 				col.CanBeNull = true;
+			if (mapField != null && mapField.IsInheritanceDiscriminator)
+				col.IsDiscriminator = true;
 			var nonUpdatable = Attrs<NonUpdatableAttribute>(member).FirstOrDefault()
 				?? Attrs<NonUpdatableAttribute>(src).FirstOrDefault(a => a.FieldName == member.Name);
 			if (nonUpdatable != null)
