@@ -19,6 +19,12 @@ namespace Belvinix.Core.Data.Model.Tariffs
     [TableName("TariffExtension")]
     [MapField("TariffExtensionId", "Id")]
     [MapField("TagId", "Tag.Id")]
+    [InheritanceMapping(Code = ExtensionType.None, Type = typeof(TariffExtension), IsDefault = true)]
+    [InheritanceMapping(Code = ExtensionType.Day, Type = typeof(DayTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.Schedule, Type = typeof(ScheduleTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.Tag, Type = typeof(AccountTagTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.ClientCategory, Type = typeof(ClientCategoryTariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.PlaceType, Type = typeof(PlaceTypeTariffExtension))]
     public abstract class TariffExtensionBase : Stock, IPrice, IEnumerable<TariffExtensionBase>
     {
         /// <summary>Тип расширения</summary>
@@ -36,7 +42,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
 
         private readonly StockList<TariffExtensionBase> _extensions = new StockList<TariffExtensionBase>();
 
-        [MapField("ExtensionType")]
+        [MapField("ExtensionType", IsInheritanceDiscriminator = true)]
         public abstract ExtensionType Type { get; set; }
 
         [Nullable]
