@@ -609,6 +609,7 @@ namespace Belvinix.Core.SkiKassir
                             ProcessZoneInOut(ge, ts);
                             break;
                         case StockName.Abonement:
+                        case StockName.AbonementTypeStock:
                             SellAbonement(ge, payer, ts);
                             break;
                         case StockName.Build:
@@ -630,6 +631,7 @@ namespace Belvinix.Core.SkiKassir
                             personalInfoAccessor.Insert(personalInfo);
                             break;
                         case StockName.CountTicket:
+                        case StockName.CountTicketTypeStock:
                             SellCountTicket(ge, payer, ts);
                             break;
                         case StockName.CountGoods:
