@@ -81,7 +81,9 @@ namespace BLToolkit.Reflection
 	{
 		public static T GetFirstAttribute<T>(Type type) where T : Attribute
 		{
-			return (T)Attribute.GetCustomAttribute(type, typeof(T), true);
+			// as BLToolkit: the type's, its bases' and then its interfaces' (Uploadable of ICategory)
+			return (T)Attribute.GetCustomAttribute(type, typeof(T), true)
+				?? type.GetInterfaces().Select(i => (T)Attribute.GetCustomAttribute(i, typeof(T), true)).FirstOrDefault(a => a != null);
 		}
 	}
 }
