@@ -104,6 +104,15 @@ namespace Belvinix.Tests.CashDesk
             return new Cashier(CashDesk, CashDesk, null, 1, null);
         }
 
+        /// <summary>A new card of the desk's media type, registered to the organisation (a card in the desk's stock).</summary>
+        public Card NewCard()
+        {
+            var card = Card.CreateInstance(AccessDb.NewCode());
+            card.MediaType = Media;
+            CardAccessor.RegisterCard(card, CashDesk.SuperAccount);
+            return Load(card);
+        }
+
         /// <summary>A client's card (the desk's media type) with a deposit, as a pledge sale leaves them.</summary>
         public Card ClientCard(decimal deposit)
         {

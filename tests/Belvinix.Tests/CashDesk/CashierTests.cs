@@ -8,6 +8,7 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Common;
     using Belvinix.Common.Misc;
     using Belvinix.Core.Data.Access;
+    using Belvinix.Core.Data.Model.Abonements;
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Data.Model.CountGoods;
     using Belvinix.Core.Data.Model.Pos;
@@ -17,6 +18,37 @@ namespace Belvinix.Tests.CashDesk
     [Collection("CashDesk")]
     public class CashierTests
     {
+        /// <summary>
+        /// A client's day at the desk: a card against a pledge with a cash deposit, a season pass paid from the deposit,
+        /// then the card back and the account closed (pledge and the rest of the deposit paid out).
+        /// </summary>
+        [Fact]
+        public void CardWithDeposit_AbonementFromDeposit_ReturnClosesTheAccount()
+        {
+            var desk = new Desk();
+            var cashier = desk.Cashier();
+            var card = desk.NewCard();
+            cashier.Insert_Card(card, "Иванов", true);
+            cashier.AddTovar(cashier.AccountStockMoney, card, 1000);
+            cashier.Sell(null, null, Desk.Pledge + 1000, 0);
+            card = Desk.Load(card);
+            Assert.Equal(1000, card.Owner.Money.Amount);
+
+            cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            cashier.Sell(card.Owner, null, 0, 0);
+            card = Desk.Load(card);
+            Assert.Equal(1000 - Desk.AbonementPrice, card.Owner.Money.Amount);
+            Assert.NotNull(card.Owner.FindFirst<Abonement>());
+
+            cashier = desk.Cashier();
+            Assert.Equal(1000 - Desk.AbonementPrice + Desk.Pledge, Cashier.Vsego(card));
+            cashier.AddTovar(cashier.AccountStockMoney, card, 0, GoodsEntryEx.TypeGood.Close);
+            cashier.Return();
+            card = Desk.Load(card);
+            Assert.False(card.Owner.IsOperatable);
+        }
+
         /// <summary>Receipts at the desk: money onto a client's card deposit for cash, then the card back and the account closed.</summary>
         [Fact]
         public void DepositTopUpForCash_ThenReturnClosesTheAccount()
