@@ -113,7 +113,7 @@ namespace Belvinix.Tests.CashDesk
             return Load(card);
         }
 
-        /// <summary>A client's card (the desk's media type) with a deposit, as a pledge sale leaves them.</summary>
+        /// <summary>A client with a card of the desk's media type and a deposit (no pledge).</summary>
         public Card ClientCard(decimal deposit)
         {
             var client = Stock.CreateInstance<SuperAccount>();

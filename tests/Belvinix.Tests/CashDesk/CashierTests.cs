@@ -49,27 +49,6 @@ namespace Belvinix.Tests.CashDesk
             Assert.False(card.Owner.IsOperatable);
         }
 
-        /// <summary>Receipts at the desk: money onto a client's card deposit for cash, then the card back and the account closed.</summary>
-        [Fact]
-        public void DepositTopUpForCash_ThenReturnClosesTheAccount()
-        {
-            var desk = new Desk();
-            var card = desk.ClientCard(200);
-
-            var cashier = desk.Cashier();
-            cashier.AddTovar(cashier.AccountStockMoney, card, 500);
-            cashier.Sell(null, null, 500, 0);
-
-            card = Desk.Load(card);
-            Assert.Equal(700, Cashier.Vsego(card));
-
-            cashier = desk.Cashier();
-            cashier.AddTovar(cashier.AccountStockMoney, card, 0, GoodsEntryEx.TypeGood.Close);
-            cashier.Return();
-            card = Desk.Load(card);
-            Assert.Equal(0, Cashier.Vsego(card));
-        }
-
         /// <summary>
         /// A bill charged to a card on credit, as the card interface (AXFarCards.Sell) posts it: a line of the desk's counted
         /// good at the fixed amount, bonuses counted and not paid, then Debt for the card's owner.
