@@ -19,7 +19,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
     [TableName("TariffExtension")]
     [MapField("TariffExtensionId", "Id")]
     [MapField("TagId", "Tag.Id")]
-    [InheritanceMapping(Code = ExtensionType.None, Type = typeof(TariffExtension))]
+    [InheritanceMapping(Code = ExtensionType.None, Type = typeof(TariffExtension), IsDefault = true)]
     [InheritanceMapping(Code = ExtensionType.Day, Type = typeof(DayTariffExtension))]
     [InheritanceMapping(Code = ExtensionType.Schedule, Type = typeof(ScheduleTariffExtension))]
     [InheritanceMapping(Code = ExtensionType.Tag, Type = typeof(AccountTagTariffExtension))]
