@@ -6,14 +6,12 @@ using System.Threading;
 using BLToolkit.Data;
 using BLToolkit.Data.Linq;
 using Belvinix.Common;
-using Belvinix.Common.Map;
 using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.ControlCommunication;
 using Belvinix.Common.Misc.Extensions.System;
 using Belvinix.Core;
 using Belvinix.Core.Composite.Cashdesk;
 using Belvinix.Core.Controllers;
-using Belvinix.Core.Controllers.Params;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Model.Accounting;
@@ -56,7 +54,7 @@ namespace Belvinix.CashDesk.External
         /// </summary>
         private static Dictionary<int, Cashier> _cashiers = new Dictionary<int, Cashier>();
 
-        private readonly Logger _log = new Logger();
+        private readonly SimpleLogger _log = new SimpleLogger();
         private ControlServiceManager _dashboard;
         private DashConfigItem _dashConfig;
         private Timer _dashTimer;
@@ -87,7 +85,7 @@ namespace Belvinix.CashDesk.External
                 DbManager.AddConnectionString(connectionString);
                 DateTimeExtensions.SetDbTimeService();
 
-                var config = Configuration<GlobalConfiguration, EmptyConfig>.Global.GetDashConfigItem(SkiModule.DASH_EXTPOS);
+                var config = Configuration<GlobalConfiguration, EmptyConfig>.Global.GetDashConfigItem(Belvinix.Common.Misc.ControlCommunication.SkiModule.DASH_EXTPOS);
                 if (config != null)
                 {
                     _dashboard = new ControlServiceManager(_log, config.Host, config.Name, config.Port);
