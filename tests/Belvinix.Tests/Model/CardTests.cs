@@ -10,6 +10,9 @@ using Xunit;
 
 namespace Belvinix.Tests.Model
 {
+    // the test folder Belvinix.Tests.CashDesk would hide the model's CashDesk here
+    using CashDesk = Belvinix.Core.Data.Model.ServicePoints.CashDesk;
+
     [Collection("Model")]
     public class CardTests
     {
