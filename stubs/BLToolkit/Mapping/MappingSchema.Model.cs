@@ -74,12 +74,10 @@ namespace BLToolkit.Mapping
 			return Names[index];
 		}
 
+		/// <summary>The index of the member, -1 where the type has none (AccountStockAccessorBase.TransactionUpdate asks so).</summary>
 		public int GetOrdinal(string name)
 		{
-			var i = Names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
-			if (i < 0)
-				throw new IndexOutOfRangeException(name);
-			return i;
+			return Names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
 		}
 
 		public int GetInt32(object o, int index)
