@@ -71,7 +71,7 @@ namespace BLToolkit.Data
 
 		public IDbDataParameter Parameter(string parameterName, object value)
 		{
-			return new NpgsqlParameter(parameterName.TrimStart('@', ':'), value ?? DBNull.Value);
+			return new NpgsqlParameter(parameterName, value ?? DBNull.Value);
 		}
 
 		public DbManager SetCommand(string commandText, params IDbDataParameter[] commandParameters)
