@@ -94,6 +94,13 @@ namespace BLToolkit.Mapping
 				if (mf != null && !_members.ContainsKey(mf.MapName))
 					_members[mf.MapName] = m;
 			}
+			// a read-only member that a class-level MapField names (MapField("Type", "SpType")) is read under that name
+			foreach (MapFieldAttribute mf in Attribute.GetCustomAttributes(type, typeof(MapFieldAttribute), true))
+			{
+				var p = mf.OrigName == null ? null : type.GetProperty(mf.OrigName, flags);
+				if (p != null && !p.CanWrite && !_members.ContainsKey(mf.MapName))
+					_members[mf.MapName] = p;
+			}
 		}
 
 		public TypeAccessor TypeAccessor { get; private set; }
