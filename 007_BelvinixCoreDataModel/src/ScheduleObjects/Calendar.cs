@@ -74,15 +74,13 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
     [TableName("CalendarDay")]
     [MapField("CalendarDayId", "Id")]
     [MapField("DayTypeId", "DayType.Id")]
+    [MapField("CalendarId", "Calendar.Id")]
     public abstract class CalendarDay : Stock
     {
-        public abstract int CalendarId { get; set; }
-
         public abstract DateTime Date { get; set; }
 
         /// <summary>Календарь, которому принадлежит день</summary>
-        [MapIgnore]
-        public Calendar Calendar { get; set; }
+        public abstract Calendar Calendar { get; set; }
 
         public abstract DayType DayType { get; set; }
 
