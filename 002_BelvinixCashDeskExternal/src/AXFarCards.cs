@@ -297,7 +297,7 @@ namespace Belvinix.CashDesk.External
                 // The price is fixed to money plus bonus. For example, 1500 and 500 hundredths
                 // give a check of 20.00.
                 pc.FixedAmount = (decimal) amount/100 + (decimal) bonusAmount/100;
-                var ge = cashier.AddCheckEntry(good, client.FindFirst<Card>(), pc, GoodsEntryEx.TypeGood.Sell);
+                var ge = cashier.AddCheckEntry(good, client.FindFirst<Card>(), pc, GoodsEntryEx.TypeGood.Good);
 
                 // The bonus is counted for the client before the bonus-to-pay is cleared, and that
                 // order is kept on purpose.
