@@ -38,15 +38,7 @@ namespace Belvinix.CashDesk.External.Example
 				}
 				Console.WriteLine("Возврат {0}: {1}", amount, ((IAXFarCards2)cards).Return(code, client, false, desk, amount, "return$" + transId));
 				Info((IAXFarCards3)cards, code, desk);
-				// the only call that passes its error on to the caller (a COM client gets it as a failed HRESULT)
-				try
-				{
-					Console.WriteLine("Карт с кодом {0}: {1}", code, cards.GetCardCount(code, false));
-				}
-				catch (Exception e)
-				{
-					Console.WriteLine("Карт с кодом {0}: ошибка {1}", code, e.Message);
-				}
+				Console.WriteLine("Карт с кодом {0}: {1}", code, cards.GetCardCount(code, false));
 				return 0;
 			}
 			finally
