@@ -88,6 +88,9 @@ namespace Belvinix.CashDesk.External
                 var config = Configuration<GlobalConfiguration, EmptyConfig>.Global.GetDashConfigItem(Belvinix.Common.Misc.ControlCommunication.SkiModule.DASH_EXTPOS);
                 if (config != null)
                 {
+                    // Stays null when no dashboard config exists; NotifyDashboard is only
+                    // reachable when this branch ran.
+                    _dashConfig = config;
                     _dashboard = new ControlServiceManager(_log, config.Host, config.Name, config.Port);
                     // A client that connects gets the counter at once instead of waiting up to
                     // five seconds for the next timer tick.
@@ -95,13 +98,8 @@ namespace Belvinix.CashDesk.External
                     _dashboard.Security = Configuration<GlobalConfiguration, EmptyConfig>.Global.WCFSecurityMode;
                     _dashboard.Enabled = true;
                     _dashboard.Start();
-                    // Ticks every 5000 ms, with the first tick due immediately. The callback reads
-                    // _dashConfig, which is assigned only on the next line, so the first tick can
-                    // run before it is set.
+                    // Ticks every 5000 ms, with the first tick due immediately.
                     _dashTimer = new Timer(_ => NotifyDashboard(), null, 0, 5000);
-                    // Stays null when no dashboard config exists; NotifyDashboard is only
-                    // reachable when this branch ran.
-                    _dashConfig = config;
                 }
             }
             catch (Exception ex)
