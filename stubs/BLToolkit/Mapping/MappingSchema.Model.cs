@@ -74,9 +74,9 @@ namespace BLToolkit.Mapping
 			return Names[index];
 		}
 
-		/// <summary>The index of the member, -1 where the type has none (AccountStockAccessorBase.TransactionUpdate asks so).</summary>
 		public int GetOrdinal(string name)
 		{
+			// -1 for a member the type has not (TransactionUpdate reads it so)
 			return Names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
 		}
 
