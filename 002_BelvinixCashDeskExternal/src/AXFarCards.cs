@@ -6,14 +6,12 @@ using System.Threading;
 using BLToolkit.Data;
 using BLToolkit.Data.Linq;
 using Belvinix.Common;
-using Belvinix.Common.Map;
 using Belvinix.Common.Misc;
 using Belvinix.Common.Misc.ControlCommunication;
 using Belvinix.Common.Misc.Extensions.System;
 using Belvinix.Core;
 using Belvinix.Core.Composite.Cashdesk;
 using Belvinix.Core.Controllers;
-using Belvinix.Core.Controllers.Params;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Base;
 using Belvinix.Core.Data.Model.Accounting;
@@ -56,7 +54,7 @@ namespace Belvinix.CashDesk.External
         /// </summary>
         private static Dictionary<int, Cashier> _cashiers = new Dictionary<int, Cashier>();
 
-        private readonly Logger _log = new Logger();
+        private readonly SimpleLogger _log = new SimpleLogger();
         private ControlServiceManager _dashboard;
         private DashConfigItem _dashConfig;
         private Timer _dashTimer;
@@ -87,9 +85,12 @@ namespace Belvinix.CashDesk.External
                 DbManager.AddConnectionString(connectionString);
                 DateTimeExtensions.SetDbTimeService();
 
-                var config = Configuration<GlobalConfiguration, EmptyConfig>.Global.GetDashConfigItem(SkiModule.DASH_EXTPOS);
+                var config = Configuration<GlobalConfiguration, EmptyConfig>.Global.GetDashConfigItem(Belvinix.Common.Misc.ControlCommunication.SkiModule.DASH_EXTPOS);
                 if (config != null)
                 {
+                    // Stays null when no dashboard config exists; NotifyDashboard is only
+                    // reachable when this branch ran.
+                    _dashConfig = config;
                     _dashboard = new ControlServiceManager(_log, config.Host, config.Name, config.Port);
                     // A client that connects gets the counter at once instead of waiting up to
                     // five seconds for the next timer tick.
@@ -97,13 +98,8 @@ namespace Belvinix.CashDesk.External
                     _dashboard.Security = Configuration<GlobalConfiguration, EmptyConfig>.Global.WCFSecurityMode;
                     _dashboard.Enabled = true;
                     _dashboard.Start();
-                    // Ticks every 5000 ms, with the first tick due immediately. The callback reads
-                    // _dashConfig, which is assigned only on the next line, so the first tick can
-                    // run before it is set.
+                    // Ticks every 5000 ms, with the first tick due immediately.
                     _dashTimer = new Timer(_ => NotifyDashboard(), null, 0, 5000);
-                    // Stays null when no dashboard config exists; NotifyDashboard is only
-                    // reachable when this branch ran.
-                    _dashConfig = config;
                 }
             }
             catch (Exception ex)
@@ -299,7 +295,7 @@ namespace Belvinix.CashDesk.External
                 // The price is fixed to money plus bonus. For example, 1500 and 500 hundredths
                 // give a check of 20.00.
                 pc.FixedAmount = (decimal) amount/100 + (decimal) bonusAmount/100;
-                var ge = cashier.AddCheckEntry(good, client.FindFirst<Card>(), pc, GoodsEntryEx.TypeGood.Sell);
+                var ge = cashier.AddCheckEntry(good, client.FindFirst<Card>(), pc, GoodsEntryEx.TypeGood.Good);
 
                 // The bonus is counted for the client before the bonus-to-pay is cleared, and that
                 // order is kept on purpose.
