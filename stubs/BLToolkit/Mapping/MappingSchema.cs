@@ -94,6 +94,13 @@ namespace BLToolkit.Mapping
 				if (mf != null && !_members.ContainsKey(mf.MapName))
 					_members[mf.MapName] = m;
 			}
+			// a read-only member that a class-level MapField names (MapField("Type", "SpType")) is read under the field name
+			foreach (MapFieldAttribute mf in Attribute.GetCustomAttributes(TypeBuilder.TypeFactory.GetOriginalType(type), typeof(MapFieldAttribute), true))
+			{
+				var p = mf.OrigName == null || mf.OrigName.Contains(".") ? null : type.GetProperty(mf.OrigName, flags);
+				if (p != null && p.CanRead && !p.CanWrite && !_members.ContainsKey(mf.MapName))
+					_members[mf.MapName] = p;
+			}
 		}
 
 		public TypeAccessor TypeAccessor { get; private set; }

@@ -71,6 +71,10 @@ namespace BLToolkit.Mapping
 				return notColumn;
 
 			var pi = member as PropertyInfo;
+			// a read-only property that a MapField names (MapField("Type", "SpType")) is written from its getter, not read back
+			var named = Attrs<MapFieldAttribute>(src).FirstOrDefault(a => a.OrigName == member.Name);
+			if (pi != null && pi.GetSetMethod(true) == null && pi.GetGetMethod(true) != null && named != null)
+				return new MappingAttribute[] { new ColumnAttribute(named.MapName) { SkipOnEntityFetch = true } };
 			if (pi != null && (pi.GetSetMethod(true) == null || pi.GetGetMethod(true) == null || pi.GetIndexParameters().Length > 0))
 				return notColumn;
 
