@@ -76,10 +76,8 @@ namespace BLToolkit.Mapping
 
 		public int GetOrdinal(string name)
 		{
-			var i = Names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
-			if (i < 0)
-				throw new IndexOutOfRangeException(name);
-			return i;
+			// -1 when the type has no such member (AccountStockAccessorBase.TransactionUpdate asks for Amount, which a Card leaves out)
+			return Names.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
 		}
 
 		public int GetInt32(object o, int index)
