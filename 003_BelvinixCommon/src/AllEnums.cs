@@ -1130,7 +1130,11 @@ namespace Belvinix.Common
         BypassFacility = 88,
         Car = 89,
         CarType = 90,
-        CardElectronic = 91,
+        // электронная карта клиента, по коду которой её находит турникет, и есть карта
+        [StockNameCaption("Card")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        CardElectronic = Card,
         CardExtDataItem = 92,
         CardForAgent = 93,
         CardType = 94,
