@@ -33,10 +33,10 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
             get { return _days; }
         }
 
-        /// <summary>Попадает ли момент в период календаря</summary>
+        /// <summary>Есть ли в календаре день этого момента</summary>
         public bool ContainsDateTime(DateTime time)
         {
-            return time.Date >= Start.Date && time.Date <= End.Date;
+            return Days.Any(d => d.Date == time.Date);
         }
 
         /// <summary>Каждый день периода имеет тип</summary>
@@ -74,15 +74,13 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
     [TableName("CalendarDay")]
     [MapField("CalendarDayId", "Id")]
     [MapField("DayTypeId", "DayType.Id")]
+    [MapField("CalendarId", "Calendar.Id")]
     public abstract class CalendarDay : Stock
     {
-        public abstract int CalendarId { get; set; }
-
         public abstract DateTime Date { get; set; }
 
-        /// <summary>Календарь, которому принадлежит день</summary>
-        [MapIgnore]
-        public Calendar Calendar { get; set; }
+        /// <summary>Календарь, которому принадлежит день (его Id хранится в CalendarId)</summary>
+        public abstract Calendar Calendar { get; set; }
 
         public abstract DayType DayType { get; set; }
 
