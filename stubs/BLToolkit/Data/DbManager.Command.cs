@@ -123,7 +123,24 @@ namespace BLToolkit.Data
 		public List<T> ExecuteList<T>()
 		{
 			RaiseInitCommand();
-			return ((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(typeof(T)).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => (T)ObjectFactoryInterceptor.Create(o, typeof(T))).ToList();
+			return ((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(typeof(T)).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => (T)Create(o, typeof(T))).ToList();
+		}
+
+		/// <summary>The object of the type its factory picks; one of a derived type is read again from that type's table by
+		/// its key, since the row was read with the columns of the type asked for (a paid-zone visit's LastUse among stocks).</summary>
+		object Create(object o, Type type)
+		{
+			var obj = ObjectFactoryInterceptor.Create(o, type);
+			var key = obj == o ? null : MappingSchema.GetEntityDescriptor(obj.GetType()).Columns.Where(c => c.IsPrimaryKey).ToList();
+			if (key == null || key.Count != 1 || !(key[0].MemberInfo is PropertyInfo))
+				return obj;
+			var x     = System.Linq.Expressions.Expression.Parameter(obj.GetType(), "x");
+			var value = ((PropertyInfo)key[0].MemberInfo).GetValue(obj, null);
+			var where = System.Linq.Expressions.Expression.Lambda(System.Linq.Expressions.Expression.Equal(
+				System.Linq.Expressions.Expression.MakeMemberAccess(x, key[0].MemberInfo), System.Linq.Expressions.Expression.Constant(value, key[0].MemberType)), x);
+			var table = (IQueryable)typeof(DataExtensions).GetMethod("GetTable", new[] { typeof(IDataContext) }).MakeGenericMethod(obj.GetType()).Invoke(null, new object[] { this });
+			var read  = table.Provider.CreateQuery(System.Linq.Expressions.Expression.Call(typeof(Queryable), "Where", new[] { obj.GetType() }, table.Expression, System.Linq.Expressions.Expression.Quote(where)));
+			return read.Cast<object>().FirstOrDefault() ?? obj;
 		}
 
 		public L ExecuteList<L, T>(L list) where L : IList<T>
@@ -136,7 +153,7 @@ namespace BLToolkit.Data
 		public ArrayList ExecuteList(Type type)
 		{
 			RaiseInitCommand();
-			return new ArrayList(((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(type).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => ObjectFactoryInterceptor.Create(o, type)).ToList());
+			return new ArrayList(((IEnumerable)QueryMethod.MakeGenericMethod(TypeAccessor.GetAccessor(type).Type).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>().Select(o => Create(o, type)).ToList());
 		}
 
 		public T ExecuteObject<T>()
