@@ -73,7 +73,8 @@ namespace BLToolkit.Data
 
 		public IDbDataParameter Parameter(string parameterName, object value)
 		{
-			return new NpgsqlParameter(parameterName.TrimStart('@', ':'), value ?? DBNull.Value);
+			// the name as given ("@Amount"), as callers find their parameters by it (SetCommand drops the prefix)
+			return new NpgsqlParameter(parameterName, value ?? DBNull.Value);
 		}
 
 		public DbManager SetCommand(string commandText, params IDbDataParameter[] commandParameters)
