@@ -1121,7 +1121,9 @@ namespace Belvinix.Common
         ActivityGroup = 79,
         ActivityPlace = 80,
         ActivityType = 81,
-        BRK = 82,
+        // точка проката (ServicePoint.Convert даёт это имя для ProcatService)
+        [StockNameCaption("ProcatService")]
+        BRK = ProcatService,
         Badge = 83,
         BankCard = 84,
         BookingService = 85,
