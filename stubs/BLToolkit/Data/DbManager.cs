@@ -140,7 +140,7 @@ namespace BLToolkit.Data
 		protected override Expression VisitMember(MemberExpression node)
 		{
 			var nested = node.Expression as MemberExpression;
-			if (nested != null && nested.Expression != null)
+			if (nested != null && nested.Expression != null && !IsValue(nested.Expression))
 			{
 				var owner = nested.Expression.Type;
 				var mf    = TypeBuilder.TypeFactory.PathMapFields(owner).FirstOrDefault(a => a.OrigName == nested.Member.Name + "." + node.Member.Name);
@@ -149,6 +149,14 @@ namespace BLToolkit.Data
 					return Expression.Property(Expression.Convert(Visit(nested.Expression), path.DeclaringType), path);
 			}
 			return base.VisitMember(node);
+		}
+
+		/// <summary>A value the query takes as a parameter (a captured inventory's StockCategory.Id), read as it is.</summary>
+		static bool IsValue(Expression e)
+		{
+			while (e is MemberExpression)
+				e = ((MemberExpression)e).Expression;
+			return e == null || e is ConstantExpression;
 		}
 	}
 
