@@ -410,6 +410,12 @@ namespace Belvinix.Core.Data.Access.Base
 
         #endregion
 
+        protected override void DoUploadInternal(DbManager db, object obj)
+        {
+            // Одиночный сток получает свою категорию так же, как стоки списка
+            DoUploadInternal(db, new ArrayList { obj }, obj.GetType());
+        }
+
         protected override void DoUploadInternal(DbManager db, IList list, Type type)
         {
             // The list must hold P or a subtype of P, because each element is cast to P below.
