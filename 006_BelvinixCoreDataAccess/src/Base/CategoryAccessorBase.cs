@@ -64,7 +64,10 @@ namespace Belvinix.Core.Data.Access.Base
 		[Cache]
 		public override List<T> SelectAll(DbManager db)
 		{
-			return base.SelectAll(db);
+			// Категории прочитаны со своими свойствами: прокат выдаёт инвентарь только загруженной категории
+			var list = base.SelectAll(db);
+			list.ForEach(c => c.LoadState = StockLoadState.Plain);
+			return list;
 		}
 
 		// --------------------------- SelectByKey ---------------------------------
