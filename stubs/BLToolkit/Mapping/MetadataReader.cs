@@ -54,7 +54,9 @@ namespace BLToolkit.Mapping
 			// class-level MapField("UserId", "User.Id"): a column of a nested object's member (a plain "Id" renames a member, see ReadMember)
 			// (where TypeFactory builds a class for the type, its path properties map them instead, see TypeFactory.Paths.cs)
 			foreach (var mf in Attrs<MapFieldAttribute>(src).Where(a => a.OrigName != null && a.OrigName.Contains(".")))
-				if (!src.IsInterface && TypeFactory.GetType(src).GetProperty(TypeFactory.PathPropertyPrefix + mf.MapName) == null)
+				// (one naming a member the type lacks, as OrderDetail's "TargetStock.Id" beside its own InventoryId, maps nothing)
+				if (!src.IsInterface && TypeFactory.GetType(src).GetProperty(TypeFactory.PathPropertyPrefix + mf.MapName) == null
+					&& src.GetMember(mf.OrigName.Split('.')[0]).Length > 0)
 					list.Add(new ColumnAttribute(mf.MapName, mf.OrigName));
 
 			return list.ToArray();
