@@ -28,6 +28,15 @@ namespace BLToolkit.Mapping
 			if (source == null || dest == null)
 				return;
 			GetObjectMapper(source.GetType()).CopyScalarsTo(source, dest);
+			// and the columns of nested objects that both map alike (MapField("SuperAccountId", "Owner.Id")), as BLToolkit maps by field
+			var destPaths = TypeBuilder.TypeFactory.PathMapFields(TypeBuilder.TypeFactory.GetOriginalType(dest.GetType()));
+			// (a key the source does not hold, 0 or null, is not copied onto an object the destination may share)
+			foreach (var mf in TypeBuilder.TypeFactory.PathMapFields(TypeBuilder.TypeFactory.GetOriginalType(source.GetType())))
+			{
+				var v = TypeBuilder.TypeFactory.GetPathValue<object>(source, mf.OrigName);
+				if (v != null && !Equals(v, 0) && destPaths.Any(d => d.MapName == mf.MapName && d.OrigName == mf.OrigName))
+					TypeBuilder.TypeFactory.SetPathValue(dest, mf.OrigName, v);
+			}
 		}
 	}
 
