@@ -1024,10 +1024,11 @@ namespace Belvinix.Common
         [SkiGood]
         [MesaureAttribute.Count]
         InventoryBase = Inventory,
-        [StockNameCaption("Inventory")]
-        [SkiGood]
+        // деньги, которыми прокат берёт плату (расчёт вызова кассира: записи с контекстом цены, перерасход)
+        [StockNameCaption("Money")]
+        [SkiPayMean]
         [MesaureAttribute.Count]
-        Invent = Inventory,
+        Invent = Money,
         [StockNameCaption("ProcatCategory")]
         [SkiCategory(new StockName[] { Inventory, ProcatCategoryStock, InventoryGroup })]
         [Classification]
@@ -1175,7 +1176,11 @@ namespace Belvinix.Common
         PaidZoneClosedTime = 127,
         PaidZoneOpenTime = 128,
         PaidZoneVisitBack = 129,
-        Pay = 130,
+        // залог, который клиент вносит при выдаче
+        [StockNameCaption("MoneyPledge")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        Pay = MoneyPledge,
         PaymentCard = 131,
         PledgeType = 132,
         PledgedItem = 133,
