@@ -2089,7 +2089,7 @@ namespace Belvinix.Core.SkiLease
                 _codeProcessResult = WriteMessage.MakeAction(Belvinix.Core.Properties.Resources.ProcatMainLogic_CodeMsgInvShow1ExecuteCode_InventoryInfoShown,
                     MainLogicMessage.MessageTypes.Information, _codeProcessResult, WriteMessage.MsgActions.Append);
                 DoTransition("OnInventoryCodeOwnerOrg");
-                return false;
+                return true;
             }
 
             // An owner that is neither the point nor a client means the item has been written off.
