@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Belvinix.Common.Misc;
+using Belvinix.Core;
+using Belvinix.Core.Controllers;
+using Belvinix.Core.Data.Access;
+using Belvinix.Core.Data.Model.Accounting;
+using Belvinix.Core.Data.Model.Base;
+using Belvinix.Core.Data.Model.MoneyStocks;
+using Belvinix.Core.Data.Model.Procat;
+using Belvinix.Core.Data.Model.ServicePoints;
+using Belvinix.Core.SkiLease;
+using Belvinix.Core.SkiLease.ByCodeSelectors;
+using Belvinix.Tests.DataAccess;
+using Xunit;
+
+namespace Belvinix.Tests.Core
+{
+    /// <summary>Ski rental: the codes the operator scans go into ProcatMainLogicCode, whose state machine works them on its
+    /// own thread; StupidSync waits until it is idle again.</summary>
+    [Collection("Core")]
+    public class LeaseTests : IDisposable
+    {
+        /// <summary>The rental desk around the logic: the scanner in, the screen out.</summary>
+        class Desk : IProcatMainLogicInput, IProcatMainLogicOutput
+        {
+            public event EventHandler<ExternalStringEventArgs> CodeInput;
+            public readonly List<string> Shown = new List<string>();
+            public void Scan(Guid id, string code) { CodeInput(this, new ExternalStringEventArgs(id, code)); }
+            public void CommandShowMessage(Guid instanceId, MainLogicMessage message) { Shown.Add(message.Message); }
+            public void CommandShowInventoryInfo(Guid instanceId, InventoryDesc inventory) { Shown.Add(inventory.ToString()); }
+            public void CommandShowClientInfo(Guid instanceId, ClientDesc client) { }
+            public void CommandShowServicePointInfo(Guid instanceId, int spId) { }
+            public void CommandShowOrder(Guid instanceId, ShowOrderPack orderPack) { }
+            public void CommandPrintContract(Guid instanceId, ClientDesc client) { }
+            public void CommandHideOrder(Guid instanceId) { }
+            public void CommandShowAutohirizedContext(Guid instanceId, string procatServiceName) { }
+            public void CommandCallCashier(Guid instanceId, int clientId, int currencyId, decimal amount, bool clientHasMoneyForPledge) { }
+            public void CommandPrintPays(Guid instanceId, ClientPayData data) { }
+        }
+
+        readonly ProcatService _point;
+        readonly Inventory _skis;
+        readonly Desk _desk = new Desk();
+        readonly ProcatMainLogicCode _logic;
+        readonly StupidSync _sync = new StupidSync();
+
+        public LeaseTests()
+        {
+            var category = CoreDb.Category<ProcatCategory>("Лыжи");
+            CoreDb.Tariff(category, 300m);
+            _point = CoreDb.Point(ProcatServiceAccessor.CreateInstance(), "Прокат", CoreDb.Currency, category);
+            _skis = Stock.CreateInstance<Inventory>();
+            _skis.Code = AccessDb.NewCode();
+            _skis.Name = "Лыжи 170";
+            _skis.ProcatCategory = category;
+            _skis.Owner = _point.SuperAccount;
+            InventoryController.InventoryAdd(_point, _skis, null);
+
+            var services = new ProcatServiceProvider();
+            services.AddService<IProcatMainLogicInput>(_desk);
+            services.AddService<IProcatMainLogicOutput>(_desk);
+            services.AddService<ITimeService>(new LocalTimeService());
+            _logic = new ProcatMainLogicCode(services);
+            _sync.Add(_logic);
+            _logic.Initialize(_point.SuperAccount.Id, _point.Code, 0);
+            _logic.Start();
+            _sync.AssertIdle(_logic.InstanceId);
+        }
+
+        public void Dispose()
+        {
+            _logic.Stop();
+        }
+
+        string Client(decimal money)
+        {
+            var code = AccessDb.NewCode();
+            CoreDb.Client(_point, CoreDb.Category<CardMediaType>("Карта"), code, money);
+            return code;
+        }
+
+        /// <summary>The codes one after another, each worked out before the next is scanned.</summary>
+        void Scan(params string[] codes)
+        {
+            foreach (var code in codes)
+            {
+                _desk.Scan(_logic.InstanceId, code);
+                _sync.AssertIdle(_logic.InstanceId);
+            }
+        }
+
+        int SkisOwner()
+        {
+            return InventoryBaseAccessor.CreateInstance().SelectIndividualByCode(_skis.Code).Owner.Id;
+        }
+
+        static decimal Money(string card)
+        {
+            return SuperAccountAccessor.CreateInstance().GetClient(card).AccountStocks.OfType<Money>().Sum(m => m.Amount);
+        }
+
+        [Fact]
+        public void SkisAreGivenOutAndTakenBackForTheTariff()
+        {
+            var card = Client(1000m);
+            var client = SuperAccountAccessor.CreateInstance().GetClient(card).Id;
+
+            // client's card opens the order, the item goes into it, the operator's code closes it
+            Scan(card, _skis.Code, _point.Code);
+            Assert.Equal(client, SkisOwner());
+            Assert.Equal(1000m, Money(card));
+
+            Scan(card, _skis.Code, _point.Code);
+            Assert.Equal(_point.SuperAccount.Id, SkisOwner());
+            Assert.Equal(700m, Money(card));
+        }
+
+        [Theory]
+        [InlineData("blocked")]
+        [InlineData("given to another")]
+        public void RentalRefusesAndMovesNothing(string reason)
+        {
+            var holder = _point.SuperAccount.Id;
+            if (reason == "given to another")
+            {
+                var other = Client(1000m);
+                Scan(other, _skis.Code, _point.Code);
+                holder = SuperAccountAccessor.CreateInstance().GetClient(other).Id;
+            }
+            var card = Client(1000m);
+            if (reason == "blocked")
+            {
+                var client = SuperAccountAccessor.CreateInstance().GetClient(card);
+                client.IsBlocked = true;
+                client.BlockReason = "Нарушение правил";
+                SuperAccountAccessor.CreateInstance().Update(client);
+            }
+
+            Scan(card, _skis.Code, _point.Code);
+
+            Assert.Equal(holder, SkisOwner());
+            Assert.Equal(1000m, Money(card));
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Linq;
+using Belvinix.Core.Controllers;
+using Belvinix.Core.Data.Access;
+using Belvinix.Core.Data.Model.Accounting;
+using Belvinix.Core.Data.Model.Base;
+using Belvinix.Core.Data.Model.Hardware;
+using Belvinix.Core.Data.Model.MoneyStocks;
+using Belvinix.Core.Data.Model.PaidZones;
+using Belvinix.Core.Data.Model.ServicePoints;
+using Belvinix.Tests.DataAccess;
+using ALVITIA.Common.Log;
+using DordaRex;
+using DordaRex.Hardware;
+using Xunit;
+
+namespace Belvinix.Tests.Core
+{
+    /// <summary>The turnstile of a paid zone: PassController as the turnstile host drives it (context, then Begin and End).</summary>
+    [Collection("Core")]
+    public class PassTests
+    {
+        readonly PaidZone _zone;
+        readonly Checkpoint _turnstile;
+        readonly PassController _controller;
+
+        public PassTests()
+        {
+            _zone = Stock.CreateInstance<PaidZone>();
+            _zone.Name = "Бассейн";
+            _zone.ExpectedTimeInZoneMinutes = 60;
+            CoreDb.Save(_zone);
+            CoreDb.Tariff(_zone, 100m);
+            _turnstile = CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет бассейна", CoreDb.Currency, _zone);
+            _controller = new PassController(new SimpleLogger(), false);
+            _controller.SetServicePoint(_turnstile.Id);
+        }
+
+        string Client(decimal money)
+        {
+            var code = AccessDb.NewCode();
+            CoreDb.Client(_turnstile, CoreDb.Category<CardMediaType>("Карта"), code, money);
+            return code;
+        }
+
+        /// <summary>One walk through the reader: the pass context, Begin, and End when Begin let the client through.</summary>
+        bool Pass(string card, EntryType direction, DateTime time)
+        {
+            var reader = Reader.CreateInstance();
+            reader.FacilityId = _zone.Id;
+            reader.Entry = direction;
+            var pass = new UnifiedPass(reader, card, time);
+            try
+            {
+                pass.PassContext = _controller.GetPassContext(pass);
+                pass.CurrAction = UPassAction.Begin;
+                _controller.TryAccess(pass);
+                if (!pass.Accessed)
+                    return false;
+                pass.CurrAction |= UPassAction.End;
+                _controller.TryAccess(pass);
+                return pass.Accessed;
+            }
+            catch (PassException)
+            {
+                return false;
+            }
+        }
+
+        static decimal Amount<T>(string card) where T : AccountStock
+        {
+            return SuperAccountAccessor.CreateInstance().GetClient(card).AccountStocks.OfType<T>().Sum(s => s.Amount);
+        }
+
+        [Fact]
+        public void ClientEntersThePaidZoneAndPaysTheTariffOnTheWayOut()
+        {
+            var card = Client(500m);
+
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-30)));
+            Assert.Equal(1m, Amount<PaidZoneVisit>(card));
+            Assert.Equal(500m, Amount<Money>(card));
+
+            Assert.True(Pass(card, EntryType.Exit, DateTime.Now));
+            Assert.Equal(0m, Amount<PaidZoneVisit>(card));
+            Assert.Equal(400m, Amount<Money>(card));
+        }
+
+        [Theory]
+        [InlineData("blocked")]
+        [InlineData("no money")]
+        [InlineData("inside")]
+        public void TurnstileRefusesAndMovesNothing(string reason)
+        {
+            var card = Client(reason == "no money" ? 0m : 500m);
+            if (reason == "blocked")
+            {
+                var client = SuperAccountAccessor.CreateInstance().GetClient(card);
+                client.IsBlocked = true;
+                client.BlockReason = "Нарушение правил";
+                SuperAccountAccessor.CreateInstance().Update(client);
+            }
+            if (reason == "inside")
+                Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-5)));
+            var visits = Amount<PaidZoneVisit>(card);
+            var money = Amount<Money>(card);
+
+            Assert.False(Pass(card, EntryType.Entry, DateTime.Now));
+            Assert.Equal(visits, Amount<PaidZoneVisit>(card));
+            Assert.Equal(money, Amount<Money>(card));
+        }
+    }
+}
