@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BLToolkit.Data;
 using BLToolkit.Data.Linq;
+using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.PlaceBooking;
 
 namespace Belvinix.Core.Data.Access
@@ -11,7 +12,14 @@ namespace Belvinix.Core.Data.Access
     {
         public List<ActivitySchedule> SelectByKeys(DbManager db, params int[] ids)
         {
-            return SelectWithUpload(db.GetTable<ActivitySchedule>().Where(_ => ids.Contains(_.Id))).ToList();
+            var list = SelectWithUpload(db.GetTable<ActivitySchedule>().Where(_ => ids.Contains(_.Id))).ToList();
+            // услуга занятия - загруженная категория (продажа брони различает её тип)
+            var categories = _categoryAccessor.SelectDictionary(db);
+            Category good;
+            foreach (var schedule in list)
+                if (categories.TryGetValue(schedule.Activity.Good.Id, out good))
+                    schedule.Activity.Good = good;
+            return list;
         }
 
         /// <summary>
