@@ -240,22 +240,22 @@ namespace BLToolkit.TypeBuilder
 				var il = mb.GetILGenerator();
 				if (editable)
 				{
-					// if (!EqualityComparer<T>.Default.Equals(field, value)) { old = field; field = value; OnMemberChanged(name, old); }
+					// old = field; field = value; if (!EqualityComparer<T>.Default.Equals(old, value)) OnMemberChanged(name, old);
+					// (the object is always stored: an equal one, as a loaded stock for its placeholder of the same id, replaces it)
 					var cmp  = typeof(EqualityComparer<>).MakeGenericType(prop.PropertyType);
 					var same = il.DefineLabel();
 					var old  = il.DeclareLocal(prop.PropertyType);
-					il.Emit(OpCodes.Call, cmp.GetProperty("Default").GetGetMethod());
-					il.Emit(OpCodes.Ldarg_0);
-					il.Emit(OpCodes.Ldfld, field);
-					il.Emit(OpCodes.Ldarg_1);
-					il.Emit(OpCodes.Callvirt, cmp.GetMethod("Equals", new[] { prop.PropertyType, prop.PropertyType }));
-					il.Emit(OpCodes.Brtrue, same);
 					il.Emit(OpCodes.Ldarg_0);
 					il.Emit(OpCodes.Ldfld, field);
 					il.Emit(OpCodes.Stloc, old);
 					il.Emit(OpCodes.Ldarg_0);
 					il.Emit(OpCodes.Ldarg_1);
 					il.Emit(OpCodes.Stfld, field);
+					il.Emit(OpCodes.Call, cmp.GetProperty("Default").GetGetMethod());
+					il.Emit(OpCodes.Ldloc, old);
+					il.Emit(OpCodes.Ldarg_1);
+					il.Emit(OpCodes.Callvirt, cmp.GetMethod("Equals", new[] { prop.PropertyType, prop.PropertyType }));
+					il.Emit(OpCodes.Brtrue, same);
 					il.Emit(OpCodes.Ldarg_0);
 					il.Emit(OpCodes.Ldstr, prop.Name);
 					il.Emit(OpCodes.Ldloc, old);
