@@ -31,19 +31,19 @@ namespace Belvinix.Core.Data.Access
         }
 
         /// <summary>
-        /// Для каждого расписания из schedIds: расписания того же места, пересекающиеся с ним по времени
-        /// (и идущие в момент filterDateTime, если он задан), и их действующие бронирования
-        /// (на выбранном месте, если оно задано); расписание без бронирований даёт строку с пустым BookingInfo.
+        /// Для каждого расписания из schedIds: расписания того же места, пересекающиеся с ним по времени,
+        /// и их действующие бронирования (в момент filterDateTime, если он задан; на выбранном месте, если оно задано);
+        /// расписание без бронирований даёт строку с пустым BookingInfo.
         /// </summary>
         private static IQueryable<BookingInfoDto> BookingInfoDtosQuery(DbManager db, DateTime? filterDateTime, Place selectedPlace, int[] schedIds)
         {
             var placeId = selectedPlace != null ? selectedPlace.Id : 0;
-            var infos = db.GetTable<ActivityBookingInfo>().Where(GetStatusPredicate());
+            var infos = db.GetTable<ActivityBookingInfo>().Where(GetStatusPredicate())
+                .Where(_ => filterDateTime == null || _.BookingStatus != Belvinix.Common.ActivityBookingInfoStatus.PreBooked || _.PreBookedTill >= filterDateTime);
 
             return from b in db.GetTable<ActivitySchedule>().Where(_ => schedIds.Contains(_.Id))
                    join i in db.GetTable<ActivitySchedule>() on b.Place.Id equals i.Place.Id
                    where i.From < b.To && b.From < i.To
-                         && (filterDateTime == null || i.From <= filterDateTime && filterDateTime < i.To)
                    from bi in infos.Where(_ => _.ActivitySchedule.Id == i.Id && (placeId == 0 || _.Place.Id == placeId)).DefaultIfEmpty()
                    select new BookingInfoDto { BaseSchedule = b, IntersectSchedule = i, BookingInfo = bi };
         }
