@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Belvinix.Common;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
