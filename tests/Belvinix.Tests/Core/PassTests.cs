@@ -4,6 +4,7 @@ using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
+using Belvinix.Core.Data.Model.Facilities;
 using Belvinix.Core.Data.Model.Hardware;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.PaidZones;
@@ -21,6 +22,7 @@ namespace Belvinix.Tests.Core
     public class PassTests
     {
         readonly PaidZone _zone;
+        readonly FacilityType _lift;
         readonly Checkpoint _turnstile;
         readonly PassController _controller;
 
@@ -31,7 +33,9 @@ namespace Belvinix.Tests.Core
             _zone.ExpectedTimeInZoneMinutes = 60;
             CoreDb.Save(_zone);
             CoreDb.Tariff(_zone, 100m);
-            _turnstile = CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет бассейна", CoreDb.Currency, _zone);
+            _lift = CoreDb.Category<FacilityType>("Подъёмник");
+            CoreDb.Tariff(_lift, 50m);
+            _turnstile = CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет", CoreDb.Currency, _zone, _lift);
             _controller = new PassController(new SimpleLogger(), false);
             _controller.SetServicePoint(_turnstile.Id);
         }
@@ -44,10 +48,10 @@ namespace Belvinix.Tests.Core
         }
 
         /// <summary>One walk through the reader: the pass context, Begin, and End when Begin let the client through.</summary>
-        bool Pass(string card, EntryType direction, DateTime time)
+        bool Pass(string card, EntryType direction, DateTime time, Category facility = null)
         {
             var reader = Reader.CreateInstance();
-            reader.FacilityId = _zone.Id;
+            reader.FacilityId = (facility ?? _zone).Id;
             reader.Entry = direction;
             var pass = new UnifiedPass(reader, card, time);
             try
@@ -84,6 +88,15 @@ namespace Belvinix.Tests.Core
             Assert.True(Pass(card, EntryType.Exit, DateTime.Now));
             Assert.Equal(0m, Amount<PaidZoneVisit>(card));
             Assert.Equal(400m, Amount<Money>(card));
+        }
+
+        [Fact]
+        public void LiftPassIsPaidFromTheDeposit()
+        {
+            var card = Client(500m);
+
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now, _lift));
+            Assert.Equal(450m, Amount<Money>(card));
         }
 
         [Theory]
