@@ -1365,6 +1365,8 @@ namespace Belvinix.Core.Controllers
                     // example 10:00:00 to 10:45:30 gives 45 minutes 30 seconds before formatting.
                     inPass.Message = MessageHelper.EndClientTimeStop(ts.From, now, facilityName, ReportsHelper.GetUserFriendlyDurationValue(now - ts.From));
                 }
+                // Как и обычный проход, начало оставляет флаг успеха, по которому TryAccess узнаёт конец прохода
+                inPass.CurrAction |= begin ? UPassAction.SuccessBegin : UPassAction.SuccessEnd;
             }
             catch (TerminateException te)
             {
