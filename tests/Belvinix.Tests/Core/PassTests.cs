@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Belvinix.Common;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
@@ -97,6 +98,37 @@ namespace Belvinix.Tests.Core
 
             Assert.True(Pass(card, EntryType.Entry, DateTime.Now, _lift));
             Assert.Equal(450m, Amount<Money>(card));
+        }
+
+        [Fact]
+        public void TimeStopReaderPausesTheClientsTimeFromEntryToExit()
+        {
+            var card = Client(500m);
+            var client = SuperAccountAccessor.CreateInstance().GetClient(card).Id;
+            var from = DateTime.Now.AddMinutes(-20);
+
+            Assert.True(TimeStop(card, EntryType.Entry, from));
+            Assert.NotNull(SuperAccountTimeStopController.GetOpen(client, BookingScope.Local, StockName.PaidZone, _zone.Id));
+            Assert.True(TimeStop(card, EntryType.Exit, from.AddMinutes(15)));
+
+            var stop = SuperAccountTimeStopController.GetAll(client, from.AddMinutes(-1), DateTime.Now, StockName.PaidZone, _zone.Id).Single();
+            Assert.Equal(15, (stop.To.Value - stop.From).TotalMinutes, 0);
+        }
+
+        bool TimeStop(string card, EntryType direction, DateTime time)
+        {
+            var reader = Reader.CreateInstance();
+            reader.FacilityId = _zone.Id;
+            reader.Entry = direction;
+            reader.ExtendedData.UseForTimeStops = true;
+            reader.ExtendedData.TimeStopScope = BookingScope.Local;
+            var pass = new UnifiedPass(reader, card, time);
+            pass.PassContext = _controller.GetPassContext(pass);
+            pass.CurrAction = UPassAction.Begin;
+            _controller.TryAccess(pass);
+            pass.CurrAction |= UPassAction.End;
+            _controller.TryAccess(pass);
+            return pass.Accessed;
         }
 
         [Theory]
