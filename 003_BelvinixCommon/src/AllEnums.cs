@@ -1024,10 +1024,11 @@ namespace Belvinix.Common
         [SkiGood]
         [MesaureAttribute.Count]
         InventoryBase = Inventory,
-        [StockNameCaption("Inventory")]
-        [SkiGood]
+        // деньги, которыми прокат берёт плату (расчёт вызова кассира: записи с контекстом цены, перерасход)
+        [StockNameCaption("Money")]
+        [SkiPayMean]
         [MesaureAttribute.Count]
-        Invent = Inventory,
+        Invent = Money,
         [StockNameCaption("ProcatCategory")]
         [SkiCategory(new StockName[] { Inventory, ProcatCategoryStock, InventoryGroup })]
         [Classification]
@@ -1121,7 +1122,9 @@ namespace Belvinix.Common
         ActivityGroup = 79,
         ActivityPlace = 80,
         ActivityType = 81,
-        BRK = 82,
+        // точка проката (ServicePoint.Convert даёт это имя для ProcatService)
+        [StockNameCaption("ProcatService")]
+        BRK = ProcatService,
         Badge = 83,
         BankCard = 84,
         BookingService = 85,
@@ -1130,7 +1133,11 @@ namespace Belvinix.Common
         BypassFacility = 88,
         Car = 89,
         CarType = 90,
-        CardElectronic = 91,
+        // электронная карта клиента, по коду которой её находит турникет, и есть карта
+        [StockNameCaption("Card")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        CardElectronic = Card,
         CardExtDataItem = 92,
         CardForAgent = 93,
         CardType = 94,
@@ -1169,7 +1176,11 @@ namespace Belvinix.Common
         PaidZoneClosedTime = 127,
         PaidZoneOpenTime = 128,
         PaidZoneVisitBack = 129,
-        Pay = 130,
+        // залог, который клиент вносит при выдаче
+        [StockNameCaption("MoneyPledge")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        Pay = MoneyPledge,
         PaymentCard = 131,
         PledgeType = 132,
         PledgedItem = 133,

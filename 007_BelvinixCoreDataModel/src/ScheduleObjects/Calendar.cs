@@ -33,10 +33,10 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
             get { return _days; }
         }
 
-        /// <summary>Попадает ли момент в период календаря</summary>
+        /// <summary>Есть ли в календаре день этого момента</summary>
         public bool ContainsDateTime(DateTime time)
         {
-            return time.Date >= Start.Date && time.Date <= End.Date;
+            return Days.Any(d => d.Date == time.Date);
         }
 
         /// <summary>Каждый день периода имеет тип</summary>

@@ -73,6 +73,7 @@ namespace BLToolkit.Data
 
 		public IDbDataParameter Parameter(string parameterName, object value)
 		{
+			// the name as given ("@Amount"), as callers find their parameters by it (SetCommand drops the prefix)
 			return new NpgsqlParameter(parameterName, value ?? DBNull.Value);
 		}
 
