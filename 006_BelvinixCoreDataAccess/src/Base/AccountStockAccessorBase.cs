@@ -412,8 +412,16 @@ namespace Belvinix.Core.Data.Access.Base
 
         protected override void DoUploadInternal(DbManager db, object obj)
         {
-            // Одиночный сток получает свою категорию так же, как стоки списка
-            DoUploadInternal(db, new ArrayList { obj }, obj.GetType());
+            // Одиночный сток получает свою категорию так же, как стоки списка (части стока выгружает только base:
+            // списочная выгрузка наследника выгрузила бы их второй раз, например детали залога)
+            base.DoUploadInternal(db, obj);
+            var stock = (P)obj;
+            Category category;
+            if (_categoryAccessor.SelectDictionary(db).TryGetValue(stock.StockCategory.Id, out category))
+            {
+                stock.StockCategory = category;
+                stock.AcceptChanges();
+            }
         }
 
         protected override void DoUploadInternal(DbManager db, IList list, Type type)
