@@ -42,7 +42,7 @@ namespace Belvinix.Tests.Model
                 defect.TicketSet = ticket.TicketSet;
                 defect.TicketNumber = ticket.TicketNumber;
                 defect.Time = new DateTime(2026, 12, 14, 12, 0, 0);
-                ModelDb.Insert(db, defect);
+                Belvinix.Core.Data.Access.DefectAccessor.CreateInstance().Insert(db, defect);
 
                 var loaded = db.GetTable<Defect>().Single(d => d.Id == defect.Id);
                 Assert.Equal(spoilt.Id, loaded.Reason.Id);
