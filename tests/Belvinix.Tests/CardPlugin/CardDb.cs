@@ -14,8 +14,6 @@ namespace Belvinix.Tests.CardPlugin
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Data.Model.CountGoods;
     using Belvinix.Core.Data.Model.MoneyStocks;
-    using Belvinix.Core.Data.Model.ScheduleObjects;
-    using Belvinix.Core.Data.Model.Tariffs;
     using Belvinix.Tests.DataAccess;
     using ALVITIA.Common;
     using Desk = Belvinix.Core.Data.Model.ServicePoints.CashDesk;
@@ -35,36 +33,8 @@ namespace Belvinix.Tests.CardPlugin
 
         public CardPluginFixture()
         {
-            AccessDb.Init();
-            if (SkiObjectsHelper.Currency == null)
-            {
-                var currency = Stock.CreateInstance<Currency>();
-                currency.Name = "Рубль";
-                CurrencyAccessor.CreateInstance().Insert(currency);
-            }
-            if (SkiObjectsHelper.DayTypeByDate(DateTime.Now) == null)
-            {
-                var day = Stock.CreateInstance<DayType>();
-                day.Name = "Будний";
-                DayTypeAccessor.CreateInstance().Insert(day);
-                var calendar = Stock.CreateInstance<Calendar>();
-                calendar.Name = "Сезон";
-                calendar.Start = DateTime.Today.AddDays(-30);
-                calendar.End = DateTime.Today.AddDays(30);
-                CalendarAccessor.CreateInstance().Insert(calendar, day);
-                SkiObjectsHelper.ResetCalendar();
-            }
-
-            var org = Stock.CreateInstance<SuperAccount>();
-            org.Type = SuperAccountType.Organization;
-            org.Name = "Ресторан";
-            SuperAccountAccessor.CreateInstance().Insert(org);
-            var desk = Desk.CreateInstance();
-            desk.Name = "Ресторан " + AccessDb.NewCode();
-            desk.SuperAccount = org;
+            var desk = AdminDb.CashDesk("Ресторан", "Ресторан");
             var deskAccessor = CashDeskAccessor.CreateInstance();
-            deskAccessor.Insert(desk);
-            deskAccessor.InsertDetail(desk, Money.Create(0, SkiObjectsHelper.Currency));
             if (SkiObjectsHelper.Bonus == null)
             {
                 var bonusType = Stock.CreateInstance<BonusType>();
@@ -77,17 +47,13 @@ namespace Belvinix.Tests.CardPlugin
             var food = CountGoodCategory.CreateInstance();
             food.Name = "Питание " + desk.Name;
             CountGoodCategoryAccessor.CreateInstance().Insert(food);
-            Tariff(food, 1);
+            AdminDb.Tariff(food, 1);
             var good = Stock.CreateInstance<CountGood>();
             good.Category = food;
             good.IsActive = true;
             deskAccessor.InsertDetail(desk, good);
 
-            Media = Stock.CreateInstance<CardMediaType>();
-            Media.Name = "Карта " + desk.Name;
-            Media.SellAction = CardSellAction.Pledge;
-            Media.CodeEmitType = CodeEmit.Read;
-            CardMediaTypeAccessor.CreateInstance().Insert(Media);
+            Media = AdminDb.PledgeMedia("Карта " + desk.Name);
             Desk = deskAccessor.SelectByKey(desk.Id);
 
             Directory.CreateDirectory(PhotoPath);
@@ -101,16 +67,6 @@ namespace Belvinix.Tests.CardPlugin
             ConfigManager.Save(Path.Combine((Assembly.GetEntryAssembly() ?? typeof(SkiBelvinix2CardProcessor).Assembly).GetPath(),
                 "SkiBelvinix2CardProcessor.config"), config);
             Processor = new SkiBelvinix2CardProcessor();
-        }
-
-        static void Tariff(Category good, decimal amount)
-        {
-            var tariff = Stock.CreateInstance<BaseTariff>();
-            tariff.Good = good;
-            tariff.PayRight = SkiObjectsHelper.Currency;
-            tariff.Extension.Allow = true;
-            tariff.Extension.Amount = amount;
-            BaseTariffAccessor.CreateInstance().Insert(tariff);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 namespace Belvinix.Tests.CashDesk
@@ -10,9 +9,7 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Core.Data.Model.Accounting;
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Data.Model.MoneyStocks;
-    using Belvinix.Core.Data.Model.ScheduleObjects;
     using Belvinix.Core.Data.Model.ServicePoints;
-    using Belvinix.Core.Data.Model.Tariffs;
     using Belvinix.Core.SkiKassir;
     using Belvinix.Tests.DataAccess;
 
@@ -35,50 +32,16 @@ namespace Belvinix.Tests.CashDesk
 
         public Desk()
         {
-            AccessDb.Init();
-            var currency = SkiObjectsHelper.Currency;
-            if (currency == null)
-            {
-                currency = Stock.CreateInstance<Currency>();
-                currency.Name = "Рубль";
-                CurrencyAccessor.CreateInstance().Insert(currency);
-            }
-            if (SkiObjectsHelper.DayTypeByDate(DateTime.Now) == null)
-            {
-                var day = Stock.CreateInstance<DayType>();
-                day.Name = "Будний";
-                DayTypeAccessor.CreateInstance().Insert(day);
-                var calendar = Stock.CreateInstance<Calendar>();
-                calendar.Name = "Сезон";
-                calendar.Start = DateTime.Today.AddDays(-30);
-                calendar.End = DateTime.Today.AddDays(30);
-                CalendarAccessor.CreateInstance().Insert(calendar, day);
-                SkiObjectsHelper.ResetCalendar();
-            }
-
-            var org = Stock.CreateInstance<SuperAccount>();
-            org.Type = SuperAccountType.Organization;
-            org.Name = "Курорт";
-            SuperAccountAccessor.CreateInstance().Insert(org);
-            var desk = Belvinix.Core.Data.Model.ServicePoints.CashDesk.CreateInstance();
-            desk.Name = "Касса " + AccessDb.NewCode();
-            desk.SuperAccount = org;
+            var desk = AdminDb.CashDesk("Курорт", "Касса");
             var deskAccessor = CashDeskAccessor.CreateInstance();
-            deskAccessor.Insert(desk);
-            deskAccessor.InsertDetail(desk, Money.Create(0, SkiObjectsHelper.Currency));
-
-            Media = Stock.CreateInstance<CardMediaType>();
-            Media.Name = "Карта " + desk.Name;
-            Media.SellAction = CardSellAction.Pledge;
-            Media.CodeEmitType = CodeEmit.Read;
-            CardMediaTypeAccessor.CreateInstance().Insert(Media);
-            Tariff(Media, Pledge);
+            Media = AdminDb.PledgeMedia("Карта " + desk.Name);
+            AdminDb.Tariff(Media, Pledge);
 
             var abonementType = AbonementType.CreateInstance();
             abonementType.Name = "Абонемент " + desk.Name;
             abonementType.DefaultAmountInMinutes = 120;
             AbonementTypeAccessor.CreateInstance().Insert(abonementType);
-            Tariff(abonementType, AbonementPrice);
+            AdminDb.Tariff(abonementType, AbonementPrice);
             var abonements = Stock.CreateInstance<AbonementTypeStock>();
             abonements.AbonementType = abonementType;
             abonements.IsActive = true;
@@ -86,16 +49,6 @@ namespace Belvinix.Tests.CashDesk
 
             CashDesk = deskAccessor.SelectByKey(desk.Id);
             Abonements = CashDesk.FindFirst<AbonementTypeStock>();
-        }
-
-        static void Tariff(Category good, decimal amount)
-        {
-            var tariff = Stock.CreateInstance<BaseTariff>();
-            tariff.Good = good;
-            tariff.PayRight = SkiObjectsHelper.Currency;
-            tariff.Extension.Allow = true;
-            tariff.Extension.Amount = amount;
-            BaseTariffAccessor.CreateInstance().Insert(tariff);
         }
 
         /// <summary>The cashier of this desk, registering new cards at sale time, as the cash-desk program opens it.</summary>

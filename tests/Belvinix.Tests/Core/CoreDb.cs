@@ -1,10 +1,8 @@
-using System;
 using Belvinix.Common;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Helpers;
 using Belvinix.Core.Data.Model.MoneyStocks;
-using Belvinix.Core.Data.Model.ScheduleObjects;
 using Belvinix.Core.Data.Model.Tariffs;
 using BLToolkit.Reflection;
 using Belvinix.Core.Data.Access.Base;
@@ -35,27 +33,7 @@ namespace Belvinix.Tests.Core
         /// <summary>The main currency (the point's and the clients' money): the first one stored, else a new one.</summary>
         public static Currency Currency
         {
-            get { return SkiObjectsHelper.Currency ?? Category<Currency>("Рубль"); }
-        }
-
-        /// <summary>The day type of the tariffs calendar, which covers this month (stored once).</summary>
-        public static DayType Day
-        {
-            get
-            {
-                var calendar = SkiObjectsHelper.Calendar;
-                if (calendar != null)
-                    return calendar.GetDayType(DateTime.Now);
-                var day = Stock.CreateInstance<DayType>();
-                day.Name = "Будний";
-                DayTypeAccessor.CreateInstance().Insert(day);
-                calendar = Stock.CreateInstance<Calendar>();
-                calendar.Name = "Сезон";
-                calendar.Start = DateTime.Today.AddDays(-1);
-                calendar.End = DateTime.Today.AddDays(30);
-                CalendarAccessor.CreateInstance().Insert(calendar, day);
-                return day;
-            }
+            get { return AdminDb.Currency(); }
         }
 
         /// <summary>A tariff of the good paid with money, one price for the calendar's day type.</summary>
@@ -65,7 +43,7 @@ namespace Belvinix.Tests.Core
             tariff.Good = good;
             tariff.PayRight = Currency;
             var ext = TypeAccessor<DayTariffExtension>.CreateInstance();
-            ext.DayType = Day;
+            ext.DayType = AdminDb.Today();
             ext.Allow = true;
             ext.Amount = amount;
             tariff.Extension.Add(ext);
