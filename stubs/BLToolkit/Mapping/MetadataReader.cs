@@ -146,25 +146,6 @@ namespace BLToolkit.Mapping
 			if (otherKey == null || otherKey.PropertyType != thisKey.PropertyType)
 				return null;
 			var t  = System.Linq.Expressions.Expression.Parameter(pi.DeclaringType, "t");
-			// a target without a table or columns of its own (Good of the abstract Stock) is an object of the key read from the row itself:
-			// (t, db) => db.GetTable<generated type>().Where(s => s.Id == t.Id).Select(s => new generated Stock { Id = s.$TargetGoodId })
-			var self = type.GetProperty("Id");
-			var target = TypeFactory.GetOriginalType(otherType);
-			if (Attrs<TableNameAttribute>(target).Length == 0 && Attrs<MapFieldAttribute>(target).Length == 0 && self != null)
-			{
-				var sp  = System.Linq.Expressions.Expression.Parameter(type, "s");
-				var db0 = System.Linq.Expressions.Expression.Parameter(typeof(LinqToDB.IDataContext), "db");
-				var rows = System.Linq.Expressions.Expression.Call(typeof(Queryable), "Where", new[] { type }, System.Linq.Expressions.Expression.Call(_getTable.MakeGenericMethod(type), db0),
-					System.Linq.Expressions.Expression.Quote(System.Linq.Expressions.Expression.Lambda(System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Property(sp, self),
-						System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Convert(t, type), self)), sp)));
-				var init = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.MemberInit(System.Linq.Expressions.Expression.New(otherType),
-					System.Linq.Expressions.Expression.Bind(otherKey, System.Linq.Expressions.Expression.Property(sp, thisKey))), pi.PropertyType);
-				var sel = System.Linq.Expressions.Expression.Call(typeof(Queryable), "Select", new[] { type, pi.PropertyType }, rows,
-					System.Linq.Expressions.Expression.Quote(System.Linq.Expressions.Expression.Lambda(init, sp)));
-				var f = typeof(Func<,,>).MakeGenericType(pi.DeclaringType, typeof(LinqToDB.IDataContext), typeof(IQueryable<>).MakeGenericType(pi.PropertyType));
-				return new LinqToDB.Mapping.AssociationAttribute { QueryExpression = System.Linq.Expressions.Expression.Lambda(f, sel, t, db0), CanBeNull = true };
-			}
-
 			var db = System.Linq.Expressions.Expression.Parameter(typeof(LinqToDB.IDataContext), "db");
 			var o  = System.Linq.Expressions.Expression.Parameter(otherType, "o");
 			var eq = System.Linq.Expressions.Expression.Equal(System.Linq.Expressions.Expression.Property(o, otherKey), System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Convert(t, type), thisKey));
