@@ -415,13 +415,7 @@ namespace Belvinix.Core.Data.Access.Base
             // Одиночный сток получает свою категорию так же, как стоки списка (части стока выгружает только base:
             // списочная выгрузка наследника выгрузила бы их второй раз, например детали залога)
             base.DoUploadInternal(db, obj);
-            var stock = (P)obj;
-            Category category;
-            if (_categoryAccessor.SelectDictionary(db).TryGetValue(stock.StockCategory.Id, out category))
-            {
-                stock.StockCategory = category;
-                stock.AcceptChanges();
-            }
+            AttachCategories(db, new ArrayList { obj });
         }
 
         protected override void DoUploadInternal(DbManager db, IList list, Type type)
@@ -433,7 +427,11 @@ namespace Belvinix.Core.Data.Access.Base
             }
 
             base.DoUploadInternal(db, list, type);
+            AttachCategories(db, list);
+        }
 
+        private void AttachCategories(DbManager db, IList list)
+        {
             Dictionary<int, Category> categories = _categoryAccessor.SelectDictionary(db);
 
             foreach (P stock in list)
