@@ -38,6 +38,8 @@ namespace BLToolkit.Data
 		{
 		}
 
+		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
+		// where PostgreSQL needs it (reserved words such as "Group").
 		static DataOptions OptionsFor(string connectionString)
 		{
 			return new DataOptions()

@@ -10,7 +10,6 @@ using BLToolkit.Reflection;
 
 using LinqToDB;
 using LinqToDB.Data;
-using LinqToDB.DataProvider.PostgreSQL;
 using LinqToDB.Internal.Expressions;
 using LinqToDB.Interceptors;
 
@@ -38,8 +37,6 @@ namespace BLToolkit.Data
 			}
 		}
 
-		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
-		// where PostgreSQL needs it (reserved words such as "Group").
 		internal static DataOptions Options
 		{
 			get
@@ -48,12 +45,7 @@ namespace BLToolkit.Data
 				{
 					if (_connectionString == null)
 						throw new InvalidOperationException("DbManager: no connection string (DbManager.AddConnectionString).");
-					return _options ?? (_options = new DataOptions()
-						.UsePostgreSQL(_connectionString, o => new PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, PostgreSQLIdentifierQuoteMode.Needed))
-						.UseMappingSchema(Mapping.MappingSchema.Default)
-						.UseInterceptor(new ObjectFactoryInterceptor())
-						.UseInterceptor(new AbstractTypeInterceptor())
-						.UseInterceptor(new PathKeyInterceptor()));
+					return _options ?? (_options = OptionsFor(_connectionString));
 				}
 			}
 		}

@@ -145,6 +145,7 @@ namespace BLToolkit.Mapping
 			var otherKey  = otherType.GetProperty(mf.OrigName.Substring(member.Name.Length + 1));
 			if (otherKey == null || otherKey.PropertyType != thisKey.PropertyType)
 				return null;
+
 			var t  = System.Linq.Expressions.Expression.Parameter(pi.DeclaringType, "t");
 			var db = System.Linq.Expressions.Expression.Parameter(typeof(LinqToDB.IDataContext), "db");
 			var o  = System.Linq.Expressions.Expression.Parameter(otherType, "o");
