@@ -157,7 +157,7 @@ namespace Belvinix.Core.Data.Access
                         var day = newObj.Start.AddDays(i);
                         // Days the calendar already holds are skipped, so only missing dates
                         // receive the default day type and no date is inserted twice.
-                        if (newObj.GetDayType(day) == null)
+                        if (!newObj.ContainsDateTime(day))
                         {
                             var calendarDay = Stock.CreateInstance<Model.ScheduleObjects.CalendarDay>();
                             calendarDay.Date = day;

@@ -51,8 +51,6 @@ namespace Belvinix.Core.Data.Model.ScheduleObjects
         /// </summary>
         public DayType GetDayType(DateTime time)
         {
-            if (!ContainsDateTime(time))
-                return null;
             var day = Days.FirstOrDefault(d => d.Date == time.Date);
             return day != null ? day.DayType : null;
         }
