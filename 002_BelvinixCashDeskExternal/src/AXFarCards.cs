@@ -183,9 +183,7 @@ namespace Belvinix.CashDesk.External
                 amount += GetCredit(cashier, client);
 
                 clientId = client.Id;
-                // The cast to long happens before the multiplication, so fractional bonuses are
-                // dropped: 12.75 becomes 1200, not 1275.
-                bonusAmount = (long) client.BonusAmount * 100;
+                bonusAmount = (long)(client.BonusAmount * 100);
                 // A desk with no bonus setup always reports zero bonuses, whatever the client
                 // holds.
                 if (cashier.CashDesk.Bonus == null)
@@ -234,9 +232,7 @@ namespace Belvinix.CashDesk.External
                 var pc = PriceManager.Instance.InitPriceContext(good.StockCategory, null, null,
                                                                 decimal.One, dt, dt, dt, client);
                 var ps = PriceManager.Instance.Calculate(pc);
-                // Overdraft is cast to long before scaling, so only whole units of credit count:
-                // 50.9 gives 5000.
-                var credit = ps.Allow ? (long) ps.Overdraft*100 : 0;
+                var credit = ps.Allow ? (long)(ps.Overdraft*100) : 0;
                 _log.ToLog(this, "GetCredit", "\t\tсумма кредита: {0} (разрешен: {1})", credit, ps.Allow);
                 return credit;
             }

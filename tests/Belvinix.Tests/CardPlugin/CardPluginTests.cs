@@ -65,13 +65,13 @@ namespace Belvinix.Tests.CardPlugin
         public void CardInfoByNumber()
         {
             string code;
-            var client = _db.Client("Иванов", "ivanov@mail.ru", 1000, 50, out code);
+            var client = _db.Client("Иванов", "ivanov@mail.ru", 1000, 77.25m, out code);
 
             var info = Xml(CardInfo(code));
 
             Assert.Equal(client.Id.ToString(), info["Account"].InnerText);
             Assert.Equal("100000", info["Summa"].InnerText);
-            Assert.Equal("5000", info["Sum2"].InnerText);
+            Assert.Equal("7725", info["Sum2"].InnerText);
             Assert.Equal("Иванов И. П.", info["Holder"].InnerText);
             Assert.Equal("false", info["Locked"].InnerText);
             Assert.Equal(404, CardInfo("0" + code).Status);
