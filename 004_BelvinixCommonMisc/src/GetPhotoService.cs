@@ -53,10 +53,20 @@ namespace Belvinix.Common.Misc
         {
             // https://social.msdn.microsoft.com/Forums/vstudio/en-US/61077995-fb1b-4557-92be-3b305149d3e1/problem-about-bitmap-costructor-in-gdi?forum=csharpgeneral
 
-            tgt.SetResolution(src.HorizontalResolution, src.VerticalResolution);
+            // JPEG без плотности (JFIF density 0) libgdiplus читает с разрешением 0, а его SetResolution не примет:
+            // копия остается со своим
+            if (src.HorizontalResolution > 0 && src.VerticalResolution > 0)
+                tgt.SetResolution(src.HorizontalResolution, src.VerticalResolution);
 
             foreach (PropertyItem prop in src.PropertyItems)
-                tgt.SetPropertyItem(prop);
+                try
+                {
+                    tgt.SetPropertyItem(prop);
+                }
+                catch (NotSupportedException)
+                {
+                    // libgdiplus не хранит метаданные (EXIF) в растре в памяти: копия уходит без них
+                }
         }
 
         public static string GetFileName(int clientId)

@@ -100,18 +100,27 @@ namespace Belvinix.Tests.CardPlugin
             return Belvinix.Tests.DataAccess.AccessDb.NewCode();
         }
 
-        [Fact]
-        public void CardImage_ThePhotoOfTheHolder()
+        /// <summary>A photo as cameras and phones write it: JFIF with a density of 96 dpi, without a density (as libgdiplus
+        /// itself writes), with EXIF data.</summary>
+        [Theory]
+        [InlineData(96, false)]
+        [InlineData(0, false)]
+        [InlineData(96, true)]
+        public void CardImage_ThePhotoOfTheHolder(byte density, bool exif)
         {
             string code, other;
             var client = _db.Client("Сидоров", "sidorov@mail.ru", 0, 0, out code);
             _db.Client("Смирнов", "smirnov@mail.ru", 0, 0, out other);
-            // a photo as a camera writes it: JFIF with a density of 96 dpi (libgdiplus itself writes none)
             var jpeg = new MemoryStream();
             using (var bmp = new Bitmap(30, 40))
                 bmp.Save(jpeg, ImageFormat.Jpeg);
             var bytes = jpeg.ToArray();
-            Array.Copy(new byte[] { 1, 0, 96, 0, 96 }, 0, bytes, 13, 5);
+            if (density > 0)
+                Array.Copy(new byte[] { 1, 0, density, 0, density }, 0, bytes, 13, 5);
+            // EXIF (APP1) after the JFIF header: one tag of IFD0, Orientation = 1
+            if (exif)
+                bytes = bytes.Take(20).Concat(new byte[] { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x49, 0x49, 42, 0, 8, 0, 0, 0,
+                    1, 0, 0x12, 1, 3, 0, 1, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0 }).Concat(bytes.Skip(20)).ToArray();
             File.WriteAllBytes(Path.Combine(_db.PhotoPath, client.Id + ".jpg"), bytes);
 
             var reply = Post("/GetCardImageEx", "<ROOT><QRY Card=\"" + code + "\" Restaurant=\"9999\" UnitNo=\"2\"/></ROOT>");
