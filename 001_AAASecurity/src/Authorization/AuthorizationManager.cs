@@ -57,8 +57,8 @@ namespace AAASecurity.Authorization
 		{
 			using (DbManager db = new DbManager())
 			{
-				// Only grants with AccessCode true are loaded, so an explicit deny and a missing
-				// grant look the same here.
+				// Only grants are loaded: the user's own, and the groups' ones on objects the user has
+				// no permission of his own for, so the user's deny wins over a group's grant.
 				var userPermissions = GetSubjectPermission(db, user).Select(op => op.Key).ToList();
 				var inheritedPermissions = GetSubjectInhereditedPermission(db, user).Select(op => op.Key).ToList();
 				var permissions = new List<string>(userPermissions.Count + inheritedPermissions.Count);

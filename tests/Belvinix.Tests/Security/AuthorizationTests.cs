@@ -65,11 +65,15 @@ namespace Belvinix.Tests.Security
             Assert.True(AuthorizationManager.GetPermissions(target)[obj.Key]);
         }
 
+        /// <summary>A group's grant is inherited by its member unless the member's own permission is set: his own Deny wins
+        /// over it; cleared again (not set), the group's permission applies.</summary>
         [Theory]
-        [InlineData(AuthorizationManager.Permission.Grant, true)]
-        [InlineData(AuthorizationManager.Permission.Deny, false)]
-        [InlineData(AuthorizationManager.Permission.Unspecified, false)]
-        public void GroupPermissionIsInherited(AuthorizationManager.Permission permission, bool authorized)
+        [InlineData(AuthorizationManager.Permission.Grant, AuthorizationManager.Permission.Unspecified, true)]
+        [InlineData(AuthorizationManager.Permission.Deny, AuthorizationManager.Permission.Unspecified, false)]
+        [InlineData(AuthorizationManager.Permission.Unspecified, AuthorizationManager.Permission.Unspecified, false)]
+        [InlineData(AuthorizationManager.Permission.Grant, AuthorizationManager.Permission.Deny, false)]
+        public void GroupPermissionIsInherited(AuthorizationManager.Permission permission, AuthorizationManager.Permission own,
+            bool authorized)
         {
             var user = AddUser();
             var group = AsRoot(() => SecSubjectManager.AddGroup(NewName("group"), false));
@@ -79,6 +83,8 @@ namespace Belvinix.Tests.Security
                 SecSubjectManager.AddUserToGroup(user, group);
                 AuthorizationManager.SetPermission(group, obj, AuthorizationManager.Permission.Grant);
                 AuthorizationManager.SetPermission(group, obj, permission);
+                AuthorizationManager.SetPermission(user, obj, AuthorizationManager.Permission.Deny);
+                AuthorizationManager.SetPermission(user, obj, own);
             });
 
             Assert.Equal(authorized, AuthorizationManager.CreateInstance(user).Authorize(obj));
