@@ -37,7 +37,8 @@ namespace AAASecurity.Authentification
 
         public override bool Login(ref User user, string auInfo)
         {
-            return Login(auInfo) != null;
+            user = Login(auInfo);
+            return user != null;
         }
 
         public User Login(string auInfo)

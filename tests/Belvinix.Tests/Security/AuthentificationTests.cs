@@ -52,6 +52,19 @@ namespace Belvinix.Tests.Security
             Assert.Null(strategy.Login(code + "0"));
         }
 
+        /// <summary>Login through the strategy (Security.CardAuStrategy.Login with a user by ref) hands back the card's user.</summary>
+        [Fact]
+        public void CardLoginThroughTheStrategyGivesTheUser()
+        {
+            var owner = AddUser();
+            var code = NewName("card");
+            AAASecurity.Security.CardAuStrategy.ModifyAuInfo(owner, code);
+
+            User user = null;
+            Assert.True(AAASecurity.Security.CardAuStrategy.Login(ref user, code));
+            Assert.Equal(owner.Name, user.Name);
+        }
+
         [Fact]
         public void CardOfAnotherUserIsRefused()
         {
