@@ -27,11 +27,27 @@ namespace AAASecurity.Example
             Application.EnableVisualStyles();
             if (!Security.Autentificate("Пример AAASecurity"))
                 return 1;
-            Security.DoUserManage();
-            Security.DoPermissionManage();
-            Security.ConfigureAudit();
+            Show(Security.DoUserManage);
+            Show(Security.DoPermissionManage);
+            Show(Security.ConfigureAudit);
             Security.Exit();
             return 0;
+        }
+
+        /// <summary>
+        /// Диалог библиотеки. Если у пользователя нет на него права, показывается отказ библиотеки
+        /// и пример переходит к следующему диалогу.
+        /// </summary>
+        private static void Show(Action dialog)
+        {
+            try
+            {
+                dialog();
+            }
+            catch (SecurityException ex)
+            {
+                MessageBox.Show(ex.Message, "Пример AAASecurity", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
 
         /// <summary>
