@@ -14,11 +14,10 @@ namespace Belvinix.Common.Misc
             if (!condition)
             {
                 System.Type exceptionType = typeof(T);
-                Type[] parTypes = new System.Type[] { typeof(string) };
+                Type[] parTypes = Array.ConvertAll(parameters, p => p == null ? typeof(string) : p.GetType());
 
-                // Only a constructor taking a single string is looked up, so parameters must hold
-                // exactly one argument; if T has no such constructor nothing is thrown and the
-                // check passes silently.
+                // The constructor is looked up by the types of the arguments given (a null counts as a
+                // string); if T has no such constructor nothing is thrown and the check passes silently.
                 var ctor = exceptionType.GetConstructor(parTypes);
                 if (ctor != null)
                 {
