@@ -227,6 +227,7 @@ namespace Belvinix.Core.Data.Access.Export
                          ToType = (StockName?)st.StockType, ToCategory = (int?)st.StockCategory.Id
                        }).ToList();
         var servicePoints = SelectServicePoints(db).ToDictionary(_ => _.Id, _ => _.OrganizationId);
+        var organizations = new HashSet<int>(SelectOrganizations(db).Select(_ => _.Id));
 
         var result = new List<Operation>();
         foreach (var group in details.GroupBy(_ => _.Id).OrderBy(_ => _.Key))
@@ -241,7 +242,8 @@ namespace Belvinix.Core.Data.Access.Export
           foreach (var d in group)
           {
             var type = GetGoodStockType((d.FromType ?? d.ToType).Value, (d.ToType ?? d.FromType).Value);
-            var toGood = d.ToType == type;
+            // Движение идёт к клиенту, если получатель - не организация (или отправителя нет).
+            var toGood = d.ToType != null && (d.FromType == null || !organizations.Contains(d.SuperAccountIdTo));
             var entry = new Operation.Entry
                         {
                           StockType = type,

@@ -42,5 +42,34 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal(300m, pay.Amount);
             Assert.Equal(client, pay.ClientId);
         }
+
+        /// <summary>
+        /// A season pass moves from the organisation's pass type to the client's pass when sold and back when returned:
+        /// the sale is exported as the client's Sell, the return as his Return.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SeasonPassMoveIsExportedByItsDirection(bool sale)
+        {
+            var organisation = AccessDb.Client("Организация");
+            AccessDb.Execute("UPDATE SuperAccount SET Type = @p0 WHERE SuperAccountId = @p1", SuperAccountType.Organization, organisation);
+            var client = AccessDb.Client("Клиент");
+            var pass = AccessDb.Category(StockName.AbonementType, "Абонемент");
+            var passType = AccessDb.Stock(StockName.AbonementTypeStock, organisation, pass);
+            var clientPass = AccessDb.Stock(StockName.Abonement, client, pass);
+            var time = new DateTime(2030, 1, 1).AddMinutes(AccessDb.NewId());
+            AccessDb.Execute("INSERT INTO MasterTransaction (SuperAccountFrom, SuperAccountTo, TransTime) VALUES (@p0, @p1, @p2)", organisation, client, time);
+            AccessDb.Execute("INSERT INTO TransactionDetail (MasterTransactionId, StockInfoIdFrom, StockInfoIdTo, SuperAccountIdFrom, SuperAccountIdTo, Amount) " +
+                "SELECT max(MasterTransactionId), @p0, @p1, @p2, @p3, 1 FROM MasterTransaction",
+                sale ? passType : clientPass, sale ? clientPass : passType, sale ? organisation : client, sale ? client : organisation);
+
+            var operation = ExportAccessor.CreateInstance().SelectOperations(time, time.AddMinutes(1), true).Single();
+
+            var entry = (sale ? operation.Sell : operation.Return).Single();
+            Assert.Empty(sale ? operation.Return : operation.Sell);
+            Assert.Equal(pass, entry.CategoryId);
+            Assert.Equal(client, entry.ClientId);
+        }
     }
 }
