@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Belvinix.Common.Misc;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
@@ -77,6 +78,17 @@ namespace Belvinix.Tests.Core
             client = Reload(client);
             Assert.Equal(0m, client.AccountStocks.OfType<BookingAccountStock>().Single().Amount);
             Assert.Equal(1250m, client.Money.Amount);
+        }
+
+        /// <summary>A turnstile asked to let a booking through where the client has none: the booking contract refuses with its own exception and texts.</summary>
+        [Fact]
+        public void TurnstileWithoutABookingIsRefusedByTheContract()
+        {
+            var error = Assert.Throws<TerminateException>(() =>
+                _bookings.DecideSellFacilityForBooking(new TransactionStack(), _desk, DateTime.Now, false, null, 0, 0, 0, null));
+
+            Assert.Equal("Не найдено брони для оплаты", error.Message);
+            Assert.Equal("Не найдено брони", error.DisplayMessage);
         }
 
         [Fact]
