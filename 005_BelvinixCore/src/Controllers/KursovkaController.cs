@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using BLToolkit.Data;
 using BLToolkit.EditableObjects;
+using Belvinix.Common;
 using Belvinix.Common.Misc.JetBrains.Annotations;
 using Belvinix.Core.Controllers.TransactionStuff;
 using Belvinix.Core.Data.Access;
@@ -64,13 +65,13 @@ namespace Belvinix.Core.Controllers
             {
                 if (ti.NextMasterTransaction)
                 {
-                    AnalyzeMt(kursovka, moneyEntry, goodEntry);
+                    AnalyzeMt(kursovka, goodEntry, moneyEntry);
                     goodEntry = null;
                     moneyEntry = null;
                 }
 
-                // A goods entry is one that lands in the selling service point's own stock.
-                if (ti.To != null && ti.To.Owner == sp.SuperAccount && ti.To.StockType == Belvinix.Common.StockName.Stock)
+                // Товарная проводка - товар уходит со стока организации точки продажи к получателю.
+                if (ti.To != null && ti.From != null && sp.SuperAccount.Equals(ti.From.Owner) && ti.From.StockType.IsGood())
                 {
                     goodEntry = ti;
                 }
@@ -94,7 +95,7 @@ namespace Belvinix.Core.Controllers
                 }
             }
 
-            AnalyzeMt(kursovka, moneyEntry, goodEntry);
+            AnalyzeMt(kursovka, goodEntry, moneyEntry);
 
             kursovka.Owner = client;
 
