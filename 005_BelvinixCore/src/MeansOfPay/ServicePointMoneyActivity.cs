@@ -1,5 +1,6 @@
 using System;
 using Belvinix.Common;
+using Belvinix.Common.Misc;
 using Belvinix.Core.CheckRights;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Model.Accounting;
@@ -63,7 +64,7 @@ namespace Belvinix.Core.MeansOfPay
 
 			decimal amountToTake;
 			// Example with a balance of 30 and a request of 50: TakeAvailableFormSpStock takes 30;
-			// any other policy asks for 50 and leaves the limit to the terminators.
+			// any other policy asks for 50 and leaves the limit to the terminator below.
 			if (@from.Amount >= 0)
 			{
 				amountToTake = policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStock
@@ -79,6 +80,22 @@ namespace Belvinix.Core.MeansOfPay
 								   : amount; // Сначала попробуем уйти в минус, если терминатор не выдаст, списание не произойдет
 			}
 
+			// Терминатор: деньги клиента (с учётом стека и овердрафта) не уходят в минус, кроме политик, которые это
+			// разрешают; «списать всё» снимает, что есть, остальные отказывают.
+			if (isFromClient && amountToTake != 0 && !AllowsShortage(policy))
+			{
+				try
+				{
+					MoneyEnoughTerminator.AssertStockEnough(@from, overdraft, amountToTake, 0, true, ts, false, null);
+				}
+				catch (NotEnoughMoneyException ex)
+				{
+					if (policy != MoneyNotEnoughPolitics.TakeAll && policy != MoneyNotEnoughPolitics.NoMore && policy != MoneyNotEnoughPolitics.Affordable)
+						throw;
+					amountToTake = Math.Max(ex.MoneyActual, 0);
+				}
+			}
+
 			TransactionController.AddToStack(
 				ts, servicePoint, TransactionType.DoubleSided, @from, dest, amountToTake, operationTime, isOffline, true,
                 ps, pc);
@@ -91,6 +108,16 @@ namespace Belvinix.Core.MeansOfPay
 					StockForTakeMoney = @from,
 					StockForGiveMoney = dest
 				};
+		}
+
+		/// <summary>
+		/// Политики, при которых нехватка денег не отсекается: платить в любом случае, в долг, или уже проверенные выше.
+		/// </summary>
+		private static bool AllowsShortage(MoneyNotEnoughPolitics policy)
+		{
+			return policy == MoneyNotEnoughPolitics.Ignore || policy == MoneyNotEnoughPolitics.Enable
+				|| policy == MoneyNotEnoughPolitics.AddRetail || policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStock
+				|| policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStockWithEnoughException;
 		}
 	}
 }

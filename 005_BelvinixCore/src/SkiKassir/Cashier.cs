@@ -402,7 +402,7 @@ namespace Belvinix.Core.SkiKassir
 						count * (good.Price + good.Discount)-good.BonusAmount, good.Discount, good.BonusAmount,
 						ClientDiscount, ClientDiscount != null ? DiscountSource.CardDiscount : DiscountSource.Rule , RuleDiscount, 
 								good.CanAddBonus, good.BonusAmountToAdd,
-						TimeCheck, false, good);
+						TimeCheck, false, good, good.Debt ? MoneyNotEnoughPolitics.PayAnyway : MoneyNotEnoughPolitics.Exception);
 				}
 			 
 		}
@@ -508,7 +508,7 @@ namespace Belvinix.Core.SkiKassir
 				sellingMoney,
 				countTicketPrice - bonusAmount,
 				decimal.Zero,
-				MoneyNotEnoughPolitics.PartlyWriteOff,
+				good.Debt ? MoneyNotEnoughPolitics.PayAnyway : MoneyNotEnoughPolitics.PartlyWriteOff,
 				magnitude,
 				discountRule,
 				dicountCardOld,

@@ -10,7 +10,9 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Core.Data.Access;
     using Belvinix.Core.Data.Model.Abonements;
     using Belvinix.Core.Data.Model.Base;
+    using Belvinix.Core.Controllers;
     using Belvinix.Core.Data.Model.CountGoods;
+    using Belvinix.Core.Data.Model.Kursovki;
     using Belvinix.Core.Data.Model.Pos;
     using Belvinix.Core.SkiKassir;
     using Belvinix.Tests.DataAccess;
@@ -59,13 +61,7 @@ namespace Belvinix.Tests.CashDesk
             var desk = new Desk();
             var cashDesk = desk.WithGood();
             var client = desk.ClientCard(100).Owner;
-            var cashier = new Cashier(cashDesk, cashDesk, null, 1, null);
-            var good = cashDesk.AccountStocks.OfType<CountGood>().First(a => a.IsActive);
-            var dt = DateTime.Now;
-            var pc = PriceManager.Instance.InitPriceContext(good.StockCategory, null, null, decimal.One, dt, dt, dt, client);
-            pc.FixedAmount = 250;
-
-            cashier.AddCheckEntry(good, client.FindFirst<Card>(), pc, GoodsEntryEx.TypeGood.Sale);
+            var cashier = GoodLine(cashDesk, client.FindFirst<Card>(), 250);
             cashier.CountBonus(client);
             cashier.ClearBonusToPay();
             var ts = cashier.Debt(client, null);
@@ -73,6 +69,72 @@ namespace Belvinix.Tests.CashDesk
 
             Assert.NotEmpty(ts.MasterTransactions);
             Assert.Equal(-150, Cashier.Vsego(Desk.Load(client.FindFirst<Card>())));
+        }
+
+        /// <summary>A receipt of the desk's counted good at a fixed amount, on the card.</summary>
+        static Cashier GoodLine(Belvinix.Core.Data.Model.ServicePoints.CashDesk cashDesk, Card card, decimal amount)
+        {
+            var cashier = new Cashier(cashDesk, cashDesk, null, 1, null);
+            var good = cashDesk.AccountStocks.OfType<CountGood>().First(a => a.IsActive);
+            var dt = DateTime.Now;
+            var pc = PriceManager.Instance.InitPriceContext(good.StockCategory, null, null, decimal.One, dt, dt, dt, card.Owner);
+            pc.FixedAmount = amount;
+            cashier.AddCheckEntry(good, card, pc, GoodsEntryEx.TypeGood.Sale);
+            return cashier;
+        }
+
+        /// <summary>
+        /// A sale or a payout that the deposit (50) does not cover, with the policy each caller passes: the counted good
+        /// (fail) and the payout (ReturnMoney, block) are refused and move nothing; the season pass (partial write-off)
+        /// takes what the deposit holds.
+        /// </summary>
+        [Theory]
+        [InlineData("good", true, 50)]
+        [InlineData("payout", true, 50)]
+        [InlineData("pass", false, 0)]
+        public void ShortDepositIsChargedAsThePolicySays(string what, bool refused, int left)
+        {
+            var desk = new Desk();
+            var cashDesk = desk.WithGood();
+            var card = desk.ClientCard(50);
+
+            var error = Record.Exception(() =>
+            {
+                if (what == "good")
+                    GoodLine(cashDesk, card, 240).Sell(card.Owner, null, 0, 0);
+                if (what == "payout")
+                    new SellActionsControllerBase().ReturnMoney(500, cashDesk, card.Owner);
+                if (what == "pass")
+                {
+                    var cashier = desk.Cashier();
+                    cashier.AddTovar(120, desk.Abonements, card);
+                    cashier.Sell(card.Owner, null, 0, 0);
+                }
+            });
+
+            Assert.Equal(refused, error != null);
+            Assert.Equal(left, Cashier.Vsego(Desk.Load(card)));
+            Assert.Equal(what == "pass", Desk.Load(card).Owner.FindFirst<Abonement>() != null);
+        }
+
+        /// <summary>
+        /// The kursovka of a season pass sold from the deposit, built on the receipt's stack before it is posted: one detail for
+        /// the pass at its price, sold at this desk.
+        /// </summary>
+        [Fact]
+        public void KursovkaRecordsTheSoldPassAndItsPrice()
+        {
+            var desk = new Desk();
+            var card = desk.ClientCard(1000);
+            var cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            var ts = cashier.SellPrepare(card.Owner, null, 0, 0);
+
+            var kursovka = KursovkaController.AddKursovka(ts, desk.CashDesk, card);
+
+            var detail = kursovka.Details.Cast<KursovkaDetail>().Single();
+            Assert.Equal(Desk.AbonementPrice, detail.Cost);
+            Assert.Equal(desk.CashDesk.Id, detail.SellServicePointId);
         }
 
         /// <summary>

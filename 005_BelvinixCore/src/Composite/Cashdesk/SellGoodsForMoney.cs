@@ -29,7 +29,8 @@ namespace Belvinix.Core.Composite.Cashdesk
             CountGood servicePointCountGood, decimal count, decimal goodPrice, decimal moneyAmountToPay, 
             decimal discountAmount, decimal bonusAmountToPay, Discount clientDiscount, 
             DiscountSource discountSource, Discount servicePointDiscount, bool canAddBonus,
-            decimal bonusAmountToAdd, DateTime operationTime, bool isOffline, Data.Model.Seller.ICheckDetailId goods = null)
+            decimal bonusAmountToAdd, DateTime operationTime, bool isOffline, Data.Model.Seller.ICheckDetailId goods = null,
+            MoneyNotEnoughPolitics moneyPolicy = MoneyNotEnoughPolitics.Exception)
         {
             TransactionController.StartMasterTransaction(
                 transactionStack, servicePoint, servicePoint.SuperAccount, client, null, operationTime, isOffline, goods: goods);
@@ -55,7 +56,7 @@ namespace Belvinix.Core.Composite.Cashdesk
                 spDiscount: servicePointDiscount, clientDiscount: clientDiscount, discountSourceDir: discountSource,
                 discountAmount: discountAmount, addBonuses: canAddBonus, bonusAmountToAdd: bonusAmountToAdd,
                 bonusAmountToPay: bonusAmountToPay, moneyAmount: moneyToAccount, isOffline: isOffline,
-                moneyPolicy: MoneyNotEnoughPolitics.Exception, abonementSubstracts: null, increaseAbonementLimits: false);
+                moneyPolicy: moneyPolicy, abonementSubstracts: null, increaseAbonementLimits: false);
         }
     }
 }

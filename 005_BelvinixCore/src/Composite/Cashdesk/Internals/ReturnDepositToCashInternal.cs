@@ -78,7 +78,7 @@ namespace Belvinix.Core.Composite.Cashdesk.Internals
                 TransactionType.OneSided,
                 moneyForGiveOut.StockForGiveMoney,
                 null,
-                amount,
+                moneyForGiveOut.MoneyAmountToTake,
                 operationTime: operationTime,
                 isOffline: isOffline);
         }
