@@ -336,6 +336,7 @@ CREATE TABLE IF NOT EXISTS Activity (
     CalendarId                   integer NULL,
     CategoryId                   integer NULL,
     "Depth"                      integer NULL,
+    ExtendedData                 text NULL,
     Name                         text NULL,
     OnlineTempleateId            integer NULL,
     ParentId                     integer NULL,
@@ -419,6 +420,7 @@ CREATE TABLE IF NOT EXISTS CalendarDay (
 );
 
 CREATE TABLE IF NOT EXISTS Category (
+    AccessCode                   integer NULL,
     AllowAutoSell                boolean NULL,
     AllwaysGenerate              boolean NULL,
     CardGenerrateAlgorithm       integer NULL,
@@ -524,6 +526,7 @@ CREATE TABLE IF NOT EXISTS CheckPayType (
 );
 
 CREATE TABLE IF NOT EXISTS ClientCategory (
+    AccessCode                   integer NULL,
     ClientCategoryId             serial PRIMARY KEY,
     ExternalId                   text NULL,
     IsAdministrative             boolean NULL,
@@ -587,6 +590,7 @@ CREATE TABLE IF NOT EXISTS DefectReason (
 
 CREATE TABLE IF NOT EXISTS ExternalSeller (
     Address                      text NULL,
+    ExtendedData                 text NULL,
     ExternalSellerId             serial PRIMARY KEY,
     Name                         text NULL
 );
@@ -596,8 +600,10 @@ CREATE TABLE IF NOT EXISTS ExternalSellerPool (
     "Comment"                    text NULL,
     Data                         text NULL,
     Direction                    integer NULL,
+    ExtendedData                 text NULL,
     ExternalSellerId             integer NULL,
-    ExternalSellerPoolId         serial PRIMARY KEY
+    ExternalSellerPoolId         serial PRIMARY KEY,
+    Report                       text NULL
 );
 
 CREATE TABLE IF NOT EXISTS Geography (
@@ -621,7 +627,10 @@ CREATE TABLE IF NOT EXISTS HardwareEvent (
 CREATE TABLE IF NOT EXISTS HotKey (
     Amount                       numeric(19,4) NULL,
     Caption                      text NULL,
+    Color1                       integer NULL,
+    Color2                       integer NULL,
     Gradient                     integer NULL,
+    HotKeyExtendedData           text NULL,
     HotKeyId                     serial PRIMARY KEY,
     "Order"                      integer NULL,
     ServicepointId               integer NULL,
@@ -707,6 +716,7 @@ CREATE TABLE IF NOT EXISTS LeaseOrder (
 );
 
 CREATE TABLE IF NOT EXISTS LookupInterface (
+    ExtendedData                 text NULL,
     IsFolder                     boolean NULL,
     LookupInterfaceId            serial PRIMARY KEY,
     LookupLink                   integer NULL,
@@ -802,9 +812,15 @@ CREATE TABLE IF NOT EXISTS PlaceScheme (
 );
 
 CREATE TABLE IF NOT EXISTS Placetype (
+    BookedColor                  integer NULL,
+    FreeColor                    integer NULL,
     Name                         text NULL,
     NameForWeb                   text NULL,
-    PlaceTypeId                  serial PRIMARY KEY
+    PlaceTypeId                  serial PRIMARY KEY,
+    ReservedColor                integer NULL,
+    ReservedCurrentColor         integer NULL,
+    SelectedColor                integer NULL,
+    SelectedCurrentColor         integer NULL
 );
 
 CREATE TABLE IF NOT EXISTS Reader (
@@ -817,6 +833,7 @@ CREATE TABLE IF NOT EXISTS Reader (
     DenyWithoutStoredPledge      boolean NULL,
     DirectionCode                integer NULL,
     Entry                        integer NULL,
+    ExtendedData                 text NULL,
     FacilityId                   integer NULL,
     GeographyId                  integer NULL,
     ReaderId                     serial PRIMARY KEY,
@@ -1013,6 +1030,7 @@ CREATE TABLE IF NOT EXISTS TimePattern (
     MaxHoldDays                  integer NULL,
     MaxHoldsNumber               integer NULL,
     Name                         text NULL,
+    Options                      text NULL,
     ScheduleId                   integer NULL,
     StartAfter                   integer NULL,
     TimePatternId                serial PRIMARY KEY,
@@ -1031,6 +1049,7 @@ CREATE TABLE IF NOT EXISTS TimingInterval (
 );
 
 CREATE TABLE IF NOT EXISTS TimingSchedule (
+    Data                         text NULL,
     DayTypeId                    integer NULL,
     TargetId                     integer NULL,
     TargetType                   integer NULL,
@@ -1049,11 +1068,19 @@ CREATE TABLE IF NOT EXISTS TransactionDetail (
 );
 
 CREATE TABLE IF NOT EXISTS TransactionProcessingRule (
+    Body                         text NULL,
     "From"                       timestamp NULL,
     IsActive                     boolean NULL,
     Name                         text NULL,
     "To"                         timestamp NULL,
     TransactionProcessingRuleId  serial PRIMARY KEY
+);
+
+CREATE TABLE IF NOT EXISTS TransactionProcessingRuleLog (
+    MasterTransactionId          integer NULL,
+    SuperAccountId               integer NULL,
+    "Time"                       timestamp NULL,
+    TransactionProcessingRuleId  integer NULL
 );
 
 CREATE TABLE IF NOT EXISTS UserExtension (
@@ -1097,6 +1124,7 @@ ALTER TABLE CalendarDay
     ADD COLUMN IF NOT EXISTS DayTypeId integer NULL;
 
 ALTER TABLE Category
+    ADD COLUMN IF NOT EXISTS AccessCode integer NULL,
     ADD COLUMN IF NOT EXISTS AllowAutoSell boolean NULL,
     ADD COLUMN IF NOT EXISTS AllwaysGenerate boolean NULL,
     ADD COLUMN IF NOT EXISTS CardGenerrateAlgorithm integer NULL,
@@ -1106,6 +1134,7 @@ ALTER TABLE Category
     ADD COLUMN IF NOT EXISTS Days integer NULL,
     ADD COLUMN IF NOT EXISTS DisplayFormat text NULL,
     ADD COLUMN IF NOT EXISTS ExpectedExitMinutes real NULL,
+    ADD COLUMN IF NOT EXISTS ExtendedData text NULL,
     ADD COLUMN IF NOT EXISTS IsPercent boolean NULL,
     ADD COLUMN IF NOT EXISTS LinkedCategoryId integer NULL,
     ADD COLUMN IF NOT EXISTS MaxTimes integer NULL,
@@ -1128,6 +1157,7 @@ ALTER TABLE Category
     ADD COLUMN IF NOT EXISTS TimePatternId integer NULL;
 
 ALTER TABLE ClientCategory
+    ADD COLUMN IF NOT EXISTS AccessCode integer NULL,
     ADD COLUMN IF NOT EXISTS ExternalId text NULL,
     ADD COLUMN IF NOT EXISTS IsAdministrative boolean NULL,
     ADD COLUMN IF NOT EXISTS Name text NULL;
@@ -1242,6 +1272,7 @@ ALTER TABLE TimePattern
     ADD COLUMN IF NOT EXISTS MaxHoldDays integer NULL,
     ADD COLUMN IF NOT EXISTS MaxHoldsNumber integer NULL,
     ADD COLUMN IF NOT EXISTS Name text NULL,
+    ADD COLUMN IF NOT EXISTS Options text NULL,
     ADD COLUMN IF NOT EXISTS ScheduleId integer NULL,
     ADD COLUMN IF NOT EXISTS StartAfter integer NULL,
     ADD COLUMN IF NOT EXISTS "To" integer NULL,
@@ -1256,6 +1287,7 @@ ALTER TABLE TimingInterval
     ADD COLUMN IF NOT EXISTS Step integer NULL;
 
 ALTER TABLE TimingSchedule
+    ADD COLUMN IF NOT EXISTS Data text NULL,
     ADD COLUMN IF NOT EXISTS DayTypeId integer NULL,
     ADD COLUMN IF NOT EXISTS TargetId integer NULL,
     ADD COLUMN IF NOT EXISTS TargetType integer NULL,

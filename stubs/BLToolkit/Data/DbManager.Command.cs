@@ -130,18 +130,25 @@ namespace BLToolkit.Data
 		}
 
 		/// <summary>
-		/// The rows as objects of the type; a row that the type's object factory turns into a derived type is read again as
+		/// The rows as objects of the type; the rows that the type's object factory turns into a derived type are read again as
 		/// that type, since a query into the base reads only the base's columns (the Code of a card among a client's stocks).
 		/// </summary>
 		List<object> ReadList(Type type)
 		{
-			Func<Type, IEnumerable<object>> query = t => ((IEnumerable)QueryMethod.MakeGenericMethod(t).Invoke(null, new object[] { this, _commandText, _parameters })).Cast<object>();
+			Func<Type, string, DataParameter[], IEnumerable<object>> query = (t, sql, ps) => ((IEnumerable)QueryMethod.MakeGenericMethod(t).Invoke(null, new object[] { this, sql, ps })).Cast<object>();
 			var baseType = TypeAccessor.GetAccessor(type).Type;
-			var rows = query(baseType).Select(o => ObjectFactoryInterceptor.Create(o, type)).ToList();
+			var rows = query(baseType, _commandText, _parameters).Select(o => ObjectFactoryInterceptor.Create(o, type)).ToList();
 			foreach (var derived in rows.Select(o => o.GetType()).Where(t => t != baseType && t.GetProperty("Id") != null).Distinct().ToList())
 			{
 				var id   = derived.GetProperty("Id");
-				var full = query(derived).GroupBy(o => id.GetValue(o, null)).ToDictionary(g => g.Key, g => g.First());
+				// only its own rows (a column that types share, as the ExtendedData of categories, holds each type's own value)
+				var ids  = rows.Where(o => o.GetType() == derived).Select(o => id.GetValue(o, null)).Distinct().ToList();
+				var keys = Array.CreateInstance(id.PropertyType, ids.Count);
+				for (var i = 0; i < ids.Count; i++)
+					keys.SetValue(ids[i], i);
+				var idColumn = Mapping.MappingSchema.Default.GetEntityDescriptor(derived).Columns.First(c => c.MemberName == "Id").ColumnName;
+				var sql  = "SELECT * FROM (" + _commandText + ") AS r WHERE r." + DataProvider.Convert(idColumn, ConvertType.NameToQueryField) + " = ANY(@ids_)";
+				var full = query(derived, sql, _parameters.Concat(new[] { new DataParameter("ids_", keys) }).ToArray()).GroupBy(o => id.GetValue(o, null)).ToDictionary(g => g.Key, g => g.First());
 				for (var i = 0; i < rows.Count; i++)
 				{
 					object row;

@@ -1,5 +1,5 @@
 // Stand-in for BLToolkit (not served by any registry): turns the BLToolkit mapping attributes (TableName, MapField,
-// MapIgnore, PrimaryKey, Identity, Nullable, InheritanceMapping) into linq2db mapping attributes.
+// MapIgnore, PrimaryKey, Identity, Nullable, InheritanceMapping, MemberMapper) into linq2db mapping attributes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -89,7 +89,9 @@ namespace BLToolkit.Mapping
 			if (memberType == null)
 				return new MappingAttribute[0];
 
-			if (!IsScalar(memberType))
+			// a member read and written through its [MemberMapper] is a column of the values the mapper gives
+			var memberMapper = Attrs<MemberMapperAttribute>(member).FirstOrDefault();
+			if (!IsScalar(memberType) && memberMapper == null)
 			{
 				// a nested object is mapped by the class-level MapField of its members
 				var nested = Attrs<MapFieldAttribute>(src).Any(a => a.OrigName != null && a.OrigName.StartsWith(member.Name + ".", StringComparison.Ordinal));
@@ -120,6 +122,11 @@ namespace BLToolkit.Mapping
 				col.SkipOnUpdate = nonUpdatable.OnUpdate;
 			}
 
+			if (memberMapper != null)
+			{
+				col.CanBeNull = true;
+				return new MappingAttribute[] { col, new ValueConverterAttribute { ValueConverter = MemberMapper.Converter(member, memberMapper.MemberMapperType) } };
+			}
 			return new MappingAttribute[] { col };
 		}
 

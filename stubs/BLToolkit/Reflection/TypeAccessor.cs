@@ -113,12 +113,12 @@ namespace BLToolkit.Reflection
 			get { return MemberInfo is PropertyInfo ? ((PropertyInfo)MemberInfo).PropertyType : ((FieldInfo)MemberInfo).FieldType; }
 		}
 
-		public object GetValue(object o)
+		public virtual object GetValue(object o)
 		{
 			return MemberInfo is PropertyInfo ? ((PropertyInfo)MemberInfo).GetValue(o, null) : ((FieldInfo)MemberInfo).GetValue(o);
 		}
 
-		public void SetValue(object o, object value)
+		public virtual void SetValue(object o, object value)
 		{
 			if (MemberInfo is PropertyInfo) ((PropertyInfo)MemberInfo).SetValue(o, value, null);
 			else                            ((FieldInfo)MemberInfo).SetValue(o, value);
