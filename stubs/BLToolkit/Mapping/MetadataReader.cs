@@ -106,12 +106,6 @@ namespace BLToolkit.Mapping
 				col.IsDiscriminator = true;
 			if (Attrs<DataAccess.PrimaryKeyAttribute>(member).Length > 0)
 				col.IsPrimaryKey = true;
-			if (Attrs<DataAccess.IdentityAttribute>(member).Length > 0 || Attrs<DataAccess.IdentityAttribute>(src).Any(a => a.FieldName == member.Name))
-			{
-				col.IsIdentity   = true;
-				col.SkipOnInsert = true;
-				col.SkipOnUpdate = true;
-			}
 			if (Attrs<NullableAttribute>(member).Length > 0)
 				col.CanBeNull = true;
 			var nonUpdatable = Attrs<NonUpdatableAttribute>(member).FirstOrDefault()
@@ -120,6 +114,13 @@ namespace BLToolkit.Mapping
 			{
 				col.SkipOnInsert = nonUpdatable.OnInsert;
 				col.SkipOnUpdate = nonUpdatable.OnUpdate;
+			}
+			// an identity (also one a derived class names, Identity(FieldName = "Id") over Stock's NonUpdatable(OnInsert = false)) is never written
+			if (Attrs<DataAccess.IdentityAttribute>(member).Length > 0 || Attrs<DataAccess.IdentityAttribute>(src).Any(a => a.FieldName == member.Name))
+			{
+				col.IsIdentity   = true;
+				col.SkipOnInsert = true;
+				col.SkipOnUpdate = true;
 			}
 
 			if (memberMapper != null)
