@@ -1400,3 +1400,58 @@ LANGUAGE sql AS $$
     WHERE o.SuperAccountId = sa AND d.GiveOutTime >= date_from AND d.GiveOutTime < date_to
     ORDER BY d.GiveOutTime;
 $$;
+
+-- Client totals over a period (ClientTransactionAccessor.ClientTotals): per kind and category of the client's stocks,
+-- what came to the client, what left it and the difference; hide_zeroes leaves out the categories whose difference is 0
+CREATE FUNCTION sp_reportClientTotals(sa integer, date_from timestamp, date_to timestamp, hide_zeroes boolean)
+RETURNS TABLE (StockType integer, CategoryId integer, CategoryName text, Income numeric, Outcome numeric, Total numeric)
+LANGUAGE sql AS $$
+    SELECT s.StockType, s.CategoryId, c.Name,
+           sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE 0 END),
+           sum(CASE WHEN td.SuperAccountIdFrom = sa THEN td.Amount ELSE 0 END),
+           sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE -td.Amount END)
+    FROM TransactionDetail td
+    JOIN MasterTransaction mt ON mt.MasterTransactionId = td.MasterTransactionId
+    JOIN AccountStock s ON s.AccountStockId = CASE WHEN td.SuperAccountIdTo = sa THEN td.StockInfoIdTo ELSE td.StockInfoIdFrom END
+    LEFT JOIN Category c ON c.CategoryId = s.CategoryId
+    WHERE (td.SuperAccountIdFrom = sa OR td.SuperAccountIdTo = sa)
+      AND mt.TransTime >= date_from AND mt.TransTime < date_to
+    GROUP BY s.StockType, s.CategoryId, c.Name
+    HAVING NOT hide_zeroes OR sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE -td.Amount END) <> 0
+    ORDER BY s.StockType, c.Name;
+$$;
+
+-- The same per stock of the client (ClientTotals_v2), with the stock's code and its amount now
+CREATE FUNCTION sp_reportClientTotals_v2(sa integer, date_from timestamp, date_to timestamp, hide_zeroes boolean)
+RETURNS TABLE (AccountStockId integer, StockType integer, CategoryId integer, CategoryName text, Code text,
+               Income numeric, Outcome numeric, Total numeric, Amount numeric)
+LANGUAGE sql AS $$
+    SELECT s.AccountStockId, s.StockType, s.CategoryId, c.Name, s.Code,
+           sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE 0 END),
+           sum(CASE WHEN td.SuperAccountIdFrom = sa THEN td.Amount ELSE 0 END),
+           sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE -td.Amount END),
+           s.Amount
+    FROM TransactionDetail td
+    JOIN MasterTransaction mt ON mt.MasterTransactionId = td.MasterTransactionId
+    JOIN AccountStock s ON s.AccountStockId = CASE WHEN td.SuperAccountIdTo = sa THEN td.StockInfoIdTo ELSE td.StockInfoIdFrom END
+    LEFT JOIN Category c ON c.CategoryId = s.CategoryId
+    WHERE (td.SuperAccountIdFrom = sa OR td.SuperAccountIdTo = sa)
+      AND mt.TransTime >= date_from AND mt.TransTime < date_to
+    GROUP BY s.AccountStockId, s.StockType, s.CategoryId, c.Name, s.Code, s.Amount
+    HAVING NOT hide_zeroes OR sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE -td.Amount END) <> 0
+    ORDER BY s.StockType, c.Name, s.AccountStockId;
+$$;
+
+-- Paid-zone visits of a client over a period (ClientPaidZoneVisit): each pass of a zone's visit stock to the client
+CREATE FUNCTION sp_reportClientPaidZoneVisit(sa integer, date_from timestamp, date_to timestamp)
+RETURNS TABLE (MasterTransactionId integer, TransTime timestamp, ZoneId integer, ZoneName text, Amount numeric)
+LANGUAGE sql AS $$
+    SELECT mt.MasterTransactionId, mt.TransTime, v.CategoryId, c.Name, td.Amount
+    FROM TransactionDetail td
+    JOIN MasterTransaction mt ON mt.MasterTransactionId = td.MasterTransactionId
+    JOIN AccountStock v ON v.AccountStockId = td.StockInfoIdFrom AND v.StockType = 41
+    LEFT JOIN Category c ON c.CategoryId = v.CategoryId
+    WHERE td.SuperAccountIdTo = sa
+      AND mt.TransTime >= date_from AND mt.TransTime < date_to
+    ORDER BY mt.TransTime, mt.MasterTransactionId;
+$$;

@@ -1,6 +1,7 @@
 // Stand-in for BLToolkit (not served by any registry): data accessors, written from their callers.
 // An accessor is created through TypeAccessor; its abstract methods marked [SqlQuery] or [SprocName] run their SQL
-// (a PostgreSQL function for [SprocName]) on a new DbManager, with the method's arguments as parameters of their names.
+// (a PostgreSQL function for [SprocName]) on a new DbManager, with the method's arguments as parameters of their names;
+// one with neither runs the function that GetSpName gives for the method's name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +18,11 @@ namespace BLToolkit.DataAccess
 {
 	public abstract partial class DataAccessorBase
 	{
+		/// <summary>The stored procedure of an abstract method that names none: GetSpName of the method's name.</summary>
+		internal string SpName(string actionName)
+		{
+			return GetSpName(TypeBuilder.TypeFactory.GetOriginalType(GetType()), actionName);
+		}
 	}
 
 	public abstract class DataAccessor : DataAccessorBase
@@ -118,8 +124,7 @@ namespace BLToolkit.DataAccess
 			var query  = (SqlQueryAttribute)Attribute.GetCustomAttribute(method, typeof(SqlQueryAttribute));
 			var sql    = query != null
 				? query.SqlText
-				: "SELECT * FROM " + ((SprocNameAttribute)Attribute.GetCustomAttribute(method, typeof(SprocNameAttribute))).Name
-					+ "(" + string.Join(", ", ins.Select(x => "@" + x.p.Name)) + ")";
+				: "SELECT * FROM " + SprocName(method, info.Object as DataAccessorBase) + "(" + string.Join(", ", ins.Select(x => "@" + x.p.Name)) + ")";
 
 			// the accessor's own DbManager (DataAccessor.CreateInstance(db)) when no DbManager argument is given
 			var da = info.Object as DataAccessorBase;
@@ -163,6 +168,13 @@ namespace BLToolkit.DataAccess
 		static object ToDb(object value)
 		{
 			return value != null && value.GetType().IsEnum ? System.Convert.ToInt32(value) : value;
+		}
+
+		/// <summary>[SprocName] of the method, or the accessor's name for the method (GetSpName) where it has none.</summary>
+		static string SprocName(MethodInfo method, DataAccessorBase da)
+		{
+			var sproc = (SprocNameAttribute)Attribute.GetCustomAttribute(method, typeof(SprocNameAttribute));
+			return sproc != null ? sproc.Name : da.SpName(method.Name);
 		}
 
 		static List<T> QueryList<T>(DbManager db, string sql, DataParameter[] args)

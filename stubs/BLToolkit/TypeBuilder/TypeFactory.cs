@@ -1,6 +1,7 @@
 // Stand-in for BLToolkit (not served by any registry): the run-time type builder, written from its callers.
 // For a class that TypeAccessor must instantiate it emits (Reflection.Emit) one public subclass that implements the
-// abstract methods and runs the interceptors (BLToolkit.Aspects.InterceptorAttribute) of abstract and virtual methods.
+// abstract methods and runs the interceptors (BLToolkit.Aspects.InterceptorAttribute) of abstract and virtual methods
+// (an abstract data accessor method without SqlQuery or SprocName runs the stored procedure its name gives).
 // Abstract properties get a backing field; in an EditableObject their setters report changes (OnMemberChanged).
 // Each constructor then sets the [Parameter] values and creates the objects of the other reference-typed abstract
 // properties (unless [NoInstance]). The subclass keeps the simple name of its type (XML names, default table names).
@@ -30,7 +31,12 @@ namespace BLToolkit.TypeBuilder
 
 		static InterceptorAttribute[] Interceptors(MethodInfo m)
 		{
-			return Attribute.GetCustomAttributes(m, typeof(InterceptorAttribute), true).Cast<InterceptorAttribute>().ToArray();
+			var attrs = Attribute.GetCustomAttributes(m, typeof(InterceptorAttribute), true).Cast<InterceptorAttribute>().ToArray();
+			// an abstract accessor method without SqlQuery or SprocName runs the stored procedure of its name (GetSpName)
+			if (m.IsAbstract && typeof(DataAccess.DataAccessorBase).IsAssignableFrom(m.DeclaringType)
+				&& !attrs.Any(a => a is DataAccess.SqlQueryAttribute || a is DataAccess.SprocNameAttribute))
+				attrs = attrs.Concat(new[] { new DataAccess.SprocNameAttribute(null) }).ToArray();
+			return attrs;
 		}
 
 		static bool Overridable(MethodInfo m)

@@ -91,6 +91,32 @@ namespace Belvinix.Tests.Core
             Assert.Equal(400m, Amount<Money>(card));
         }
 
+        /// <summary>The client's reports (ClientTransactionAccessor, functions named after its methods) after a visit of the
+        /// zone: the visit, the money paid for it by category and by stock, the visit itself netting to nothing.</summary>
+        [Fact]
+        public void ClientReportsShowTheZoneVisitAndItsPayment()
+        {
+            var card = Client(500m);
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-30)));
+            Assert.True(Pass(card, EntryType.Exit, DateTime.Now));
+            var client = SuperAccountAccessor.CreateInstance().GetClient(card).Id;
+            Func<Belvinix.Core.Data.Access.Reports.Client.ClientTransactionAccessor> reports = Belvinix.Core.Data.Access.Reports.Client.ClientTransactionAccessor.CreateInstance;
+            DateTime from = DateTime.Today, to = from.AddDays(1);
+
+            var visit = reports().ClientPaidZoneVisit(client, from, to).Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal(_zone.Id, visit["ZoneId"]);
+            Assert.Equal("Бассейн", visit["ZoneName"]);
+
+            var totals = reports().ClientTotals(client, from, to, true).Rows.Cast<System.Data.DataRow>().ToDictionary(r => (StockName)(int)r["StockType"]);
+            Assert.Equal(new[] { 500m, 100m, 400m }, new[] { "Income", "Outcome", "Total" }.Select(c => (decimal)totals[StockName.Money][c]));
+            Assert.False(totals.ContainsKey(StockName.PaidZoneVisit));
+            var visits = reports().ClientTotals(client, from, to, false).Rows.Cast<System.Data.DataRow>().Single(r => (int)r["StockType"] == (int)StockName.PaidZoneVisit);
+            Assert.Equal(new[] { 1m, 1m, 0m }, new[] { "Income", "Outcome", "Total" }.Select(c => (decimal)visits[c]));
+
+            var money = reports().ClientTotals_v2(client, from, to, true).Rows.Cast<System.Data.DataRow>().Single(r => (int)r["StockType"] == (int)StockName.Money);
+            Assert.Equal(new[] { 400m, 400m }, new[] { money["Total"], money["Amount"] }.Cast<decimal>());
+        }
+
         [Fact]
         public void LiftPassIsPaidFromTheDeposit()
         {
