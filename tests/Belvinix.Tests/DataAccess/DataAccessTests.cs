@@ -118,6 +118,48 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal("Склон", read.Place.Name);
         }
 
+        /// <summary>Ski-rule discounts and kursovka details name their identity on the class ([Identity(FieldName = "Id")] over
+        /// Stock's NonUpdatable Id): each row gets its own id from the database.</summary>
+        [Fact]
+        public void RulesAndKursovkaDetailsGetTheirOwnIds()
+        {
+            var rules = DataAccessor.CreateInstance<RuleAccessor>();
+            var first = Stock.CreateInstance<Belvinix.Core.Data.Model.SkiRules.SkiRuleDataObject>();
+            var second = Stock.CreateInstance<Belvinix.Core.Data.Model.SkiRules.SkiRuleDataObject>();
+            first.Name = "Скидка 1";
+            second.Name = "Скидка 2";
+            rules.Insert(first);
+            rules.Insert(second);
+            Assert.NotEqual(0, first.Id);
+            Assert.NotEqual(first.Id, second.Id);
+
+            var kursovka = Stock.CreateInstance<Belvinix.Core.Data.Model.Kursovki.Kursovka>();
+            kursovka.Owner = SuperAccountAccessor.CreateInstance().SelectByKey(AccessDb.Client("Курсовка"));
+            kursovka.Start = DateTime.Today;
+            kursovka.End = DateTime.Today.AddDays(7);
+            for (var i = 1; i <= 2; i++)
+                Belvinix.Core.Data.Model.Kursovki.KursovkaDetail.CreateInstance(kursovka).Cost = 100 * i;
+            var kursovki = DataAccessor.CreateInstance<KursovkaAccessor>();
+            kursovki.Insert(kursovka);
+            Assert.Equal(new[] { 100m, 200m }, kursovki.SelectByKey(kursovka.Id).Details.OrderBy(d => d.Id).Select(d => d.Cost));
+        }
+
+        /// <summary>A prize rule keeps its body (limits, prize, goods) in one column through its SerializationMapper.</summary>
+        [Fact]
+        public void PrizeRuleReadsBackWhole()
+        {
+            var rule = new Belvinix.Core.Data.Model.SkiRules.TransactionProcessingRule { Name = "Приз", IsActive = true, From = DateTime.Now.AddDays(-1), To = DateTime.Now.AddDays(1), MaxUsed = 2, SpanMinutes = 1440, PrizeCategoryId = 7, PrizeStockType = StockName.Abonement1Zone30Days };
+            rule.ListGoods.Add(new Belvinix.Core.Data.Model.SkiRules.TransactionProcessingRule.AccountStockRule { CategoryId = 5, MinAmount = 100, StockName = StockName.Card });
+            DataAccessor.CreateInstance<TransactionProcessingRuleAccessor>().Insert(rule);
+
+            var read = DataAccessor.CreateInstance<TransactionProcessingRuleAccessor>().SelectActive().Single(r => r.TransactionProcessingRuleId == rule.TransactionProcessingRuleId);
+
+            Assert.Equal(new[] { 2, 1440, 7 }, new[] { read.MaxUsed, read.SpanMinutes, read.PrizeCategoryId });
+            Assert.Equal(StockName.Abonement1Zone30Days, read.PrizeStockType);
+            Assert.Equal(100m, read.ListGoods.Single(g => g.CategoryId == 5 && g.StockName == StockName.Card).MinAmount);
+            Assert.Empty(read.ListPayment);
+        }
+
         [Fact]
         public void PurgeDeletesJournalsBeforeDateUntilSqlServerPart()
         {
