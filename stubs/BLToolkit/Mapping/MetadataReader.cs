@@ -1,5 +1,5 @@
 // Stand-in for BLToolkit (not served by any registry): turns the BLToolkit mapping attributes (TableName, MapField,
-// MapIgnore, PrimaryKey, Identity, Nullable, InheritanceMapping) into linq2db mapping attributes.
+// MapIgnore, PrimaryKey, Identity, Nullable, InheritanceMapping, MemberMapper) into linq2db mapping attributes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -89,7 +89,9 @@ namespace BLToolkit.Mapping
 			if (memberType == null)
 				return new MappingAttribute[0];
 
-			if (!IsScalar(memberType))
+			// a member read and written through its [MemberMapper] is a column of the values the mapper gives
+			var memberMapper = Attrs<MemberMapperAttribute>(member).FirstOrDefault();
+			if (!IsScalar(memberType) && memberMapper == null)
 			{
 				// a nested object is mapped by the class-level MapField of its members
 				var nested = Attrs<MapFieldAttribute>(src).Any(a => a.OrigName != null && a.OrigName.StartsWith(member.Name + ".", StringComparison.Ordinal));
@@ -104,12 +106,6 @@ namespace BLToolkit.Mapping
 				col.IsDiscriminator = true;
 			if (Attrs<DataAccess.PrimaryKeyAttribute>(member).Length > 0)
 				col.IsPrimaryKey = true;
-			if (Attrs<DataAccess.IdentityAttribute>(member).Length > 0 || Attrs<DataAccess.IdentityAttribute>(src).Any(a => a.FieldName == member.Name))
-			{
-				col.IsIdentity   = true;
-				col.SkipOnInsert = true;
-				col.SkipOnUpdate = true;
-			}
 			if (Attrs<NullableAttribute>(member).Length > 0)
 				col.CanBeNull = true;
 			var nonUpdatable = Attrs<NonUpdatableAttribute>(member).FirstOrDefault()
@@ -119,7 +115,19 @@ namespace BLToolkit.Mapping
 				col.SkipOnInsert = nonUpdatable.OnInsert;
 				col.SkipOnUpdate = nonUpdatable.OnUpdate;
 			}
+			// an identity (also one a derived class names, Identity(FieldName = "Id") over Stock's NonUpdatable(OnInsert = false)) is never written
+			if (Attrs<DataAccess.IdentityAttribute>(member).Length > 0 || Attrs<DataAccess.IdentityAttribute>(src).Any(a => a.FieldName == member.Name))
+			{
+				col.IsIdentity   = true;
+				col.SkipOnInsert = true;
+				col.SkipOnUpdate = true;
+			}
 
+			if (memberMapper != null)
+			{
+				col.CanBeNull = true;
+				return new MappingAttribute[] { col, new ValueConverterAttribute { ValueConverter = MemberMapper.Converter(member, memberMapper.MemberMapperType) } };
+			}
 			return new MappingAttribute[] { col };
 		}
 
