@@ -4,6 +4,7 @@
 // Start: mono LicenseServer.exe [net.tcp://localhost:8765/License]
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 
 using ALVITIA.License.Core.Server.Contracts;
 using ALVITIA.License.Core.Server.Results;
@@ -34,6 +35,12 @@ namespace LicenseServer
         public static ServiceHost Start(string address)
         {
             var host = new ServiceHost(new RefusingLicenseServer());
+            // One connection at a time. When Mono's net.tcp listener takes a connection it compares its address with those of
+            // the connections it still holds; one being closed has lost its socket already, the comparison throws and the new
+            // connection is dropped unserved (its client waits for ever for the reply to its preamble). The client opens a
+            // connection per call, the next as soon as the last is closed; with one session the listener takes the next
+            // connection only once the last one is closed on its side too.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1 });
             host.AddServiceEndpoint(typeof(ISoftwareLicenseServer), new NetTcpBinding(SecurityMode.None), address);
             host.Open();
             return host;
