@@ -142,17 +142,9 @@ namespace Belvinix.Tests.CashDesk
         [Fact]
         public void SaleRefusedByTheLicenceServer()
         {
-            const string url = "net.tcp://localhost:18771/License";
             // the stand-in runs as its own program, as the licence server does
-            var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",
-                "\"" + System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "LicenseServer.exe") + "\" " + url)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardInput = true,
-            });
-            server.StandardOutput.ReadLine();
-            Desk.SetLicenceServer(url);
+            var server = new Belvinix.Tests.Misc.RefusingServerProcess();
+            Desk.SetLicenceServer(server.Url);
             try
             {
                 // SoftwareLicensing reads the server once per program: the sale runs in a new AppDomain, as a new program
@@ -170,8 +162,7 @@ namespace Belvinix.Tests.CashDesk
             finally
             {
                 Desk.SetLicenceServer(null);
-                server.Kill();
-                server.WaitForExit();
+                server.Dispose();
             }
         }
     }

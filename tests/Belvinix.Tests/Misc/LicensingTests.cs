@@ -1,6 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using Belvinix.Common.Misc;
 using BLToolkit.Data;
 using LicenseServer;
@@ -67,33 +65,25 @@ namespace Belvinix.Tests.Misc
         [Fact]
         public void TheRefusingServerDeniesTheSale()
         {
-            const string url = "net.tcp://localhost:18765/License";
             // the stand-in runs as its own program, as the licence server does
-            var server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LicenseServer.exe") + "\" " + url)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardInput = true,
-            });
-            server.StandardOutput.ReadLine();
+            var server = new RefusingServerProcess();
             try
             {
-                SetHost(url);
+                SetHost(server.Url);
                 var r = RunInNewDomain();
                 Assert.Equal(new[] { "True", "False", RefusingLicenseServer.RefusalMessage, "False", RefusingLicenseServer.RefusalMessage, "0", "False" }, r);
             }
             finally
             {
                 SetHost(null);
-                server.Kill();
-                server.WaitForExit();
+                server.Dispose();
             }
         }
 
         [Fact]
         public void AnUnreachableServerDeniesTheSale()
         {
-            SetHost("net.tcp://localhost:18766/License");
+            SetHost(RefusingServerProcess.FreeUrl());
             try
             {
                 var r = RunInNewDomain();
