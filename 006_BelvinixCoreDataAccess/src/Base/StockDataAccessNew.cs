@@ -95,8 +95,8 @@ namespace Belvinix.Core.Data.Access.Base {
 
         public LinqToDB.ITable<TStock> Table {
             get {
-                // The context is created lazily once per accessor and kept open for all later
-                // Table reads.
+                // The context is created lazily once per accessor and serves all later Table reads;
+                // it gives its connection back after each query.
                 if (_dataContext == null) {
                     _dataContext = new DataContext();
                 }

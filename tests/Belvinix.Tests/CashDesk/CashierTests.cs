@@ -124,6 +124,27 @@ namespace Belvinix.Tests.CashDesk
             Assert.Equal(Belvinix.Core.Properties.Resources.ResourceManager.GetString(message), error.Message);
         }
 
+        /// <summary>
+        /// The desk asks before each close whether the account may be closed (Cashier.CanClose reads the open bookings
+        /// through a data context it never closes), receipt after receipt in one process: the open connections stay flat.
+        /// </summary>
+        [Fact]
+        public void ClosingAccountsOneAfterAnotherKeepsTheConnectionsFlat()
+        {
+            var card = new Desk().ClientCard(100);
+            Assert.True(Cashier.CanClose(card));
+            var open = OpenConnections();
+            for (var i = 0; i < 10; i++)
+                Cashier.CanClose(card);
+            Assert.Equal(open, OpenConnections());
+        }
+
+        static long OpenConnections()
+        {
+            using (var db = new BLToolkit.Data.DbManager())
+                return db.SetCommand("SELECT count(*) FROM pg_stat_activity WHERE datname = current_database()").ExecuteScalar<long>();
+        }
+
         public class LicensedSale : System.MarshalByRefObject
         {
             /// <summary>A top-up at a desk whose program found a licence server: [the refusal, the deposit after it].</summary>

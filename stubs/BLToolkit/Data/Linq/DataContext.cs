@@ -8,9 +8,14 @@ namespace BLToolkit.Data.Linq
 	{
 	}
 
-	/// <summary>A data context on the connection string and mapping of DbManager.</summary>
+	/// <summary>A data context on the connection string and mapping of DbManager. Its callers create it and never close
+	/// it: it gives its connection back after each query.</summary>
 	public class DataContext : DbManager, IDataContext
 	{
+		public DataContext()
+		{
+			((LinqToDB.IDataContext)this).CloseAfterUse = true;
+		}
 	}
 
 	public static partial class Sql
