@@ -39,11 +39,12 @@ namespace BLToolkit.Data
 		}
 
 		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
-		// where PostgreSQL needs it (reserved words such as "Group").
+		// where PostgreSQL needs it (reserved words such as "Group"). The connections take no part in an ambient
+		// System.Transactions transaction (Mono's WCF leaves one on the thread): the code uses DbManager's own transactions.
 		static DataOptions OptionsFor(string connectionString)
 		{
 			return new DataOptions()
-				.UsePostgreSQL(connectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
+				.UsePostgreSQL(new NpgsqlConnectionStringBuilder(connectionString) { Enlist = false }.ConnectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
 				.UseMappingSchema(Mapping.MappingSchema.Default)
 				.UseInterceptor(new ObjectFactoryInterceptor())
 				.UseInterceptor(new AbstractTypeInterceptor())

@@ -151,6 +151,42 @@ namespace Belvinix.Tests.CardPlugin
             Assert.Equal("30000/1000", Balance(code));
         }
 
+        /// <summary>
+        /// With a dashboard of the card interface in the global configuration the plug-in opens its control service (a WCF
+        /// host, which under Mono leaves an ambient transaction on the thread) and still posts the sale.
+        /// </summary>
+        [Fact]
+        public void Sale_WithADashboardConfigured()
+        {
+            var global = Belvinix.Common.Misc.GlobalConfiguration.Global;
+            var security = global.WCFSecurityMode;
+            var item = BLToolkit.EditableObjects.EditableObject<Belvinix.Common.Misc.ControlCommunication.DashConfigItem>.CreateInstance();
+            item.Module = Belvinix.Common.Misc.ControlCommunication.SkiModule.DASH_EXTPOS;
+            item.Host = Environment.MachineName;
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            item.Port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            global.WCFSecurityMode = System.ServiceModel.SecurityMode.None;
+            global.DashboardConfig.Add(item);
+            try
+            {
+                var processor = new Belvinix.CashDesk.External.SkiBelvinix2CardProcessor();
+                string code;
+                var client = _db.Client("Лебедев", "lebedev@mail.ru", 500, 0, out code);
+
+                var result = Xml(Program.Handle(processor, "/TransactionsEx", new MemoryStream(Encoding.UTF8.GetBytes("<ROOT>" + Tx(client.Id, CardPluginFixture.DepositKind, -10000, client.Id) + "</ROOT>"))));
+
+                Assert.Equal("true", result["IsOk"].InnerText);
+                Assert.Equal("40000/0", Balance(code));
+            }
+            finally
+            {
+                global.DashboardConfig.Remove(item);
+                global.WCFSecurityMode = security;
+            }
+        }
+
         [Fact]
         public void Transactions_OfTwoChecksAreRefused()
         {
