@@ -227,7 +227,9 @@ namespace BLToolkit.Data.DataProvider
 				case ConvertType.ParameterToName:
 					return value.ToString().TrimStart('@');
 				case ConvertType.NameToQueryField:
-					// as linq2db writes them: a reserved word quoted (the create script names these columns so), others unquoted
+				case ConvertType.NameToQueryTable:
+					// as linq2db writes them: a reserved word quoted (the create script names these tables and columns so),
+					// others unquoted
 					return LinqToDB.Internal.DataProvider.ReservedWords.IsReserved(value.ToString(), "PostgreSQL") ? "\"" + value + "\"" : value;
 			}
 			return value;

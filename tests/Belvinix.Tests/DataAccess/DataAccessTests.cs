@@ -94,6 +94,20 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal("Бассейн", view.CategoryName);
         }
 
+        /// <summary>
+        /// The mixed statistics find the address of their zone service in the settings (Storage, a table the create script
+        /// quotes): none at first, which stores an empty one, then the one set.
+        /// </summary>
+        [Fact]
+        public void MixedStatisticsKeepTheirServiceAddressInStorage()
+        {
+            AccessDb.Execute("DELETE FROM \"Storage\" WHERE \"Key\" = @p0", "SkiBelvinix2.StatsProvider.Url");
+
+            Assert.Equal("", MixedStatsProvider.GetServiceAddress());
+            MixedStatsProvider.SetServiceAddress("net.tcp://localhost:8766/Zones");
+            Assert.Equal("net.tcp://localhost:8766/Zones", MixedStatsProvider.GetServiceAddress());
+        }
+
         [Fact]
         public void TransactionSavedAndReadBack()
         {
