@@ -744,6 +744,9 @@ CREATE TABLE IF NOT EXISTS "Number" (
     "Number"                     integer NULL
 );
 
+-- The cells of the stored pledges (StoredPledgeController: 1 to 9999)
+INSERT INTO "Number" ("Number") SELECT generate_series(1, 9999);
+
 CREATE TABLE IF NOT EXISTS PacketDetail (
     AccountStockId               integer NULL,
     Amount                       numeric(19,4) NULL,

@@ -117,6 +117,26 @@ namespace Belvinix.Tests.Core
             Assert.Equal(700m, Money(card));
         }
 
+        /// <summary>
+        /// A rental point where the operator takes and gives back pledges: the pledge command stores the client's pledge in a
+        /// free cell, the command again gives it back and frees the cell.
+        /// </summary>
+        [Fact]
+        public void PledgeIsStoredInACellAndTheCellFreedOnReturn()
+        {
+            _logic.StoredPledgesAccess = StoredPledgesWorkAccess.Allow;
+            var card = Client(1000m);
+            var client = SuperAccountAccessor.CreateInstance().GetClient(card);
+
+            Scan(card, ProcatMainLogicCode.CommandStoredPledge);
+            var pledge = StoredPledgeController.GetActive(client);
+            Assert.NotNull(pledge);
+
+            Scan(ProcatMainLogicCode.CommandStoredPledge, _point.Code);
+            Assert.Null(StoredPledgeController.GetActive(client));
+            Assert.DoesNotContain(StoredPledgeAccessor.CreateInstance().SelectAll(pledge.CellNumber), p => p.IsActive);
+        }
+
         [Theory]
         [InlineData("blocked")]
         [InlineData("given to another")]
