@@ -1338,7 +1338,8 @@ BEGIN
     RETURN n + m;
 END $$;
 
--- Client account statement: the transactions of a super-account over a period, each payment detail with its good
+-- Client account statement: the transactions of a super-account over a period, each payment detail with its good (the
+-- names of the pay mean and of the good are their categories' names)
 CREATE FUNCTION sp_reportSuperAccountTransactions(sa integer, date_from timestamp, date_to timestamp)
 RETURNS TABLE (MasterTransactionId integer, TransTime timestamp, StockTypeIdFrom integer, StockInfoIdFrom integer,
                Amount numeric, AbsAmount numeric, Comment text, PayName text, GoodStockTypeIdTo integer,
@@ -1347,14 +1348,16 @@ RETURNS TABLE (MasterTransactionId integer, TransTime timestamp, StockTypeIdFrom
 LANGUAGE sql AS $$
     SELECT mt.MasterTransactionId, mt.TransTime, sf.StockType, pay.StockInfoIdFrom,
            CASE WHEN pay.SuperAccountIdFrom = sa THEN -pay.Amount ELSE pay.Amount END, abs(pay.Amount),
-           mt.ExternalId, sf.Name, gt.StockType, good.StockInfoIdFrom, good.StockInfoIdTo, good.SuperAccountIdTo,
-           good.Amount, gt.Name, c.Type, pay.SuperAccountIdFrom
+           mt.ExternalId, sfc.Name, gt.StockType, good.StockInfoIdFrom, good.StockInfoIdTo, good.SuperAccountIdTo,
+           good.Amount, gtc.Name, c.Type, pay.SuperAccountIdFrom
     FROM MasterTransaction mt
     JOIN TransactionDetail pay ON pay.MasterTransactionId = mt.MasterTransactionId
     LEFT JOIN AccountStock sf ON sf.AccountStockId = pay.StockInfoIdFrom
+    LEFT JOIN Category sfc ON sfc.CategoryId = sf.CategoryId
     LEFT JOIN TransactionDetail good ON good.MasterTransactionId = mt.MasterTransactionId
                                     AND good.TransactionDetailId <> pay.TransactionDetailId
     LEFT JOIN AccountStock gt ON gt.AccountStockId = good.StockInfoIdTo
+    LEFT JOIN Category gtc ON gtc.CategoryId = gt.CategoryId
     LEFT JOIN SuperAccount c ON c.SuperAccountId = CASE WHEN pay.SuperAccountIdFrom = sa THEN pay.SuperAccountIdTo ELSE pay.SuperAccountIdFrom END
     WHERE (pay.SuperAccountIdFrom = sa OR pay.SuperAccountIdTo = sa)
       AND mt.TransTime >= date_from AND mt.TransTime < date_to

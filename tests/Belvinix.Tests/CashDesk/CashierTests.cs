@@ -50,6 +50,25 @@ namespace Belvinix.Tests.CashDesk
         }
 
         /// <summary>
+        /// The client's account statement after a season pass paid from the deposit: the line of the payment names the pay
+        /// mean and the good (their categories' names).
+        /// </summary>
+        [Fact]
+        public void AccountStatementNamesThePayMeanAndTheGood()
+        {
+            var desk = new Desk();
+            var card = desk.ClientCard(1000);
+            var cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            cashier.Sell(card.Owner, null, 0, 0);
+
+            var lines = Belvinix.Core.Data.Access.Reports.Client.ClientTransactionAccessor.CreateInstance()
+                .SuperAccountTransactionsList(card.Owner.Id, DateTime.Today, DateTime.Today.AddDays(1));
+
+            Assert.Contains(lines, l => l.PayName == Belvinix.Core.Data.Access.Helpers.SkiObjectsHelper.Currency.Name && l.GoodName == desk.Abonements.Name);
+        }
+
+        /// <summary>
         /// A bill charged to a card on credit, as the card interface (AXFarCards.Sell) posts it: a line of the desk's counted
         /// good at the fixed amount, bonuses counted and not paid, then Debt for the card's owner.
         /// </summary>
