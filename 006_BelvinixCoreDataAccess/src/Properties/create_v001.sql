@@ -820,6 +820,7 @@ CREATE TABLE IF NOT EXISTS Reader (
     DenyWithoutStoredPledge      boolean NULL,
     DirectionCode                integer NULL,
     Entry                        integer NULL,
+    ExtendedData                 text NULL,
     FacilityId                   integer NULL,
     GeographyId                  integer NULL,
     ReaderId                     serial PRIMARY KEY,
