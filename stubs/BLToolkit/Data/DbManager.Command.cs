@@ -39,11 +39,12 @@ namespace BLToolkit.Data
 		}
 
 		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
-		// where PostgreSQL needs it (reserved words such as "Group").
+		// where PostgreSQL needs it (reserved words such as "Group"). The connections take no part in an ambient
+		// System.Transactions transaction (Mono's WCF leaves one on the thread): the code uses DbManager's own transactions.
 		static DataOptions OptionsFor(string connectionString)
 		{
 			return new DataOptions()
-				.UsePostgreSQL(connectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
+				.UsePostgreSQL(new NpgsqlConnectionStringBuilder(connectionString) { Enlist = false }.ConnectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
 				.UseMappingSchema(Mapping.MappingSchema.Default)
 				.UseInterceptor(new ObjectFactoryInterceptor())
 				.UseInterceptor(new AbstractTypeInterceptor())
@@ -233,7 +234,9 @@ namespace BLToolkit.Data.DataProvider
 				case ConvertType.ParameterToName:
 					return value.ToString().TrimStart('@');
 				case ConvertType.NameToQueryField:
-					// as linq2db writes them: a reserved word quoted (the create script names these columns so), others unquoted
+				case ConvertType.NameToQueryTable:
+					// as linq2db writes them: a reserved word quoted (the create script names these tables and columns so),
+					// others unquoted
 					return LinqToDB.Internal.DataProvider.ReservedWords.IsReserved(value.ToString(), "PostgreSQL") ? "\"" + value + "\"" : value;
 			}
 			return value;

@@ -52,6 +52,25 @@ namespace Belvinix.Tests.CashDesk
         }
 
         /// <summary>
+        /// The client's account statement after a season pass paid from the deposit: the line of the payment names the pay
+        /// mean and the good (their categories' names).
+        /// </summary>
+        [Fact]
+        public void AccountStatementNamesThePayMeanAndTheGood()
+        {
+            var desk = new Desk();
+            var card = desk.ClientCard(1000);
+            var cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            cashier.Sell(card.Owner, null, 0, 0);
+
+            var lines = Belvinix.Core.Data.Access.Reports.Client.ClientTransactionAccessor.CreateInstance()
+                .SuperAccountTransactionsList(card.Owner.Id, DateTime.Today, DateTime.Today.AddDays(1));
+
+            Assert.Contains(lines, l => l.PayName == Belvinix.Core.Data.Access.Helpers.SkiObjectsHelper.Currency.Name && l.GoodName == desk.Abonements.Name);
+        }
+
+        /// <summary>
         /// A bill charged to a card on credit, as the card interface (AXFarCards.Sell) posts it: a line of the desk's counted
         /// good at the fixed amount, bonuses counted and not paid, then Debt for the card's owner.
         /// </summary>
@@ -184,6 +203,27 @@ namespace Belvinix.Tests.CashDesk
 
             var error = Assert.Throws<CashierException>(() => cashier.AddTovar(cashier.AccountStockMoney, Desk.Load(card), 0, type));
             Assert.Equal(Belvinix.Core.Properties.Resources.ResourceManager.GetString(message), error.Message);
+        }
+
+        /// <summary>
+        /// The desk asks before each close whether the account may be closed (Cashier.CanClose reads the open bookings
+        /// through a data context it never closes), receipt after receipt in one process: the open connections stay flat.
+        /// </summary>
+        [Fact]
+        public void ClosingAccountsOneAfterAnotherKeepsTheConnectionsFlat()
+        {
+            var card = new Desk().ClientCard(100);
+            Assert.True(Cashier.CanClose(card));
+            var open = OpenConnections();
+            for (var i = 0; i < 10; i++)
+                Cashier.CanClose(card);
+            Assert.Equal(open, OpenConnections());
+        }
+
+        static long OpenConnections()
+        {
+            using (var db = new BLToolkit.Data.DbManager())
+                return db.SetCommand("SELECT count(*) FROM pg_stat_activity WHERE datname = current_database()").ExecuteScalar<long>();
         }
 
         public class LicensedSale : System.MarshalByRefObject
