@@ -148,6 +148,19 @@ namespace Belvinix.Tests.Core
             reader.Entry = direction;
             reader.ExtendedData.UseForTimeStops = true;
             reader.ExtendedData.TimeStopScope = BookingScope.Local;
+            // The turnstile host reads its readers from the database: the time-stop settings come back with the reader.
+            var computer = Computer.CreateInstance();
+            var port = CommunicationPort.CreateInstance();
+            var controller = Controller.CreateInstance();
+            var accessor = CommunicationBaseAccessor.CreateInstance();
+            accessor.Insert(computer);
+            port.RootId = computer.Id;
+            accessor.Insert(port);
+            controller.RootId = port.Id;
+            accessor.Insert(controller);
+            reader.RootId = controller.Id;
+            accessor.Insert(reader);
+            reader = accessor.SelectAll<Reader>().Single(r => r.Id == reader.Id);
             var pass = new UnifiedPass(reader, card, time);
             pass.PassContext = _controller.GetPassContext(pass);
             pass.CurrAction = UPassAction.Begin;
