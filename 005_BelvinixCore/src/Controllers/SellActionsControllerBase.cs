@@ -194,17 +194,17 @@ namespace Belvinix.Core.Controllers
             return ExecAndCommitTransactionStack(
                 ts =>
                     {
-                        // The amount to pay adds discountAmount to the price and subtracts the
-                        // bonus payment. With a price of 100, a discountAmount of 20 and 30 paid
-                        // by bonuses, this gives 90.
-                        var resultPay = price + discountAmount - bonusAmountToPay;
+                        // The amount to pay is the price less the discount and the bonus
+                        // payment. With a price of 100, a discountAmount of 20 and 30 paid by
+                        // bonuses, this gives 50.
+                        var resultPay = price - discountAmount - bonusAmountToPay;
                         // When AutoSellMoney is set, this deposits the amount to pay before the
                         // abonement is sold, so the deposit can cover the sale.
                         ValidateMoney(resultPay, cd, client);
 
                         var result = SellAbonementForDeposit.Sell(ref ts, operationTime, cd, client, servicePointTypeStock,
                                                      abonementCost, sellTime, abonementAmount, schedules, client.Money,
-                                                     resultPay, overdraft,
+                                                     resultPay + discountAmount, overdraft,
                                                      moneyNotEnoughPolitic, resultDiscountSource, null, clientDiscount,
                                                      discountAmount, cd.FindBonus(), client, bonusAmountToPay, bonusAmountToAdd,
                                                      canPayBonus,

@@ -52,7 +52,7 @@ namespace Belvinix.Core.Data.Model.Seller
         Rule = ServicePoint,
         Procat = ServicePoint,
         ExternalDiscount = ServicePoint,
-        UsedServicePointTypeDiscount = ServicePoint,
+        UsedServicePointTypeDiscount = Client,
         ClientDiscount = Client,
         ClientDiscountStock = Client,
         ClientStock = Client,
