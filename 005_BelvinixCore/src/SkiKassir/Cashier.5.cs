@@ -494,12 +494,12 @@ namespace Belvinix.Core.SkiKassir
             {
 
                 TimePattern tp = null;
-                if (entry.Good.StockType == StockName.Abonement)
+                if (entry.Good.StockType == StockName.AbonementTypeStock)
                 {
                     AbonementTypeStock ab = (AbonementTypeStock)entry.Good;
                     tp = _listPattern.Find(a => a.Id == ab.AbonementType.TimePatternId);
                 }
-                if (entry.Good.StockType == StockName.Ticket)
+                if (entry.Good.StockType == StockName.CountTicketTypeStock)
                 {
                     CountTicketTypeStock ticket = (CountTicketTypeStock)entry.Good;
                     tp = _listPattern.Find(a => a.Id == ticket.TicketType.TimePatternId);

@@ -8,11 +8,13 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Common;
     using Belvinix.Common.Misc;
     using Belvinix.Core.Data.Access;
+    using Belvinix.Core.Data.Access.Helpers;
     using Belvinix.Core.Data.Model.Abonements;
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Data.Model.CountGoods;
     using Belvinix.Core.Data.Model.Pos;
     using Belvinix.Core.SkiKassir;
+    using BLToolkit.Reflection;
     using Belvinix.Tests.DataAccess;
 
     [Collection("CashDesk")]
@@ -47,6 +49,34 @@ namespace Belvinix.Tests.CashDesk
             cashier.Return();
             card = Desk.Load(card);
             Assert.False(card.Owner.IsOperatable);
+        }
+
+        /// <summary>
+        /// Receipts of a season pass with a time pattern: the sale's line carries the pattern's name; the receipt of the pass's
+        /// return (a line of the client's pass, as the cash desk adds it from the return list) is built.
+        /// </summary>
+        [Fact]
+        public void ReceiptsOfAPassSoldAndReturned()
+        {
+            var desk = new Desk();
+            var pattern = TypeAccessor<TimePattern>.CreateInstance();
+            pattern.Name = "Весь день";
+            TimePatternAccessor.CreateInstance().Insert(pattern);
+            desk.Abonements.AbonementType.TimePatternId = pattern.Id;
+            AbonementTypeAccessor.CreateInstance().Update(desk.Abonements.AbonementType);
+            var card = desk.ClientCard(1000);
+
+            var cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            cashier.VCheck(0, null, 0, 0, 0, null, 0, 0, true, 0, null);
+            Assert.Equal("Весь день", ((GoodsEntryEx)cashier.PrintCheck.Single()).TimePatternName);
+            cashier.Sell(card.Owner, null, 0, 0);
+
+            cashier = desk.Cashier();
+            var pass = Desk.Load(card).Owner.FindFirst<Abonement>();
+            cashier.AddCheckEntry(new ReturnInfo(pass) { Amount = Desk.AbonementPrice, OneAmount = true, BuyCounter = 1 });
+            cashier.VCheck(0, null, 0, 0, 0, card, 0, 0, false, 0, null);
+            Assert.Equal(pass.Id, ((GoodsEntryEx)cashier.PrintCheck.Single()).Good.Id);
         }
 
         /// <summary>
