@@ -54,11 +54,13 @@ namespace Belvinix.Core.Data.Access {
         /// OR Template (for Agents)
         /// </summary>
         protected IQueryable<T> GetQueryCards(IQueryable<T> q) {
-            // Only physical cards and agent template cards count as cards here; every code, name
-            // and template lookup below is limited to these two stock types.
+            // Physical cards, agent template cards and strict tickets (cards printed on a reel's
+            // blank) count as cards here; every code, name and template lookup below is limited
+            // to these stock types.
             return from _ in q
                        where (_.StockType == StockName.PhysicalCard ||
-                              _.StockType == StockName.CardForAgent)
+                              _.StockType == StockName.CardForAgent ||
+                              _.StockType == StockName.StrictTicket)
                        select _;
 
         }

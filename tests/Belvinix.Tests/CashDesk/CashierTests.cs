@@ -13,6 +13,7 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Data.Model.CountGoods;
     using Belvinix.Core.Data.Model.Pos;
+    using Belvinix.Core.Data.Model.StrictTickets;
     using Belvinix.Core.SkiKassir;
     using BLToolkit.Reflection;
     using Belvinix.Tests.DataAccess;
@@ -77,6 +78,44 @@ namespace Belvinix.Tests.CashDesk
             cashier.AddCheckEntry(new ReturnInfo(pass) { Amount = Desk.AbonementPrice, OneAmount = true, BuyCounter = 1 });
             cashier.VCheck(0, null, 0, 0, 0, card, 0, 0, false, 0, null);
             Assert.Equal(pass.Id, ((GoodsEntryEx)cashier.PrintCheck.Single()).Good.Id);
+        }
+
+        /// <summary>
+        /// A strict ticket: a card of a barcode media type sold on a blank of the desk's reel. The desk finds it by the blank's
+        /// set and number and by its code, and writes the spoilt blank off as a defect (the reel moves on past it).
+        /// </summary>
+        [Fact]
+        public void SoldStrictTicketIsFoundAndWrittenOffAsADefect()
+        {
+            var desk = new Desk();
+            var media = AdminDb.PledgeMedia("Билет " + desk.CashDesk.Name);
+            media.CodeEmitType = CodeEmit.BarCode;
+            CardMediaTypeAccessor.CreateInstance().Update(media);
+            AdminDb.Tariff(media, Desk.Pledge);
+            var reel = Stock.CreateInstance<StrictTicketReel>();
+            reel.Set = "АБ" + desk.CashDesk.Id;
+            reel.Start = reel.Position = 1;
+            reel.Step = 1;
+            reel.Count = 10;
+            StrictTicketReelAccessor.CreateInstance().Insert(reel);
+            var card = Card.CreateInstance(AccessDb.NewCode());
+            card.MediaType = media;
+            var cashier = new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null);
+            cashier.Insert_Card(card, "Гость", true);
+            cashier.Sell(null, null, Desk.Pledge, 0);
+
+            var tickets = StrictTicketAccessor.CreateInstance();
+            var ticket = tickets.Select(reel.Set, 1);
+            Assert.Equal(card.Code, ticket.Code);
+            Assert.Equal(ticket.Id, tickets.SelectByCode(card.Code).Id);
+
+            var spoilt = Stock.CreateInstance<DefectReason>();
+            spoilt.Name = "Замят";
+            spoilt.Action = CounterAction.Subtract;
+            DefectReasonAccessor.CreateInstance().Insert(spoilt);
+            new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null).PovtPrint(spoilt, ticket, reel, null, null);
+            Assert.Equal(card.Code, DefectAccessor.CreateInstance().Select(reel.Set, 1).CardCode);
+            Assert.Equal(3, StrictTicketReelAccessor.CreateInstance().SelectByKey(reel.Id).Position);
         }
 
         /// <summary>
