@@ -247,6 +247,7 @@ namespace Belvinix.Core.Seller
 
             // Gear uses the generic template path, unlike the tickets and abonements above.
             _default.Register(StockName.Gear, new SimpleTransactionBuilder());
+            _default.Register(StockName.Insurance, new SimpleTransactionBuilder());
             
         }
 

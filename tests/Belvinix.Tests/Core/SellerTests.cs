@@ -5,8 +5,11 @@ using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Discounts;
+using Belvinix.Core.Data.Model.Insurance;
 using Belvinix.Core.Data.Model.MoneyStocks;
+using Belvinix.Common;
 using Belvinix.Tests.DataAccess;
+using BLToolkit.Reflection;
 using Xunit;
 
 namespace Belvinix.Tests.Core
@@ -48,6 +51,32 @@ namespace Belvinix.Tests.Core
             Assert.Equal(0m, client.Money.Amount);
             Assert.Equal(100m, client.FindFirst<Discount>().Amount);
             Assert.Equal(900m, CashDeskAccessor.CreateInstance().SelectByKey(desk.Id).FindFirst<Money>().Amount);
+        }
+
+        /// <summary>An insurance (a category activated from the sale for a day) sold through the seller: paid onto the deposit and from it, the client holds it from now.</summary>
+        [Fact]
+        public void InsuranceIsSold()
+        {
+            var pattern = TypeAccessor<TimePattern>.CreateInstance();
+            pattern.Name = "Сутки с продажи";
+            pattern.Type = TimePatternType.FromSell;
+            pattern.Duration = 1440;
+            TimePatternAccessor.CreateInstance().Insert(pattern);
+            var insurance = TypeAccessor<InsuranceCategory>.CreateInstance();
+            insurance.Name = "Страховка на день";
+            insurance.TimePattern = pattern;
+            InsuranceCategoryAccessor.CreateInstance().Insert(insurance);
+            CoreDb.Tariff(insurance, 150m);
+            var desk = CoreDb.Point(CashDeskAccessor.CreateInstance(), "Касса", CoreDb.Currency, insurance);
+            var client = CoreDb.Client(desk, CoreDb.Category<CardMediaType>("Карта"), AccessDb.NewCode(), 0m);
+
+            new SellActionsControllerBase().SellInsurance(insurance, desk, client, DateTime.Now);
+
+            client = SuperAccountAccessor.CreateInstance().SelectByKey(client.Id);
+            var sold = client.FindFirst<Insurance>(insurance);
+            Assert.True(sold.Start <= DateTime.Now && sold.End > DateTime.Now);
+            Assert.Equal(0m, client.Money.Amount);
+            Assert.Equal(150m, CashDeskAccessor.CreateInstance().SelectByKey(desk.Id).FindFirst<Money>().Amount);
         }
     }
 }
