@@ -1106,9 +1106,14 @@ namespace Belvinix.Common
         AnonymousBookingAccount = AnonimousBookingAccountStock,
 
         // Виды учета, которые используют 004-007.
+        // виды абонементов, которые дают правила обработки транзакций (призы)
+        [SkiGood]
         Abonement1Zone30Days = 66,
+        [SkiGood]
         Abonement1Zone30DaysExtended = 67,
+        [SkiGood]
         Abonement1Zone420Minutes = 68,
+        [SkiGood]
         Abonement1Zone720Minutes = 69,
         AbonementCategory = 70,
         AbonementResourceValue = 71,

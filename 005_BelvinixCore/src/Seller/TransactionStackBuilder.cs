@@ -248,6 +248,12 @@ namespace Belvinix.Core.Seller
             // Gear uses the generic template path, unlike the tickets and abonements above.
             _default.Register(StockName.Gear, new SimpleTransactionBuilder());
             _default.Register(StockName.Insurance, new SimpleTransactionBuilder());
+
+            // призы правил обработки транзакций (CheckTransactionProcessingRule.ToResolver)
+            _default.Register(StockName.Abonement1Zone30Days, ab);
+            _default.Register(StockName.Abonement1Zone30DaysExtended, ab);
+            _default.Register(StockName.Abonement1Zone420Minutes, ct);
+            _default.Register(StockName.Abonement1Zone720Minutes, ct);
             
         }
 
