@@ -21,7 +21,7 @@ namespace Belvinix.Tests.Model
                 reel.Start = reel.Position = 1000;
                 reel.Step = 1;
                 reel.Count = 3;
-                ModelDb.Insert(db, reel);
+                Belvinix.Core.Data.Access.StrictTicketReelAccessor.CreateInstance().Insert(db, reel);
 
                 var ticket = StrictTicket.CreateInstance(Card.CreateInstance("555"));
                 ticket.TicketSet = reel.Set;
@@ -32,7 +32,7 @@ namespace Belvinix.Tests.Model
                 var spoilt = Stock.CreateInstance<DefectReason>();
                 spoilt.Name = "Замят";
                 spoilt.Action = CounterAction.Subtract;
-                ModelDb.Insert(db, spoilt);
+                Belvinix.Core.Data.Access.DefectReasonAccessor.CreateInstance().Insert(db, spoilt);
                 Assert.True(reel.ProcessDefect(spoilt, ticket));
                 Assert.Equal(1, reel.Left);
 
