@@ -8,13 +8,16 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Common;
     using Belvinix.Common.Misc;
     using Belvinix.Core.Data.Access;
+    using Belvinix.Core.Data.Access.Helpers;
     using Belvinix.Core.Data.Model.Abonements;
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Controllers;
     using Belvinix.Core.Data.Model.CountGoods;
     using Belvinix.Core.Data.Model.Kursovki;
     using Belvinix.Core.Data.Model.Pos;
+    using Belvinix.Core.Data.Model.StrictTickets;
     using Belvinix.Core.SkiKassir;
+    using BLToolkit.Reflection;
     using Belvinix.Tests.DataAccess;
 
     [Collection("CashDesk")]
@@ -68,6 +71,72 @@ namespace Belvinix.Tests.CashDesk
                 .SuperAccountTransactionsList(card.Owner.Id, DateTime.Today, DateTime.Today.AddDays(1));
 
             Assert.Contains(lines, l => l.PayName == Belvinix.Core.Data.Access.Helpers.SkiObjectsHelper.Currency.Name && l.GoodName == desk.Abonements.Name);
+        }
+
+        /// <summary>
+        /// Receipts of a season pass with a time pattern: the sale's line carries the pattern's name; the receipt of the pass's
+        /// return (a line of the client's pass, as the cash desk adds it from the return list) is built.
+        /// </summary>
+        [Fact]
+        public void ReceiptsOfAPassSoldAndReturned()
+        {
+            var desk = new Desk();
+            var pattern = TypeAccessor<TimePattern>.CreateInstance();
+            pattern.Name = "Весь день";
+            TimePatternAccessor.CreateInstance().Insert(pattern);
+            desk.Abonements.AbonementType.TimePatternId = pattern.Id;
+            AbonementTypeAccessor.CreateInstance().Update(desk.Abonements.AbonementType);
+            var card = desk.ClientCard(1000);
+
+            var cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            cashier.VCheck(0, null, 0, 0, 0, null, 0, 0, true, 0, null);
+            Assert.Equal("Весь день", ((GoodsEntryEx)cashier.PrintCheck.Single()).TimePatternName);
+            cashier.Sell(card.Owner, null, 0, 0);
+
+            cashier = desk.Cashier();
+            var pass = Desk.Load(card).Owner.FindFirst<Abonement>();
+            cashier.AddCheckEntry(new ReturnInfo(pass) { Amount = Desk.AbonementPrice, OneAmount = true, BuyCounter = 1 });
+            cashier.VCheck(0, null, 0, 0, 0, card, 0, 0, false, 0, null);
+            Assert.Equal(pass.Id, ((GoodsEntryEx)cashier.PrintCheck.Single()).Good.Id);
+        }
+
+        /// <summary>
+        /// A strict ticket: a card of a barcode media type sold on a blank of the desk's reel. The desk finds it by the blank's
+        /// set and number and by its code, and writes the spoilt blank off as a defect (the reel moves on past it).
+        /// </summary>
+        [Fact]
+        public void SoldStrictTicketIsFoundAndWrittenOffAsADefect()
+        {
+            var desk = new Desk();
+            var media = AdminDb.PledgeMedia("Билет " + desk.CashDesk.Name);
+            media.CodeEmitType = CodeEmit.BarCode;
+            CardMediaTypeAccessor.CreateInstance().Update(media);
+            AdminDb.Tariff(media, Desk.Pledge);
+            var reel = Stock.CreateInstance<StrictTicketReel>();
+            reel.Set = "АБ" + desk.CashDesk.Id;
+            reel.Start = reel.Position = 1;
+            reel.Step = 1;
+            reel.Count = 10;
+            StrictTicketReelAccessor.CreateInstance().Insert(reel);
+            var card = Card.CreateInstance(AccessDb.NewCode());
+            card.MediaType = media;
+            var cashier = new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null);
+            cashier.Insert_Card(card, "Гость", true);
+            cashier.Sell(null, null, Desk.Pledge, 0);
+
+            var tickets = StrictTicketAccessor.CreateInstance();
+            var ticket = tickets.Select(reel.Set, 1);
+            Assert.Equal(card.Code, ticket.Code);
+            Assert.Equal(ticket.Id, tickets.SelectByCode(card.Code).Id);
+
+            var spoilt = Stock.CreateInstance<DefectReason>();
+            spoilt.Name = "Замят";
+            spoilt.Action = CounterAction.Subtract;
+            DefectReasonAccessor.CreateInstance().Insert(spoilt);
+            new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null).PovtPrint(spoilt, ticket, reel, null, null);
+            Assert.Equal(card.Code, DefectAccessor.CreateInstance().Select(reel.Set, 1).CardCode);
+            Assert.Equal(3, StrictTicketReelAccessor.CreateInstance().SelectByKey(reel.Id).Position);
         }
 
         /// <summary>
