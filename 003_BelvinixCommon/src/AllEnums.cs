@@ -1312,17 +1312,18 @@ namespace Belvinix.Common
         FromPassSchedule = 5,
         [Caption(typeof(TimePatternTypeCaptions), "Endless")]
         None = Endless,
-        [Caption(typeof(TimePatternTypeCaptions), "ByType")]
-        ByType = 6,
-        [Caption(typeof(TimePatternTypeCaptions), "Days")]
-        Days = 7,
-        [Caption(typeof(TimePatternTypeCaptions), "Sessional")]
-        Sessional = 8,
-        [Caption(typeof(TimePatternTypeCaptions), "ThreeAsOne")]
-        ThreeAsOne = 9,
-        [Caption(typeof(TimePatternTypeCaptions), "DotByTime")]
-        DotByTime = 10,
-        [Caption(typeof(TimePatternTypeCaptions), "CheckOutTime")]
-        CheckOutTime = 11,
+        // имена, под которыми шаблоны проверяет ActPeriodTerminator: бессрочный и пять видов срока
+        [Caption(typeof(TimePatternTypeCaptions), "Endless")]
+        ByType = Endless,
+        [Caption(typeof(TimePatternTypeCaptions), "FromSell")]
+        Days = FromSell,
+        [Caption(typeof(TimePatternTypeCaptions), "FromPass")]
+        ThreeAsOne = FromPass,
+        [Caption(typeof(TimePatternTypeCaptions), "FixedDateTime")]
+        DotByTime = FixedDateTime,
+        [Caption(typeof(TimePatternTypeCaptions), "DayFixedTime")]
+        CheckOutTime = DayFixedTime,
+        [Caption(typeof(TimePatternTypeCaptions), "FromPassSchedule")]
+        Sessional = FromPassSchedule,
     }
 }
