@@ -52,40 +52,43 @@ namespace Belvinix.Common
         PreBooked = 5,
         [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
         Pending = PreBooked,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Booked")]
-        Booked = 6,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "AutoBooked")]
-        AutoBooked = 7,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
+        NotPayed = PreBooked,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
+        NotConfirmed = PreBooked,
         [Caption(typeof(ActivityBookingInfoStatusCaptions), "Expired")]
         Expired = 8,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "New")]
-        New = 9,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "OK")]
-        OK = 10,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Payed")]
-        Payed = 11,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "NotPayed")]
-        NotPayed = 12,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PayedReturned")]
-        PayedReturned = 13,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Confirmed")]
-        Confirmed = 14,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "BookingTransaction")]
-        BookingTransaction = 15,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "IsPassed")]
-        IsPassed = 16,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "IsStaff")]
-        IsStaff = 17,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "GoneOutFromPassMomentOnTableHead")]
-        GoneOutFromPassMomentOnTableHead = 18,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Deleted")]
-        Deleted = 19,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Canceled")]
-        Canceled = 20,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "NotConfirmed")]
-        NotConfirmed = 21,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "CancelWithWriteoff")]
-        CancelWithWriteoff = 22,
+        // оплаченная бронь, которую ещё не использовали
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        Payed = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        OK = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        Booked = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        AutoBooked = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        New = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        BookingTransaction = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        IsStaff = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        CancelWithWriteoff = Active,
+        // бронь, по которой клиент прошёл в зону и ещё не вышел
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Using")]
+        Confirmed = Using,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Using")]
+        GoneOutFromPassMomentOnTableHead = Using,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Used")]
+        IsPassed = Used,
+        // возвращённая бронь: место свободно
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Returned")]
+        PayedReturned = Returned,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Returned")]
+        Deleted = Returned,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Returned")]
+        Canceled = Returned,
     }
 
     /// <summary>

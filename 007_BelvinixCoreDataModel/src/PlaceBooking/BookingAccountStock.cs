@@ -148,7 +148,6 @@ namespace Belvinix.Core.Data.Model.PlaceBooking
             switch (GetStatus(when))
             {
                 case ActivityBookingInfoStatus.Booked:
-                case ActivityBookingInfoStatus.AutoBooked:
                     return true;
             }
 
