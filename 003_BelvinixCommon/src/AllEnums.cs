@@ -1244,14 +1244,14 @@ namespace Belvinix.Common
         StdClient = Client,
         [Caption(typeof(SuperAccountTypeCaptions), "Client")]
         Main = Client,
-        [Caption(typeof(SuperAccountTypeCaptions), "Null")]
-        None = Null,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        None = Client,
         [Caption(typeof(SuperAccountTypeCaptions), "Client")]
         Person = Client,
-        [Caption(typeof(SuperAccountTypeCaptions), "Passenger")]
-        Passenger = 2,
-        [Caption(typeof(SuperAccountTypeCaptions), "Trash")]
-        Trash = 3,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        Passenger = Client,
+        [Caption(typeof(SuperAccountTypeCaptions), "Null")]
+        Trash = Null,
     }
 
     /// <summary>
