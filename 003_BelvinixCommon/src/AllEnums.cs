@@ -162,8 +162,8 @@ namespace Belvinix.Common
         LockalHash = DecHash,
         [Caption(typeof(CardGenerrateAlgorithmCaptions), "Lot")]
         LotBarCode = Lot,
-        [Caption(typeof(CardGenerrateAlgorithmCaptions), "Test")]
-        Test = 4,
+        [Caption(typeof(CardGenerrateAlgorithmCaptions), "Default")]
+        Test = Default,
     }
 
     /// <summary>
