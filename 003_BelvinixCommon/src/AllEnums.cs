@@ -1178,7 +1178,11 @@ namespace Belvinix.Common
         PaidParking = 126,
         PaidZoneClosedTime = 127,
         PaidZoneOpenTime = 128,
-        PaidZoneVisitBack = 129,
+        // посещение платной зоны: клиент внутри, пока его количество больше нуля
+        [StockNameCaption("PaidZoneVisit")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        PaidZoneVisitBack = PaidZoneVisit,
         // залог, который клиент вносит при выдаче
         [StockNameCaption("MoneyPledge")]
         [SkiPayMean]
@@ -1213,7 +1217,10 @@ namespace Belvinix.Common
         TicketTax = 157,
         UnpaidOrders = 158,
         UnpaidOrdersCache = 159,
-        UnregisteredCard = 160,
+        [StockNameCaption("Card")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        UnregisteredCard = Card,
         Electronate_Money = 161,
         MoneyDepositAccounting = 162,
         MoneyOffBalance = 163,
