@@ -1132,7 +1132,11 @@ namespace Belvinix.Common
         BankCard = 84,
         BookingService = 85,
         Bracelet = 86,
-        Build = 87,
+        // страховка: строка чека со страховкой продаётся построителем транзакций (с личными данными клиента)
+        [StockNameCaption("Insurance")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Build = Insurance,
         BypassFacility = 88,
         Car = 89,
         CarType = 90,
@@ -1163,7 +1167,11 @@ namespace Belvinix.Common
         Form16Data = 111,
         Form16Template = 112,
         Form16TemplateContainer = 113,
-        Gear = 114,
+        // страховка: под этим именем зарегистрирован её построитель транзакций
+        [StockNameCaption("Insurance")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Gear = Insurance,
         Goods = 115,
         GuestRoute = 116,
         InCash = 117,
@@ -1195,8 +1203,15 @@ namespace Belvinix.Common
         Promotion = 135,
         ReasonType = 136,
         RecallType = 137,
-        Resource3 = 138,
-        ResourceCard = 139,
+        [StockNameCaption("ResourceCount")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Resource3 = ResourceCount,
+        // шкафчик, ключ от которого выдаётся клиенту
+        [StockNameCaption("Locker")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        ResourceCard = Locker,
         ResourceType = 140,
         Route = 141,
         RouteDiscount = 142,

@@ -451,7 +451,8 @@ namespace Belvinix.Core.Data.Access
             PackageResourcePart = 26,
             PackageDeprecatedResource = 27,
             ResourceFromAccount = 28,
-            Price = 29,
+            // проданная (не под залог) карта: продаётся по цене своего вида, как Sell
+            Price = Sell,
             ResourceGroupContinuation = 30,
             For_zona = 31,
             For_strict_defekt = 32,

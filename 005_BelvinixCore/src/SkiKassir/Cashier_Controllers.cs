@@ -590,7 +590,8 @@ namespace Belvinix.Core.SkiKassir
                     || ge.Typegood == GoodsEntryEx.TypeGood.Card
                     || ge.Typegood == GoodsEntryEx.TypeGood.ActivityAddto
                     || ge.Typegood == GoodsEntryEx.TypeGood.Service
-                    || ge.Typegood == GoodsEntryEx.TypeGood.Abonement)
+                    || ge.Typegood == GoodsEntryEx.TypeGood.Abonement
+                    || IsZone(ge.Typegood))
                 {
                     // A card that comes with the entry makes its owner the client, but only when
                     // that owner can be operated on.
@@ -639,6 +640,7 @@ namespace Belvinix.Core.SkiKassir
                             break;
                         case StockName.Resource:
                         case StockName.ResourceCard:
+                        case StockName.ResourceCount:
                             SellResource(ge, payer, ts);
                             break;
                         case StockName.Activity:
