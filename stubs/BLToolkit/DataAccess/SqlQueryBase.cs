@@ -121,7 +121,9 @@ namespace BLToolkit.DataAccess
 		{
 			if (obj != null && !ObjectType.IsInstanceOfType(obj))
 				return GetParameters(db, new[] { obj });
-			return _parameters.Select(p => db.Parameter(p.ParameterName, ToDb(p.MemberMapper.GetValue(obj)))).ToArray();
+			// an object of a subtype (a FromSell pattern inserted as a TimePattern) is read through its own type's columns
+			var own = obj == null || ObjectMapper.TypeAccessor.Type.IsInstanceOfType(obj) ? null : Map.GetObjectMapper(obj.GetType());
+			return _parameters.Select(p => db.Parameter(p.ParameterName, ToDb((own == null ? p.MemberMapper : own[p.FieldName]).GetValue(obj)))).ToArray();
 		}
 
 		/// <summary>Parameters from key values, in the order of the parameters.</summary>
