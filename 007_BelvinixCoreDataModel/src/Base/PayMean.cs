@@ -14,7 +14,8 @@ namespace Belvinix.Core.Data.Model.Base
     /// </summary>
     public abstract class TimablePayMean : PayMean, ITimePattern
     {
-        /// <summary>Временной шаблон (его Id хранят наследники как TimePatternId)</summary>
+        /// <summary>Временной шаблон (его Id хранят наследники как TimePatternId; при загрузке подставляется шаблон с этим Id)</summary>
+        [Belvinix.Common.Misc.DataAccess.Base.Relation(IsToOne = true)]
         public abstract TimePattern TimePattern { get; set; }
 
         /// <summary>Расширенные параметры (хранятся сериализованными)</summary>
