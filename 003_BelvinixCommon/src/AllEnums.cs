@@ -23,8 +23,9 @@ namespace Belvinix.Common
         Period = 1,
         [Caption(typeof(ActivateTypesCaptions), "Days")]
         DaysToActivate = Days,
-        [Caption(typeof(ActivateTypesCaptions), "Calendarium")]
-        Calendarium = 2,
+        // активация в пределах дат CanActivateFrom - CanActivateTo (ActPeriodTerminator)
+        [Caption(typeof(ActivateTypesCaptions), "Period")]
+        Calendarium = Period,
     }
 
     /// <summary>
