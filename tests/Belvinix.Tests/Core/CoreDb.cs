@@ -36,12 +36,12 @@ namespace Belvinix.Tests.Core
             get { return AdminDb.Currency(); }
         }
 
-        /// <summary>A tariff of the good paid with money, one price for the calendar's day type.</summary>
-        public static BaseTariff Tariff(Stock good, decimal amount)
+        /// <summary>A tariff of the good paid with money (or the pay mean given), one price for the calendar's day type.</summary>
+        public static BaseTariff Tariff(Stock good, decimal amount, PayMean payRight = null)
         {
             var tariff = Stock.CreateInstance<BaseTariff>();
             tariff.Good = good;
-            tariff.PayRight = Currency;
+            tariff.PayRight = payRight ?? Currency;
             var ext = TypeAccessor<DayTariffExtension>.CreateInstance();
             ext.DayType = AdminDb.Today();
             ext.Allow = true;

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Belvinix.Common;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
+using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Facilities;
@@ -10,8 +12,10 @@ using Belvinix.Core.Data.Model.Hardware;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.PaidZones;
 using Belvinix.Core.Data.Model.ServicePoints;
+using Belvinix.Core.Data.Model.Ticket;
 using Belvinix.Tests.DataAccess;
 using ALVITIA.Common.Log;
+using BLToolkit.Reflection;
 using DordaRex;
 using DordaRex.Hardware;
 using Xunit;
@@ -54,16 +58,22 @@ namespace Belvinix.Tests.Core
             var reader = Reader.CreateInstance();
             reader.FacilityId = (facility ?? _zone).Id;
             reader.Entry = direction;
+            return Pass(_controller, reader, card, time);
+        }
+
+        /// <summary>One walk through the reader given, at the turnstile the controller serves.</summary>
+        internal static bool Pass(PassController controller, Reader reader, string card, DateTime time)
+        {
             var pass = new UnifiedPass(reader, card, time);
             try
             {
-                pass.PassContext = _controller.GetPassContext(pass);
+                pass.PassContext = controller.GetPassContext(pass);
                 pass.CurrAction = UPassAction.Begin;
-                _controller.TryAccess(pass);
+                controller.TryAccess(pass);
                 if (!pass.Accessed)
                     return false;
                 pass.CurrAction |= UPassAction.End;
-                _controller.TryAccess(pass);
+                controller.TryAccess(pass);
                 return pass.Accessed;
             }
             catch (PassException)
@@ -98,6 +108,48 @@ namespace Belvinix.Tests.Core
 
             Assert.True(Pass(card, EntryType.Entry, DateTime.Now, _lift));
             Assert.Equal(450m, Amount<Money>(card));
+        }
+
+        /// <summary>
+        /// A client with a season pass and a count ticket (of a pattern counted from the sale) and money: the lift is paid
+        /// with the pass or the ticket, whichever the service procedure names first, and the deposit is left as it was.
+        /// </summary>
+        [Theory]
+        [InlineData(PayMeans.Abonement, PayMeans.CountTicket)]
+        [InlineData(PayMeans.CountTicket, PayMeans.Abonement)]
+        public void LiftIsPaidWithThePassOrTicketTheServiceProcedureNamesFirst(PayMeans first, PayMeans second)
+        {
+            var day = TypeAccessor<TimePattern.FromSell>.CreateInstance();
+            day.Name = "Сутки";
+            day.Duration = 24 * 60;
+            TimePatternAccessor.CreateInstance().Insert(day);
+            var abonementType = AbonementType.CreateInstance();
+            abonementType.Name = "Сезонный";
+            abonementType.TimePattern = day;
+            AbonementTypeAccessor.CreateInstance().Insert(abonementType);
+            var ticketType = Stock.CreateInstance<CountTicketType>();
+            ticketType.Name = "Десять подъёмов";
+            ticketType.TimePattern = day;
+            ticketType.MaxTimes = 10;
+            CoreDb.Save(ticketType);
+            CoreDb.Tariff(abonementType, 300m);
+            CoreDb.Tariff(ticketType, 200m);
+            CoreDb.Tariff(_lift, 1m, abonementType);
+            CoreDb.Tariff(_lift, 1m, ticketType);
+            var chairlift = CoreDb.Point(CheckpointAccessor.CreateInstance(), "Кресельный", CoreDb.Currency, _lift, abonementType, ticketType);
+            _controller.SetServicePoint(chairlift.Id);
+            _controller.SetServiceProcedure(new List<uint> { (uint)first, (uint)second, (uint)PayMeans.Money });
+            var card = Client(500m);
+            var seller = new SellActionsControllerBase();
+            seller.SellAbonement(abonementType, new List<TimingSchedule>(), 10, chairlift, SuperAccountAccessor.CreateInstance().GetClient(card), DateTime.Now);
+            seller.SellTicket(ticketType, new List<TimingSchedule>(), chairlift, SuperAccountAccessor.CreateInstance().GetClient(card), DateTime.Now, null);
+
+            var money = Amount<Money>(card);
+
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now, _lift));
+            Assert.Equal(money, Amount<Money>(card));
+            Assert.Equal(first == PayMeans.Abonement ? 9m : 10m, Amount<Abonement>(card));
+            Assert.Equal(first == PayMeans.CountTicket ? 9m : 10m, Amount<CountTicket>(card));
         }
 
         [Fact]
