@@ -5,10 +5,12 @@ using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Facilities;
+using Belvinix.Core.Data.Model.Hardware;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.ServicePoints;
 using Belvinix.Tests.DataAccess;
+using ALVITIA.Common.Log;
 using Xunit;
 
 namespace Belvinix.Tests.Core
@@ -19,6 +21,7 @@ namespace Belvinix.Tests.Core
     [Collection("Core")]
     public class BookingTests
     {
+        readonly FacilityType _rink;
         readonly CashDesk _desk;
         readonly Place _place;
         readonly ActivitySchedule _session;
@@ -27,7 +30,7 @@ namespace Belvinix.Tests.Core
 
         public BookingTests()
         {
-            var rink = CoreDb.Category<FacilityType>("Каток");
+            var rink = _rink = CoreDb.Category<FacilityType>("Каток");
             CoreDb.Tariff(rink, 250m);
             _desk = CoreDb.Point(CashDeskAccessor.CreateInstance(), "Касса катка", CoreDb.Currency, rink);
             _place = Stock.CreateInstance<Place>();
@@ -77,6 +80,43 @@ namespace Belvinix.Tests.Core
             client = Reload(client);
             Assert.Equal(0m, client.AccountStocks.OfType<BookingAccountStock>().Single().Amount);
             Assert.Equal(1250m, client.Money.Amount);
+        }
+
+        /// <summary>
+        /// A booking sold at the desk for a session under way lets its client through the rink's turnstile: the pass is
+        /// paid by the booking, the deposit is left alone.
+        /// </summary>
+        [Fact]
+        public void SoldBookingIsTakenAtTheTurnstile()
+        {
+            _session.From = DateTime.Now.AddMinutes(-10);
+            _session.To = DateTime.Now.AddMinutes(50);
+            ActivityScheduleAccessor.CreateInstance().Update(_session);
+            var client = Client();
+            _seller.SellBooking(Book(client), _desk, client, DateTime.Now);
+            var turnstile = new PassController(new SimpleLogger(), false);
+            turnstile.SetServicePoint(CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет катка", CoreDb.Currency, _rink).Id);
+            var reader = Reader.CreateInstance();
+            reader.FacilityId = _rink.Id;
+            reader.ActivityId = _session.Activity.Id;
+            reader.ActivityPlaceId = _place.Id;
+
+            Assert.True(PassTests.Pass(turnstile, reader, Reload(client).FindFirst<Card>().Code, DateTime.Now));
+            client = Reload(client);
+            Assert.Equal(0m, client.AccountStocks.OfType<BookingAccountStock>().Single().Amount);
+            Assert.Equal(1000m, client.Money.Amount);
+        }
+
+        /// <summary>A returned booking frees its place: the place of one is booked again.</summary>
+        [Fact]
+        public void ReturnedBookingFreesItsPlace()
+        {
+            var client = Client();
+            _seller.SellBooking(Book(client), _desk, client, DateTime.Now);
+            client = Reload(client);
+            _seller.Return(client, _desk, client.AccountStocks.OfType<BookingAccountStock>().Single(), 0, false);
+
+            Assert.True(Book(Client()).IsSuceeded);
         }
 
         [Fact]

@@ -117,6 +117,16 @@ namespace Belvinix.Tests.Core
             Assert.Equal(700m, Money(card));
         }
 
+        /// <summary>An item written off goes to the write-off account (the same account for every item).</summary>
+        [Fact]
+        public void ItemIsWrittenOff()
+        {
+            var removal = System.Threading.Tasks.Task.Run(() => InventoryController.InventoryRemove(_point, _skis, null));
+
+            Assert.True(removal.Wait(TimeSpan.FromMinutes(1)));
+            Assert.Equal(Belvinix.Core.Data.Access.Helpers.SkiObjectsHelper.SaNull.Id, SkisOwner());
+        }
+
         [Theory]
         [InlineData("blocked")]
         [InlineData("given to another")]
