@@ -89,6 +89,14 @@ namespace Belvinix.Tests.CashDesk
             return CashDeskAccessor.CreateInstance().SelectByKey(CashDesk.Id);
         }
 
+        /// <summary>Stocks put on the desk (a locker, an insurance, a paid zone's), and the desk read anew.</summary>
+        public CashDesk With(params AccountStock[] stocks)
+        {
+            foreach (var stock in stocks)
+                CashDeskAccessor.CreateInstance().InsertDetail(CashDesk, stock);
+            return CashDeskAccessor.CreateInstance().SelectByKey(CashDesk.Id);
+        }
+
         /// <summary>The licence server's address in the settings (Storage), or none.</summary>
         public static void SetLicenceServer(string url)
         {

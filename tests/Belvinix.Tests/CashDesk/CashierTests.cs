@@ -12,8 +12,16 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Data.Model.CountGoods;
     using Belvinix.Core.Data.Model.Pos;
+    using Belvinix.Core.Controllers;
+    using Belvinix.Core.Data.Model.Accounting;
+    using Belvinix.Core.Data.Model.Insurance;
+    using Belvinix.Core.Data.Model.PaidZones;
+    using Belvinix.Core.Data.Model.Resources;
+    using Belvinix.Core.Jackpot;
     using Belvinix.Core.SkiKassir;
     using Belvinix.Tests.DataAccess;
+    using BLToolkit.EditableObjects;
+    using BLToolkit.Reflection;
 
     [Collection("CashDesk")]
     public class CashierTests
@@ -122,6 +130,116 @@ namespace Belvinix.Tests.CashDesk
 
             var error = Assert.Throws<CashierException>(() => cashier.AddTovar(cashier.AccountStockMoney, Desk.Load(card), 0, type));
             Assert.Equal(Belvinix.Core.Properties.Resources.ResourceManager.GetString(message), error.Message);
+        }
+
+        /// <summary>
+        /// Lines the desk posts by their kind, each on a receipt of its own: a card sold (not against a pledge) goes to a new
+        /// client; an entry to a paid zone records the visit; a locker and an insurance go to the client, paid from the deposit.
+        /// </summary>
+        [Theory]
+        [InlineData("sold card")]
+        [InlineData("zone")]
+        [InlineData("locker")]
+        [InlineData("insurance")]
+        public void ReceiptLineIsPosted(string line)
+        {
+            var desk = new Desk();
+            var card = desk.ClientCard(1000);
+            var dt = DateTime.Now;
+            Cashier cashier;
+            switch (line)
+            {
+                case "sold card":
+                    var media = Stock.CreateInstance<CardMediaType>();
+                    media.Name = "Продажная " + desk.CashDesk.Name;
+                    media.SellAction = CardSellAction.Sell;
+                    CardMediaTypeAccessor.CreateInstance().Insert(media);
+                    AdminDb.Tariff(media, 50);
+                    card = Card.CreateInstance(AccessDb.NewCode());
+                    card.MediaType = media;
+                    CardAccessor.RegisterCard(card, desk.CashDesk.SuperAccount);
+                    cashier = desk.Cashier();
+                    cashier.Insert_Card(Desk.Load(card), "Петров", true);
+                    cashier.Sell(null, null, 50, 0);
+                    Assert.Equal("Петров", Desk.Load(card).Owner.Name);
+                    return;
+                case "zone":
+                    var zone = Save(Stock.CreateInstance<PaidZone>(), "Бассейн");
+                    AdminDb.Tariff(zone, 100);
+                    var deskWithZone = desk.With(AccountStock.CreateInstances(zone).ToArray());
+                    cashier = new Cashier(deskWithZone, deskWithZone, null, 1, null);
+                    var option = TypeAccessor<PaidZoneOption>.CreateInstance();
+                    option.ZoneId = zone.Id;
+                    ZoneProperty property;
+                    cashier.AddZoneInOut(card, zone, true, true, new EditableList<PaidZoneOption> { option }, out property);
+                    break;
+                case "locker":
+                    var locker = Stock.CreateInstance<Locker>();
+                    locker.Resource = Save(Stock.CreateInstance<LockerType>(), "Шкафчик");
+                    locker.Amount = 1;
+                    AdminDb.Tariff(locker.Resource, 70);
+                    var deskWithLocker = desk.With(locker);
+                    cashier = new Cashier(deskWithLocker, deskWithLocker, null, 1, null);
+                    cashier.AddTovar(deskWithLocker.FindFirst<Locker>(), card, 1, null, PriceManager.Instance.InitPriceContext(locker.Resource, null, null, 1, dt, dt, dt, card.Owner));
+                    break;
+                default:
+                    var day = TypeAccessor<TimePattern.FromSell>.CreateInstance();
+                    day.Name = "Сутки";
+                    day.Duration = 24 * 60;
+                    TimePatternAccessor.CreateInstance().Insert(day);
+                    var insurance = Stock.CreateInstance<Insurance>();
+                    insurance.StockCategory = Save(Stock.CreateInstance<InsuranceCategory>(), "Страховка", day);
+                    insurance.IsActive = true;
+                    AdminDb.Tariff(insurance.StockCategory, 40);
+                    var deskWithInsurance = desk.With(insurance);
+                    cashier = new Cashier(deskWithInsurance, deskWithInsurance, null, 1, null);
+                    var pc = PriceManager.Instance.InitPriceContext(insurance.StockCategory, null, null, 1, dt, dt, dt, card.Owner);
+                    cashier.AddTovar(deskWithInsurance.FindFirst<Insurance>(), card, 1, PriceManager.Instance.Calculate(pc), pc, GoodsEntryEx.TypeGood.Insurance, "", true, null, null, false, true);
+                    break;
+            }
+
+            cashier.Sell(card.Owner, null, 0, 0);
+
+            var client = Desk.Load(card).Owner;
+            Assert.Equal(1, client.FindFirst<PaidZoneVisit>()?.Amount ?? client.FindFirst<Locker>()?.Amount ?? client.FindFirst<Insurance>().Amount);
+            Assert.Equal(line == "locker" ? 930 : line == "insurance" ? 960 : 1000, client.Money.Amount);
+        }
+
+        static T Save<T>(T category, string name, TimePattern pattern = null) where T : Category
+        {
+            category.Name = name;
+            var timable = category as TimableCategory;
+            if (timable != null)
+                timable.TimePattern = pattern;
+            using (var db = Belvinix.Tests.Model.ModelDb.Open())
+                return Belvinix.Tests.Model.ModelDb.Insert(db, category);
+        }
+
+        /// <summary>Season passes generated for sale elsewhere: codes by the media type's own algorithm, each card with a client found by it.</summary>
+        [Fact]
+        public void PassesAreGeneratedWithTheMediaTypesAlgorithm()
+        {
+            var desk = new Desk();
+            var media = Stock.CreateInstance<CardMediaType>();
+            media.Name = "Билет " + desk.CashDesk.Name;
+            media.CodePrefix = "77";
+            media.CodeLength = 12;
+            CardMediaTypeAccessor.CreateInstance().Insert(media);
+
+            var tickets = TicketsExportController.Generate(desk.CashDesk, CardMediaTypeAccessor.CreateInstance().SelectByKey(media.Id), desk.Abonements.AbonementType, 2, null, null, null);
+
+            Assert.Equal(2, tickets.Count);
+            Assert.All(tickets, t => Assert.StartsWith("77", t.Code));
+            Assert.All(tickets, t => Assert.NotNull(SuperAccountAccessor.CreateInstance().GetClient(t.Code).FindFirst<Abonement>()));
+        }
+
+        /// <summary>The card registry (code and name of each card) lists a card of the desk.</summary>
+        [Fact]
+        public void CardRegistryListsTheCards()
+        {
+            var card = new Desk().NewCard();
+
+            Assert.Contains(card.Code + ";", JackpotHelper.DoCardRegistry(ALVITIA.Common.CardStuff.CodeConvert.None, "Код", "Имя", ";").ToString());
         }
 
         public class LicensedSale : System.MarshalByRefObject

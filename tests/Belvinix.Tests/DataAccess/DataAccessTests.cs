@@ -83,10 +83,10 @@ namespace Belvinix.Tests.DataAccess
         public void PaidZoneStatisticsCountClientsInside()
         {
             var zone = AccessDb.Category(StockName.PaidZone, "Бассейн");
-            AccessDb.Stock(StockName.PaidZoneVisitBack, AccessDb.Client("Петров"), zone, amount: 1);
-            AccessDb.Stock(StockName.PaidZoneVisitBack, AccessDb.Client("Сидоров"), zone, amount: 1);
-            AccessDb.Stock(StockName.PaidZoneVisitBack, AccessDb.Client("Вышел"), zone, amount: 0);
-            AccessDb.Stock(StockName.PaidZoneVisitBack, AccessDb.Client("Инструктор", isStuff: true), zone, amount: 1);
+            AccessDb.Stock(StockName.PaidZoneVisit, AccessDb.Client("Петров"), zone, amount: 1);
+            AccessDb.Stock(StockName.PaidZoneVisit, AccessDb.Client("Сидоров"), zone, amount: 1);
+            AccessDb.Stock(StockName.PaidZoneVisit, AccessDb.Client("Вышел"), zone, amount: 0);
+            AccessDb.Stock(StockName.PaidZoneVisit, AccessDb.Client("Инструктор", isStuff: true), zone, amount: 1);
 
             var view = StatisticsAccessor.CreateInstance().SelectZoneViews().Single(v => v.CategoryId == zone);
 
