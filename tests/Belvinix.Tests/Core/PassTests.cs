@@ -112,7 +112,8 @@ namespace Belvinix.Tests.Core
 
         /// <summary>
         /// A client with a season pass and a count ticket (of a pattern counted from the sale) and money: the lift is paid
-        /// with the pass or the ticket, whichever the service procedure names first, and the deposit is left as it was.
+        /// with the pass or the ticket, whichever the service procedure names first, and the deposit is left as it was; the
+        /// pass runs for its pattern's day.
         /// </summary>
         [Theory]
         [InlineData(PayMeans.Abonement, PayMeans.CountTicket)]
@@ -150,6 +151,7 @@ namespace Belvinix.Tests.Core
             Assert.Equal(money, Amount<Money>(card));
             Assert.Equal(first == PayMeans.Abonement ? 9m : 10m, Amount<Abonement>(card));
             Assert.Equal(first == PayMeans.CountTicket ? 9m : 10m, Amount<CountTicket>(card));
+            Assert.True(SuperAccountAccessor.CreateInstance().GetClient(card).FindFirst<Abonement>().End < DateTime.Now.AddDays(2));
         }
 
         [Fact]
