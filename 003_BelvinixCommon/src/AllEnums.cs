@@ -1116,7 +1116,12 @@ namespace Belvinix.Common
         Abonement1Zone720Minutes = 69,
         AbonementCategory = 70,
         AbonementResourceValue = 71,
-        AbonementTimable = 72,
+        // тип абонемента (SuperAccountAccessor.DeactivateTimable выбирает по нему типы абонементов)
+        [StockNameCaption("AbonementType")]
+        [SkiCategory(new StockName[] { Abonement, AbonementTypeStock })]
+        [Classification]
+        [MesaureAttribute.None]
+        AbonementTimable = AbonementType,
         AbonementTime = 73,
         AccessEntrance = 74,
         AccessExit = 75,
@@ -1175,11 +1180,18 @@ namespace Belvinix.Common
         Gear = Insurance,
         Goods = 115,
         GuestRoute = 116,
-        InCash = 117,
+        // деньги клиента на счёте (должники и остатки SuperAccountAccessor)
+        [StockNameCaption("Money")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        InCash = Money,
         InventoryCategory = 118,
         InventoryMeasureUnitReference = 119,
         LockerFacility = 120,
-        MoneyBR = 121,
+        [StockNameCaption("Money")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        MoneyBR = Money,
         Monitor = 122,
         MuseumProgram = 123,
         NonCashPaidParking = 124,
