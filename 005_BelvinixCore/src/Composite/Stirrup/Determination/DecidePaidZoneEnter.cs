@@ -110,7 +110,7 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
             else
             {
                 var freeFacilityBookings = bookings
-                                            .Where(a => a.ActivityBookingInfo.BookingStatus == ActivityBookingInfoStatus.Free)
+                                            .Where(a => a.ActivityBookingInfo.BookingStatus == ActivityBookingInfoStatus.Active)
                                             .Where(a => a.ActivityBookingInfo.ActivitySchedule.Activity.Good.Id == zoneId)
                                             .Where(a => a.ActivityBookingInfo.ActivitySchedule.LuftedFrom <= operationTime)
                                             .Where(a => a.ActivityBookingInfo.ActivitySchedule.SafeTo > operationTime)
