@@ -33,20 +33,8 @@ namespace Belvinix.Tests.Core
             var rink = _rink = CoreDb.Category<FacilityType>("Каток");
             CoreDb.Tariff(rink, 250m);
             _desk = CoreDb.Point(CashDeskAccessor.CreateInstance(), "Касса катка", CoreDb.Currency, rink);
-            _place = Stock.CreateInstance<Place>();
-            _place.Name = "Каток";
-            _place.Quantity = 1;
-            PlaceAccessor.CreateInstance().Insert(_place);
-            var activity = Stock.CreateInstance<Activity>();
-            activity.Name = "Массовое катание";
-            activity.Good = rink;
-            ActivityAccessor.CreateInstance().Insert(activity);
-            _session = Stock.CreateInstance<ActivitySchedule>();
-            _session.Activity = activity;
-            _session.Place = _place;
-            _session.From = DateTime.Now.AddHours(2);
-            _session.To = DateTime.Now.AddHours(3);
-            ActivityScheduleAccessor.CreateInstance().Insert(_session);
+            _session = CoreDb.Session(rink, "Каток", DateTime.Now.AddHours(2));
+            _place = _session.Place;
         }
 
         SuperAccount Client()
@@ -89,17 +77,15 @@ namespace Belvinix.Tests.Core
         [Fact]
         public void SoldBookingIsTakenAtTheTurnstile()
         {
-            _session.From = DateTime.Now.AddMinutes(-10);
-            _session.To = DateTime.Now.AddMinutes(50);
-            ActivityScheduleAccessor.CreateInstance().Update(_session);
+            var session = CoreDb.Session(_rink, "Массовое катание", DateTime.Now.AddMinutes(-10));
             var client = Client();
-            _seller.SellBooking(Book(client), _desk, client, DateTime.Now);
+            _seller.SellBooking(_bookings.PreDecideBookingSell(client, session, DateTime.Now, session.Place, 1, CoreDb.Currency), _desk, client, DateTime.Now);
             var turnstile = new PassController(new SimpleLogger(), false);
             turnstile.SetServicePoint(CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет катка", CoreDb.Currency, _rink).Id);
             var reader = Reader.CreateInstance();
             reader.FacilityId = _rink.Id;
-            reader.ActivityId = _session.Activity.Id;
-            reader.ActivityPlaceId = _place.Id;
+            reader.ActivityId = session.Activity.Id;
+            reader.ActivityPlaceId = session.Place.Id;
 
             Assert.True(PassTests.Pass(turnstile, reader, Reload(client).FindFirst<Card>().Code, DateTime.Now));
             client = Reload(client);

@@ -1,8 +1,10 @@
+using System;
 using Belvinix.Common;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.Helpers;
 using Belvinix.Core.Data.Model.MoneyStocks;
+using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.Tariffs;
 using BLToolkit.Reflection;
 using Belvinix.Core.Data.Access.Base;
@@ -85,6 +87,26 @@ namespace Belvinix.Tests.Core
                     sp.AccountStocks.Add(stock);
             accessor.Update(sp);
             return accessor.SelectByKey(sp.Id);
+        }
+
+        /// <summary>An hour's session of an activity selling the good, on a place of one, from the time given.</summary>
+        public static ActivitySchedule Session(Category good, string name, DateTime from)
+        {
+            var place = Stock.CreateInstance<Place>();
+            place.Name = name;
+            place.Quantity = 1;
+            PlaceAccessor.CreateInstance().Insert(place);
+            var activity = Stock.CreateInstance<Activity>();
+            activity.Name = name;
+            activity.Good = good;
+            ActivityAccessor.CreateInstance().Insert(activity);
+            var session = Stock.CreateInstance<ActivitySchedule>();
+            session.Activity = activity;
+            session.Place = place;
+            session.From = from;
+            session.To = from.AddHours(1);
+            ActivityScheduleAccessor.CreateInstance().Insert(session);
+            return session;
         }
 
         /// <summary>A client with a card given out at the point (as a turnstile registers one) and money put on deposit there.</summary>

@@ -11,6 +11,7 @@ using Belvinix.Core.Data.Model.Facilities;
 using Belvinix.Core.Data.Model.Hardware;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.PaidZones;
+using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.ServicePoints;
 using Belvinix.Core.Data.Model.Ticket;
 using Belvinix.Tests.DataAccess;
@@ -152,6 +153,29 @@ namespace Belvinix.Tests.Core
             Assert.Equal(first == PayMeans.Abonement ? 9m : 10m, Amount<Abonement>(card));
             Assert.Equal(first == PayMeans.CountTicket ? 9m : 10m, Amount<CountTicket>(card));
             Assert.True(SuperAccountAccessor.CreateInstance().GetClient(card).FindFirst<Abonement>().End < DateTime.Now.AddDays(2));
+        }
+
+        /// <summary>
+        /// A place-booking reader of the zone (its activity and place set) lets in the client whose booking for the session
+        /// was sold at the desk: the entry is paid by the booking, and the client is in the zone.
+        /// </summary>
+        [Fact]
+        public void BookingReaderLetsInTheClientWithASoldBooking()
+        {
+            var desk = CoreDb.Point(CashDeskAccessor.CreateInstance(), "Касса бассейна", CoreDb.Currency, _zone);
+            var session = CoreDb.Session(_zone, "Плавание", DateTime.Now.AddMinutes(-10));
+            var card = AccessDb.NewCode();
+            var client = CoreDb.Client(desk, CoreDb.Category<CardMediaType>("Карта"), card, 1000m);
+            new SellActionsControllerBase().SellBooking(new BookingTransferController().PreDecideBookingSell(client, session, DateTime.Now, session.Place, 1, CoreDb.Currency), desk, client, DateTime.Now);
+            var reader = Reader.CreateInstance();
+            reader.FacilityId = _zone.Id;
+            reader.Entry = EntryType.Entry;
+            reader.ActivityId = session.Activity.Id;
+            reader.ActivityPlaceId = session.Place.Id;
+
+            Assert.True(Pass(_controller, reader, card, DateTime.Now));
+            Assert.Equal(1m, Amount<PaidZoneVisit>(card));
+            Assert.Equal(0m, Amount<BookingAccountStock>(card));
         }
 
         [Fact]
