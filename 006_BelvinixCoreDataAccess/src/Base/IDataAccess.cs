@@ -348,6 +348,15 @@ namespace Belvinix.Core.Data.Access.Base {
             // filled in place.
             RelationsHelper.MapResultSets(db.MappingSchema, new object[] {typeof(P), clossingResults, typeof(TimePattern), timePatterns});
         }
+
+        /// <summary>
+        /// A single object (DoUpload hands a list of one here) gets its TimePattern the same way.
+        /// </summary>
+        protected override void DoUploadInternal(DbManager db, object obj)
+        {
+            base.DoUploadInternal(db, obj);
+            RelationsHelper.MapResultSets(db.MappingSchema, new object[] {typeof(P), new[] {obj}, typeof(TimePattern), _timePatternAccessor.SelectAll(db)});
+        }
         
     }
     //====================================================================
