@@ -23,8 +23,9 @@ namespace Belvinix.Common
         Period = 1,
         [Caption(typeof(ActivateTypesCaptions), "Days")]
         DaysToActivate = Days,
-        [Caption(typeof(ActivateTypesCaptions), "Calendarium")]
-        Calendarium = 2,
+        // активация в пределах дат CanActivateFrom - CanActivateTo (ActPeriodTerminator)
+        [Caption(typeof(ActivateTypesCaptions), "Period")]
+        Calendarium = Period,
     }
 
     /// <summary>
@@ -52,40 +53,43 @@ namespace Belvinix.Common
         PreBooked = 5,
         [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
         Pending = PreBooked,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Booked")]
-        Booked = 6,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "AutoBooked")]
-        AutoBooked = 7,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
+        NotPayed = PreBooked,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PreBooked")]
+        NotConfirmed = PreBooked,
         [Caption(typeof(ActivityBookingInfoStatusCaptions), "Expired")]
         Expired = 8,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "New")]
-        New = 9,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "OK")]
-        OK = 10,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Payed")]
-        Payed = 11,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "NotPayed")]
-        NotPayed = 12,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "PayedReturned")]
-        PayedReturned = 13,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Confirmed")]
-        Confirmed = 14,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "BookingTransaction")]
-        BookingTransaction = 15,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "IsPassed")]
-        IsPassed = 16,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "IsStaff")]
-        IsStaff = 17,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "GoneOutFromPassMomentOnTableHead")]
-        GoneOutFromPassMomentOnTableHead = 18,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Deleted")]
-        Deleted = 19,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Canceled")]
-        Canceled = 20,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "NotConfirmed")]
-        NotConfirmed = 21,
-        [Caption(typeof(ActivityBookingInfoStatusCaptions), "CancelWithWriteoff")]
-        CancelWithWriteoff = 22,
+        // оплаченная бронь, которую ещё не использовали
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        Payed = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        OK = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        Booked = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        AutoBooked = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        New = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        BookingTransaction = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        IsStaff = Active,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Active")]
+        CancelWithWriteoff = Active,
+        // бронь, по которой клиент прошёл в зону и ещё не вышел
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Using")]
+        Confirmed = Using,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Using")]
+        GoneOutFromPassMomentOnTableHead = Using,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Used")]
+        IsPassed = Used,
+        // возвращённая бронь: место свободно
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Returned")]
+        PayedReturned = Returned,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Returned")]
+        Deleted = Returned,
+        [Caption(typeof(ActivityBookingInfoStatusCaptions), "Returned")]
+        Canceled = Returned,
     }
 
     /// <summary>
@@ -159,8 +163,8 @@ namespace Belvinix.Common
         LockalHash = DecHash,
         [Caption(typeof(CardGenerrateAlgorithmCaptions), "Lot")]
         LotBarCode = Lot,
-        [Caption(typeof(CardGenerrateAlgorithmCaptions), "Test")]
-        Test = 4,
+        [Caption(typeof(CardGenerrateAlgorithmCaptions), "Default")]
+        Test = Default,
     }
 
     /// <summary>
@@ -1117,7 +1121,12 @@ namespace Belvinix.Common
         Abonement1Zone720Minutes = 69,
         AbonementCategory = 70,
         AbonementResourceValue = 71,
-        AbonementTimable = 72,
+        // тип абонемента (SuperAccountAccessor.DeactivateTimable выбирает по нему типы абонементов)
+        [StockNameCaption("AbonementType")]
+        [SkiCategory(new StockName[] { Abonement, AbonementTypeStock })]
+        [Classification]
+        [MesaureAttribute.None]
+        AbonementTimable = AbonementType,
         AbonementTime = 73,
         AccessEntrance = 74,
         AccessExit = 75,
@@ -1134,7 +1143,11 @@ namespace Belvinix.Common
         BankCard = 84,
         BookingService = 85,
         Bracelet = 86,
-        Build = 87,
+        // страховка: строка чека со страховкой продаётся построителем транзакций (с личными данными клиента)
+        [StockNameCaption("Insurance")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Build = Insurance,
         BypassFacility = 88,
         Car = 89,
         CarType = 90,
@@ -1165,14 +1178,25 @@ namespace Belvinix.Common
         Form16Data = 111,
         Form16Template = 112,
         Form16TemplateContainer = 113,
-        Gear = 114,
+        // страховка: под этим именем зарегистрирован её построитель транзакций
+        [StockNameCaption("Insurance")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Gear = Insurance,
         Goods = 115,
         GuestRoute = 116,
-        InCash = 117,
+        // деньги клиента на счёте (должники и остатки SuperAccountAccessor)
+        [StockNameCaption("Money")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        InCash = Money,
         InventoryCategory = 118,
         InventoryMeasureUnitReference = 119,
         LockerFacility = 120,
-        MoneyBR = 121,
+        [StockNameCaption("Money")]
+        [SkiPayMean]
+        [MesaureAttribute.Count]
+        MoneyBR = Money,
         Monitor = 122,
         MuseumProgram = 123,
         NonCashPaidParking = 124,
@@ -1180,7 +1204,11 @@ namespace Belvinix.Common
         PaidParking = 126,
         PaidZoneClosedTime = 127,
         PaidZoneOpenTime = 128,
-        PaidZoneVisitBack = 129,
+        // посещение платной зоны: клиент внутри, пока его количество больше нуля
+        [StockNameCaption("PaidZoneVisit")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        PaidZoneVisitBack = PaidZoneVisit,
         // залог, который клиент вносит при выдаче
         [StockNameCaption("MoneyPledge")]
         [SkiPayMean]
@@ -1193,8 +1221,15 @@ namespace Belvinix.Common
         Promotion = 135,
         ReasonType = 136,
         RecallType = 137,
-        Resource3 = 138,
-        ResourceCard = 139,
+        [StockNameCaption("ResourceCount")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        Resource3 = ResourceCount,
+        // шкафчик, ключ от которого выдаётся клиенту
+        [StockNameCaption("Locker")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        ResourceCard = Locker,
         ResourceType = 140,
         Route = 141,
         RouteDiscount = 142,
@@ -1215,7 +1250,10 @@ namespace Belvinix.Common
         TicketTax = 157,
         UnpaidOrders = 158,
         UnpaidOrdersCache = 159,
-        UnregisteredCard = 160,
+        [StockNameCaption("Card")]
+        [SkiGood]
+        [MesaureAttribute.Count]
+        UnregisteredCard = Card,
         Electronate_Money = 161,
         MoneyDepositAccounting = 162,
         MoneyOffBalance = 163,
@@ -1246,14 +1284,14 @@ namespace Belvinix.Common
         StdClient = Client,
         [Caption(typeof(SuperAccountTypeCaptions), "Client")]
         Main = Client,
-        [Caption(typeof(SuperAccountTypeCaptions), "Null")]
-        None = Null,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        None = Client,
         [Caption(typeof(SuperAccountTypeCaptions), "Client")]
         Person = Client,
-        [Caption(typeof(SuperAccountTypeCaptions), "Passenger")]
-        Passenger = 2,
-        [Caption(typeof(SuperAccountTypeCaptions), "Trash")]
-        Trash = 3,
+        [Caption(typeof(SuperAccountTypeCaptions), "Client")]
+        Passenger = Client,
+        [Caption(typeof(SuperAccountTypeCaptions), "Null")]
+        Trash = Null,
     }
 
     /// <summary>
@@ -1317,17 +1355,18 @@ namespace Belvinix.Common
         FromPassSchedule = 5,
         [Caption(typeof(TimePatternTypeCaptions), "Endless")]
         None = Endless,
-        [Caption(typeof(TimePatternTypeCaptions), "ByType")]
-        ByType = 6,
-        [Caption(typeof(TimePatternTypeCaptions), "Days")]
-        Days = 7,
-        [Caption(typeof(TimePatternTypeCaptions), "Sessional")]
-        Sessional = 8,
-        [Caption(typeof(TimePatternTypeCaptions), "ThreeAsOne")]
-        ThreeAsOne = 9,
-        [Caption(typeof(TimePatternTypeCaptions), "DotByTime")]
-        DotByTime = 10,
-        [Caption(typeof(TimePatternTypeCaptions), "CheckOutTime")]
-        CheckOutTime = 11,
+        // имена, под которыми шаблоны проверяет ActPeriodTerminator: бессрочный и пять видов срока
+        [Caption(typeof(TimePatternTypeCaptions), "Endless")]
+        ByType = Endless,
+        [Caption(typeof(TimePatternTypeCaptions), "FromSell")]
+        Days = FromSell,
+        [Caption(typeof(TimePatternTypeCaptions), "FromPass")]
+        ThreeAsOne = FromPass,
+        [Caption(typeof(TimePatternTypeCaptions), "FixedDateTime")]
+        DotByTime = FixedDateTime,
+        [Caption(typeof(TimePatternTypeCaptions), "DayFixedTime")]
+        CheckOutTime = DayFixedTime,
+        [Caption(typeof(TimePatternTypeCaptions), "FromPassSchedule")]
+        Sessional = FromPassSchedule,
     }
 }

@@ -6,10 +6,12 @@ using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Facilities;
+using Belvinix.Core.Data.Model.Hardware;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.PlaceBooking;
 using Belvinix.Core.Data.Model.ServicePoints;
 using Belvinix.Tests.DataAccess;
+using ALVITIA.Common.Log;
 using Xunit;
 
 namespace Belvinix.Tests.Core
@@ -20,6 +22,7 @@ namespace Belvinix.Tests.Core
     [Collection("Core")]
     public class BookingTests
     {
+        readonly FacilityType _rink;
         readonly CashDesk _desk;
         readonly Place _place;
         readonly ActivitySchedule _session;
@@ -28,23 +31,11 @@ namespace Belvinix.Tests.Core
 
         public BookingTests()
         {
-            var rink = CoreDb.Category<FacilityType>("Каток");
+            var rink = _rink = CoreDb.Category<FacilityType>("Каток");
             CoreDb.Tariff(rink, 250m);
             _desk = CoreDb.Point(CashDeskAccessor.CreateInstance(), "Касса катка", CoreDb.Currency, rink);
-            _place = Stock.CreateInstance<Place>();
-            _place.Name = "Каток";
-            _place.Quantity = 1;
-            PlaceAccessor.CreateInstance().Insert(_place);
-            var activity = Stock.CreateInstance<Activity>();
-            activity.Name = "Массовое катание";
-            activity.Good = rink;
-            ActivityAccessor.CreateInstance().Insert(activity);
-            _session = Stock.CreateInstance<ActivitySchedule>();
-            _session.Activity = activity;
-            _session.Place = _place;
-            _session.From = DateTime.Now.AddHours(2);
-            _session.To = DateTime.Now.AddHours(3);
-            ActivityScheduleAccessor.CreateInstance().Insert(_session);
+            _session = CoreDb.Session(rink, "Каток", DateTime.Now.AddHours(2));
+            _place = _session.Place;
         }
 
         SuperAccount Client()
@@ -89,6 +80,41 @@ namespace Belvinix.Tests.Core
 
             Assert.Equal("Не найдено брони для оплаты", error.Message);
             Assert.Equal("Не найдено брони", error.DisplayMessage);
+        }
+
+        /// <summary>
+        /// A booking sold at the desk for a session under way lets its client through the rink's turnstile: the pass is
+        /// paid by the booking, the deposit is left alone.
+        /// </summary>
+        [Fact]
+        public void SoldBookingIsTakenAtTheTurnstile()
+        {
+            var session = CoreDb.Session(_rink, "Массовое катание", DateTime.Now.AddMinutes(-10));
+            var client = Client();
+            _seller.SellBooking(_bookings.PreDecideBookingSell(client, session, DateTime.Now, session.Place, 1, CoreDb.Currency), _desk, client, DateTime.Now);
+            var turnstile = new PassController(new SimpleLogger(), false);
+            turnstile.SetServicePoint(CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет катка", CoreDb.Currency, _rink).Id);
+            var reader = Reader.CreateInstance();
+            reader.FacilityId = _rink.Id;
+            reader.ActivityId = session.Activity.Id;
+            reader.ActivityPlaceId = session.Place.Id;
+
+            Assert.True(PassTests.Pass(turnstile, reader, Reload(client).FindFirst<Card>().Code, DateTime.Now));
+            client = Reload(client);
+            Assert.Equal(0m, client.AccountStocks.OfType<BookingAccountStock>().Single().Amount);
+            Assert.Equal(1000m, client.Money.Amount);
+        }
+
+        /// <summary>A returned booking frees its place: the place of one is booked again.</summary>
+        [Fact]
+        public void ReturnedBookingFreesItsPlace()
+        {
+            var client = Client();
+            _seller.SellBooking(Book(client), _desk, client, DateTime.Now);
+            client = Reload(client);
+            _seller.Return(client, _desk, client.AccountStocks.OfType<BookingAccountStock>().Single(), 0, false);
+
+            Assert.True(Book(Client()).IsSuceeded);
         }
 
         [Fact]
