@@ -47,7 +47,8 @@ namespace BLToolkit.Data
 				.UseMappingSchema(Mapping.MappingSchema.Default)
 				.UseInterceptor(new ObjectFactoryInterceptor())
 				.UseInterceptor(new AbstractTypeInterceptor())
-				.UseInterceptor(new PathKeyInterceptor());
+				.UseInterceptor(new PathKeyInterceptor())
+				.UseInterceptor(new AssociationInterceptor());
 		}
 
 		public string ConfigurationString

@@ -145,7 +145,7 @@ namespace BLToolkit.Data
 		}
 
 		/// <summary>A value the query takes as a parameter (a captured inventory's StockCategory.Id), read as it is.</summary>
-		static bool IsValue(Expression e)
+		internal static bool IsValue(Expression e)
 		{
 			while (e is MemberExpression)
 				e = ((MemberExpression)e).Expression;
