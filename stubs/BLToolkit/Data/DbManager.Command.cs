@@ -48,7 +48,8 @@ namespace BLToolkit.Data
 				.UseInterceptor(new ObjectFactoryInterceptor())
 				.UseInterceptor(new AbstractTypeInterceptor())
 				.UseInterceptor(new PathKeyInterceptor())
-				.UseInterceptor(new AssociationInterceptor());
+				.UseInterceptor(new AssociationInterceptor())
+				.UseInterceptor(new ObjectFactoryQueryInterceptor());
 		}
 
 		public string ConfigurationString
