@@ -8,6 +8,7 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Common;
     using Belvinix.Common.Misc;
     using Belvinix.Core.Data.Access;
+    using Belvinix.Core.Data.Access.Helpers;
     using Belvinix.Core.Data.Model.Abonements;
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Controllers;
@@ -135,6 +136,26 @@ namespace Belvinix.Tests.CashDesk
             var detail = kursovka.Details.Cast<KursovkaDetail>().Single();
             Assert.Equal(Desk.AbonementPrice, detail.Cost);
             Assert.Equal(desk.CashDesk.Id, detail.SellServicePointId);
+        }
+
+        /// <summary>
+        /// What a client may return after a season pass bought for cash, as the desk lists it: the pass, at the money paid for
+        /// it (the money entry of the sale's transaction), checked as the one price.
+        /// </summary>
+        [Fact]
+        public void ReturnListAfterASale()
+        {
+            var desk = new Desk();
+            var card = desk.ClientCard(0);
+            var cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            cashier.Sell(card.Owner, null, Desk.AbonementPrice, 0);
+
+            var info = ReturnHelper.GetReturnInfo(Desk.Load(card).Owner).Single();
+
+            Assert.IsAssignableFrom<Abonement>(info.Stock);
+            Assert.Equal(Desk.AbonementPrice, info.Amount);
+            Assert.True(info.Checked);
         }
 
         /// <summary>

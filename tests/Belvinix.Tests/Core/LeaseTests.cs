@@ -56,6 +56,7 @@ namespace Belvinix.Tests.Core
             _skis.Name = "Лыжи 170";
             _skis.ProcatCategory = category;
             _skis.Owner = _point.SuperAccount;
+            _skis.InventorizationNumber = 170;
             InventoryController.InventoryAdd(_point, _skis, null);
 
             var services = new ProcatServiceProvider();
@@ -142,6 +143,35 @@ namespace Belvinix.Tests.Core
 
             Assert.Equal(holder, SkisOwner());
             Assert.Equal(1000m, Money(card));
+        }
+
+        /// <summary>A group of helmets at the point is found by its code (read through LINQ as the group the factory makes of the
+        /// row, with its amount), as the rental does for a scanned group; on a give-out the point's group is the one that receives.</summary>
+        [Fact]
+        public void GroupInventoryIsFoundByCode()
+        {
+            var helmets = Stock.CreateInstance<InventoryGroup>();
+            helmets.Code = AccessDb.NewCode();
+            helmets.Name = "Шлемы";
+            helmets.ProcatCategory = _skis.ProcatCategory;
+            helmets.Owner = _point.SuperAccount;
+            InventoryController.InventoryAdd(_point, helmets, null, 5m);
+            var client = SuperAccountAccessor.CreateInstance().GetClient(Client(0m));
+
+            var group = SelectSingleInventoryGroupByCode.MakeSelection(InventoryController.PackScanCode(helmets.Code, ProcatActions.GiveOut), _point.SuperAccount, client);
+
+            Assert.Equal(helmets.Id, group.Id);
+            Assert.Equal(5m, group.Amount);
+        }
+
+        /// <summary>An item read through the query of all inventory is the item the factory makes of its row, with the columns
+        /// that only items have.</summary>
+        [Fact]
+        public void ItemReadAsInventoryHasItsOwnColumns()
+        {
+            var items = InventoryBaseAccessor.CreateInstance().SelectByCategory<Inventory>(_point.SuperAccount.Id, _skis.ProcatCategory.Id);
+
+            Assert.Equal(170, Assert.IsAssignableFrom<Inventory>(items.Single()).InventorizationNumber);
         }
     }
 }
