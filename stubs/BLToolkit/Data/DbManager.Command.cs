@@ -48,7 +48,9 @@ namespace BLToolkit.Data
 				.UseMappingSchema(Mapping.MappingSchema.Default)
 				.UseInterceptor(new ObjectFactoryInterceptor())
 				.UseInterceptor(new AbstractTypeInterceptor())
-				.UseInterceptor(new PathKeyInterceptor());
+				.UseInterceptor(new PathKeyInterceptor())
+				.UseInterceptor(new AssociationInterceptor())
+				.UseInterceptor(new ObjectFactoryQueryInterceptor());
 		}
 
 		public string ConfigurationString

@@ -232,6 +232,26 @@ namespace Belvinix.Tests.CashDesk
         }
 
         /// <summary>
+        /// What a client may return after a season pass bought for cash, as the desk lists it: the pass, at the money paid for
+        /// it (the money entry of the sale's transaction), checked as the one price.
+        /// </summary>
+        [Fact]
+        public void ReturnListAfterASale()
+        {
+            var desk = new Desk();
+            var card = desk.ClientCard(0);
+            var cashier = desk.Cashier();
+            cashier.AddTovar(120, desk.Abonements, card);
+            cashier.Sell(card.Owner, null, Desk.AbonementPrice, 0);
+
+            var info = ReturnHelper.GetReturnInfo(Desk.Load(card).Owner).Single();
+
+            Assert.IsAssignableFrom<Abonement>(info.Stock);
+            Assert.Equal(Desk.AbonementPrice, info.Amount);
+            Assert.True(info.Checked);
+        }
+
+        /// <summary>
         /// One client pays onto another's deposit from his own (a receipt with an extra payer): the posting engine moves the
         /// money when it is there and refuses the whole receipt when the payer's deposit is short.
         /// </summary>
