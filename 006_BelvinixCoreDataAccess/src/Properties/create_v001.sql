@@ -1407,27 +1407,9 @@ LANGUAGE sql AS $$
     ORDER BY d.GiveOutTime;
 $$;
 
--- Client totals over a period (ClientTransactionAccessor.ClientTotals): per kind and category of the client's stocks,
--- what came to the client, what left it and the difference; hide_zeroes leaves out the categories whose difference is 0
-CREATE FUNCTION sp_reportClientTotals(sa integer, date_from timestamp, date_to timestamp, hide_zeroes boolean)
-RETURNS TABLE (StockType integer, CategoryId integer, CategoryName text, Income numeric, Outcome numeric, Total numeric)
-LANGUAGE sql AS $$
-    SELECT s.StockType, s.CategoryId, c.Name,
-           sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE 0 END),
-           sum(CASE WHEN td.SuperAccountIdFrom = sa THEN td.Amount ELSE 0 END),
-           sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE -td.Amount END)
-    FROM TransactionDetail td
-    JOIN MasterTransaction mt ON mt.MasterTransactionId = td.MasterTransactionId
-    JOIN AccountStock s ON s.AccountStockId = CASE WHEN td.SuperAccountIdTo = sa THEN td.StockInfoIdTo ELSE td.StockInfoIdFrom END
-    LEFT JOIN Category c ON c.CategoryId = s.CategoryId
-    WHERE (td.SuperAccountIdFrom = sa OR td.SuperAccountIdTo = sa)
-      AND mt.TransTime >= date_from AND mt.TransTime < date_to
-    GROUP BY s.StockType, s.CategoryId, c.Name
-    HAVING NOT hide_zeroes OR sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE -td.Amount END) <> 0
-    ORDER BY s.StockType, c.Name;
-$$;
-
--- The same per stock of the client (ClientTotals_v2), with the stock's code and its amount now
+-- Client totals over a period per stock of the client (ClientTransactionAccessor.ClientTotals_v2): what came to the
+-- client, what left it and the difference, with the stock's code and its amount now; hide_zeroes leaves out the stocks
+-- whose difference is 0
 CREATE FUNCTION sp_reportClientTotals_v2(sa integer, date_from timestamp, date_to timestamp, hide_zeroes boolean)
 RETURNS TABLE (AccountStockId integer, StockType integer, CategoryId integer, CategoryName text, Code text,
                Income numeric, Outcome numeric, Total numeric, Amount numeric)
@@ -1446,6 +1428,17 @@ LANGUAGE sql AS $$
     GROUP BY s.AccountStockId, s.StockType, s.CategoryId, c.Name, s.Code, s.Amount
     HAVING NOT hide_zeroes OR sum(CASE WHEN td.SuperAccountIdTo = sa THEN td.Amount ELSE -td.Amount END) <> 0
     ORDER BY s.StockType, c.Name, s.AccountStockId;
+$$;
+
+-- The same per kind and category of the client's stocks (ClientTotals)
+CREATE FUNCTION sp_reportClientTotals(sa integer, date_from timestamp, date_to timestamp, hide_zeroes boolean)
+RETURNS TABLE (StockType integer, CategoryId integer, CategoryName text, Income numeric, Outcome numeric, Total numeric)
+LANGUAGE sql AS $$
+    SELECT t.StockType, t.CategoryId, t.CategoryName, sum(t.Income), sum(t.Outcome), sum(t.Total)
+    FROM sp_reportClientTotals_v2(sa, date_from, date_to, false) t
+    GROUP BY t.StockType, t.CategoryId, t.CategoryName
+    HAVING NOT hide_zeroes OR sum(t.Total) <> 0
+    ORDER BY t.StockType, t.CategoryName;
 $$;
 
 -- Paid-zone visits of a client over a period (ClientPaidZoneVisit): each pass of a zone's visit stock to the client
