@@ -1,7 +1,7 @@
 // Stand-in for BLToolkit (not served by any registry): result-set linking (MapResultSet, MappingSchema.MapResultSets) and
 // the ObjectMapper members that 004's RelationsHelper builds its member mappers with, written from their callers.
 // MapResultSets puts into each master object's container member (a list or a single object) the slave objects whose
-// slave index values equal the master's index values.
+// slave index values equal the master's index values; an editable list so filled has no changes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -48,6 +48,7 @@ namespace BLToolkit.Mapping
 
 		void MapResultSetList(MapResultSet[] resultSets)
 		{
+			var filled = new List<EditableObjects.IEditable>();
 			foreach (var master in resultSets)
 				foreach (var r in master.Relations)
 				{
@@ -63,6 +64,8 @@ namespace BLToolkit.Mapping
 								container.SetValue(m, list = (IList)TypeAccessor.CreateInstance(container.Type));
 							foreach (var i in items)
 								list.Add(i);
+							if (list is EditableObjects.IEditable && items.Any())
+								filled.Add((EditableObjects.IEditable)list);
 						}
 						else
 						{
@@ -72,6 +75,9 @@ namespace BLToolkit.Mapping
 						}
 					}
 				}
+			// a list filled here holds what was read: its items count as loaded, not added (a later save would insert them again)
+			foreach (var list in filled)
+				list.AcceptChanges();
 		}
 	}
 

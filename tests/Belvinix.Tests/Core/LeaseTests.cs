@@ -102,20 +102,26 @@ namespace Belvinix.Tests.Core
             return SuperAccountAccessor.CreateInstance().GetClient(card).AccountStocks.OfType<Money>().Sum(m => m.Amount);
         }
 
+        /// <summary>With automatic pledges the give-out stores the client's pledge; the return closes the item's order detail,
+        /// so the order is closed and the pledge given back.</summary>
         [Fact]
         public void SkisAreGivenOutAndTakenBackForTheTariff()
         {
+            _logic.StoredPledgesAccess = StoredPledgesWorkAccess.Auto;
             var card = Client(1000m);
-            var client = SuperAccountAccessor.CreateInstance().GetClient(card).Id;
+            var client = SuperAccountAccessor.CreateInstance().GetClient(card);
 
             // client's card opens the order, the item goes into it, the operator's code closes it
             Scan(card, _skis.Code, _point.Code);
-            Assert.Equal(client, SkisOwner());
+            Assert.Equal(client.Id, SkisOwner());
             Assert.Equal(1000m, Money(card));
+            Assert.NotNull(StoredPledgeController.GetActive(client));
 
             Scan(card, _skis.Code, _point.Code);
             Assert.Equal(_point.SuperAccount.Id, SkisOwner());
             Assert.Equal(700m, Money(card));
+            Assert.NotNull(Assert.Single(OrderAccessor.DetailAccessor.CreateInstance().SelectDetailsForClient(client.Id)).ReturnTime);
+            Assert.Null(StoredPledgeController.GetActive(client));
         }
 
         /// <summary>
