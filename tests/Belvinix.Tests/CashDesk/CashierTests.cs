@@ -109,7 +109,8 @@ namespace Belvinix.Tests.CashDesk
 
         /// <summary>
         /// A strict ticket: a card of a barcode media type sold on a blank of the desk's reel. The desk finds it by the blank's
-        /// set and number and by its code, and writes the spoilt blank off as a defect (the reel moves on past it).
+        /// set and number and by its code; a reprint for the guest's visit to a paid zone is refused (the visit, paid at the exit,
+        /// has no price to print) and the reel stays; the spoilt blank is written off as a defect (the reel moves on past it).
         /// </summary>
         [Fact]
         public void SoldStrictTicketIsFoundAndWrittenOffAsADefect()
@@ -125,22 +126,35 @@ namespace Belvinix.Tests.CashDesk
             reel.Step = 1;
             reel.Count = 10;
             StrictTicketReelAccessor.CreateInstance().Insert(reel);
+            var zone = Save(Stock.CreateInstance<PaidZone>(), "Бассейн");
+            AdminDb.Tariff(zone, 100);
+            var cashDesk = desk.With(AccountStock.CreateInstances(zone).ToArray());
             var card = Card.CreateInstance(AccessDb.NewCode());
             card.MediaType = media;
-            var cashier = new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null);
+            var cashier = new Cashier(cashDesk, cashDesk, reel, 1, null);
             cashier.Insert_Card(card, "Гость", true);
             cashier.Sell(null, null, Desk.Pledge, 0);
+            cashier = new Cashier(cashDesk, cashDesk, reel, 1, null);
+            Enter(cashier, Desk.Load(card), zone);
+            cashier.Sell(Desk.Load(card).Owner, null, 100, 0);
 
             var tickets = StrictTicketAccessor.CreateInstance();
             var ticket = tickets.Select(reel.Set, 1);
             Assert.Equal(card.Code, ticket.Code);
             Assert.Equal(ticket.Id, tickets.SelectByCode(card.Code).Id);
 
+            var reprint = Stock.CreateInstance<DefectReason>();
+            reprint.Name = "Перепечатать";
+            reprint.Reprint = true;
+            DefectReasonAccessor.CreateInstance().Insert(reprint);
+            var refusal = Assert.Throws<CashierException>(() => new Cashier(cashDesk, cashDesk, reel, 1, null).PovtPrint(reprint, ticket, reel, Card.CreateInstance(AccessDb.NewCode()), (info, code) => { }));
+            Assert.Equal(Belvinix.Core.Properties.Resources.Cashier_Bad, refusal.Message);
+
             var spoilt = Stock.CreateInstance<DefectReason>();
             spoilt.Name = "Замят";
             spoilt.Action = CounterAction.Subtract;
             DefectReasonAccessor.CreateInstance().Insert(spoilt);
-            new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null).PovtPrint(spoilt, ticket, reel, null, null);
+            new Cashier(cashDesk, cashDesk, reel, 1, null).PovtPrint(spoilt, ticket, reel, null, null);
             Assert.Equal(card.Code, DefectAccessor.CreateInstance().Select(reel.Set, 1).CardCode);
             Assert.Equal(3, StrictTicketReelAccessor.CreateInstance().SelectByKey(reel.Id).Position);
         }
@@ -357,10 +371,7 @@ namespace Belvinix.Tests.CashDesk
                     AdminDb.Tariff(zone, 100);
                     var deskWithZone = desk.With(AccountStock.CreateInstances(zone).ToArray());
                     cashier = new Cashier(deskWithZone, deskWithZone, null, 1, null);
-                    var option = TypeAccessor<PaidZoneOption>.CreateInstance();
-                    option.ZoneId = zone.Id;
-                    ZoneProperty property;
-                    cashier.AddZoneInOut(card, zone, true, true, new EditableList<PaidZoneOption> { option }, out property);
+                    Enter(cashier, card, zone);
                     break;
                 case "locker":
                     var locker = Stock.CreateInstance<Locker>();
@@ -392,6 +403,15 @@ namespace Belvinix.Tests.CashDesk
             var client = Desk.Load(card).Owner;
             Assert.Equal(1, client.FindFirst<PaidZoneVisit>()?.Amount ?? client.FindFirst<Locker>()?.Amount ?? client.FindFirst<Insurance>().Amount);
             Assert.Equal(line == "locker" ? 930 : line == "insurance" ? 960 : 1000, client.Money.Amount);
+        }
+
+        /// <summary>The client's entry to the paid zone, a line of the receipt.</summary>
+        static void Enter(Cashier cashier, Card card, PaidZone zone)
+        {
+            var option = TypeAccessor<PaidZoneOption>.CreateInstance();
+            option.ZoneId = zone.Id;
+            ZoneProperty property;
+            cashier.AddZoneInOut(card, zone, true, true, new EditableList<PaidZoneOption> { option }, out property);
         }
 
         static T Save<T>(T category, string name, TimePattern pattern = null) where T : Category
