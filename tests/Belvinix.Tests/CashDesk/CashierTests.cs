@@ -17,6 +17,8 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Core.Data.Model.Pos;
     using Belvinix.Core.Data.Model.StrictTickets;
     using Belvinix.Core.Data.Model.Accounting;
+    using Belvinix.Core.Data.Model.Discounts;
+    using Belvinix.Core.Data.Model.SkiRules;
     using Belvinix.Core.Data.Model.Insurance;
     using Belvinix.Core.Data.Model.PaidZones;
     using Belvinix.Core.Data.Model.Resources;
@@ -58,6 +60,45 @@ namespace Belvinix.Tests.CashDesk
             cashier.Return();
             card = Desk.Load(card);
             Assert.False(card.Owner.IsOperatable);
+        }
+
+        /// <summary>
+        /// Two rule discounts on the desk, each with its rule stored on its own: one season pass on the receipt takes the
+        /// discount of the rule of one pass (10%), a second pass that of the rule matching both (20%), and the sale is paid so.
+        /// </summary>
+        [Fact]
+        public void DiscountOfTheRuleMatchingMostLinesApplies()
+        {
+            var desk = new Desk();
+            var pass = desk.Abonements.AbonementType;
+            var one = RuleDiscount(new RuleSkiCategoryId(pass.Id), 10, pass);
+            var two = RuleDiscount(new RuleAll(new RuleSkiCategoryId(pass.Id), new RuleSkiCategoryId(pass.Id)), 20, pass);
+            var cashDesk = desk.With(AccountStock.CreateInstances(one).Concat(AccountStock.CreateInstances(two)).ToArray());
+            var card = desk.ClientCard(1000);
+            var cashier = new Cashier(cashDesk, cashDesk, null, 1, null);
+
+            cashier.AddTovar(120, desk.Abonements, card);
+            Assert.Equal(one.CheckRuleStorage.Id, cashier.Rule.Id);
+            cashier.AddTovar(120, desk.Abonements, card);
+            Assert.Equal(two.CheckRuleStorage.Id, cashier.Rule.Id);
+            cashier.Sell(card.Owner, null, 0, 0);
+            Assert.Equal(1000 - 2 * Desk.AbonementPrice * 0.8m, Desk.Load(card).Owner.Money.Amount);
+        }
+
+        /// <summary>A percent discount type with its check rule, and the good's price in it.</summary>
+        static DiscountType RuleDiscount(RuleBase rule, decimal percent, Category good)
+        {
+            var storage = Stock.CreateInstance<SkiRuleDataObject>();
+            storage.Name = "Скидка " + percent + "%";
+            storage.Rule = rule;
+            RuleAccessor.CreateInstance().Insert(storage);
+            var type = Stock.CreateInstance<DiscountType>();
+            type.Name = storage.Name;
+            type.IsPercent = true;
+            type.CheckRuleStorage = storage;
+            DiscountTypeAccessor.CreateInstance().Insert(type);
+            AdminDb.Tariff(good, percent, type);
+            return type;
         }
 
         /// <summary>

@@ -8,8 +8,10 @@ using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.MoneyStocks;
+using Belvinix.Core.Data.Model.Packets;
 using Belvinix.Core.Data.Model.Procat;
 using Belvinix.Core.Data.Model.ServicePoints;
+using Belvinix.Core.Data.Model.SkiRules;
 using Belvinix.Core.SkiLease;
 using Belvinix.Core.SkiLease.ByCodeSelectors;
 using Belvinix.Tests.DataAccess;
@@ -116,6 +118,46 @@ namespace Belvinix.Tests.Core
             Scan(card, _skis.Code, _point.Code);
             Assert.Equal(_point.SuperAccount.Id, SkisOwner());
             Assert.Equal(700m, Money(card));
+        }
+
+        /// <summary>
+        /// A packet of skis and boots (its type's rule asks for one of each) at the point: both items go to the client in one
+        /// packet, whose details hold them, and come back in it; the packet's tariff is charged, not the items'.
+        /// </summary>
+        [Fact]
+        public void PacketOfTwoItemsIsGivenOutAndTakenBackForItsTariff()
+        {
+            var bootsCategory = CoreDb.Category<ProcatCategory>("Ботинки");
+            CoreDb.Tariff(bootsCategory, 200m);
+            var rule = Stock.CreateInstance<SkiRuleDataObject>();
+            rule.Name = "Лыжи и ботинки";
+            rule.Rule = new RuleAll(new RuleSkiCategoryId(_skis.ProcatCategory.Id), new RuleSkiCategoryId(bootsCategory.Id));
+            RuleAccessor.CreateInstance().Insert(rule);
+            var packetType = Stock.CreateInstance<PacketType>();
+            packetType.Name = "Лыжи и ботинки";
+            packetType.CheckRuleStorage = rule;
+            PacketTypeAccessor.CreateInstance().Insert(packetType);
+            CoreDb.Tariff(packetType, 400m);
+            foreach (var good in new Category[] { bootsCategory, packetType })
+                _point.AccountStocks.AddRange(AccountStock.CreateInstances(good));
+            ProcatServiceAccessor.CreateInstance().Update(_point);
+            var boots = Stock.CreateInstance<Inventory>();
+            boots.Code = AccessDb.NewCode();
+            boots.Name = "Ботинки 42";
+            boots.ProcatCategory = bootsCategory;
+            boots.Owner = _point.SuperAccount;
+            InventoryController.InventoryAdd(_point, boots, null);
+            var card = Client(1000m);
+            var client = SuperAccountAccessor.CreateInstance().GetClient(card).Id;
+
+            Scan(card, _skis.Code, boots.Code, _point.Code);
+            var packet = SuperAccountAccessor.CreateInstance().SelectByKey(client).FindFirst<Packet>();
+            Assert.Equal(new[] { _skis.Id, boots.Id }, packet.Details.Select(d => d.TargetStock.Id).OrderBy(id => id));
+            Assert.Equal(client, SkisOwner());
+
+            Scan(card, _skis.Code, boots.Code, _point.Code);
+            Assert.Equal(_point.SuperAccount.Id, SkisOwner());
+            Assert.Equal(600m, Money(card));
         }
 
         /// <summary>

@@ -63,12 +63,12 @@ namespace Belvinix.Tests.DataAccess
             return desk;
         }
 
-        /// <summary>A tariff of the good paid in the default currency: one price, allowed.</summary>
-        public static void Tariff(Category good, decimal amount)
+        /// <summary>A tariff of the good paid in the default currency (or the pay mean given): one price, allowed.</summary>
+        public static void Tariff(Category good, decimal amount, PayMean payRight = null)
         {
             var tariff = Stock.CreateInstance<BaseTariff>();
             tariff.Good = good;
-            tariff.PayRight = Currency();
+            tariff.PayRight = payRight ?? Currency();
             tariff.Extension.Allow = true;
             tariff.Extension.Amount = amount;
             BaseTariffAccessor.CreateInstance().Insert(tariff);
