@@ -1071,10 +1071,10 @@ namespace Belvinix.Common
         [SkiGood]
         [MesaureAttribute.Count]
         PaidZoneVisitStock = PaidZoneVisit,
-        [StockNameCaption("PaidZoneVisit")]
+        [StockNameCaption("Facility")]
         [SkiGood]
         [MesaureAttribute.Count]
-        VisitStock = PaidZoneVisit,
+        VisitStock = Facility,
         [StockNameCaption("AccountTag")]
         TagAccount = AccountTag,
         [StockNameCaption("AccountTag")]

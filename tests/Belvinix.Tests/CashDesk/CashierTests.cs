@@ -13,6 +13,8 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Core.Data.Model.Base;
     using Belvinix.Core.Controllers;
     using Belvinix.Core.Data.Model.CountGoods;
+    using Belvinix.Core.Data.Model.Facilities;
+    using Belvinix.Core.Composite.Stirrup.AllInOne;
     using Belvinix.Core.Data.Model.Kursovki;
     using Belvinix.Core.Data.Model.Pos;
     using Belvinix.Core.Data.Model.StrictTickets;
@@ -23,6 +25,7 @@ namespace Belvinix.Tests.CashDesk
     using Belvinix.Core.Jackpot;
     using Belvinix.Core.SkiKassir;
     using BLToolkit.Reflection;
+    using Belvinix.Tests.Core;
     using Belvinix.Tests.DataAccess;
     using BLToolkit.EditableObjects;
 
@@ -108,9 +111,10 @@ namespace Belvinix.Tests.CashDesk
         }
 
         /// <summary>
-        /// A strict ticket: a card of a barcode media type sold on a blank of the desk's reel. The desk finds it by the blank's
-        /// set and number and by its code; a reprint for the guest's visit to a paid zone is refused (the visit, paid at the exit,
-        /// has no price to print) and the reel stays; the spoilt blank is written off as a defect (the reel moves on past it).
+        /// A strict ticket: a card of a barcode media type sold on a blank of the desk's reel, with a deposit. The desk finds it
+        /// by the blank's set and number and by its code; a reprint for the guest's lift pass paid from the deposit at a
+        /// turnstile prints the pass on the next blank, given to the guest, and writes the first one off; a spoilt blank is
+        /// written off as a defect (the reel moves on past it).
         /// </summary>
         [Fact]
         public void SoldStrictTicketIsFoundAndWrittenOffAsADefect()
@@ -126,17 +130,18 @@ namespace Belvinix.Tests.CashDesk
             reel.Step = 1;
             reel.Count = 10;
             StrictTicketReelAccessor.CreateInstance().Insert(reel);
-            var zone = Save(Stock.CreateInstance<PaidZone>(), "Бассейн");
-            AdminDb.Tariff(zone, 100);
-            var cashDesk = desk.With(AccountStock.CreateInstances(zone).ToArray());
             var card = Card.CreateInstance(AccessDb.NewCode());
             card.MediaType = media;
-            var cashier = new Cashier(cashDesk, cashDesk, reel, 1, null);
+            var cashier = new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null);
             cashier.Insert_Card(card, "Гость", true);
-            cashier.Sell(null, null, Desk.Pledge, 0);
-            cashier = new Cashier(cashDesk, cashDesk, reel, 1, null);
-            Enter(cashier, Desk.Load(card), zone);
-            cashier.Sell(Desk.Load(card).Owner, null, 100, 0);
+            cashier.AddTovar(cashier.AccountStockMoney, card, 100);
+            cashier.Sell(null, null, Desk.Pledge + 100, 0);
+            var guest = Desk.Load(card).Owner;
+            var lift = CoreDb.Category<FacilityType>("Подъёмник " + desk.CashDesk.Name);
+            CoreDb.Tariff(lift, 50);
+            var turnstile = CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет " + desk.CashDesk.Name, CoreDb.Currency, lift);
+            TransactionStack pass = null;
+            SellFacilityForMoney.Sell(turnstile, guest, turnstile.FindFirst<Facility>(), guest.Money, DateTime.Now, false, null, ref pass);
 
             var tickets = StrictTicketAccessor.CreateInstance();
             var ticket = tickets.Select(reel.Set, 1);
@@ -147,16 +152,21 @@ namespace Belvinix.Tests.CashDesk
             reprint.Name = "Перепечатать";
             reprint.Reprint = true;
             DefectReasonAccessor.CreateInstance().Insert(reprint);
-            var refusal = Assert.Throws<CashierException>(() => new Cashier(cashDesk, cashDesk, reel, 1, null).PovtPrint(reprint, ticket, reel, Card.CreateInstance(AccessDb.NewCode()), (info, code) => { }));
-            Assert.Equal(Belvinix.Core.Properties.Resources.Cashier_Bad, refusal.Message);
+            var blank = Card.CreateInstance(AccessDb.NewCode());
+            blank.MediaType = media;
+            ReturnInfo printed = null;
+            new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null).PovtPrint(reprint, ticket, reel, blank, (info, code) => printed = info);
+            Assert.Equal(new object[] { StockName.Facility, 50m }, new object[] { printed.Stock.StockType, printed.Amount });
+            Assert.Equal(guest.Id, tickets.Select(reel.Set, 2).Owner.Id);
+            Assert.Equal(card.Code, DefectAccessor.CreateInstance().Select(reel.Set, 1).CardCode);
 
             var spoilt = Stock.CreateInstance<DefectReason>();
             spoilt.Name = "Замят";
             spoilt.Action = CounterAction.Subtract;
             DefectReasonAccessor.CreateInstance().Insert(spoilt);
-            new Cashier(cashDesk, cashDesk, reel, 1, null).PovtPrint(spoilt, ticket, reel, null, null);
-            Assert.Equal(card.Code, DefectAccessor.CreateInstance().Select(reel.Set, 1).CardCode);
-            Assert.Equal(3, StrictTicketReelAccessor.CreateInstance().SelectByKey(reel.Id).Position);
+            new Cashier(desk.CashDesk, desk.CashDesk, reel, 1, null).PovtPrint(spoilt, tickets.Select(reel.Set, 2), reel, null, null);
+            Assert.Equal(blank.Code, DefectAccessor.CreateInstance().Select(reel.Set, 2).CardCode);
+            Assert.Equal(4, StrictTicketReelAccessor.CreateInstance().SelectByKey(reel.Id).Position);
         }
 
         /// <summary>
