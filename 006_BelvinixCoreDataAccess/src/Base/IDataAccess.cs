@@ -342,11 +342,7 @@ namespace Belvinix.Core.Data.Access.Base {
                     "Тип: " + type.FullName + " не унаследован от TypableStockBase, ITimeable");
             }
             base.DoUploadInternal(db, list, type);
-            IList clossingResults = list;
-            List<TimePattern> timePatterns = _timePatternAccessor.SelectAll(db);
-            // Links each loaded object to its TimePattern by matching keys in memory; objects are
-            // filled in place.
-            RelationsHelper.MapResultSets(db.MappingSchema, new object[] {typeof(P), clossingResults, typeof(TimePattern), timePatterns});
+            MapTimePatterns(db, list);
         }
 
         /// <summary>
@@ -355,7 +351,15 @@ namespace Belvinix.Core.Data.Access.Base {
         protected override void DoUploadInternal(DbManager db, object obj)
         {
             base.DoUploadInternal(db, obj);
-            RelationsHelper.MapResultSets(db.MappingSchema, new object[] {typeof(P), new ArrayList {obj}, typeof(TimePattern), _timePatternAccessor.SelectAll(db)});
+            MapTimePatterns(db, new ArrayList {obj});
+        }
+
+        private static void MapTimePatterns(DbManager db, IList clossingResults)
+        {
+            List<TimePattern> timePatterns = _timePatternAccessor.SelectAll(db);
+            // Links each loaded object to its TimePattern by matching keys in memory; objects are
+            // filled in place.
+            RelationsHelper.MapResultSets(db.MappingSchema, new object[] {typeof(P), clossingResults, typeof(TimePattern), timePatterns});
         }
         
     }

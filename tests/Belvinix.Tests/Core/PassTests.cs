@@ -238,14 +238,7 @@ namespace Belvinix.Tests.Core
             accessor.Insert(controller);
             reader.RootId = controller.Id;
             accessor.Insert(reader);
-            reader = accessor.SelectAll<Reader>().Single(r => r.Id == reader.Id);
-            var pass = new UnifiedPass(reader, card, time);
-            pass.PassContext = _controller.GetPassContext(pass);
-            pass.CurrAction = UPassAction.Begin;
-            _controller.TryAccess(pass);
-            pass.CurrAction |= UPassAction.End;
-            _controller.TryAccess(pass);
-            return pass.Accessed;
+            return Pass(_controller, accessor.SelectAll<Reader>().Single(r => r.Id == reader.Id), card, time);
         }
 
         [Theory]
