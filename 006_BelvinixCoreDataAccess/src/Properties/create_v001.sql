@@ -405,6 +405,12 @@ CREATE TABLE IF NOT EXISTS BookingSpan (
     SpanTo                       timestamp NULL
 );
 
+CREATE TABLE IF NOT EXISTS BookingSpanTag (
+    Amount                       numeric(19,4) NULL,
+    BookingSpanId                integer NULL,
+    TagId                        integer NULL
+);
+
 CREATE TABLE IF NOT EXISTS Calendar (
     CalendarId                   serial PRIMARY KEY,
     "End"                        timestamp NULL,

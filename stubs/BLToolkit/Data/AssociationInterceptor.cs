@@ -24,7 +24,9 @@ namespace BLToolkit.Data
 
 		protected override Expression VisitMember(MemberExpression node)
 		{
-			var nested = node.Expression as MemberExpression;
+			// (through a second association the key of the object is a path property of its generated class, written by
+			// PathKeyInterceptor: ((BookingSpan)_.BookingSpan).$BookingId of _.BookingSpan.Booking.Id)
+			var nested = (node.Expression != null && node.Expression.NodeType == ExpressionType.Convert ? ((UnaryExpression)node.Expression).Operand : node.Expression) as MemberExpression;
 			var keys   = nested == null || nested.Expression == null || nested.Expression.Type.IsAbstract ? null
 				: (AssociationAttribute)System.Attribute.GetCustomAttribute(nested.Member, typeof(AssociationAttribute), true);
 			if (keys == null || keys.ThisKey == null || keys.OtherKey == null || node.Member.Name == keys.OtherKey

@@ -456,6 +456,31 @@ namespace Belvinix.Tests.CashDesk
             Assert.Equal(line == "locker" ? 930 : line == "insurance" ? 960 : 1000, client.Money.Amount);
         }
 
+        /// <summary>A locker rented through the seller and given back is rented again to another client (its booking found by the locker).</summary>
+        [Fact]
+        public void ReturnedLockerIsRentedAgain()
+        {
+            var desk = new Desk();
+            var locker = Stock.CreateInstance<Locker>();
+            locker.Resource = Save(Stock.CreateInstance<LockerType>(), "Шкафчик");
+            locker.Amount = 2;
+            AdminDb.Tariff(locker.Resource, 70);
+            var cashDesk = desk.With(locker);
+            var seller = new SellActionsControllerBase();
+            for (var i = 0; i < 2; i++)
+            {
+                var client = desk.ClientCard(1000).Owner;
+                var dt = DateTime.Now;
+                var pc = PriceManager.Instance.InitPriceContext(locker.Resource, null, null, 1, dt, dt, dt, client);
+                var span = seller.SellResource(client, cashDesk, cashDesk.FindFirst<Locker>(), pc, PriceManager.Instance.Calculate(pc), dt, null, null, null);
+                client = SuperAccountAccessor.CreateInstance().SelectByKey(client.Id);
+                Assert.Equal(930, client.Money.Amount);
+
+                seller.ReturnResource(client, cashDesk, cashDesk.FindFirst<Locker>(), 0, span, DateTime.Now);
+                Assert.Equal(0, SuperAccountAccessor.CreateInstance().SelectByKey(client.Id).FindFirst<Locker>().Amount);
+            }
+        }
+
         /// <summary>The client's entry to the paid zone, a line of the receipt.</summary>
         static void Enter(Cashier cashier, Card card, PaidZone zone)
         {
