@@ -41,11 +41,13 @@ namespace BLToolkit.Data
 		// Identifiers are written unquoted (PostgreSQL folds them to lower case, as in the code's own SQL), quoted only
 		// where PostgreSQL needs it (reserved words such as "Group"). The connections take no part in an ambient
 		// System.Transactions transaction (Mono's WCF leaves one on the thread): the code uses DbManager's own transactions.
+		// LINQ comparisons keep SQL's NULLs (a NULL column equals and differs from no value), a null parameter is IS NULL.
 		static DataOptions OptionsFor(string connectionString)
 		{
 			return new DataOptions()
 				.UsePostgreSQL(new NpgsqlConnectionStringBuilder(connectionString) { Enlist = false }.ConnectionString, o => new LinqToDB.DataProvider.PostgreSQL.PostgreSQLOptions(o.BulkCopyType, o.NormalizeTimestampData, LinqToDB.DataProvider.PostgreSQL.PostgreSQLIdentifierQuoteMode.Needed))
 				.UseMappingSchema(Mapping.MappingSchema.Default)
+				.UseCompareNulls(CompareNulls.LikeSqlExceptParameters)
 				.UseInterceptor(new ObjectFactoryInterceptor())
 				.UseInterceptor(new AbstractTypeInterceptor())
 				.UseInterceptor(new PathKeyInterceptor())

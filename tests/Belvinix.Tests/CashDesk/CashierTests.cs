@@ -527,6 +527,23 @@ namespace Belvinix.Tests.CashDesk
             Assert.Contains(card.Code + ";", JackpotHelper.DoCardRegistry(ALVITIA.Common.CardStuff.CodeConvert.None, "Код", "Имя", ";").ToString());
         }
 
+        /// <summary>The jackpot export pays the debts of the clients with an external id and leaves a debtor without one alone.</summary>
+        [Fact]
+        public void JackpotExportTakesDebtorsWithAnExternalId()
+        {
+            var desk = new Desk();
+            var withId = desk.ClientCard(-50).Owner;
+            withId.ExternalId = "J" + withId.Id;
+            SuperAccountAccessor.CreateInstance().Update(withId);
+            var withoutId = desk.ClientCard(-30).Owner;
+
+            var payData = JackpotHelper.DoExport(desk.CashDesk, new ALVITIA.Common.Log.SimpleLogger(), false, ALVITIA.Common.CardStuff.CodeConvert.None);
+
+            Assert.Equal(50, payData.PayEntries.Single(e => e.ExternalId == withId.ExternalId).Amount);
+            Assert.DoesNotContain(payData.PayEntries, e => string.IsNullOrEmpty(e.ExternalId));
+            Assert.Equal(-30, SuperAccountAccessor.CreateInstance().SelectByKey(withoutId.Id).Money.Amount);
+        }
+
         public class LicensedSale : System.MarshalByRefObject
         {
             /// <summary>A top-up at a desk whose program found a licence server: [the refusal, the deposit after it].</summary>
