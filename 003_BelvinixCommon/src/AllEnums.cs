@@ -265,10 +265,13 @@ namespace Belvinix.Common
         Exception = Fail,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
         FailIfNotEnough = Fail,
+        /// <summary>
+        /// The rental's policy: a shortfall is left to the cashier call when the order closes, not cut while the order's stack is built.
+        /// </summary>
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
-        Deny = Fail,
+        Deny = 20,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
-        Forbid = Fail,
+        Forbid = Deny,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Ignore")]
         PayAnyway = Ignore,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "TakeAll")]

@@ -111,13 +111,14 @@ namespace Belvinix.Core.MeansOfPay
 		}
 
 		/// <summary>
-		/// Политики, при которых нехватка денег не отсекается: платить в любом случае, в долг, или уже проверенные выше.
+		/// Политики, при которых нехватка денег не отсекается: платить в любом случае, в долг, уже проверенные выше,
+		/// или отказ проката (Deny), чью нехватку при закрытии заказа просят у кассира.
 		/// </summary>
 		private static bool AllowsShortage(MoneyNotEnoughPolitics policy)
 		{
 			return policy == MoneyNotEnoughPolitics.Ignore || policy == MoneyNotEnoughPolitics.Enable
 				|| policy == MoneyNotEnoughPolitics.AddRetail || policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStock
-				|| policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStockWithEnoughException;
+				|| policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStockWithEnoughException || policy == MoneyNotEnoughPolitics.Deny;
 		}
 	}
 }

@@ -29,6 +29,7 @@ namespace Belvinix.Tests.Core
         {
             public event EventHandler<ExternalStringEventArgs> CodeInput;
             public readonly List<string> Shown = new List<string>();
+            public readonly List<decimal> CashierCalls = new List<decimal>();
             public void Scan(Guid id, string code) { CodeInput(this, new ExternalStringEventArgs(id, code)); }
             public void CommandShowMessage(Guid instanceId, MainLogicMessage message) { Shown.Add(message.Message); }
             public void CommandShowInventoryInfo(Guid instanceId, InventoryDesc inventory) { Shown.Add(inventory.ToString()); }
@@ -38,7 +39,7 @@ namespace Belvinix.Tests.Core
             public void CommandPrintContract(Guid instanceId, ClientDesc client) { }
             public void CommandHideOrder(Guid instanceId) { }
             public void CommandShowAutohirizedContext(Guid instanceId, string procatServiceName) { }
-            public void CommandCallCashier(Guid instanceId, int clientId, int currencyId, decimal amount, bool clientHasMoneyForPledge) { }
+            public void CommandCallCashier(Guid instanceId, int clientId, int currencyId, decimal amount, bool clientHasMoneyForPledge) { CashierCalls.Add(amount); }
             public void CommandPrintPays(Guid instanceId, ClientPayData data) { }
         }
 
@@ -124,6 +125,29 @@ namespace Belvinix.Tests.Core
             Assert.Equal(700m, Money(card));
             Assert.NotNull(Assert.Single(OrderAccessor.DetailAccessor.CreateInstance().SelectDetailsForClient(client.Id)).ReturnTime);
             Assert.Null(StoredPledgeController.GetActive(client));
+        }
+
+        /// <summary>
+        /// A return that the client's deposit does not cover (100 for the tariff's 300) calls the cashier for the shortfall and
+        /// waits for him; after his top-up he allows the order, which closes with the skis back and the tariff paid.
+        /// </summary>
+        [Fact]
+        public void ShortReturnCallsTheCashierAndClosesAfterHisTopUp()
+        {
+            _logic.IsCashierWaitingAllowed = true;
+            var card = Client(100m);
+            var client = SuperAccountAccessor.CreateInstance().GetClient(card);
+            Scan(card, _skis.Code, _point.Code);
+
+            Scan(card, _skis.Code, _point.Code);
+            Assert.Equal(new[] { 200m }, _desk.CashierCalls);
+            Assert.Equal(client.Id, SkisOwner());
+
+            new SellActionsControllerBase().SellMoney(200m, _point, client);
+            Scan(ProcatMainLogicCode.CommandCashierAllow);
+            Assert.Equal(_point.SuperAccount.Id, SkisOwner());
+            Assert.Equal(0m, Money(card));
+            Assert.NotNull(Assert.Single(OrderAccessor.DetailAccessor.CreateInstance().SelectDetailsForClient(client.Id)).ReturnTime);
         }
 
         /// <summary>

@@ -484,7 +484,7 @@ namespace Belvinix.Core.Composite.Procat
 
             detail.ReturnTime = operationTime;
 
-            // Payment is refused when the client does not have enough money.
+            // A shortfall of money is left to the cashier call when the order closes.
             ClientPayActivity.ClientPay(
                 ts, operationTime, timeFrom, procatService, client, pc, ps, discountOwner, spDiscount, clientDiscount,
                 DiscountSource.Procat, discountAmount, mixPay.CanAddBonus, mixPay.BonusAmountToAdd, mixPay.BonusAmountToPay,
