@@ -87,6 +87,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
 
             context.StopExtensions = true;
             base.CalculatePrice(tariffExtension, tariff, context, price);
+            price.Details.ForEach(d => d.Interval = d.Interval ?? Interval);
         }
     }
 }

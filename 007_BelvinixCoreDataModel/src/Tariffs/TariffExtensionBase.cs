@@ -142,6 +142,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
                 price.Allow = ext.Allow;
                 price.Amount = Math.Max(ext.Min, ext.Max > 0 ? Math.Min(ext.Amount * ext.Coeff, ext.Max) : ext.Amount * ext.Coeff);
                 price.Overdraft = ext.Overdraft;
+                price.Details.Add(new PriceStack.Entry { Count = context.Count, Amount = price.Amount, AttendantAmount = ext.AttendantAmount });
                 return;
             }
 
@@ -157,6 +158,8 @@ namespace Belvinix.Core.Data.Model.Tariffs
                     price.Allow = branch.Allow;
                     price.Amount = branch.Amount;
                     price.Overdraft = branch.Overdraft;
+                    price.Details.Clear();
+                    price.Details.AddRange(branch.Details);
                 }
                 if (context.StopExtensions)
                     break;

@@ -4,6 +4,7 @@ using System.Linq;
 using Belvinix.Common;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
+using Belvinix.Core.Data.Access.Helpers;
 using Belvinix.Core.Data.Model.Abonements;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
@@ -12,8 +13,11 @@ using Belvinix.Core.Data.Model.Hardware;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.PaidZones;
 using Belvinix.Core.Data.Model.PlaceBooking;
+using Belvinix.Core.Data.Model.ScheduleObjects;
 using Belvinix.Core.Data.Model.ServicePoints;
+using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Data.Model.Ticket;
+using Belvinix.Core.Helpers;
 using Belvinix.Tests.DataAccess;
 using ALVITIA.Common.Log;
 using BLToolkit.Reflection;
@@ -147,20 +151,12 @@ namespace Belvinix.Tests.Core
         [InlineData(PayMeans.CountTicket, PayMeans.Abonement)]
         public void LiftIsPaidWithThePassOrTicketTheServiceProcedureNamesFirst(PayMeans first, PayMeans second)
         {
-            var day = TypeAccessor<TimePattern.FromSell>.CreateInstance();
-            day.Name = "Сутки";
-            day.Duration = 24 * 60;
-            TimePatternAccessor.CreateInstance().Insert(day);
-            var abonementType = AbonementType.CreateInstance();
-            abonementType.Name = "Сезонный";
-            abonementType.TimePattern = day;
-            AbonementTypeAccessor.CreateInstance().Insert(abonementType);
+            var abonementType = DayPass();
             var ticketType = Stock.CreateInstance<CountTicketType>();
             ticketType.Name = "Десять подъёмов";
-            ticketType.TimePattern = day;
+            ticketType.TimePattern = abonementType.TimePattern;
             ticketType.MaxTimes = 10;
             CoreDb.Save(ticketType);
-            CoreDb.Tariff(abonementType, 300m);
             CoreDb.Tariff(ticketType, 200m);
             CoreDb.Tariff(_lift, 1m, abonementType);
             CoreDb.Tariff(_lift, 1m, ticketType);
@@ -179,6 +175,79 @@ namespace Belvinix.Tests.Core
             Assert.Equal(first == PayMeans.Abonement ? 9m : 10m, Amount<Abonement>(card));
             Assert.Equal(first == PayMeans.CountTicket ? 9m : 10m, Amount<CountTicket>(card));
             Assert.True(SuperAccountAccessor.CreateInstance().GetClient(card).FindFirst<Abonement>().End < DateTime.Now.AddDays(2));
+        }
+
+        /// <summary>A season pass type running for a day from its sale, sold for money.</summary>
+        static AbonementType DayPass()
+        {
+            var day = TypeAccessor<TimePattern.FromSell>.CreateInstance();
+            day.Name = "Сутки";
+            day.Duration = 24 * 60;
+            TimePatternAccessor.CreateInstance().Insert(day);
+            var abonementType = AbonementType.CreateInstance();
+            abonementType.Name = "Сезонный";
+            abonementType.TimePattern = day;
+            AbonementTypeAccessor.CreateInstance().Insert(abonementType);
+            CoreDb.Tariff(abonementType, 300m);
+            return abonementType;
+        }
+
+        /// <summary>
+        /// A client with 500 of money and a day pass of 10 sold at the turnstile; the zone is paid with the pass by a
+        /// schedule tariff (one interval over the day): 1 a stay, one attendant let in with the client.
+        /// </summary>
+        string PassHolder()
+        {
+            var abonementType = DayPass();
+            var schedule = Stock.CreateInstance<Schedule>();
+            schedule.Name = "Весь день";
+            schedule.TimingIntervals.Append(24 * 60, 60);
+            ScheduleAccessor.CreateInstance().Insert(schedule);
+            var tariff = Stock.CreateInstance<BaseTariff>();
+            tariff.Good = _zone;
+            tariff.PayRight = abonementType;
+            TariffExtensionBuilder.ScheduleExtension(tariff, schedule);
+            tariff.Extension[0].Allow = true;
+            tariff.Extension[0].Amount = 1m;
+            tariff.Extension[0].AttendantAmount = 1m;
+            BaseTariffAccessor.CreateInstance().Insert(tariff);
+            var turnstile = CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет абонементов", CoreDb.Currency, _zone, abonementType);
+            _controller.SetServicePoint(turnstile.Id);
+            var card = Client(500m);
+            new SellActionsControllerBase().SellAbonement(abonementType, new List<TimingSchedule>(), 10, turnstile, SuperAccountAccessor.CreateInstance().GetClient(card), DateTime.Now);
+            return card;
+        }
+
+        /// <summary>
+        /// The pass holder and the attendant the zone's pass tariff lets in with the holder go in and out; the stay is paid
+        /// from the pass, the deposit is left as it was.
+        /// </summary>
+        [Fact]
+        public void PassPaysTheZoneStayAndTheAttendantGoesInWithTheHolder()
+        {
+            var card = PassHolder();
+
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-30)));
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-29)));
+            Assert.Equal(2m, Amount<PaidZoneVisit>(card));
+            Assert.True(Pass(card, EntryType.Exit, DateTime.Now.AddMinutes(-1)));
+            Assert.True(Pass(card, EntryType.Exit, DateTime.Now));
+            Assert.Equal(0m, Amount<PaidZoneVisit>(card));
+            Assert.Equal(500m, Amount<Money>(card));
+            Assert.Equal(9m, Amount<Abonement>(card));
+        }
+
+        /// <summary>The pass holder's information (as a display shows it): the zone's price for an hour is paid from the pass,
+        /// and the zone is listed with what the pass leaves.</summary>
+        [Fact]
+        public void PassHoldersInformationShowsTheZonePaidFromThePass()
+        {
+            var client = SuperAccountAccessor.CreateInstance().GetClient(PassHolder());
+            TimableView view;
+
+            InfoHelper.GetPrice(client, _zone, DateTime.Now, DateTime.Now.AddHours(1), out view);
+            Assert.Equal(new[] { 1m, 9m }, new[] { view.AbonementPayed, view.AmountLeft });
+            Assert.Equal(10m, InfoHelper.GetTimableViews(client, DateTime.Now, 60).Single(v => v.CategoryId == _zone.Id).AmountLeft);
         }
 
         /// <summary>
