@@ -189,6 +189,38 @@ namespace Belvinix.Core.Data.Access.Helpers
             return new ReturnInfo[] { retinf };
         }
 
+        private static IEnumerable<ReturnInfo> GetReturnInfoInatance(DbManager db, SuperAccount sa, CountGood countGood)
+        {
+            LinqToDB.ITable<TransactionDetail> tds = db.GetTable<TransactionDetail>();
+            // One entry per sale: the detail that moved the good onto this account paired with the
+            // Money detail of the same master transaction, at the price of one unit (the desk
+            // takes one unit back).
+            var sells = (from good in tds
+                         join pay in tds on good.MasterTransactionId equals pay.MasterTransactionId
+                         where pay.StockInfoFrom.StockType == StockName.Money
+                             && good.SuperAccountIdTo == sa.Id
+                             && good.StockInfoTo.Id == countGood.Id
+                         orderby pay.MasterTransaction.TransTime, good.MasterTransactionId
+                         select new
+                             {
+                                 Count = good.Amount,
+                                 Amount = pay.Amount,
+                                 CheckDetailId = pay.MasterTransaction.CheckDetailId,
+                                 TransTime = pay.MasterTransaction.TransTime,
+                             }).ToList();
+            // Only as many sales as units the client still holds, the latest ones.
+            return sells.Skip(Math.Max(0, sells.Count - (int)countGood.Amount)).Select(s => new ReturnInfo(countGood)
+                {
+                    Category = countGood.StockCategory,
+                    Amount = s.Amount / s.Count,
+                    SellTime = s.TransTime,
+                    CheckDetailId = s.CheckDetailId,
+                    OneAmount = true,
+                    Checked = true,
+                    BuyCounter = 1,
+                }).ToList();
+        }
+
         public static ReturnInfo GetReturnInfo(DbManager db, SuperAccount sa, AccountStock a)
         {
             return GetReturnInfoInatance(db, sa, a).FirstOrDefault();

@@ -317,6 +317,37 @@ namespace Belvinix.Tests.CashDesk
         }
 
         /// <summary>
+        /// The return list of a client with a season pass and a counted good bought from the deposit in two sales (180, then
+        /// 200): the pass and one line per sale at its price; the desk takes the first one back, paying its price onto the deposit,
+        /// and the later sale stays listed.
+        /// </summary>
+        [Fact]
+        public void CountGoodBoughtTwiceIsListedPerSaleAndReturned()
+        {
+            var desk = new Desk();
+            var cashDesk = desk.WithGood();
+            var card = desk.ClientCard(1000);
+            var cashier = new Cashier(cashDesk, cashDesk, null, 1, null);
+            cashier.AddTovar(120, cashDesk.FindFirst<AbonementTypeStock>(), card);
+            cashier.Sell(card.Owner, null, 0, 0);
+            GoodLine(cashDesk, card, 180).Sell(card.Owner, null, 0, 0);
+            GoodLine(cashDesk, card, 200).Sell(card.Owner, null, 0, 0);
+
+            var infos = ReturnHelper.GetReturnInfo(Desk.Load(card).Owner);
+            Assert.IsAssignableFrom<Abonement>(infos[0].Stock);
+            var goods = infos.Where(i => i.Stock is CountGood).ToList();
+            Assert.Equal(new[] { 180m, 200m }, goods.Select(i => i.Amount));
+            cashier = new Cashier(cashDesk, cashDesk, null, 1, null);
+            cashier.AddCheckEntry(goods[0]).ToAccount = true;
+            cashier.Return();
+
+            var client = Desk.Load(card).Owner;
+            Assert.Equal(1000 - Desk.AbonementPrice - 200, client.Money.Amount);
+            Assert.Equal(1, client.FindFirst<CountGood>().Amount);
+            Assert.Equal(200m, ReturnHelper.GetReturnInfo(client).Single(i => i.Stock is CountGood).Amount);
+        }
+
+        /// <summary>
         /// One client pays onto another's deposit from his own (a receipt with an extra payer): the posting engine moves the
         /// money when it is there and refuses the whole receipt when the payer's deposit is short.
         /// </summary>
