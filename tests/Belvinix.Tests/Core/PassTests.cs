@@ -116,7 +116,7 @@ namespace Belvinix.Tests.Core
             Assert.True(Pass(card, EntryType.Exit, DateTime.Now));
             var client = SuperAccountAccessor.CreateInstance().GetClient(card).Id;
             Func<Belvinix.Core.Data.Access.Reports.Client.ClientTransactionAccessor> reports = Belvinix.Core.Data.Access.Reports.Client.ClientTransactionAccessor.CreateInstance;
-            DateTime from = DateTime.Today, to = from.AddDays(1);
+            DateTime from = DateTime.Today.AddDays(-1), to = DateTime.Today.AddDays(1);
 
             var visit = reports().ClientPaidZoneVisit(client, from, to).Rows.Cast<System.Data.DataRow>().Single();
             Assert.Equal(_zone.Id, visit["ZoneId"]);
