@@ -265,13 +265,10 @@ namespace Belvinix.Common
         Exception = Fail,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
         FailIfNotEnough = Fail,
-        /// <summary>
-        /// The rental's policy: a shortfall is left to the cashier call when the order closes, not cut while the order's stack is built.
-        /// </summary>
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
-        Deny = 20,
+        Deny = Fail,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Fail")]
-        Forbid = Deny,
+        Forbid = Fail,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "Ignore")]
         PayAnyway = Ignore,
         [Caption(typeof(MoneyNotEnoughPoliticsCaptions), "TakeAll")]

@@ -399,7 +399,8 @@ namespace Belvinix.Core.Helpers
 
 					TimableView view2 = new TimableView
 					{
-						AccountStockId = visit.Id
+						AccountStockId = visit.Id,
+						CategoryId = paidZone.Id
 					};
                     view2.Name = cultureMatching ? paidZone.Name : paidZone.GetLocalizedOrDefaultName(cultureInfo);
 					view2.From = visitEnter;

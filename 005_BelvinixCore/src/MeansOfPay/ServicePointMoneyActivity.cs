@@ -6,6 +6,7 @@ using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.Seller;
+using Belvinix.Core.Data.Model.ServicePoints;
 using Belvinix.Core.Data.Model.ServicePoints.Base;
 using Belvinix.Core.Data.Model.Tariffs;
 using Belvinix.Core.Transaction;
@@ -81,8 +82,9 @@ namespace Belvinix.Core.MeansOfPay
 			}
 
 			// Терминатор: деньги клиента (с учётом стека и овердрафта) не уходят в минус, кроме политик, которые это
-			// разрешают; «списать всё» снимает, что есть, остальные отказывают.
-			if (isFromClient && amountToTake != 0 && !AllowsShortage(policy))
+			// разрешают; «списать всё» снимает, что есть, остальные отказывают. На точке проката нехватку при закрытии
+			// заказа просят у кассира (CalcCashierCall), здесь она не отсекается.
+			if (isFromClient && amountToTake != 0 && !(servicePoint is ProcatService) && !AllowsShortage(policy))
 			{
 				try
 				{
@@ -111,14 +113,13 @@ namespace Belvinix.Core.MeansOfPay
 		}
 
 		/// <summary>
-		/// Политики, при которых нехватка денег не отсекается: платить в любом случае, в долг, уже проверенные выше,
-		/// или отказ проката (Deny), чью нехватку при закрытии заказа просят у кассира.
+		/// Политики, при которых нехватка денег не отсекается: платить в любом случае, в долг, или уже проверенные выше.
 		/// </summary>
 		private static bool AllowsShortage(MoneyNotEnoughPolitics policy)
 		{
 			return policy == MoneyNotEnoughPolitics.Ignore || policy == MoneyNotEnoughPolitics.Enable
 				|| policy == MoneyNotEnoughPolitics.AddRetail || policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStock
-				|| policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStockWithEnoughException || policy == MoneyNotEnoughPolitics.Deny;
+				|| policy == MoneyNotEnoughPolitics.TakeAvailableFormSpStockWithEnoughException;
 		}
 	}
 }

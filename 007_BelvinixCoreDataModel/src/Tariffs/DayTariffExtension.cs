@@ -1,3 +1,4 @@
+using System.Linq;
 using Belvinix.Core.Data.Model.ScheduleObjects;
 using BLToolkit.Mapping;
 
@@ -87,7 +88,11 @@ namespace Belvinix.Core.Data.Model.Tariffs
 
             context.StopExtensions = true;
             base.CalculatePrice(tariffExtension, tariff, context, price);
-            price.Details.ForEach(d => d.Interval = d.Interval ?? Interval);
+            foreach (var d in price.Details.Where(d => d.Interval == null))
+            {
+                d.Interval = Interval;
+                d.PriceItem.TimingInterval = Interval;
+            }
         }
     }
 }

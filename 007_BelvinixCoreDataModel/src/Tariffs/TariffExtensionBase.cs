@@ -123,12 +123,89 @@ namespace Belvinix.Core.Data.Model.Tariffs
             get { return string.Format(Properties.Resources.TariffExtensionBase_Description_Price, Amount); }
         }
 
-        /// <summary>Рассчитать стоимость по ветке этого расширения</summary>
+        /// <summary>Рассчитать стоимость по ветке этого расширения; корень дерева считает и повременную цену периода</summary>
         public void Calculate(TariffExtensionBase ext, BaseTariff tariff, PriceContext context, PriceStack price)
         {
             if (!Enabled)
                 return;
             CalculatePrice(ext ?? this, tariff, context, price);
+            if (ParentId == null)
+                CalculateTime(tariff, context, price);
+        }
+
+        /// <summary>
+        /// Повременная цена (количество 0 за период): минуты от From + FromShift до To, разбитые по интервалам расписания,
+        /// в которые они попадают; по строке на отрезок (минуты, сумма по шагам интервала). Период, целиком покрытый
+        /// сдвигом (оплаченный абонементами), ничего не стоит. Цена с количеством и тариф без расписания остаются как есть
+        /// </summary>
+        private void CalculateTime(BaseTariff tariff, PriceContext context, PriceStack price)
+        {
+            context.IsTiming = context.IsTimeMarksSet = false;
+            var from = context.From + context.FromShift;
+            if (context.Count != 0 || context.From >= context.To)
+                return;
+            if (from >= context.To)
+            {
+                price.Amount = 0;
+                price.Details.ForEach(d => d.Amount = 0);
+                return;
+            }
+            if (price.Details.All(d => d.Interval == null))
+                return;
+
+            var time = context.Time;
+            var lines = new List<PriceStack.Entry>();
+            var allow = true;
+            while (allow && from < context.To)
+            {
+                context.Time = from;
+                var piece = PriceStack.CreateInstance(false, 0);
+                CalculatePrice(this, tariff, context, piece);
+                var line = piece.Details.LastOrDefault();
+                allow = piece.Allow && line != null && line.Interval != null;
+                if (!allow)
+                    break;
+                var to = from.Date.AddMinutes(Math.Min(line.Interval.End, 24 * 60));
+                to = to < context.To ? to : context.To;
+                // Интервал, продолжающийся за полночь (тот же интервал следующих суток), остаётся одной строкой
+                var last = lines.LastOrDefault();
+                if (last != null && Equals(last.Interval, line.Interval))
+                    line = last;
+                else
+                    lines.Add(line);
+                line.Count += (decimal)(to - from).TotalMinutes;
+                from = to;
+            }
+            context.Time = time;
+            lines.ForEach(l => l.Amount = StepsAmount(l.PriceItem, l.Count));
+
+            price.Allow = allow;
+            price.Amount = 0;
+            price.Details.Clear();
+            lines.ForEach(price.Add);
+            context.TotalMinutes = (int)Math.Round(lines.Sum(l => l.Count));
+            context.IsTiming = context.IsTimeMarksSet = true;
+        }
+
+        /// <summary>
+        /// Стоимость минут в интервале: целые шаги по цене шага (остаток не больше допуска Delta не берётся; шаг 0 - один раз
+        /// за интервал), в пределах Min/Max
+        /// </summary>
+        private static decimal StepsAmount(PriceItem item, decimal minutes)
+        {
+            var steps = 1m;
+            if (item.Step > 0)
+            {
+                steps = Math.Floor(minutes / item.Step);
+                if (minutes - steps * item.Step > item.Delta)
+                    steps++;
+            }
+            return Limit(item.Min, item.Max, steps * item.Amount);
+        }
+
+        private static decimal Limit(decimal min, decimal max, decimal amount)
+        {
+            return Math.Max(min, max > 0 ? Math.Min(amount, max) : amount);
         }
 
         /// <summary>
@@ -140,9 +217,14 @@ namespace Belvinix.Core.Data.Model.Tariffs
             if (ext.Extensions.Count == 0)
             {
                 price.Allow = ext.Allow;
-                price.Amount = Math.Max(ext.Min, ext.Max > 0 ? Math.Min(ext.Amount * ext.Coeff, ext.Max) : ext.Amount * ext.Coeff);
+                price.Amount = Limit(ext.Min, ext.Max, ext.Amount * ext.Coeff);
                 price.Overdraft = ext.Overdraft;
-                price.Details.Add(new PriceStack.Entry { Count = context.Count, Amount = price.Amount, AttendantAmount = ext.AttendantAmount });
+                // Позиция тарифа: цена листа (в интервале расписания - цена одного шага)
+                var item = PriceItem.CreateInstance();
+                item.Amount = ext.Amount * ext.Coeff;
+                item.Min = ext.Min;
+                item.Max = ext.Max;
+                price.Details.Add(new PriceStack.Entry { Count = context.Count, Amount = price.Amount, AttendantAmount = ext.AttendantAmount, PriceItem = item });
                 return;
             }
 

@@ -334,7 +334,7 @@ namespace Belvinix.Tests.CashDesk
             GoodLine(cashDesk, card, 200).Sell(card.Owner, null, 0, 0);
 
             var infos = ReturnHelper.GetReturnInfo(Desk.Load(card).Owner);
-            Assert.IsAssignableFrom<Abonement>(infos[0].Stock);
+            Assert.Contains(infos, i => i.Stock is Abonement);
             var goods = infos.Where(i => i.Stock is CountGood).ToList();
             Assert.Equal(new[] { 180m, 200m }, goods.Select(i => i.Amount));
             cashier = new Cashier(cashDesk, cashDesk, null, 1, null);

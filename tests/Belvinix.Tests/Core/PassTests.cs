@@ -178,7 +178,7 @@ namespace Belvinix.Tests.Core
         }
 
         /// <summary>A season pass type running for a day from its sale, sold for money.</summary>
-        static AbonementType DayPass()
+        static AbonementType DayPass(bool priced = true)
         {
             var day = TypeAccessor<TimePattern.FromSell>.CreateInstance();
             day.Name = "Сутки";
@@ -188,7 +188,8 @@ namespace Belvinix.Tests.Core
             abonementType.Name = "Сезонный";
             abonementType.TimePattern = day;
             AbonementTypeAccessor.CreateInstance().Insert(abonementType);
-            CoreDb.Tariff(abonementType, 300m);
+            if (priced)
+                CoreDb.Tariff(abonementType, 300m);
             return abonementType;
         }
 
@@ -199,23 +200,72 @@ namespace Belvinix.Tests.Core
         string PassHolder()
         {
             var abonementType = DayPass();
-            var schedule = Stock.CreateInstance<Schedule>();
-            schedule.Name = "Весь день";
-            schedule.TimingIntervals.Append(24 * 60, 60);
-            ScheduleAccessor.CreateInstance().Insert(schedule);
-            var tariff = Stock.CreateInstance<BaseTariff>();
-            tariff.Good = _zone;
-            tariff.PayRight = abonementType;
-            TariffExtensionBuilder.ScheduleExtension(tariff, schedule);
-            tariff.Extension[0].Allow = true;
-            tariff.Extension[0].Amount = 1m;
-            tariff.Extension[0].AttendantAmount = 1m;
-            BaseTariffAccessor.CreateInstance().Insert(tariff);
+            ScheduleTariff(_zone, abonementType, 60, 1m);
+            return PassHolder(abonementType, 10);
+        }
+
+        /// <summary>A client with 500 of money and a pass of the type given sold at a turnstile of the zone and the type.</summary>
+        string PassHolder(AbonementType abonementType, decimal amount)
+        {
             var turnstile = CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет абонементов", CoreDb.Currency, _zone, abonementType);
             _controller.SetServicePoint(turnstile.Id);
             var card = Client(500m);
-            new SellActionsControllerBase().SellAbonement(abonementType, new List<TimingSchedule>(), 10, turnstile, SuperAccountAccessor.CreateInstance().GetClient(card), DateTime.Now);
+            new SellActionsControllerBase().SellAbonement(abonementType, new List<TimingSchedule>(), amount, turnstile, SuperAccountAccessor.CreateInstance().GetClient(card), DateTime.Now);
             return card;
+        }
+
+        /// <summary>A schedule tariff of the good (one interval over the day): the price of a step of the minutes given, an
+        /// attendant let in for 1.</summary>
+        static void ScheduleTariff(Category good, PayMean payRight, int step, decimal amount)
+        {
+            var schedule = Stock.CreateInstance<Schedule>();
+            schedule.Name = "Весь день";
+            schedule.TimingIntervals.Append(24 * 60, step);
+            ScheduleAccessor.CreateInstance().Insert(schedule);
+            var tariff = Stock.CreateInstance<BaseTariff>();
+            tariff.Good = good;
+            tariff.PayRight = payRight;
+            TariffExtensionBuilder.ScheduleExtension(tariff, schedule);
+            tariff.Extension[0].Allow = true;
+            tariff.Extension[0].Amount = amount;
+            tariff.Extension[0].AttendantAmount = 1m;
+            BaseTariffAccessor.CreateInstance().Insert(tariff);
+        }
+
+        /// <summary>A zone of a schedule tariff (100 a step of 15 minutes): a stay of two steps costs twice one of one step.</summary>
+        [Fact]
+        public void ZoneStayOnAScheduleTariffCostsByItsSteps()
+        {
+            var zone = CoreDb.Category<PaidZone>("Сауна");
+            ScheduleTariff(zone, CoreDb.Currency, 15, 100m);
+            _controller.SetServicePoint(CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет сауны", CoreDb.Currency, zone).Id);
+            var cards = new[] { Client(500m), Client(500m) };
+
+            Assert.True(Pass(cards[0], EntryType.Entry, DateTime.Now.AddMinutes(-10), zone));
+            Assert.True(Pass(cards[1], EntryType.Entry, DateTime.Now.AddMinutes(-25), zone));
+            Assert.True(Pass(cards[0], EntryType.Exit, DateTime.Now, zone));
+            Assert.True(Pass(cards[1], EntryType.Exit, DateTime.Now, zone));
+
+            Assert.Equal(new[] { 400m, 300m }, cards.Select(Amount<Money>));
+        }
+
+        /// <summary>
+        /// A pass of 2 on the zone's schedule tariff (1 a step of 15 minutes) pays two whole steps of a stay of 40 minutes;
+        /// the money pays the rest from where the pass stops by the pass type's money tariff (100 a step).
+        /// </summary>
+        [Fact]
+        public void PassPaysItsWholeStepsAndTheMoneyTheRestOfTheStay()
+        {
+            var abonementType = DayPass(false);
+            ScheduleTariff(_zone, abonementType, 15, 1m);
+            ScheduleTariff(abonementType, CoreDb.Currency, 15, 100m);
+            var card = PassHolder(abonementType, 2);
+
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-40)));
+            Assert.True(Pass(card, EntryType.Exit, DateTime.Now));
+
+            Assert.Equal(0m, Amount<Abonement>(card));
+            Assert.Equal(400m, Amount<Money>(card));
         }
 
         /// <summary>
@@ -245,9 +295,20 @@ namespace Belvinix.Tests.Core
             var client = SuperAccountAccessor.CreateInstance().GetClient(PassHolder());
             TimableView view;
 
-            InfoHelper.GetPrice(client, _zone, DateTime.Now, DateTime.Now.AddHours(1), out view);
+            Assert.Equal(0m, InfoHelper.GetPrice(client, _zone, DateTime.Now, DateTime.Now.AddHours(1), out view));
             Assert.Equal(new[] { 1m, 9m }, new[] { view.AbonementPayed, view.AmountLeft });
             Assert.Equal(10m, InfoHelper.GetTimableViews(client, DateTime.Now, 60).Single(v => v.CategoryId == _zone.Id).AmountLeft);
+        }
+
+        /// <summary>A pass holder in the zone sees it listed once: the stay with what the pass leaves, no look-ahead row beside it.</summary>
+        [Fact]
+        public void PassHolderInTheZoneSeesItListedOnce()
+        {
+            var card = PassHolder();
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-30)));
+
+            var view = InfoHelper.GetTimableViews(SuperAccountAccessor.CreateInstance().GetClient(card), DateTime.Now, 60).Single(v => v.CategoryId == _zone.Id);
+            Assert.Equal(new[] { 1m, 9m }, new[] { view.AbonementPayed, view.AmountLeft });
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using Belvinix.Core.Data.Model.Insurance;
 using Belvinix.Core.Data.Model.MoneyStocks;
 using Belvinix.Core.Data.Model.SkiRules;
 using Belvinix.Common;
+using Belvinix.Common.Misc;
 using Belvinix.Tests.DataAccess;
 using BLToolkit.Data;
 using BLToolkit.Reflection;
@@ -68,6 +69,24 @@ namespace Belvinix.Tests.Core
             Assert.Equal(0m, client.Money.Amount);
             Assert.Equal(100m, client.FindFirst<Discount>().Amount);
             Assert.Equal(900m, CashDeskAccessor.CreateInstance().SelectByKey(desk.Id).FindFirst<Money>().Amount);
+        }
+
+        /// <summary>A desk whose policy for short money is Deny (or Forbid) refuses a pass the deposit does not cover, as Exception
+        /// does: nothing is sold or moved.</summary>
+        [Fact]
+        public void ShortSaleIsRefusedUnderTheDenyPolicy()
+        {
+            var pass = Pass("Абонемент на день", 350m);
+            var desk = CoreDb.Point(CashDeskAccessor.CreateInstance(), "Касса", CoreDb.Currency, pass);
+            var client = CoreDb.Client(desk, CoreDb.Category<CardMediaType>("Карта"), AccessDb.NewCode(), 150m);
+            var seller = new SellActionsControllerBase { AutoSellMoney = false, MoneyNotEnough = MoneyNotEnoughPolitics.Deny };
+
+            var error = Assert.Throws<ControllerException>(() => seller.SellAbonement(pass, null, 120, desk, client, DateTime.Now));
+            Assert.IsType<NotEnoughMoneyException>(error.InnerException);
+
+            client = SuperAccountAccessor.CreateInstance().SelectByKey(client.Id);
+            Assert.Empty(client.FindAll<Abonement>());
+            Assert.Equal(150m, client.Money.Amount);
         }
 
         /// <summary>An insurance (a category activated from the sale for a day) sold through the seller: paid onto the deposit and from it, the client holds it from now.</summary>

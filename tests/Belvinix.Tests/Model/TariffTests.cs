@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.ScheduleObjects;
 using Belvinix.Core.Data.Model.Tariffs;
@@ -76,6 +77,51 @@ namespace Belvinix.Tests.Model
 
             context.Tags.Clear();
             Assert.False(tariff.Calculate(context).Allow);
+        }
+
+        /// <summary>
+        /// A time price (count 0 over a period) on a schedule of two intervals: night to 10:00 at 100 a step of 60 minutes
+        /// (5 minutes over a step are let go), day at 80 a step of 30 minutes up to 160 at most. The minutes from From plus
+        /// the shift (the span passes paid) to To are priced in the interval each falls in, one line per interval; a
+        /// period the shift covers whole costs nothing.
+        /// </summary>
+        [Theory]
+        [InlineData(9 * 60, 10 * 60 + 50, 0, 260, 110)]
+        [InlineData(9 * 60, 11 * 60 + 30, 30, 260, 120)]
+        [InlineData(8 * 60, 9 * 60 + 4, 0, 100, 64)]
+        [InlineData(9 * 60, 9 * 60 + 30, 30, 0, null)]
+        public void ScheduleTariff_PricesTheMinutesOfThePeriodByTheStepsOfEachInterval(int from, int to, int shift, int amount, int? minutes)
+        {
+            var schedule = Stock.CreateInstance<Schedule>();
+            schedule.TimingIntervals.Append(10 * 60, 60, 5);
+            schedule.TimingIntervals.Append(14 * 60, 30, 0);
+            var tariff = Stock.CreateInstance<BaseTariff>();
+            foreach (var interval in new[] { Tuple.Create(0, 100m), Tuple.Create(1, 80m) })
+            {
+                var ext = TypeAccessor<ScheduleTariffExtension>.CreateInstance();
+                ext.Interval = schedule.TimingIntervals[interval.Item1];
+                ext.Allow = true;
+                ext.Amount = interval.Item2;
+                ext.Max = interval.Item1 == 1 ? 160m : 0m;
+                tariff.Extension.Add(ext);
+            }
+
+            var day = new DateTime(2026, 12, 19);
+            var context = TypeAccessor.CreateInstanceEx<PriceContext>();
+            context.Count = 0;
+            context.Calendar = Stock.CreateInstance<Calendar>();
+            context.From = context.Time = day.AddMinutes(from);
+            context.To = day.AddMinutes(to);
+            context.FromShift = TimeSpan.FromMinutes(shift);
+
+            var price = tariff.Calculate(context);
+            Assert.True(price.Allow);
+            Assert.Equal(amount, price.Amount);
+            if (minutes != null)
+                Assert.Equal(minutes, (int)price.Count);
+            Assert.Equal(price.Amount, price.Details.Sum(d => d.Amount));
+            if (shift == 0 && to > 10 * 60)
+                Assert.Equal(new[] { 60m, 50m }, price.Details.Select(d => d.Count));
         }
 
         [Fact]
