@@ -156,7 +156,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
             var time = context.Time;
             var lines = new List<PriceStack.Entry>();
             var allow = true;
-            while (allow && from < context.To)
+            while (from < context.To)
             {
                 context.Time = from;
                 var piece = PriceStack.CreateInstance(false, 0);
