@@ -275,7 +275,7 @@ namespace Belvinix.Core.Data.Access
                         context.Pay.Name));
             if (baseTariff == null)
                 return null;
-            // The period end is saved because time stops widen context.To in place; the finally
+            // The period end is saved because time stops cut context.To in place; the finally
             // block restores it even if the tariff throws, so the caller's context keeps its
             // original period.
             DateTime curEndTime = context.To;
@@ -290,11 +290,10 @@ namespace Belvinix.Core.Data.Access
                                              context.To, context.Good.StockType, context.Good.Id);
                     spans = spans.Concat(spans2);
                 }
-                // The summed booked and client spans extend the end, e.g. 10:00 to 11:00 with 15
-                // minutes of stops prices to 11:15; a negative sum is clamped so the end never
-                // goes before the start.
+                // The summed booked and client spans are taken off the end, e.g. 10:00 to 11:00
+                // with 15 minutes of stops prices to 10:45; the end never goes before the start.
                 TimeSpan sumSpan = BookingSpan.GetSumSpan(spans, context.From, context.To);
-                context.To = context.To.Add(sumSpan);
+                context.To = context.To.Subtract(sumSpan);
                 context.To = context.To < context.From ? context.From : context.To;
             }
             try

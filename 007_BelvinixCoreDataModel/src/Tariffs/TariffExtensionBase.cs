@@ -134,9 +134,10 @@ namespace Belvinix.Core.Data.Model.Tariffs
         }
 
         /// <summary>
-        /// Повременная цена (количество 0 за период): минуты от From + FromShift до To, разбитые по интервалам расписания,
-        /// в которые они попадают; по строке на интервал (минуты, сумма по шагам интервала). Период, целиком покрытый
-        /// сдвигом (оплаченный абонементами), ничего не стоит. Цена с количеством и тариф без расписания остаются как есть
+        /// Повременная цена (количество 0 за период): её количество - минуты от From + FromShift до To; по расписанию они
+        /// разбиваются по интервалам, в которые попадают, по строке на интервал (минуты, сумма по шагам интервала). Период,
+        /// целиком покрытый сдвигом (оплаченный абонементами), ничего не стоит. Цена с количеством остаётся как есть, тариф
+        /// без расписания - со своей суммой
         /// </summary>
         private void CalculateTime(BaseTariff tariff, PriceContext context, PriceStack price)
         {
@@ -144,6 +145,8 @@ namespace Belvinix.Core.Data.Model.Tariffs
             var from = context.From + context.FromShift;
             if (context.Count != 0 || context.From >= context.To)
                 return;
+            context.IsTiming = context.IsTimeMarksSet = true;
+            context.TotalMinutes = from < context.To ? (int)Math.Round((context.To - from).TotalMinutes) : 0;
             if (from >= context.To)
             {
                 price.Amount = 0;
@@ -183,8 +186,6 @@ namespace Belvinix.Core.Data.Model.Tariffs
             price.Amount = 0;
             price.Details.Clear();
             lines.ForEach(price.Add);
-            context.TotalMinutes = (int)Math.Round(lines.Sum(l => l.Count));
-            context.IsTiming = context.IsTimeMarksSet = true;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Belvinix.Common.Misc;
+using Belvinix.Common.Misc.Extensions.System;
 using Belvinix.Core;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
@@ -43,9 +44,17 @@ namespace Belvinix.Tests.Core
             public void CommandPrintPays(Guid instanceId, ClientPayData data) { }
         }
 
+        /// <summary>The desk's clock: now, unless a test turns it back.</summary>
+        class Clock : ITimeService
+        {
+            public DateTime? Time;
+            public DateTime GetTime() { return Time ?? DateTimeExtensions.LocalNow; }
+        }
+
         readonly ProcatService _point;
         readonly Inventory _skis;
         readonly Desk _desk = new Desk();
+        readonly Clock _clock = new Clock();
         readonly ProcatMainLogicCode _logic;
         readonly StupidSync _sync = new StupidSync();
 
@@ -65,7 +74,7 @@ namespace Belvinix.Tests.Core
             var services = new ProcatServiceProvider();
             services.AddService<IProcatMainLogicInput>(_desk);
             services.AddService<IProcatMainLogicOutput>(_desk);
-            services.AddService<ITimeService>(new LocalTimeService());
+            services.AddService<ITimeService>(_clock);
             _logic = new ProcatMainLogicCode(services);
             _sync.Add(_logic);
             _logic.Initialize(_point.SuperAccount.Id, _point.Code, 0);
@@ -105,8 +114,8 @@ namespace Belvinix.Tests.Core
             return SuperAccountAccessor.CreateInstance().GetClient(card).AccountStocks.OfType<Money>().Sum(m => m.Amount);
         }
 
-        /// <summary>With automatic pledges the give-out stores the client's pledge; the return closes the item's order detail,
-        /// so the order is closed and the pledge given back.</summary>
+        /// <summary>With automatic pledges the give-out stores the client's pledge; the return 45 minutes later closes the item's
+        /// order detail, so the order is closed and the pledge given back, and moves the 45 minutes of the flat tariff.</summary>
         [Fact]
         public void SkisAreGivenOutAndTakenBackForTheTariff()
         {
@@ -115,7 +124,9 @@ namespace Belvinix.Tests.Core
             var client = SuperAccountAccessor.CreateInstance().GetClient(card);
 
             // client's card opens the order, the item goes into it, the operator's code closes it
+            _clock.Time = DateTimeExtensions.LocalNow.AddMinutes(-45);
             Scan(card, _skis.Code, _point.Code);
+            _clock.Time = null;
             Assert.Equal(client.Id, SkisOwner());
             Assert.Equal(1000m, Money(card));
             Assert.NotNull(StoredPledgeController.GetActive(client));
@@ -123,6 +134,7 @@ namespace Belvinix.Tests.Core
             Scan(card, _skis.Code, _point.Code);
             Assert.Equal(_point.SuperAccount.Id, SkisOwner());
             Assert.Equal(700m, Money(card));
+            Assert.Equal(45m, SuperAccountAccessor.CreateInstance().SelectByKey(client.Id).AccountStocks.OfType<ProcatCategoryStock>().Sum(s => s.Amount));
             Assert.NotNull(Assert.Single(OrderAccessor.DetailAccessor.CreateInstance().SelectDetailsForClient(client.Id)).ReturnTime);
             Assert.Null(StoredPledgeController.GetActive(client));
         }

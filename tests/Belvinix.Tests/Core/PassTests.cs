@@ -104,6 +104,7 @@ namespace Belvinix.Tests.Core
             Assert.True(Pass(card, EntryType.Exit, DateTime.Now));
             Assert.Equal(0m, Amount<PaidZoneVisit>(card));
             Assert.Equal(400m, Amount<Money>(card));
+            Assert.Equal(30m, Amount<PaidZoneTime>(card));
         }
 
         /// <summary>The client's reports (ClientTransactionAccessor, functions named after its methods) after a visit of the
@@ -251,14 +252,20 @@ namespace Belvinix.Tests.Core
 
         /// <summary>
         /// A pass of 2 on the zone's schedule tariff (1 a step of 15 minutes) pays two whole steps of a stay of 40 minutes;
-        /// the money pays the rest from where the pass stops by the pass type's money tariff (100 a step).
+        /// the money pays the rest from where the pass stops by the pass type's money tariff (100 a step, or 100 flat); the
+        /// stay's minutes are the pass's and the rest's.
         /// </summary>
-        [Fact]
-        public void PassPaysItsWholeStepsAndTheMoneyTheRestOfTheStay()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void PassPaysItsWholeStepsAndTheMoneyTheRestOfTheStay(bool restBySteps)
         {
             var abonementType = DayPass(false);
             ScheduleTariff(_zone, abonementType, 15, 1m);
-            ScheduleTariff(abonementType, CoreDb.Currency, 15, 100m);
+            if (restBySteps)
+                ScheduleTariff(abonementType, CoreDb.Currency, 15, 100m);
+            else
+                CoreDb.Tariff(abonementType, 100m);
             var card = PassHolder(abonementType, 2);
 
             Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-40)));
@@ -266,6 +273,7 @@ namespace Belvinix.Tests.Core
 
             Assert.Equal(0m, Amount<Abonement>(card));
             Assert.Equal(400m, Amount<Money>(card));
+            Assert.Equal(40m, Amount<PaidZoneTime>(card));
         }
 
         /// <summary>
@@ -349,10 +357,28 @@ namespace Belvinix.Tests.Core
             Assert.Equal(15, (stop.To.Value - stop.From).TotalMinutes, 0);
         }
 
-        bool TimeStop(string card, EntryType direction, DateTime time)
+        /// <summary>A stay of 38 minutes on a schedule tariff (90 a step of 15 minutes) paused for 15 is paid and counted for 23.</summary>
+        [Fact]
+        public void TimeStopIsTakenOffTheZoneStay()
+        {
+            var zone = CoreDb.Category<PaidZone>("Сауна");
+            ScheduleTariff(zone, CoreDb.Currency, 15, 90m);
+            _controller.SetServicePoint(CoreDb.Point(CheckpointAccessor.CreateInstance(), "Турникет сауны", CoreDb.Currency, zone).Id);
+            var card = Client(500m);
+
+            Assert.True(Pass(card, EntryType.Entry, DateTime.Now.AddMinutes(-38), zone));
+            Assert.True(TimeStop(card, EntryType.Entry, DateTime.Now.AddMinutes(-30), zone));
+            Assert.True(TimeStop(card, EntryType.Exit, DateTime.Now.AddMinutes(-15), zone));
+            Assert.True(Pass(card, EntryType.Exit, DateTime.Now, zone));
+
+            Assert.Equal(320m, Amount<Money>(card));
+            Assert.Equal(23m, Amount<PaidZoneTime>(card));
+        }
+
+        bool TimeStop(string card, EntryType direction, DateTime time, Category facility = null)
         {
             var reader = Reader.CreateInstance();
-            reader.FacilityId = _zone.Id;
+            reader.FacilityId = (facility ?? _zone).Id;
             reader.Entry = direction;
             reader.ExtendedData.UseForTimeStops = true;
             reader.ExtendedData.TimeStopScope = BookingScope.Local;
