@@ -146,7 +146,7 @@ namespace Belvinix.Core.Data.Model.Tariffs
             if (context.Count != 0 || context.From >= context.To)
                 return;
             context.IsTiming = context.IsTimeMarksSet = true;
-            context.TotalMinutes = from < context.To ? (int)Math.Round((context.To - from).TotalMinutes) : 0;
+            context.TotalMinutes = (int)Math.Round(Math.Max(0, (context.To - from).TotalMinutes));
             if (from >= context.To)
             {
                 price.Amount = 0;
