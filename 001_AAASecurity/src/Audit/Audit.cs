@@ -267,7 +267,7 @@ namespace AAASecurity.Audit
         /// <param name="db">Connection to Data Base</param>
         public static void AddEvent(Event evt, DbManager db)
         {
-            if ((_typesToSave & evt.EvtType) != 0 ||
+            if ((_typesToSave & evt.EvtType) != 0 &&
                 (_importancesToSave & evt.ImportanceLevel) != 0)
             {
                 new SqlQuery<Event>().Insert(db, evt);

@@ -27,12 +27,13 @@ namespace Belvinix.Tests.Security
             Assert.DoesNotContain(AuditLog.GetEvents(null, null, Event.Type.Other, Event.Importance.Low), x => x.Info == info);
         }
 
-        /// <summary>An event is saved when its type or its importance is among those to save.</summary>
+        /// <summary>An event is saved when its type and its importance are both among those to save.</summary>
         [Theory]
-        [InlineData(Event.Type.Error, Event.Importance.Low, true)]
-        [InlineData(Event.Type.Other, Event.Importance.High, true)]
+        [InlineData(Event.Type.Error, Event.Importance.High, true)]
+        [InlineData(Event.Type.Error, Event.Importance.Low, false)]
+        [InlineData(Event.Type.Other, Event.Importance.High, false)]
         [InlineData(Event.Type.Other, Event.Importance.Low, false)]
-        public void EventsAreFilteredByTypeOrImportance(Event.Type type, Event.Importance importance, bool saved)
+        public void EventsAreFilteredByTypeAndImportance(Event.Type type, Event.Importance importance, bool saved)
         {
             var user = AddUser();
             var info = NewName("Тестовое событие ");
