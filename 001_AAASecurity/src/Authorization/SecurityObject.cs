@@ -49,7 +49,7 @@ namespace AAASecurity.Authorization {
 
         #region public equality and identifity
         public override bool Equals(object obj) {
-            if (!base.Equals(obj)) return false;
+            if (!(obj is SecurityObject)) return false;
             return Key == ((SecurityObject)obj).Key;
         }
 
@@ -75,7 +75,9 @@ namespace AAASecurity.Authorization {
             SecurityObject res;
             // Results are cached per member, including null for members with no security
             // attribute, so reflection runs once per member.
-            if(!_miCash.TryGetValue(mi, out res)) {
+            bool found;
+            lock(_syncRoot) found = _miCash.TryGetValue(mi, out res);
+            if(!found) {
                 lock(_syncRoot) {
                     // Checked again under the lock so a member added by another thread meanwhile
                     // is not added twice, which would make Add throw.
