@@ -37,10 +37,14 @@ namespace AAASecurity.Configuration.UI
 				// example "a;b" from users a and b.
 				users += ";" + user.Name;
 			}
-			// When there are no names, no column is added, so later columns move left.
+			// When there are no names, an empty column is still added, so later columns keep their place.
 			if (users != "")
 			{
 				SubItems.Add( users.Substring(1));
+			}
+			else
+			{
+				SubItems.Add("");
 			}
 			return this;
 		}
@@ -57,6 +61,10 @@ namespace AAASecurity.Configuration.UI
 			{
 				SubItems.Add( groups.Substring(1));
 			}
+			else
+			{
+				SubItems.Add("");
+			}
 			return this;
 		}
 
@@ -70,6 +78,10 @@ namespace AAASecurity.Configuration.UI
 			if (objects != "")
 			{
 				SubItems.Add( objects.Substring(1));
+			}
+			else
+			{
+				SubItems.Add("");
 			}
 			return this;
 		}
