@@ -105,7 +105,7 @@ namespace AAASecurity
             // the new spelling is still written.
             bool eqName = s.Name.Equals(name, StringComparison.OrdinalIgnoreCase);
             // Nothing is written when neither the name nor the blocked flag changes.
-            if (eqName && blocked == s.Blocked)
+            if (s.Name == name && blocked == s.Blocked)
                 return; // Старое и новое имена равны
 
             // Without this guard, a case-only rename would find the subject itself in
