@@ -43,9 +43,9 @@ namespace Belvinix.Common.PlaceSelection
 					return _objects;
 				}
 
-				// With no objects of its own, the scheme shows the next layer's objects, or the
-				// shared empty Dummy list. Items added to Dummy would appear in every such scheme.
-				return NextLayerObject == null ? Dummy : NextLayerObject.Objects;
+				// With no objects of its own, the scheme shows the next layer's objects, or a
+				// new empty list of its own.
+				return NextLayerObject == null ? (_objects = new List<SchemeObject>()) : NextLayerObject.Objects;
 			}
 			set
 			{
@@ -91,6 +91,12 @@ namespace Belvinix.Common.PlaceSelection
 		public Scheme()
 		{
 			this._objects = new List<SchemeObject>();
+		}
+
+		[OnDeserializing]
+		private void OnDeserializingScheme(StreamingContext context)
+		{
+			_needLoadNextLayerObject = true;
 		}
 
 		private Scheme(Scheme orig) : base(orig)
