@@ -318,7 +318,7 @@ namespace Belvinix.Common.Misc
         {
             // Starts from a fresh default instance, so a missing file or a file deserializing to
             // null gives default settings.
-            _localConfig = TypeAccessor<L>.CreateInstance();
+            var localConfig = TypeAccessor<L>.CreateInstance();
 
             if (File.Exists(LocalConfigName))
             {
@@ -331,22 +331,23 @@ namespace Belvinix.Common.Misc
 
                         if (cfg != null)
                         {
-                            _localConfig = cfg;
+                            localConfig = cfg;
                             // Marks the freshly read values as unchanged so IsDirty only reports
                             // edits made after loading.
-                            _localConfig.AcceptChanges();
+                            localConfig.AcceptChanges();
                         }
                     }
                     catch (Exception ex)
                     {
                         // Both parse errors and I/O errors are wrapped with the file name; the
-                        // default instance stays assigned to the cache.
+                        // cache stays empty.
                         throw new ConfigurationException(string.Format(CommonResources.Configuration_LoadLocalConfig_GeneralError, LocalConfigName, ex.Message), ex);
                     }
                 }
             }
 
-            ValidateConfigData(_localConfig);
+            ValidateConfigData(localConfig);
+            _localConfig = localConfig;
         }
 
         #endregion
@@ -358,9 +359,9 @@ namespace Belvinix.Common.Misc
         /// </summary>
         private static void LoadGlobalGonfig()
         {
-            // Assigned before the query, so if loading fails the exception propagates but the
-            // default instance stays cached and later reads will not retry.
-            _globalConfig = TypeAccessor<G>.CreateInstance();
+            // Cached only after loading succeeds, so if loading fails the exception propagates
+            // and later reads retry.
+            var globalConfig = TypeAccessor<G>.CreateInstance();
 
             try
             {
@@ -375,8 +376,8 @@ namespace Belvinix.Common.Misc
 
                     if (cfg != null)
                     {
-                        _globalConfig = cfg;
-                        _globalConfig.AcceptChanges();
+                        globalConfig = cfg;
+                        globalConfig.AcceptChanges();
                     }
                 }
             }
@@ -385,7 +386,8 @@ namespace Belvinix.Common.Misc
                 throw new ConfigurationException(CommonResources.Configuration_LoadGlobalGonfig_GeneralError + ex.Message, ex);
             }
 
-            ValidateConfigData(_globalConfig);
+            ValidateConfigData(globalConfig);
+            _globalConfig = globalConfig;
         }
 
         #endregion

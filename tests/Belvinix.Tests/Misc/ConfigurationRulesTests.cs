@@ -18,9 +18,9 @@ namespace Belvinix.Tests.Misc
             Config.ToDefaultsGlobal();
         }
 
-        /// <summary>A broken row fails the load once; the defaults stay cached and later reads do not retry.</summary>
+        /// <summary>A broken row fails the load; no defaults are cached, so a later read tries again and fails again.</summary>
         [Fact]
-        public void ABrokenGlobalConfigurationFailsOnceAndLeavesTheDefaults()
+        public void ABrokenGlobalConfigurationFailsEveryReadAndCachesNoDefaults()
         {
             using (var db = new DbManager())
                 db.Execute("INSERT INTO GlobalConfig (Config) VALUES (@config)", new DataParameter("config", "<GlobalConfiguration"));
@@ -29,7 +29,7 @@ namespace Belvinix.Tests.Misc
                 Config.ResetGlobal();
                 var e = Assert.Throws<ConfigurationException>(() => Config.Global);
                 Assert.StartsWith("Ошибка загрузки глобальной конфигурации", e.Message);
-                Assert.Equal(8, Config.Global.BarcodeLength);
+                Assert.Throws<ConfigurationException>(() => Config.Global);
             }
             finally
             {
