@@ -380,7 +380,7 @@ namespace Belvinix.Common.Misc.DataAccess.Base
 
             // A relation is linked only when its destination type is present in the source.
             foreach (var item in items)
-                foreach (var relation in GetRelations(item.Key))
+                foreach (var relation in GetRelations(item.Key, map))
                     if (items.ContainsKey(relation.Destination))
                         item.Value.AddRelation(items[relation.Destination], relation.SlaveIndex, relation.MasterIndex,
                                                relation.Container);
