@@ -247,8 +247,8 @@ namespace Belvinix.Common.Misc.DataAccess.Base
         /// <summary>
         /// Returns cached SQL for a type, action and top type; the key also includes the provider
         /// name and table name so different dialects or tables never share text. A null top maps to
-        /// "$Top". Double-checked lock: the first lookup runs unlocked, the second under the lock,
-        /// so two threads never both add the same key.
+        /// "$Top". Every lookup and add runs under the lock, so two threads never both add the same
+        /// key.
         /// </summary>
         public virtual SqlQueryInfo GetSqlQueryInfoEx(DbManager db, Type type, string actionName, Type top)
         {
@@ -258,7 +258,8 @@ namespace Belvinix.Common.Misc.DataAccess.Base
                          + '$' + GetTopName(top);
             SqlQueryInfo query;
 
-            if (_actionSqlQueryInfoEx.TryGetValue(key, out query)) return query;
+            lock (_actionSqlQueryInfoExSync)
+                if (_actionSqlQueryInfoEx.TryGetValue(key, out query)) return query;
 
             lock (_actionSqlQueryInfoExSync)
             {
