@@ -70,18 +70,20 @@ namespace Belvinix.Common.Misc.DataAccess {
             // null enumValue throws here.
             var converter = new LocalizedEnumConverter(enumValue.GetType());
 
-            // The shared static dictionary has no lock, so concurrent callers can race between
-            // this check and Add; a lost race makes Add throw on the duplicate key.
-            if ( _captions.ContainsKey(enumValue) )
-                return _captions[enumValue];
+            // The shared static dictionary is locked so concurrent callers cannot race between
+            // this check and Add.
+            lock ( _captions ) {
+                if ( _captions.ContainsKey(enumValue) )
+                    return _captions[enumValue];
 
 
-            var result = converter.ConvertToString(enumValue);
+                var result = converter.ConvertToString(enumValue);
 
-            // Entries are never evicted, so the cache grows with every distinct value seen.
-            _captions.Add(enumValue, result);
+                // Entries are never evicted, so the cache grows with every distinct value seen.
+                _captions.Add(enumValue, result);
 
-            return result;
+                return result;
+            }
         }
 
 
