@@ -13,7 +13,13 @@ namespace Belvinix.Common.Misc
             // Sets the last-cache time one full period back so the first CurrentDbTime read
             // refreshes at once.
             LastCacheTime = DateTime.Now.AddMinutes(-CachePeriod);
-            GetOnlineTime();
+            try
+            {
+                GetOnlineTime();
+            }
+            catch (Exception)
+            {
+            }
         }
 
 
@@ -36,11 +42,14 @@ namespace Belvinix.Common.Misc
         private const int CachePeriod = 10;
         private static DateTime LastCacheTime ;
         private static TimeSpan? ServerDelta;
+        private static readonly object SyncRoot = new object();
 
         public static DateTime CurrentDbTime
         {
             get
             {
+                lock (SyncRoot)
+                {
                 DateTime currentDate = DateTime.Now;
                 //Повторное соединение чтоб получить текущее время
                 if ((currentDate - LastCacheTime).TotalMinutes >= CachePeriod || currentDate < LastCacheTime)
@@ -58,6 +67,7 @@ namespace Belvinix.Common.Misc
                     return serverTime;
                 }
                 return currentDate + ServerDelta.Value;
+                }
             }
         }
     }
