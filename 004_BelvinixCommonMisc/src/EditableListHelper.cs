@@ -72,7 +72,7 @@ namespace Belvinix.Common.Misc
             Type objType = BLToolkit.Reflection.TypeHelper.GetListItemType(list);
             // The item type is checked first, so an incompatible list fails before any element is
             // copied.
-            if (!BLToolkit.Reflection.TypeHelper.IsSameOrParent(objType, typeof(T))) throw new InvalidCastException();
+            if (!BLToolkit.Reflection.TypeHelper.IsSameOrParent(typeof(T), objType)) throw new InvalidCastException();
 
             List<T> result = new List<T>();
 
