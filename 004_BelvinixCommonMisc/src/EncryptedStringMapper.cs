@@ -65,8 +65,8 @@ namespace Belvinix.Common.Misc
 
         public override object GetValue(object o)
         {
-            var propVal = base.GetValue(o).ToString();
-            if (!Enable)
+            var propVal = base.GetValue(o)?.ToString();
+            if (!Enable || propVal == null)
             {
                 return propVal;
             }
@@ -80,8 +80,8 @@ namespace Belvinix.Common.Misc
 
         public override void SetValue(object o, object value)
         {
-            var val = value.ToString();
-            if (Enable)
+            var val = value?.ToString();
+            if (Enable && val != null)
             {
                 if (val.StartsWith(_prefix))
                 {
