@@ -32,7 +32,7 @@ namespace Belvinix.Common.Misc.Extensions.System
         /// A zero interval throws DivideByZeroException. Kind is kept.
         /// </summary>
         public static DateTime Floor(this DateTime dateTime, TimeSpan interval) { return dateTime.AddTicks(-(dateTime.Ticks % interval.Ticks)); }
-        public static DateTime Ceiling(this DateTime dateTime, TimeSpan interval) { return dateTime.AddTicks(interval.Ticks - (dateTime.Ticks % interval.Ticks)); }
+        public static DateTime Ceiling(this DateTime dateTime, TimeSpan interval) { return dateTime.AddTicks((interval.Ticks - (dateTime.Ticks % interval.Ticks)) % interval.Ticks); }
         public static DateTime Round(this DateTime dateTime, TimeSpan interval)
         {
             // Half is rounded up for odd tick counts, and an exact half rounds up. With an
