@@ -198,9 +198,9 @@ namespace Belvinix.Common.Misc {
 
                     result.Append(word);
 
-                    // The separating space is not counted here; the "+ 1" in the wrap test covers
-                    // it. With lineLength 10, "abcd efgh" gives 4 + 4 + 1 = 9 and fits.
-                    currentLineLength += length;
+                    // The separating space is counted here with the word; the "+ 1" in the wrap test
+                    // covers the next one. With lineLength 10, "abcd efgh" gives 4 + 1 + 4 = 9 and fits.
+                    currentLineLength += (currentLineLength > 0 ? 1 : 0) + length;
                 }
                 result.Append(newLine);
             }
