@@ -114,13 +114,14 @@ namespace Belvinix.Common.Misc
                 stime.wSecond = (ushort) utcTime.Second;
                 stime.wMilliseconds = (ushort) utcTime.Millisecond;
 
-                SetSystemTime(ref stime);
+                if (SetSystemTime(ref stime) == 0)
+                    throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
             }
 
             [DllImport("Kernel32.dll", EntryPoint = "GetSystemTime")]
             private static extern void GetSystemTime(ref SYSTEMTIME lpSystemTime);
 
-            [DllImport("Kernel32.dll", EntryPoint = "SetSystemTime")]
+            [DllImport("Kernel32.dll", EntryPoint = "SetSystemTime", SetLastError = true)]
             private static extern uint SetSystemTime(ref SYSTEMTIME lpSystemTime);
 
             /// <summary>
