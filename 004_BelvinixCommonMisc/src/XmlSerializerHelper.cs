@@ -49,8 +49,13 @@ namespace Belvinix.Common.Misc
         public static XmlSerializer GetSerializerOld(Type type)
         {
             XmlSerializer serializer;
-            // Первая проверка без блокировки.
-            if (!_cache.TryGetValue(type, out serializer))
+            // Первая проверка, чтение также под блокировкой.
+            bool found;
+            lock (_cache)
+            {
+                found = _cache.TryGetValue(type, out serializer);
+            }
+            if (!found)
             {
                 // Синхронизируемся.
                 lock (_cache)
