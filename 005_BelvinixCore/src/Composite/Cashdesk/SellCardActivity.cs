@@ -79,9 +79,8 @@ namespace Belvinix.Core.Composite.Cashdesk
             }
 
             var cards = client.AccountStocks.FindAll<Card>();
-            // Only the client's stored stocks are checked; a card of a type with null MediaType
-            // would throw here.
-            return cards.Exists(a => a.MediaType.Id == card.MediaType.Id);
+            // Only the client's stored stocks are checked; cards with null MediaType are skipped.
+            return cards.Exists(a => a.MediaType != null && a.MediaType.Id == card.MediaType.Id);
         }
     }
 }
