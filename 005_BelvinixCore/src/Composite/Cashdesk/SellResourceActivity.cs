@@ -101,6 +101,8 @@ namespace Belvinix.Core.Composite.Cashdesk
                         var rightsResult = SellerExtensions.AssertSpRights(resource.GetType(), (AccountStock)resource, null, cashDesk, client);
                         span.ClientAccountStock = rightsResult.FoundClientStock;
                     }
+                    span.PaidTo = paidTo;
+                    span.To = to;
                     span.Amount = price;
                 }
 
