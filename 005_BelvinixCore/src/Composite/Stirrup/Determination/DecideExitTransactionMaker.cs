@@ -52,11 +52,11 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
 			PriceContext pc;
 			ZeroPriceContextAndStack(_operationTime, exitTime, out pc, out ps);
 
-			// Both lookups use the parent of the booking stock, so the seller and anonymous
-			// counterparts resolve to the same stock.
+			// Each lookup uses the parent of its own booking stock, so the seller and anonymous
+			// counterparts resolve separately.
 			AccountStock sellerStock = servicePoint.FindAccountStockWithSamePrimaryProperty(bas.GetParent());
 			Contract.Requires<StockNotFoundException>(sellerStock != null, "reciprocalParentStock");
-			AccountStock sellerAnonimousStock = servicePoint.FindAccountStockWithSamePrimaryProperty(bas.GetParent());
+			AccountStock sellerAnonimousStock = servicePoint.FindAccountStockWithSamePrimaryProperty(anonimousBas.GetParent());
 			Contract.Requires<StockNotFoundException>(sellerAnonimousStock != null, "reciprocalToAnonimousStock");
 
 			decimal amount;
