@@ -97,7 +97,7 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
             Contract.Requires<InvalidOperationException>(activitySchedule != null, "Не найдено расписание мероприятия");
 
             // The exit time is computed before the maker exists. The window checks below use it
-            // only for the overrun case.
+            // for every window.
             var selectedExitTime = SetExitTime(zone, clientVisit, operationTime);
 
             // The booking path passes true as the final StartMt flag and a geography. The
@@ -109,8 +109,7 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
             // Three exit windows in the schedule's own time order. Past LuftedSafeTo the overrun
             // is charged. Between SafeTo and LuftedSafeTo the exit is free and the booking is
             // marked passed. From LuftedFrom to SafeTo the exit is free. Before LuftedFrom it
-            // throws. Only this first check uses the expected-exit-adjusted time; the other two
-            // use the raw operation time.
+            // throws. All three checks use the expected-exit-adjusted time.
             if (IsExitAfterEndingLuft(selectedExitTime, activitySchedule.LuftedSafeTo))
             {
                 var upPayBookingStocks = CoverByBookingAndAppendAdditionalTsAction(placeId, activitySchedule, accessType,
@@ -134,7 +133,7 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
                     ps = pair.Item2;
                 }
             }
-            else if (IsExitDuringEndingLuft(operationTime, activitySchedule.SafeTo, activitySchedule.LuftedSafeTo))
+            else if (IsExitDuringEndingLuft(selectedExitTime, activitySchedule.SafeTo, activitySchedule.LuftedSafeTo))
             {
                 // если клиента попросили выйти или он ушел на перерыв т.е. вышел 
                 // между временами SafeTo и LuftedSafeTo, то времени считаем что ему бесплатно 
@@ -149,7 +148,7 @@ namespace Belvinix.Core.Composite.Stirrup.Determination
                 pc = pair.Item1;
                 ps = pair.Item2;
             }
-            else if (IsExitDuringActivitySchedule(operationTime, activitySchedule.LuftedFrom, activitySchedule.SafeTo))
+            else if (IsExitDuringActivitySchedule(selectedExitTime, activitySchedule.LuftedFrom, activitySchedule.SafeTo))
             {
                 maker.ZeroMoneyTran(sp, clientVisit.EnterTime);
                 var pair = ZeroPricePair();
