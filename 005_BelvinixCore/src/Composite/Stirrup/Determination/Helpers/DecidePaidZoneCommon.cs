@@ -169,20 +169,22 @@ namespace Belvinix.Core.Composite.Stirrup.Determination.Helpers
 						tempClientAmountMoney += tempDiscountResult.Amount;
 					}
 					decimal amountInMinutesCurrent = decimal.Zero;
+					bool isAllDetailsPaid = true;
 					// Spends price details in order while money lasts. For example, with 100 in
 					// money and details of 60 and 60, only the first detail's minutes are counted.
 					for (int i = 0; i < stack.Details.Count; i++)
 					{
-						tempClientAmountMoney -= stack.Details[i].Amount;
-						if (tempClientAmountMoney < decimal.Zero)
+						if (tempClientAmountMoney < stack.Details[i].Amount)
 						{
+							isAllDetailsPaid = false;
 							break;
 						}
+						tempClientAmountMoney -= stack.Details[i].Amount;
 						amountInMinutesCurrent += stack.Details[i].Count;
 					}
 					tempPredicateDurationMinutes += (double)amountInMinutesCurrent;
-					// Any money left over after the loop selects the "more" message.
-					isMoneyWithMoney = tempClientAmountMoney > decimal.Zero;
+					// Money left over after every detail is paid selects the "more" message.
+					isMoneyWithMoney = isAllDetailsPaid && tempClientAmountMoney > decimal.Zero;
 				}
 				catch (PriceManagerException)
 				{
