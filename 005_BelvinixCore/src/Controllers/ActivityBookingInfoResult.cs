@@ -73,7 +73,7 @@ namespace Belvinix.Core.Controllers
         /// <returns></returns>
         public static ActivityBookingInfoResult Create(List<ActivityBookingInfo> bi = null, PriceContext pc = null, PriceStack ps = null, PriceContext pc2 = null, PriceStack ps2 = null, bool isSuceeded = false, PayMean payMean = null)
         {
-            // The payMean argument is not assigned, so PayMean stays null on results made here.
+            // The payMean argument is assigned to PayMean on results made here.
             return new ActivityBookingInfoResult
             {
                 ActivityBookingInfo = bi,
@@ -81,7 +81,8 @@ namespace Belvinix.Core.Controllers
                 PriceStack = ps,
                 PriceContext2 = pc2,
                 PriceStack2 = ps2,
-                IsSuceeded = isSuceeded
+                IsSuceeded = isSuceeded,
+                PayMean = payMean
             };
         }
 
