@@ -37,12 +37,11 @@ namespace Belvinix.Core.Controllers.Helpers
       {
         transform.Load(xsltTemplatePath);
         transform.Transform(document, writer);
-        // Reading from position 3 skips the three-byte byte order mark that a UTF-8 writer emits;
-        // other encodings have marks of other lengths.
-        stream.Position = 3;
+        // Reading from the start lets the reader detect and skip any byte order mark the writer emitted.
+        stream.Position = 0;
         // The reader runs inside the using block so the stream is still open when the writer has
         // flushed its data.
-        output = new StreamReader(stream).ReadToEnd();
+        output = new StreamReader(stream, encoding, true).ReadToEnd();
       }
     }
   }
