@@ -195,9 +195,10 @@ namespace Belvinix.Core.Controllers.TransactionStuff
     /// </summary>
     private void Validate()
     {
-      // Every type except InsertOrUpdate needs at least one super account; one side alone is
-      // enough.
-      if (TransactionType != TransactionType.InsertOrUpdate && FromSuperAccount == null && ToSuperAccount == null)
+      // Every type except InsertOrUpdate and OpenMasterTransaction needs at least one super account;
+      // one side alone is enough.
+      if (TransactionType != TransactionType.InsertOrUpdate && TransactionType != TransactionType.OpenMasterTransaction
+          && FromSuperAccount == null && ToSuperAccount == null)
       {
         throw new ArgumentNullException("FromSuperAccount && ToSuperAccount");
       }
