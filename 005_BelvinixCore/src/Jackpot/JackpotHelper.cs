@@ -78,12 +78,11 @@ namespace Belvinix.Core.Jackpot
                             if (useCardName)
                             {
                                 var candidates = sa.GetClientsByCardNamePlain(db, creditEntry.Card);
-                                // An ambiguous card name leaves client null, so the entry is
-                                // treated like an unknown client and may lead to registering a new
-                                // one.
+                                // An ambiguous card name skips the entry.
                                 if (candidates.Count > 1)
                                 {
                                     logger.ToLog(Log, Import, "Обнаружено {0} клиентов с бортовым номером карты {1}, запись будет проигнорирована", candidates.Count, creditEntry.Card);
+                                    continue;
                                 }
 
                                 if (candidates.Count == 1)
