@@ -55,11 +55,11 @@ namespace Belvinix.Core.NotificationService
 				_logger.Trace("NotifyInternal transactions.Count = {0}", transactions.Count);
 			    totalTime.Start();
 
-				// The shared client is created once, lazily, under the lock, so tasks starting at
-				// the same moment cannot build two instances.
+				// The shared client is created lazily, and again whenever it has faulted, under the
+				// lock, so tasks starting at the same moment cannot build two instances.
 				lock (_syncRoot)
 				{
-					if (_instance == null)
+					if (_instance == null || _instance.State == System.ServiceModel.CommunicationState.Faulted)
 					    _instance = new SkiNotificationClient(new System.ServiceModel.EndpointAddress(Configuration<GlobalConfiguration, EmptyConfig>.Global.Notification.NotificationUrl));
 				}
 
