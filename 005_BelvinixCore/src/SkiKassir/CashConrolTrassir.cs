@@ -97,6 +97,8 @@ namespace Belvinix.Core.SkiKassir
         {
 	        //Открыть сокет
             udpClient = new UdpClient(12000);
+            try
+            {
             //"установить ip (по умолчанию)"
             try
             {
@@ -122,15 +124,15 @@ namespace Belvinix.Core.SkiKassir
             if (EventType != EventTypeDefault)
                 transaction.AppendLine("<event_type>" + EventType + "</event_type>");            
             if (Cashier != CashierDefault)
-                transaction.AppendLine("<cashier>" + Cashier + "</cashier >");            
+                transaction.AppendLine("<cashier>" + System.Security.SecurityElement.Escape(Cashier) + "</cashier >");            
             if (Quantity != QuantityDefault)
                 transaction.AppendLine("<quantity>" + Quantity.ToString() + "</quantity>");       
             if (Weight != WeightDefault)
                 transaction.AppendLine("<weight>" + Weight.ToString() + "</weight>");
             if (Code != CodeDefault)
-                transaction.AppendLine("<code>" + Code + "</code>");
+                transaction.AppendLine("<code>" + System.Security.SecurityElement.Escape(Code) + "</code>");
             if (Name != NameDefault)
-                transaction.AppendLine("<name>" + Name + "</name>");
+                transaction.AppendLine("<name>" + System.Security.SecurityElement.Escape(Name) + "</name>");
             if (Price != PriceDefault)
                 transaction.AppendLine("<price>" + Price.ToString("0.00",CultureInfo.InvariantCulture) + "</price>");
             if (Position != PositionDefault)
@@ -148,7 +150,11 @@ namespace Belvinix.Core.SkiKassir
             Byte[] senddata2 = System.Text.Encoding.Convert(System.Text.Encoding.Unicode,
                 System.Text.Encoding.GetEncoding(1251), senddata); 
             udpClient.Send(senddata2, senddata2.Length);
-            udpClient.Close();
+            }
+            finally
+            {
+                udpClient.Close();
+            }
 
         }
 
