@@ -71,7 +71,7 @@ namespace Belvinix.Core.SkiKassir
             // A committed card whose owner is operatable is matched by super-account Id, so every
             // card of that client counts. Otherwise lines are matched by card code alone.
             return c.IsCommitted && c.Owner.IsOperatable
-                                 ? check.Where(good => good.Card.IsCommitted && ((SuperAccount) good.Card.Owner).Id == ((SuperAccount) c.Owner).Id).Sum(good => good.Price)
+                                 ? check.Where(good => good.Card != null && good.Card.IsCommitted && ((SuperAccount) good.Card.Owner).Id == ((SuperAccount) c.Owner).Id).Sum(good => good.Price)
                                  : check.Where(good => good.CardCode == c.Code).Sum(good => good.Price);
         }
 
@@ -208,7 +208,7 @@ namespace Belvinix.Core.SkiKassir
                             // (or card code), plus the client's current money, minus what the
                             // payer card pays from its account and the super-account portions, and
                             // minus the portion drawn from this card's super-account.
-                            orgDolg = SumGood(_check, item.Card, false);
+                            orgDolg = item.Card != null ? SumGood(_check, item.Card, false) : 0;
                             if (item.Card != null)
                             {
                                 decimal money = item.Card.Owner.Money != null ? item.Card.Owner.Money.Amount : 0;
@@ -225,7 +225,7 @@ namespace Belvinix.Core.SkiKassir
                         // For a debt line, all goods for the same client count, and the figure is
                         // the current money minus that sum. Example: money 500 and goods 300 give
                         // 200.
-                        orgDolg = SumGood(_check, item.Card, true);
+                        orgDolg = item.Card != null ? SumGood(_check, item.Card, true) : 0;
                         if (item.Card != null)
                         {
                             decimal money = item.Card.Owner.Money != null ? item.Card.Owner.Money.Amount : 0;
