@@ -223,7 +223,7 @@ namespace Belvinix.Core.SkiLease
             // ignored.
             if (InstanceId != args.InstanceId)
                 return;
-            var code = args.Data;
+            var code = args.Data.Trim();
             Trigger trg = GetTriggerByCodeType(code);
 
             // Code is stored even when no trigger is produced, because later handlers read it for

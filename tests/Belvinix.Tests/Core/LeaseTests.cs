@@ -139,6 +139,15 @@ namespace Belvinix.Tests.Core
             Assert.Null(StoredPledgeController.GetActive(client));
         }
 
+        /// <summary>A scanner's line end after a code is no part of it: the skis go out on such codes.</summary>
+        [Fact]
+        public void CodesScannedWithALineEndAreRead()
+        {
+            var card = Client(1000m);
+            Scan(card + "\r\n", _skis.Code + "\r\n", _point.Code + "\r\n");
+            Assert.Equal(SuperAccountAccessor.CreateInstance().GetClient(card).Id, SkisOwner());
+        }
+
         /// <summary>
         /// A return that the client's deposit does not cover (100 for the tariff's 300) calls the cashier for the shortfall and
         /// waits for him; after his top-up he allows the order, which closes with the skis back and the tariff paid.

@@ -32,9 +32,9 @@ namespace Belvinix.Core.SkiLease.ByCodeSelectors
             CodeTypes codeType;
             List<CodeTypes> recordgedCodeTypes = new List<CodeTypes>();
 
-            // Only the two command words are compared after trimming; the database lookups below
-            // use the untrimmed code.
-            var code = scancode.Trim();
+            // The code is trimmed before the two command words are compared and before the
+            // database lookups below.
+            var code = scancode = scancode.Trim();
             if (code == "CANCEL")
                 codeType = CodeTypes.CommandCancel;
 
