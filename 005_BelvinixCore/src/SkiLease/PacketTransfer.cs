@@ -15,7 +15,9 @@ namespace Belvinix.Core.SkiLease
             Details = new List<PacketDetailTransfer>();
         }
 
+        [DataMember]
         public PacketDesc Packet { get; set; }
+        [DataMember]
         public List<PacketDetailTransfer> Details { get; set; }
     }
 
@@ -25,7 +27,9 @@ namespace Belvinix.Core.SkiLease
     [Serializable, DataContract(Namespace = "http://cytebex.ru/ski2")]
     public class PacketDetailTransfer : TransferBase
     {
+        [DataMember]
         public InventoryDesc Inventory;
+        [DataMember]
         public bool IsReal;
 
         public PacketDetailTransfer(InventoryDesc entry = null)
