@@ -82,7 +82,7 @@ namespace Belvinix.Core.SkiLease
                 Order.AcceptChanges();
 
             var allPackets = Client.AccountStocks.OfType<Packet>().SelectMany(p => p.Details, (p, d) => new { p, d });
-            var packetsFromMe = allPackets.Where(a => a.d.TargetStock.Owner.Id == Organisation.Id && a.d.TargetStock is InventoryBase).Select(a => a.d);
+            var packetsFromMe = allPackets.Where(a => a.d.TargetStock is InventoryBase && a.d.TargetStock.Owner.Id == Organisation.Id).Select(a => a.d);
             var me = packetsFromMe.ToList();
             var invAccessor = StockDataAccess<InventoryBase, InventoryBaseAccessor>.CreateInstance();
 
@@ -410,7 +410,7 @@ namespace Belvinix.Core.SkiLease
                 {
                     // Unloaded targets are swapped for the owner's loaded stock with the same id
                     // when the owner has one; otherwise the detail keeps the unloaded target.
-                    if (detail.TargetStock.LoadState == StockLoadState.NoLoad)
+                    if (detail.TargetStock != null && detail.TargetStock.LoadState == StockLoadState.NoLoad)
                     {
                         var tsId = detail.TargetStock.Id;
                         var invs = (from AccountStock a in pack.Owner.AccountStocks where a.Id == tsId select a).FirstOrDefault();

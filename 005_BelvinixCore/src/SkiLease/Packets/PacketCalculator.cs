@@ -194,7 +194,7 @@ namespace Belvinix.Core.SkiLease.Packets
             {
                 //карта пакетов в наличии
                 List<Packet> possiblePackets = _orderCxt.Client.FindAll<Packet>().Where(a => a.Amount > 0 &&
-                    a.IsActive && a.PacketType.CheckRule.Children.Any()).ToList();
+                    a.IsActive && a.PacketType.CheckRule != null && a.PacketType.CheckRule.Children.Any()).ToList();
                 PacketHelper.LoadTargetStocks(possiblePackets);
 
                 // The stock is read from the owner of the first returned item, so all returned
@@ -372,7 +372,7 @@ namespace Belvinix.Core.SkiLease.Packets
                     foreach (PacketDetail detail in ret.Details)
                     {
                         InventoryBase reallyInv =
-                            invAfterPvz.FirstOrDefault(a => a.Id == detail.TargetStock.Id);
+                            invAfterPvz.FirstOrDefault(a => detail.TargetStock != null && a.Id == detail.TargetStock.Id);
 
                         if (reallyInv != null)
                         {
