@@ -87,12 +87,16 @@ namespace Belvinix.Core.SkiLease
     public class CommandCallCashier : SkiLeaseCommand
     {
         /// <summary>
-        /// These fields have no DataMember while the class is a DataContract, so the data contract
-        /// serializer does not send them.
+        /// These fields carry DataMember because the class is a DataContract, so the data contract
+        /// serializer sends them.
         /// </summary>
+        [DataMember]
         public int ClientId;
+        [DataMember]
         public int CurrencyId;
+        [DataMember]
         public decimal Amount;
+        [DataMember]
         public bool ClientHasMoneyForPledge;
     }
 
@@ -102,9 +106,10 @@ namespace Belvinix.Core.SkiLease
     public class CommandPrintPayData : SkiLeaseCommand
     {
         /// <summary>
-        /// Without a DataMember this field is not sent by the data contract serializer. The
+        /// With a DataMember this field is sent by the data contract serializer. The
         /// XmlInclude covers only XML serialization.
         /// </summary>
+        [DataMember]
         public ClientPayData PayData;
     }
 }
