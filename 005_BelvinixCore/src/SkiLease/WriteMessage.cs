@@ -125,8 +125,8 @@ namespace Belvinix.Core.SkiLease
 			if (string.IsNullOrEmpty(fmt))
 				return fmt;
 
-			// The count is of placeholder occurrences, not distinct indexes, so "{0} {0}" counts
-			// as 2 and is formatted with both arguments.
+			// The count is the highest placeholder index plus one, so "{0} {0}" counts as 1 and
+			// "{1}" counts as 2.
 			int count = GetNumberOfBraces(fmt);
 
 			string msg;
@@ -141,7 +141,7 @@ namespace Belvinix.Core.SkiLease
 				case 2:
 					msg = string.Format(fmt, arg1, arg2);
 					break;
-				// Three or more placeholders are rejected because only two arguments can be
+				// Placeholder indexes above 1 are rejected because only two arguments can be
 				// supplied.
 				default:
 					throw new NotSupportedException("В строке форматирования не может быть более двух аргументов. Строка: " + fmt);
@@ -153,7 +153,10 @@ namespace Belvinix.Core.SkiLease
 		private static int GetNumberOfBraces(string str)
 		{
             var matches = BracesRegex.Matches(str);
-			return matches.Count;
+			int max = -1;
+			foreach (Match m in matches)
+				max = Math.Max(max, m.Value[1] - '0');
+			return max + 1;
 		}
 	}
 }
