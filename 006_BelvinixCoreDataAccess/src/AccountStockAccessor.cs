@@ -63,7 +63,7 @@ namespace Belvinix.Core.Data.Access
 
             // The parent is replaced only when a row is found; if none is found the existing
             // Parent object, key included, stays in place.
-            AccountStock parent = _accountStockAccessor.SelectByKey(db, accountStock.Parent.Id);
+            AccountStock parent = accountStock.Parent == null ? null : _accountStockAccessor.SelectByKey(db, accountStock.Parent.Id);
             if (parent != null)
             {
                 accountStock.Parent = parent;
@@ -85,7 +85,7 @@ namespace Belvinix.Core.Data.Access
             RelationsHelper.MapResultSets(db.MappingSchema, typeof(BookingAccountStock), bookings, typeof(ActivityBookingInfo), infos);
             // Missing parents are filtered out before mapping, so bookings with no stored parent
             // keep the parent they already have.
-            var parents = _accountStockAccessor.SelectByKeys(db, bookings.Select(b => b.Parent.Id).ToArray()).Select(a => a).Where(a =>a != null).ToList();
+            var parents = _accountStockAccessor.SelectByKeys(db, bookings.Where(b => b.Parent != null).Select(b => b.Parent.Id).ToArray()).Select(a => a).Where(a =>a != null).ToList();
             
             RelationsHelper.MapResultSets(db.MappingSchema, typeof(BookingAccountStock), bookings, typeof(AccountStock), parents);
         }
