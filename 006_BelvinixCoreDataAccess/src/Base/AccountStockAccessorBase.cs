@@ -63,13 +63,17 @@ namespace Belvinix.Core.Data.Access.Base
             if (stocks.Length > 0)
             {
                 var sbId = new StringBuilder();
-                // StockName.AccountStock is skipped. If it is the only name passed, the builder is
-                // empty and Remove(-2, 2) throws.
+                // StockName.AccountStock is skipped. If it is the only name passed, no type filter
+                // is added.
                 foreach (var stockName in stocks.Where(a => a != StockName.AccountStock))
                 {
                     // Each type is written as its byte value followed by ", "; for two types the
                     // result is "3, 5, ", which is trimmed to "3, 5" below.
                     sbId.AppendFormat("{0}, ", (byte)stockName);
+                }
+                if (sbId.Length == 0)
+                {
+                    return _selectForSa;
                 }
                 sbId.Remove(sbId.Length - 2, 2);
 
@@ -145,8 +149,8 @@ namespace Belvinix.Core.Data.Access.Base
         }
 
         /// <summary>
-        /// The isActive argument only controls which extension rows are merged. The base rows are
-        /// filtered on the static ActiveOnly field instead.
+        /// The isActive argument controls both the base-row filter and which extension rows are
+        /// merged.
         /// </summary>
         protected virtual List<AccountStock> SelectAll(DbManager db, SuperAccount sa, bool isActive, params StockName[] stocks)
         {
@@ -156,7 +160,7 @@ namespace Belvinix.Core.Data.Access.Base
                     ExecuteList<AccountStock>();
 
             // The filter runs in memory after the whole list has been loaded.
-            if (ActiveOnly)
+            if (isActive)
             {
                 result = result.Where(a => a.IsActive).ToList();
             }
