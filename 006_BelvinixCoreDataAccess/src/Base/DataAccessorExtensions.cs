@@ -218,10 +218,9 @@ namespace Belvinix.Core.Data.Access.Base
                     db.CommitTransaction();
                 return result;
             }
-            catch (BLToolkit.Data.DataException)
+            catch
             {
-                // Only BLToolkit DataException triggers rollback here; any other exception leaves
-                // an internal transaction uncommitted and not rolled back by this method.
+                // Any exception rolls back an internal transaction before being rethrown.
                 if (internalTran)
                     db.RollbackTransaction();
                 throw;
