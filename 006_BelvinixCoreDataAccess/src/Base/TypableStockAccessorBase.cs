@@ -184,7 +184,7 @@ namespace Belvinix.Core.Data.Access.Base
             public virtual L SelectAll<L, OT>(DbManager db, Common.StockName type)
                 where L : IList<OT>, new()
             {
-                return SelectAll<L, OT>(db, new L());
+                return SelectAll<L, OT>(db, new L(), type);
             }
 
             public virtual List<OT> SelectAllOfType<OT>(DbManager db)
@@ -218,6 +218,7 @@ namespace Belvinix.Core.Data.Access.Base
         {
             bool value;
             // Быстрая проверка - получить тип из кэша составных типов и вернуть корректное значение.
+            lock (_extendable)
             if (_extendable.TryGetValue(type, out value))
             {
                 return value;
@@ -261,26 +262,34 @@ namespace Belvinix.Core.Data.Access.Base
             // A null accessor type is cached too. Types whose accessor does not implement
             // ISelectExtendable skip the MapDictionary lookup on later calls and always yield
             // null.
-            if (!_extensionLoader.TryGetValue(type, out acType))
+            bool found;
+            lock (_syncRoot) found = _extensionLoader.TryGetValue(type, out acType);
+            if (!found)
             {
-                // Даем шанс провайдеру ответить на запрос - настоящий ли это загрузчик. Потому, 
-                // что внутри загрузчика может быть ужё поиск по типах, чего требуется избежать.
-                Type ac = MapDictionary.AccessorType(type);
-                if (ac == null)
+                lock (_syncRoot)
                 {
-                    // This exception is thrown before anything is cached, so each later call for
-                    // the same type looks the accessor up again and throws again.
-                    throw new InvalidOperationException("Не задан акссессор для: " + type.FullName);
+                    if (!_extensionLoader.TryGetValue(type, out acType))
+                    {
+                        // Даем шанс провайдеру ответить на запрос - настоящий ли это загрузчик. Потому, 
+                        // что внутри загрузчика может быть ужё поиск по типах, чего требуется избежать.
+                        Type ac = MapDictionary.AccessorType(type);
+                        if (ac == null)
+                        {
+                            // This exception is thrown before anything is cached, so each later call for
+                            // the same type looks the accessor up again and throws again.
+                            throw new InvalidOperationException("Не задан акссессор для: " + type.FullName);
+                        }
+                        if (TypeHelper.IsSameOrParent(typeof(ISelectExtendable), ac))
+                        {
+                            acType = ac;
+                        }
+                        else
+                        {
+                            acType = null;
+                        }
+                        _extensionLoader.Add(type, acType);
+                    }
                 }
-                if (TypeHelper.IsSameOrParent(typeof(ISelectExtendable), ac))
-                {
-                    acType = ac;
-                }
-                else
-                {
-                    acType = null;
-                }
-                _extensionLoader.Add(type, acType);
             }
             if (acType != null)
             {
@@ -311,6 +320,7 @@ namespace Belvinix.Core.Data.Access.Base
         {
             bool value;
             // Быстрая проверка - получить тип из кэша типов и вернуть корректное значение.
+            lock (_uploadable)
             if (_uploadable.TryGetValue(type, out value))
             {
                 return value;
@@ -353,7 +363,9 @@ namespace Belvinix.Core.Data.Access.Base
         protected static IDoUpload GetUploader(Type type)
         {
             Type acType;
-            if (!_uploaders.TryGetValue(type, out acType))
+            bool found;
+            lock (_syncRoot) found = _uploaders.TryGetValue(type, out acType);
+            if (!found)
             {
                 lock (_syncRoot)
                 {
