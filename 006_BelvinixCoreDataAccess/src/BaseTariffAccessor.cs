@@ -405,7 +405,10 @@ namespace Belvinix.Core.Data.Access
 
                     // The extension tree is saved in the same transaction as the tariff row, so a
                     // failure rolls back both.
-                    UpdateExtensions(db, tariff.Extension);
+                    if (tariff.Extension != null)
+                    {
+                        UpdateExtensions(db, tariff.Extension);
+                    }
 
                     // The changes are accepted only after all writes succeed. If the transaction
                     // fails, the tariff stays dirty and can be saved again.
@@ -532,7 +535,10 @@ namespace Belvinix.Core.Data.Access
                     // copies that id into each extension through extension.Tariff.
                     var id = GlobalIdQuery.Insert(db, tariff);
 
-                    InsertExtensions(new GlobalIdQuery(db), tariff.Extension);
+                    if (tariff.Extension != null)
+                    {
+                        InsertExtensions(new GlobalIdQuery(db), tariff.Extension);
+                    }
 
                     tariff.AcceptChanges();
 
