@@ -31,9 +31,9 @@ namespace Belvinix.Core.Data.Access
 			// определяем сможем ли мы оплатить деньгами
 			IsCanPayByMoney = true;
 
-			// This check reads the current bonus balance without bonusDelta, while the amount
-			// actually spent below uses BonusAmountInit.
-			decimal clientBonusAmount = IsClientBonusExists ? ClientBonus.Amount : 0;
+			// This check reads the same opening bonus balance, BonusAmountInit, that is
+			// actually spent below.
+			decimal clientBonusAmount = IsClientBonusExists ? BonusAmountInit : 0;
 			// For complete pay, the whole cost must be covered: a balance of 100 against a cost of
 			// 120 is not enough. Otherwise, any positive balance will do.
 			bool isClientBonusAmountEnough = IsCompletePay
