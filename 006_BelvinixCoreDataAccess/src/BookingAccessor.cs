@@ -103,9 +103,8 @@ namespace Belvinix.Core.Data.Access
     /// <returns>Список объектов</returns>
     public override List<Booking> SelectAll(DbManager db)
     {
-      // A single default StockName is passed, so targets is not empty and only bookings of that
-      // default type are returned, not every booking.
-      return this.SelectAll(db, null, default(StockName));
+      // An empty targets array is passed, so bookings of every target type are returned.
+      return this.SelectAll(db, null, new StockName[0]);
     }
 
     public List<Booking> SelectAll(DbManager db, SuperAccount owner, params StockName[] targets)
