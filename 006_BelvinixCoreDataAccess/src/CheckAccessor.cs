@@ -1078,9 +1078,8 @@ namespace Belvinix.Core.Data.Access
         {
             if (stateCurrency.StateTransaction != null)
             {
-                // The transaction is marked Done only when to is false. The update below reads
-                // StateTransaction.TransactionId even when StateTransaction is null, and throws in
-                // that case.
+                // The transaction is marked Done only when to is false. The update below writes
+                // the reference number only when StateTransaction is set.
                 if (!to)
                 {
                     stateCurrency.StateTransaction.Status = (int)TransactionStatus.Done;
@@ -1091,11 +1090,16 @@ namespace Belvinix.Core.Data.Access
                 // Only the pay rows of the bank's pay type on each listed receipt get the
                 // transaction string and reference number.
                 listCheck.ForEach(
-                    _ => db.GetTable<CheckPay>()
-                    .Where(
-                        pay => pay.CheckId == _.CheckId && pay.CheckPayTypeId == (int)stateCurrency.ChekPaytypeBank.CheckPayType.CheckPayTypeId)
-                    .Set(x => x.ExtendedData, stateCurrency.TransactionString)
-                    .Set(x => x.ReferenceNo, stateCurrency.StateTransaction.TransactionId).Update());
+                    _ =>
+                    {
+                        var upd = db.GetTable<CheckPay>()
+                            .Where(
+                                pay => pay.CheckId == _.CheckId && pay.CheckPayTypeId == (int)stateCurrency.ChekPaytypeBank.CheckPayType.CheckPayTypeId)
+                            .Set(x => x.ExtendedData, stateCurrency.TransactionString);
+                        if (stateCurrency.StateTransaction != null)
+                            upd = upd.Set(x => x.ReferenceNo, stateCurrency.StateTransaction.TransactionId);
+                        upd.Update();
+                    });
                 
             }
         }
