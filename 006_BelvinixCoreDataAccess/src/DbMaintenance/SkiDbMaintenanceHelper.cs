@@ -218,6 +218,8 @@ namespace Belvinix.Core.Data.Access.DbMaintenance
 						(_.Type == SuperAccountType.Client) && (_.Id > lastClinetId) &&
 						(_.LastTransactionTime < to))
 						.Select(_ => _.Id).Take(1000).ToList();
+					if (ids.Count == 0)
+						break;
 					progress = (double) deleted/total*100;
 					foreach (var id in ids)
 					{
@@ -382,11 +384,12 @@ namespace Belvinix.Core.Data.Access.DbMaintenance
 					progress = currentDay/spanDays*100;
 					limit = limit.AddDays(1);
 					// Each pass deletes everything strictly before the next midnight, so earlier
-					// days already emptied cost nothing and the final pass can reach past the
-					// inclusive filter by up to a day.
+					// days already emptied cost nothing and the final pass stays within the
+					// inclusive filter.
 					var endLimit = System.Linq.Expressions.Expression.Lambda<Func<T, bool>>(
-						System.Linq.Expressions.Expression.LessThan(raw,
-							System.Linq.Expressions.Expression.Constant(limit)), par);
+						System.Linq.Expressions.Expression.AndAlso(filter.Body,
+							System.Linq.Expressions.Expression.LessThan(raw,
+								System.Linq.Expressions.Expression.Constant(limit))), par);
 					delTimes += db.GetTable<T>().Where(endLimit).Delete();
 
 					notifier.Invoke(messageText, (int) progress, delTimes, sw.Elapsed);

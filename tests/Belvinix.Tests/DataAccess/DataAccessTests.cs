@@ -179,14 +179,20 @@ namespace Belvinix.Tests.DataAccess
         {
             var code = AccessDb.NewCode();
             AccessDb.Execute("INSERT INTO Defect (CardCode, \"Time\") VALUES (@p0, @p1), (@p0, @p2)", code, new DateTime(2001, 1, 1), DateTime.Now);
+            // events of the cut-off's own day: the one after the cut-off stays
+            AccessDb.Execute("INSERT INTO HardwareEvent (Card, \"Time\") VALUES (@p0, @p1), (@p0, @p2)", code, new DateTime(2010, 1, 1, 8, 0, 0), new DateTime(2010, 1, 1, 16, 0, 0));
             var provider = new SkiDbMaintenance { ConnectionString = AccessDb.ConnectionString };
             string message;
 
             Assert.True(provider.CanClean(out message));
             // the purge of transactions switches SQL Server's constraints off (NOCHECK), which PostgreSQL does not run
-            Assert.ThrowsAny<Exception>(() => provider.Clean(DateTime.MinValue, new DateTime(2010, 1, 1)));
+            Assert.ThrowsAny<Exception>(() => provider.Clean(DateTime.MinValue, new DateTime(2010, 1, 1, 12, 0, 0)));
             using (var db = new DbManager())
+            {
                 Assert.Equal(1, db.SetCommand("SELECT count(*) FROM Defect WHERE CardCode = @c", db.Parameter("c", code)).ExecuteScalar<int>());
+                Assert.Equal(1, db.SetCommand("SELECT count(*) FROM HardwareEvent WHERE Card = @c", db.Parameter("c", code)).ExecuteScalar<int>());
+                Assert.Equal(new DateTime(2010, 1, 1, 16, 0, 0), db.SetCommand("SELECT \"Time\" FROM HardwareEvent WHERE Card = @c", db.Parameter("c", code)).ExecuteScalar<DateTime>());
+            }
         }
 
         [Theory]
