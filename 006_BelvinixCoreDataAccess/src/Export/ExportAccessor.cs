@@ -430,8 +430,8 @@ namespace Belvinix.Core.Data.Access.Export
 
         var operations = accessor.SelectOperations(from, to, useIdAsNn);
 
-        // The full list is stored first. Without grouping it stays in the export even when
-        // ignoreInternal is set, because the filtered list is only used when grouping.
+        // The full list is stored first. When ignoreInternal is set it is replaced by the filtered
+        // list below.
         data.Operations = operations;
         if (ignoreInternal)
         {
@@ -441,6 +441,7 @@ namespace Belvinix.Core.Data.Access.Export
           // Operations with ServicePointId 0 have no service point, so they are kept. Otherwise
           // only operations on service points marked not internal are kept.
           operations = operations.Where(a => a.ServicePointId == 0 || sp.ContainsKey(a.ServicePointId)).ToList();
+          data.Operations = operations;
         }
 
         if (grouped)
