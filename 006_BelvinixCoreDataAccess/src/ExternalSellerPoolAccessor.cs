@@ -12,15 +12,21 @@ namespace Belvinix.Core.Data.Access
 {
     public abstract class ExternalSellerPoolAccessor : DataAccess<ExternalSellerPool, ExternalSellerPoolAccessor>
     {
+        private static readonly object InsertLock = new object();
+
         public override int Insert(DbManager db, ExternalSellerPool newObj)
         {
+            lock (InsertLock)
             try
             {
                 // The transaction begins on the caller's db, so this cannot run inside a
                 // transaction the caller has already opened on that connection.
                 db.BeginTransaction();
-                // The next id is the current maximum plus 1, or 1 for an empty table. Concurrent
-                // inserts may compute the same id.
+                // Other processes wait here until this transaction ends, so none reads the same maximum.
+                if (db.DataProvider.Name == "PostgreSQL")
+                    db.SetCommand("LOCK TABLE ExternalSellerPool IN SHARE ROW EXCLUSIVE MODE").ExecuteNonQuery();
+                // The next id is the current maximum plus 1, or 1 for an empty table. Inserts in
+                // this process are serialized so each computes a distinct id.
                 var id = (db.GetTable<ExternalSellerPool>().Max(@_ => (int?)@_.Id) ?? 0) + 1;
                 newObj.Id = id;
                 var res = base.Insert(db, newObj);
