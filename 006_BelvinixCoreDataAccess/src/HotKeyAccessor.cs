@@ -65,10 +65,10 @@ namespace Belvinix.Core.Data.Access
 		/// <returns></returns>
 		public virtual int Insert(DbManager db, HotKey hotKey, int servicePointId)
 		{
-			// The passed connection is not used by this insert; the query works on its own.
+			// The insert runs on the passed connection.
 			AutoIncrQuery<HotKey> query = new AutoIncrQuery<HotKey>();
 			hotKey.ServicepointId = servicePointId;
-			return query.Insert(hotKey);
+			return query.Insert(db, hotKey);
 		}
 
 		/// <summary>
