@@ -72,6 +72,10 @@ namespace Belvinix.Core.Data.Access
                     db.Update(detail);
                 }
             }
+            foreach (KursovkaDetail detail in obj.Details.DelItems)
+            {
+                db.Delete(detail);
+            }
             // Clears the new-item tracking so the same lines are not inserted twice on the next
             // save.
             obj.Details.AcceptChanges();

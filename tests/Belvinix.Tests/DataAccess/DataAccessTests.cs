@@ -156,6 +156,12 @@ namespace Belvinix.Tests.DataAccess
             var kursovki = DataAccessor.CreateInstance<KursovkaAccessor>();
             kursovki.Insert(kursovka);
             Assert.Equal(new[] { 100m, 200m }, kursovki.SelectByKey(kursovka.Id).Details.OrderBy(d => d.Id).Select(d => d.Cost));
+
+            // a line taken off the pass is deleted when the pass is saved
+            var stored = kursovki.SelectByKey(kursovka.Id);
+            stored.Details.Remove(stored.Details.Single(d => d.Cost == 100m));
+            kursovki.Update(stored);
+            Assert.Equal(new[] { 200m }, kursovki.SelectByKey(kursovka.Id).Details.Select(d => d.Cost));
         }
 
         /// <summary>A prize rule keeps its body (limits, prize, goods) in one column through its SerializationMapper.</summary>
