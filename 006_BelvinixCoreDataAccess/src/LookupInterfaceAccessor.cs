@@ -336,6 +336,8 @@ namespace Belvinix.Core.Data.Access
 						var accessorObj = MapDictionary.GetAccessorFor(newObj.Stock.GetType(), db);
 						if (accessorObj != null)
 							accessorObj.SimpleInsert(db, newObj.Stock);
+						else
+							query.Insert(db, newObj.Stock);
 					}
 					// The returned count covers the entry row only.
 					var result = query.Insert(db, newObj);
@@ -387,7 +389,13 @@ namespace Belvinix.Core.Data.Access
 					//Надо еще удалить статью :)
 					//Если это не может быть объект типа Folder, то тогда
 					if (!obj.IsFolder && obj.Stock.Id>0)
-						MapDictionary.GetAccessorFor(obj.LookupType, db).SimpleDelete(db, obj.Stock);
+					{
+						var accessorObj = MapDictionary.GetAccessorFor(obj.LookupType, db);
+						if (accessorObj != null)
+							accessorObj.SimpleDelete(db, obj.Stock);
+						else
+							new GlobalIdQuery(db).Delete(db, obj.Stock);
+					}
 					
 					return result;
 				});
@@ -536,7 +544,7 @@ namespace Belvinix.Core.Data.Access
 			//поиск итфов
 			var coll = SelectAllByType(db, stockName).ToList();
 			if (coll.Count == 0)
-				return;
+				coll.Add(new KeyValuePair<StockName, IEnumerable<LookupInterface>>(stockName, new List<LookupInterface>()));
 			//надо загрузить все, чтобы проверить дубли LookupInterface, в которых остались дубликаты, когда ссылались 
 			//несколько счетов в одном лицевом счете
 			var collection = coll[0];
