@@ -233,6 +233,10 @@ namespace Belvinix.Core.Data.Access
 			{
 				return (IDataAccess<T>)DataAccessor.CreateInstance(accessType, db);
 			}
+			if (!TypeHelper.IsSameOrParent(typeof(DataAccessor), accessType))
+			{
+				return (IDataAccess<T>)Activator.CreateInstance(accessType);
+			}
 			return (IDataAccess<T>)DataAccessor.CreateInstance(accessType);
 		}
 
