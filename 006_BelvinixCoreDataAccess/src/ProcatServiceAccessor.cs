@@ -41,6 +41,8 @@ namespace Belvinix.Core.Data.Access
                 if (res == null)
                     return null;
                 DataAccessor.CreateInstance<ServicePointDetailAccessor>(db).Load(db, res);
+                res.SuperAccount.AcceptChanges();
+                res.AcceptChanges();
                 return res;
             }
             finally
