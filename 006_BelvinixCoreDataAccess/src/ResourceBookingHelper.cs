@@ -220,7 +220,8 @@ namespace Belvinix.Core.Data.Access
             if (!GetStartBooking(resource, from, out span)) return false;
             // A null end leaves the span open, just as Start does.
             span.To = to;
-            InsertOrUpdate(new DbManager(), span.Booking);
+            using (var db = new DbManager())
+                InsertOrUpdate(db, span.Booking);
             return true;
         }
         public static ResourceStockBase GetFirstFree(Resource target, DateTime atTime, DateTime toTime, SuperAccount owner, int userId, params StockName[] targets)
@@ -236,7 +237,7 @@ namespace Belvinix.Core.Data.Access
             // If the block fails because another user took the resource first, the whole search
             // runs again. This repeats until a block succeeds or the accessor finds nothing free.
             if (!BlockResource(a, userId, minutes: 5))
-                return GetFirstFree(target, atTime, toTime, owner, userId, targets);
+                return GetFirstFree(target, atTime, toTime, owner, userId, number, targets);
             return a;
         }
 

@@ -111,7 +111,7 @@ namespace Belvinix.Core.Controllers
                     // still exist.
                     if (abi.PreBookedTill != null && abi.PreBookedTill.Value < DateTimeExtensions.Now)
                         throw new ControllerException(Resources.PreBookedTill_Expired);
-                    if (!PlaceHelper.CanBookPlace(selectedPlace, schedule, abi.Quantity, operationTime, new DbManager(),
+                    if (!PlaceHelper.CanBookPlace(selectedPlace, schedule, abi.Quantity, operationTime, null,
                         abi))
                         throw new ControllerException(Resources
                             .BookingTransferController_PreDecideBookingSell_PlaceCannotBeBooked);
