@@ -205,14 +205,14 @@ namespace Belvinix.Core.Data.Access
             {
                 DeleteDetail(db, obj, item);
             }
-            // Created without db, so item updates do not take part in the transaction of the
+            // Created with db, so item updates take part in the transaction of the
             // caller.
-            var accessor = AccountStockAccessor.CreateInstance();
+            var accessor = AccountStockAccessor.CreateInstance(db);
             foreach (AccountStock item in obj.AccountStocks)
             {
                 if (!item.IsDirty) 
                     continue;
-                accessor.Update(item);
+                accessor.Update(db, item);
             }
         }
 
