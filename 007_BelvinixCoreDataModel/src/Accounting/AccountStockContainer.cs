@@ -43,10 +43,10 @@ namespace Belvinix.Core.Data.Model.Accounting
         {
             get
             {
-                // Fast path through the id index; for an uncommitted stockInfo (Id 0) Get returns
-                // the first uncommitted AccountStock, not necessarily this one, so the Equals scan
-                // is the fallback.
-                AccountStock res = Get<AccountStock>(stockInfo.Id);
+                // Fast path through the id index; for an uncommitted stockInfo (Id 0) Get would return
+                // the first uncommitted AccountStock, not necessarily this one, so it goes straight
+                // to the Equals scan, which is also the fallback.
+                AccountStock res = stockInfo.Id != 0 ? Get<AccountStock>(stockInfo.Id) : null;
                 return res != null ? res : this.FirstOrDefault(stock => stock.Equals(stockInfo));
             }
         }
