@@ -182,7 +182,7 @@ namespace Belvinix.Core.Data.Model.Accounting
 
                 if (lengths.Length == 1)
                 {
-                    success = int.TryParse(lengths[0], out len);
+                    success = int.TryParse(lengths[0], out len) && len >= 0;
                     if (success)
                     {
                         LengthsAsString = len.ToString();
@@ -191,8 +191,9 @@ namespace Belvinix.Core.Data.Model.Accounting
 
                 if (lengths.Length == 2)
                 {
-                    success = int.TryParse(lengths[0], out len) &&
-                              int.TryParse(lengths[1], out len1) || string.IsNullOrEmpty(lengths[1]);
+                    success = (int.TryParse(lengths[0], out len) &&
+                              int.TryParse(lengths[1], out len1) || string.IsNullOrEmpty(lengths[1])) &&
+                              len >= 0 && (len1 <= 0 || len <= len1);
 
                     if (success)
                     {
