@@ -72,6 +72,9 @@ namespace Belvinix.Core.Data.Model.Accounting
                 return true;
             }
 
+            DateTime? savedTillDate = TillDate;
+            int savedPassesDone = PassesDone;
+
             // An expired or unset period is reset before counting, so passes from an old period do
             // not count.
             if (TillDate == null || TillDate < when)
@@ -98,6 +101,15 @@ namespace Belvinix.Core.Data.Model.Accounting
             // dirty.
             RejectMemberChanges("TillDate");
             RejectMemberChanges("PassesDone");
+            if (TillDate != savedTillDate)
+            {
+                TillDate = savedTillDate;
+            }
+
+            if (PassesDone != savedPassesDone)
+            {
+                PassesDone = savedPassesDone;
+            }
 
             return result;
         }

@@ -93,5 +93,24 @@ namespace Belvinix.Tests.Model
             Assert.Equal(valid, pass.IsValidForDate(null, DateTime.Parse(date), 0, out message));
             Assert.Equal(valid, message == null);
         }
+
+        [Fact]
+        public void SeasonPass_CheckOfItsPassLimitKeepsThePassJustCounted()
+        {
+            var passType = Stock.CreateInstance<AbonementType>();
+            passType.Days = 1;
+            passType.Passes = 3;
+            var pass = Stock.CreateInstance<Abonement>();
+            pass.StockCategory = passType;
+            pass.IsActive = true;
+            pass.AcceptChanges();
+            var now = DateTime.Now;
+
+            pass.IncrementPasses(now);
+            string message;
+            Assert.True(pass.CanPass(now, out message));
+            Assert.Equal(1, pass.PassesDone);
+            Assert.Equal(now.Date.AddDays(1), pass.TillDate);
+        }
     }
 }
