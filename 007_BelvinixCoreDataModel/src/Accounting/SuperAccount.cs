@@ -194,9 +194,13 @@ namespace Belvinix.Core.Data.Model.Accounting
         protected override void OnPropertyChanged(string propertyName)
         {
             // Setting PersonalInfoId to a value other than the attached object's Id drops the
-            // stale object, which also resets the key to 0 through the setter.
+            // stale object and keeps the newly assigned key.
             if (propertyName == PnPersonalInfoId && PersonalInfo != null && PersonalInfoId != PersonalInfo.Id)
+            {
+                var newPersonalInfoId = PersonalInfoId;
                 PersonalInfo = null;
+                PersonalInfoId = newPersonalInfoId;
+            }
 
             base.OnPropertyChanged(propertyName);
         }
@@ -245,7 +249,7 @@ namespace Belvinix.Core.Data.Model.Accounting
                 var hashCode = base.GetHashCode();
                 // 397 is an odd prime multiplier that spreads bits before the XOR; unchecked lets
                 // the product wrap instead of throwing.
-                hashCode = (hashCode * 397) ^ (AccountStocks != null ? AccountStocks.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (AccountStocks != null ? AccountStocks.Count : 0);
                 return hashCode;
             }
         }
