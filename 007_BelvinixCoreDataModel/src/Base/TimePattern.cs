@@ -543,8 +543,8 @@ namespace Belvinix.Core.Data.Model.Base
         [MapIgnore]
         public virtual bool NeedsSchedule
         {
-            // This throws when Schedule is null, because IsCommitted is read without a null check.
-            get { return this.Type != TimePatternType.FromPassSchedule && this.Schedule.IsCommitted; }
+            // A pattern without a schedule needs none.
+            get { return this.Type != TimePatternType.FromPassSchedule && this.Schedule != null && this.Schedule.IsCommitted; }
         }
 
         /// <summary>
