@@ -125,7 +125,7 @@ namespace Belvinix.Core.Data.Model.Export
 			var name = initContext.MappingSchema.MetadataProvider.GetTableName(initContext.SourceObject.GetType(), null, out _);
 
 			var root = CreateElement(Destination, name);
-			Destination.AppendChild(root);
+			(Destination.DocumentElement ?? (XmlNode)Destination).AppendChild(root);
 
 			// Each call creates a fresh root mapper, so _root always refers to the most recently
 			// mapped object.
@@ -205,6 +205,9 @@ namespace Belvinix.Core.Data.Model.Export
             public override void SetValue(object o, string name, object value)
             {
 				var parent = ((XmlNodeMapper)o).Destination as XmlElement;
+
+                if (value == null)
+                    return;
 
                 // Scalars are written as attributes in the schema's string form; anything else
                 // becomes a child element that is mapped recursively.
