@@ -51,7 +51,7 @@ namespace Belvinix.Core.Data.Model.ItfClasses.Base
 		protected LookupInterface()
 		{
 			// The constructor always supplies a Stock, but it can still be set to null later. The
-			// accept, reject and audit members check for that; IsDirty does not.
+			// accept, reject, audit and IsDirty members check for that.
 			Stock = TypeAccessor<Stock>.CreateInstance();
 		}
 
@@ -381,6 +381,6 @@ namespace Belvinix.Core.Data.Model.ItfClasses.Base
 		/// Был ли объект изменен
 		/// </summary>
 		[MapIgnore]
-		public override bool IsDirty { get { return base.IsDirty || Stock.IsDirty; } }
+		public override bool IsDirty { get { return base.IsDirty || (Stock != null && Stock.IsDirty); } }
 	}
 }
