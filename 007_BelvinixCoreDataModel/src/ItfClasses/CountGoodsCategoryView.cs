@@ -24,6 +24,7 @@ namespace Belvinix.Core.Data.Model.ItfClasses
                 if (!_lookupInterface.IsFolder && _lookupInterface.Stock is CountGoodCategory)
                 {
                     _lookupInterface.Stock = value;
+                    return;
                 }
                 throw new InvalidOperationException();
             }
