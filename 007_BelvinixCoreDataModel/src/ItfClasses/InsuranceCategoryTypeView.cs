@@ -28,6 +28,7 @@ namespace Belvinix.Core.Data.Model.ItfClasses
                 if (!_lookupInterface.IsFolder && _lookupInterface.Stock is InsuranceCategory)
                 {
                     _lookupInterface.Stock = value;
+                    return;
                 }
                 throw new InvalidOperationException();
             }
