@@ -33,6 +33,7 @@ namespace Belvinix.Core.Data.Model.ItfClasses
                 if (!_lookupInterface.IsFolder && _lookupInterface.Stock is T)
                 {
                     _lookupInterface.Stock = value;
+                    return;
                 }
                 throw new InvalidOperationException();
             }
