@@ -27,6 +27,7 @@ namespace Belvinix.Core.Data.Model.ItfClasses
                 if (!_lookupInterface.IsFolder && _lookupInterface.Stock is CountTicketType)
                 {
                     _lookupInterface.Stock = value;
+                    return;
                 }
                 throw new InvalidOperationException();
             }
