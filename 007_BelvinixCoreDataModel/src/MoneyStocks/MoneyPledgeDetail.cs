@@ -70,8 +70,9 @@ namespace Belvinix.Core.Data.Model.MoneyStocks
         {
             get
             {
-                // Target is dereferenced here, so a detail with no target throws at this point
-                // instead of returning null.
+                // A detail with no target has no stored target, so null is returned.
+                if ( Target == null )
+                    return null;
                 if ( Target.LoadState == StockLoadState.Full )
                     return Target;
 
@@ -94,7 +95,7 @@ namespace Belvinix.Core.Data.Model.MoneyStocks
                 AccountStock ch = StoredTarget;
                 // When the target cannot be found, its id is used as the name.
                 if ( ch == null )
-                    return Target.Id.ToString ( );
+                    return TargetAccountStockId.ToString ( );
                 var name = ch.Name;
                 if ( string.IsNullOrEmpty ( name ) && ch != null )
                     name = ( ( ICategory ) ch ).StockCategory.Name;
