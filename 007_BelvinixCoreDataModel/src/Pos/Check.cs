@@ -3,6 +3,7 @@ namespace Belvinix.Core.Data.Model.Pos
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Reflection;
     using BLToolkit.Reflection;
     using Belvinix.Core.Data.Model.Accounting;
@@ -128,9 +129,8 @@ namespace Belvinix.Core.Data.Model.Pos
             while (is_find)
             {
                 is_find = false;
-                // The cast fails if text or stritch entries are present, since the loop variable
-                // is typed as GoodsEntry.
-                foreach (GoodsEntry e in _checkEntries)
+                // Only goods entries are scanned; text and stritch entries are kept.
+                foreach (GoodsEntry e in _checkEntries.OfType<GoodsEntry>())
                 {
                     // Zero and negative prices are both removed; Sum is not reduced, so removed
                     // negative amounts stay in the total.
