@@ -32,8 +32,8 @@ namespace Belvinix.Core.Data.Model.SkiRules
         /// <returns>Определение соответствия</returns>
         public override bool IsSaticfed(List<ProcessingData> receipt)
         {
-            // An empty group succeeds, just as in RuleAll.
-            if (RulesInternal.Count == 0) { return true; }
+            // An empty group does not match, since no child can match.
+            if (RulesInternal.Count == 0) { return false; }
             if (RulesInternal.Count == 1) { return RulesInternal[0].IsSaticfed(receipt); }
             var usingsSnapshot = GetUsingsSnapshotHelper(receipt);
             var result = false;
