@@ -122,8 +122,9 @@ namespace ALVITIA.Common.Caption
 
             var resolvedMember = GetResolvedMember( member );
 
-            // The first lookup is outside the lock; the lock and the second lookup make sure the
+            // The first lookup takes the lock on its own; the lock and the second lookup make sure the
             // attribute scan runs once per key.
+            lock ( _memberAssosiations )
             if ( _memberAssosiations.TryGetValue( resolvedMember, out typeCaption ) )
             {
                 return typeCaption;
@@ -151,6 +152,7 @@ namespace ALVITIA.Common.Caption
 
             var resolvedType = GetResolvedType( type );
 
+            lock ( _typeAssosiations )
             if ( _typeAssosiations.TryGetValue( resolvedType, out typeCaption ) )
             {
                 return typeCaption;
@@ -208,6 +210,7 @@ namespace ALVITIA.Common.Caption
         {
             ResourceManager resourceManager;
 
+            lock ( _managers )
             if ( _managers.TryGetValue( type, out resourceManager ) )
                 return resourceManager;
             lock ( _managers )
@@ -272,6 +275,7 @@ namespace ALVITIA.Common.Caption
         {
             CaptionTypeDescriptor descriptor;
 
+            lock ( _descriptors )
             if ( _descriptors.TryGetValue( type, out descriptor ) )
                 return descriptor;
 
