@@ -28,10 +28,10 @@ namespace ALVITIA.Common.Caption
                 string retVal = "";
                 foreach ( object o in Enum.GetValues( type ).Cast<object>().Distinct() )
                 {
-                    // For a Flags enum, every value that shares a bit with the input is listed;
+                    // For a Flags enum, every value whose bits are all set in the input is listed;
                     // the zero member is listed only when the input is zero. Non-Flags enums list
                     // only the equal value. The casts to int require an int-based enum.
-                    if ( ((int) value & (int) o) != 0 && hasFlags != false || (int) value == 0 && (int) o == 0 || object.Equals( value, o ) )
+                    if ( (int) o != 0 && ((int) value & (int) o) == (int) o && hasFlags != false || (int) value == 0 && (int) o == 0 || object.Equals( value, o ) )
                     {
                         CaptionAttribute[] attr = (CaptionAttribute[]) (type.GetField( Enum.GetName( type, o ) )).GetCustomAttributes( typeof (CaptionAttribute), true );
                         // Values with a caption use the cached localized name; values without one
