@@ -12,6 +12,7 @@ namespace Belvinix.Tests.Alvitia
         [InlineData(CodeConvert.HexInvert, "0A0B0C", "0C0B0A")]
         [InlineData(CodeConvert.DecToHex, "255", "000000FF")]
         [InlineData(CodeConvert.None, "0A0B", "0A0B")]
+        [InlineData(CodeConvert.Z2ToHidProxAba, "0000FFFFFFFF", "0000077777777776")]
         public void ConvertsCardCode(CodeConvert convert, string code, string expected)
         {
             Assert.Equal(expected, CardHelper.CodeConvert(code, convert));

@@ -229,7 +229,7 @@ namespace ALVITIA.Common.CardStuff
 
             // Shifts the value left one bit and puts the even parity of its low 32 bits into bit
             // 0, then writes it as octal, left-padded to 16 digits.
-            return Convert.ToString( (int) (num << 1) + ParityE( num ), 8 ).PadLeft( 16, '0' );
+            return Convert.ToString( (long) (num << 1) + ParityE( num ), 8 ).PadLeft( 16, '0' );
         }
 
         private static int ParityE(ulong Number)
