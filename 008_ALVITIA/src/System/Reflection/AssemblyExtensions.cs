@@ -54,9 +54,8 @@ namespace System.Reflection
             if (!uri.Scheme.Equals("file", StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException(string.Format("{0} - is not a file Uri", uri));
 
-            // PathAndQuery keeps '/' separators and any query, and the fragment keeps its leading
-            // '#'.
-            return Path.Combine(uri.PathAndQuery, uri.Fragment);
+            // LocalPath gives the local file path, escapes decoded, without query or fragment.
+            return uri.LocalPath;
         }
     }
 }
