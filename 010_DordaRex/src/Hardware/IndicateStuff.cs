@@ -139,8 +139,11 @@ namespace DordaRex.Hardware
 		    b.AppendFormat("Звук {0}, ",_hornConverter.ConvertToString(inIndicate.Horn));
 		}
 		    // Drops the trailing ", "; with the flag set and every field zero, the builder is
-		    // empty and Remove throws.
-		    b.Remove(b.Length - 2, 2);
+		    // empty and is left as it is.
+		    if (b.Length >= 2)
+		    {
+		        b.Remove(b.Length - 2, 2);
+		    }
 	    }			
 	    return b.ToString();
 	}
