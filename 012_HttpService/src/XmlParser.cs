@@ -71,6 +71,9 @@ namespace HttpService
                 transaction.VatPrcB = int.Parse(node.Attribute("VatPrcB"));
                 transaction.VatSumC = int.Parse(node.Attribute("VatSumC"));
                 transaction.VatPrcC = int.Parse(node.Attribute("VatPrcC"));
+                // The D pair is optional: a request without it gives 0.
+                transaction.VatSumD = int.Parse(node.Attributes["VatSumD"]?.Value ?? "0");
+                transaction.VatPrcD = int.Parse(node.Attributes["VatPrcD"]?.Value ?? "0");
                 transaction.VatSumE = int.Parse(node.Attribute("VatSumE"));
                 transaction.VatPrcE = int.Parse(node.Attribute("VatPrcE"));
                 transaction.VatSumF = int.Parse(node.Attribute("VatSumF"));
@@ -85,7 +88,7 @@ namespace HttpService
         }
 
         /// <summary>
-        /// Every attribute a transaction reads is required; a missing one throws
+        /// Every attribute read through here is required; a missing one throws
         /// InvalidOperationException naming the attribute and the element, while an empty value is
         /// returned as it is.
         /// </summary>
