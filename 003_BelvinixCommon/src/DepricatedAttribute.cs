@@ -27,15 +27,16 @@ namespace Belvinix.Common
 			if (_cache == null)
 			{
 				var stockNameType = typeof(StockName);
-				_cache = new List<StockName>();
+				var cache = new List<StockName>();
 				// Every StockName value is checked. A value counts as deprecated only if its enum
 				// field carries DepricatedAttribute.
 				foreach (StockName stock in System.Enum.GetValues(stockNameType))
 				{
 					var depData = stockNameType.GetField(System.Enum.GetName(stockNameType, stock)).GetCustomAttributes(typeof(DepricatedAttribute), false).FirstOrDefault();
 					if (depData != null)
-						_cache.Add(stock);
+						cache.Add(stock);
 				}
+				_cache = cache;
 			}
 			// An unknown or unmarked value is not in the cache, so it returns false.
 			return _cache.Contains(stockName);

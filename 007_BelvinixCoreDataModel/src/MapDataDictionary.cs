@@ -177,11 +177,12 @@ namespace Belvinix.Core.Data.Model
 			StockName result;
 			if (_typeToStockName == null)
 			{
-				_typeToStockName = new Dictionary<Type, StockName>(mapDictionary.Count);
+				var typeToStockName = new Dictionary<Type, StockName>(mapDictionary.Count);
 				foreach (var pair in mapDictionary)
 				{
-					_typeToStockName.Add(pair.Value, pair.Key);
+					typeToStockName.Add(pair.Value, pair.Key);
 				}
+				_typeToStockName = typeToStockName;
 			}
 			var ordinalType = GetOrdinalType(objectType);
 			if (!_typeToStockName.TryGetValue(ordinalType, out result))

@@ -25,15 +25,16 @@ namespace Belvinix.Common.Attributes
             if (_cache == null)
             {
                 var type = typeof(StockName);
-                _cache = new List<StockName>();
+                var cache = new List<StockName>();
                 foreach (StockName p in Enum.GetValues(type))
                 {
                     var table = type.GetField(Enum.GetName(type, p)).GetCustomAttributes(typeof(SkiGoodAttribute), false).FirstOrDefault();
                     if (table != null)
                     {
-                        _cache.Add(p);
+                        cache.Add(p);
                     }
                 }
+                _cache = cache;
             }
             // True only for members marked [SkiGood], for example Card, Locker or
             // BookingAccountStock. Undefined values return false.

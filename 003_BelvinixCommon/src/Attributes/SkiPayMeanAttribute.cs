@@ -25,15 +25,16 @@ namespace Belvinix.Common.Attributes
             if (_cache == null)
             {
                 var type = typeof(StockName);
-                _cache = new List<StockName>();
+                var cache = new List<StockName>();
                 foreach (StockName p in Enum.GetValues(type))
                 {
                     var table = type.GetField(Enum.GetName(type, p)).GetCustomAttributes(typeof(SkiPayMeanAttribute), false).FirstOrDefault();
                     if (table != null)
                     {
-                        _cache.Add(p);
+                        cache.Add(p);
                     }
                 }
+                _cache = cache;
             }
             // True only for members marked [SkiPayMean]: Money, Abonement, CountTicket,
             // MoneyPledge, Discount and Bonus.
