@@ -230,9 +230,9 @@ namespace Belvinix.Core.SkiKassir
                 return;
 
             List<Discount> ld = _cashDesk.AccountStocks.FindAll<Discount>();
-            List<be<DiscountType, RuleBase, Discount>> cecrList =
+            List<DiscountRuleChoice<DiscountType, RuleBase, Discount>> cecrList =
                 ld.Where(a => a.DiscountType.CheckRuleStorage.IsCommitted && a.DiscountType.CheckRule != null).
-                    Select(a => new be<DiscountType, RuleBase, Discount>(a.DiscountType, a.DiscountType.CheckRule, a))
+                    Select(a => new DiscountRuleChoice<DiscountType, RuleBase, Discount>(a.DiscountType, a.DiscountType.CheckRule, a))
                     .OrderBy(a => a.Rule, new RuleComparer())
                     .ToList();
 
@@ -244,10 +244,10 @@ namespace Belvinix.Core.SkiKassir
             List<IProduct> items = _check.Where(a => a.Good != null).Select(a => a.Good).Cast<IProduct>().ToList();
 
             int maxcnt = 0;
-            be<DiscountType, RuleBase, Discount> discountmax = null;
+            DiscountRuleChoice<DiscountType, RuleBase, Discount> discountmax = null;
             // Only a strictly greater count replaces the leader, so on a tie the rule that sorts
             // first by RuleComparer wins.
-            foreach (be<DiscountType, RuleBase, Discount> item in cecrList)
+            foreach (DiscountRuleChoice<DiscountType, RuleBase, Discount> item in cecrList)
             {
                 bool[] iss = item.Rule.IsSaticfed(items);
                 if (iss != null)

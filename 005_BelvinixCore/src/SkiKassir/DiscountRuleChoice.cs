@@ -3,9 +3,9 @@ namespace Belvinix.Core.SkiKassir
     /// <summary>
     /// Тройка "вид скидки, правило, скидка" для выбора скидки по правилу (Cashier.CheckRuleDiscount).
     /// </summary>
-    internal class be<T1, T2, T3>
+    internal class DiscountRuleChoice<T1, T2, T3>
     {
-        public be(T1 discountType, T2 rule, T3 discount)
+        public DiscountRuleChoice(T1 discountType, T2 rule, T3 discount)
         {
             DiscountType = discountType;
             Rule = rule;
