@@ -200,7 +200,7 @@ namespace Belvinix.CashDesk.External
 
 
                 // Only 1 is treated as failure; any other return value counts as success.
-                if (result == 1)
+                if (result == AXFarCards.Fail)
                 {
                     return new TransactionResult { IsOk = false, ErrorText = "Ошибка при проведении операции" };
                 }
@@ -222,7 +222,7 @@ namespace Belvinix.CashDesk.External
 
             // Any nonzero result from the lookup yields null, so callers cannot tell why it
             // failed.
-            if (result != 0)
+            if (result != AXFarCards.OK)
             {
                 return null;
             }
