@@ -29,11 +29,11 @@ namespace Belvinix.Core.Data.Access.Statistics
 		{
 			var visitBack = db.GetTable<PaidZoneVisit>().Where(_ => _.StockType == StockName.PaidZoneVisitBack);
 
-			// Counts return visits with a positive amount whose owner is of type 0 and not staff,
+			// Counts return visits with a positive amount whose owner is a client and not staff,
 			// grouped by category. Categories with no such visits are left out.
 			return
 			(
-				from gr in visitBack.Where(_ => _.Owner.Type == 0 && _.Amount > 0 && !_.Owner.IsStuff).GroupBy(_ => _.StockCategory.Id)
+				from gr in visitBack.Where(_ => _.Owner.Type == SuperAccountType.Client && _.Amount > 0 && !_.Owner.IsStuff).GroupBy(_ => _.StockCategory.Id)
 				join c in db.GetTable<Category>() on gr.Key equals c.Id
 				select new ZoneView { CurrentAmount = gr.Count(), CategoryId = gr.Key, CategoryName = c.Name, NN = c.NN }
 			).ToList();
