@@ -339,7 +339,7 @@ namespace Belvinix.Core.Data.Access
 
                 GoodsEntryEx goods = null;
                 //Список  абонементов
-                if (checkex.TypeGood == 10)
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.AbonementTypeStock)
                 {
                     AbonementTypeStockParameter param;
                     var serializer = XmlSerializerHelper.GetSerializer(typeof(AbonementTypeStockParameter));
@@ -386,7 +386,7 @@ namespace Belvinix.Core.Data.Access
 
                 }
                 //Деньги
-                if (checkex.TypeGood == 15 || checkex.TypeGood == 6) //Деньги
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.Money || checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ResetAccount) //Деньги
                 {
                     var serializer = XmlSerializerHelper.GetSerializer(typeof(MoneyParameter));
                     MoneyParameter param;
@@ -398,11 +398,11 @@ namespace Belvinix.Core.Data.Access
                     goods = new GoodsEntryEx(checkex.Name, checkex.Price + param.Discount);
                     AllUnPack(goods, param);
                     goods.Good = cashdesk.FindFirst<Money>();
-                    goods.Typegood = checkex.TypeGood == 15 ?  GoodsEntryEx.TypeGood.Simple : GoodsEntryEx.TypeGood.ResetAccount;
+                    goods.Typegood = checkex.TypeGood == (int)GoodsEntryEx.TypeGood.Money ?  GoodsEntryEx.TypeGood.Simple : GoodsEntryEx.TypeGood.ResetAccount;
                 }
 
                 //Список  счетчиков
-                if (checkex.TypeGood == 11)
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.CountTicketTypeStock)
                 {
                     CountTicketTypeStockParameter param;
                     var serializer = XmlSerializerHelper.GetSerializer(typeof(CountTicketTypeStockParameter));
@@ -436,7 +436,7 @@ namespace Belvinix.Core.Data.Access
                     }
                 }
                 //Список  пополнений
-                if (checkex.TypeGood == 12)
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.CountGoods)
                 {
                     CountGoodsParameter param;
                     var serializer = XmlSerializerHelper.GetSerializer(typeof(CountGoodsParameter));
@@ -530,13 +530,13 @@ namespace Belvinix.Core.Data.Access
                     goods.PersInfo = param.DopInfo;
                 }
                 //Новые карты - нельзя перепровести
-                if (checkex.TypeGood == 13)//Инвентарь
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ResourceCount)//Инвентарь
                     throw new Exception("Чек с продажей ресурсов перепровести нельзя");
-                if (checkex.TypeGood == 14)//Шкаф
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.Locker)//Шкаф
                     throw new Exception("Чек с продажей шкафчиков перепровести нельзя");
 
                 //Закрытие счета
-                if (checkex.TypeGood == 3)
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.Close)
                 {
                     var serializer = XmlSerializerHelper.GetSerializer(typeof(StockParameter));
                     StockParameter param;
@@ -567,7 +567,7 @@ namespace Belvinix.Core.Data.Access
 
 
                 //Платные зоны
-                if (checkex.TypeGood == 7 || checkex.TypeGood == 8 || checkex.TypeGood == 9)    //Платные зоны
+                if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ZoneInput || checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ZoneOutput || checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ZoneOutputReal)    //Платные зоны
                 {
                     var serializer = XmlSerializerHelper.GetSerializer(typeof(ZoneParameter));
                     ZoneParameter param;
@@ -579,11 +579,11 @@ namespace Belvinix.Core.Data.Access
                     goods = new GoodsEntryEx(checkex.Name, checkex.Price + param.Discount);
                     AllUnPack(goods, param);
                     goods.Good = cashdesk.FindFirst<Money>();
-                    if (checkex.TypeGood == 7)
+                    if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ZoneInput)
                         goods.Typegood = GoodsEntryEx.TypeGood.ZoneInput;
-                    if (checkex.TypeGood == 8)
+                    if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ZoneOutput)
                         goods.Typegood = GoodsEntryEx.TypeGood.ZoneOutput;
-                    if (checkex.TypeGood == 9)
+                    if (checkex.TypeGood == (int)GoodsEntryEx.TypeGood.ZoneOutputReal)
                         goods.Typegood = GoodsEntryEx.TypeGood.ZoneOutputReal;
                     goods.DT = param.DT;
                     using (var db = new DbManager())
