@@ -7,8 +7,8 @@ namespace Belvinix.Core.Data.Access
     {
         public const uint Cash = 0;
         public const uint Cashless = 1;
-        public const uint Account = 2;
-        public const uint Bonus = 3;
+        public const uint Bonus = 2;
+        public const uint Account = 3;
         public const uint CreditCard = 4;
         public const uint Currency = 5;
     }
