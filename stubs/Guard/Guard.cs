@@ -1,6 +1,6 @@
 // Stand-in for the local licence key (Guard, a hardware key read through its driver), which can't be had here.
 // It reports that no key is present: IsPresent = false, LicenseStatus = NoLicense, no options, no application.
-// Compiled into ALVITIA.Common (008_ALVITIA/ALVITIA.Common.csproj), where its namespace puts it.
+// Compiled into ALVITIA.Common (ALVITIA.Common/ALVITIA.Common.csproj), where its namespace puts it.
 namespace ALVITIA.Common.Licensing
 {
     public static class Guard

@@ -2,7 +2,7 @@
 -- Identifiers are unquoted, so PostgreSQL folds them to lower case, as the code's own SQL expects; the mapping
 -- (stubs/BLToolkit DbManager) writes them unquoted too and quotes only reserved words, which are quoted here the same way.
 
--- Security (001_AAASecurity): users and groups, protected objects, permissions, audit journal and settings
+-- Security (AAASecurity): users and groups, protected objects, permissions, audit journal and settings
 CREATE TABLE SecSubject (
     SubjectID   serial       PRIMARY KEY,
     Name        varchar(256) NOT NULL,
@@ -47,7 +47,7 @@ CREATE TABLE auditcfg (
     SavedEventImportances  integer NOT NULL DEFAULT 0
 );
 
--- Configuration and licensing (004_BelvinixCommonMisc): the global configuration (one row, the XML of
+-- Configuration and licensing (Belvinix.Common.Misc): the global configuration (one row, the XML of
 -- GlobalConfiguration as text) and the key-value store (DK.License.Server.Host names the licence server)
 CREATE TABLE GlobalConfig (
     Config      text         NOT NULL
@@ -58,7 +58,7 @@ CREATE TABLE "Storage" (
     "Object"    text         NULL
 );
 
--- Entities of the model (007_BelvinixCoreDataModel): clients (super accounts), their stocks (one table for all stock
+-- Entities of the model (Belvinix.Core.Data.Model): clients (super accounts), their stocks (one table for all stock
 -- types, told apart by StockType), categories (one table for all category types), time patterns, schedules and
 -- calendars, strict tickets (BSO reels and defects), tariff extensions. Ids of stocks, accounts and categories come from
 -- GlobalId (one sequence for all objects).
