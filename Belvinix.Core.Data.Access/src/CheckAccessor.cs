@@ -1094,7 +1094,7 @@ namespace Belvinix.Core.Data.Access
                     {
                         var upd = db.GetTable<CheckPay>()
                             .Where(
-                                pay => pay.CheckId == _.CheckId && pay.CheckPayTypeId == (int)stateCurrency.ChekPaytypeBank.CheckPayType.CheckPayTypeId)
+                                pay => pay.CheckId == _.CheckId && pay.CheckPayTypeId == stateCurrency.ChekPaytypeBank.CheckPayType.CheckPayTypeId)
                             .Set(x => x.ExtendedData, stateCurrency.TransactionString);
                         if (stateCurrency.StateTransaction != null)
                             upd = upd.Set(x => x.ReferenceNo, stateCurrency.StateTransaction.TransactionId);

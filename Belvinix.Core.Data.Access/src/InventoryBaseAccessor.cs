@@ -251,14 +251,14 @@ namespace Belvinix.Core.Data.Access
 		public int GetClientsInventoryCount(DbManager db)
 		{
 			var query = db.GetTable<Inventory>()
-				.Where(_ => ((int)_.Owner.Type == (int)SuperAccountType.Client) && _.StockType == StockName.Inventory);
+				.Where(_ => _.Owner.Type == SuperAccountType.Client && _.StockType == StockName.Inventory);
 			var group = db.GetTable<InventoryGroup>()
-				.Where(_ => ((int)_.Owner.Type == (int)SuperAccountType.Client) && _.StockType == StockName.InventoryGroup);
+				.Where(_ => _.Owner.Type == SuperAccountType.Client && _.StockType == StockName.InventoryGroup);
 			var c = query.Count();
 			var sum = group.Sum(_ => _.Amount);
 			// The decimal total is cast to int, so any fractional part of the group amounts is
 			// truncated.
-			return (int)((decimal)c + sum);
+			return (int)(c + sum);
 		}
 		public int GetClientsInventoryCount()
 		{

@@ -79,7 +79,7 @@ namespace Belvinix.Core.SkiLease
                 // Only group-accounted inventory owned by this organisation is loaded.
                 var groups =
                     (from i in dbManager.GetTable<InventoryBase>()
-                     where ((int) i.StockType == (int) groupTypeName) && (i.Owner.Id == mySa.Id)
+                     where i.StockType == groupTypeName && (i.Owner.Id == mySa.Id)
                      select i).ToList();
                 
                 var groupAccessor = InventoryBaseAccessor.CreateInstance(dbManager);

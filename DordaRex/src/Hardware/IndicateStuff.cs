@@ -101,9 +101,9 @@ namespace DordaRex.Hardware
             {
                     b.Append("Нет индикации");
             }else{
-		if((int)inIndicate.Red != 0)
+		if(inIndicate.Red != 0)
 		{
-		    if ((int)inIndicate.Red == (int)Light.On)
+		    if (inIndicate.Red == Light.On)
 		    {
                         b.Append("Красный, ");
                     }else
@@ -112,9 +112,9 @@ namespace DordaRex.Hardware
 		    }
 		}
 		
-		if((int)inIndicate.Yellow != 0)
+		if(inIndicate.Yellow != 0)
 		{
-                    if((int)inIndicate.Yellow == (int)Light.On)
+                    if(inIndicate.Yellow == Light.On)
 	            {
             	        b.Append("Желтый, ");
 	            }else
@@ -123,9 +123,9 @@ namespace DordaRex.Hardware
 		    }
 		}
 		
-		if ((int)inIndicate.Green != 0)
+		if (inIndicate.Green != 0)
 		{
-		    if((int)inIndicate.Green == (int)Light.On)
+		    if(inIndicate.Green == Light.On)
 		    {
 		        b.Append("Зеленый, ");
 		    }else 
@@ -134,7 +134,7 @@ namespace DordaRex.Hardware
 		    }
 		}
 		
-		if((int)inIndicate.Horn != 0)
+		if(inIndicate.Horn != 0)
 		{ 
 		    b.AppendFormat("Звук {0}, ",_hornConverter.ConvertToString(inIndicate.Horn));
 		}
