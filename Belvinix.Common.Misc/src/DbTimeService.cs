@@ -35,8 +35,7 @@ namespace Belvinix.Common.Misc
         public static DateTime GetOnlineTime()
         {
             IDataContext db = new DataContext();
-            DateTime dateTime = db.Select(() => Sql.CurrentTimestamp);
-            return dateTime;
+            return db.Select(() => Sql.CurrentTimestamp);
         }
 
         private const int CachePeriod = 10;

@@ -19,8 +19,7 @@ namespace Belvinix.Core.Data.Access
         public override InventoryReservation SelectByKey(DbManager db, int id)
         {
             // Returns null when no row has this id.
-            InventoryReservation obj = db.GetTable<InventoryReservation>().FirstOrDefault(r => r.Id == id);
-            return obj;
+            return db.GetTable<InventoryReservation>().FirstOrDefault(r => r.Id == id);
         }
 
         /// <summary>

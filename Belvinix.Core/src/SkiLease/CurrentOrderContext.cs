@@ -212,9 +212,7 @@ namespace Belvinix.Core.SkiLease
         public static Dictionary<InventoryBase, int> FoldPendingChanges(IEnumerable<InventoryBase> source)
         {
             var cumChanges = FoldPendingChanges((IEnumerable<AccountStock>) source);
-            var cumChangesInventoryBase =
-                cumChanges.ToDictionary(a => (InventoryBase) a.Key, a => a.Value);
-            return cumChangesInventoryBase;
+            return cumChanges.ToDictionary(a => (InventoryBase) a.Key, a => a.Value);
         }
 
         public static void ThrowInvalidOwnerErrorHelper(InventoryGroup oldInv, InventoryGroup freshInv)

@@ -32,14 +32,12 @@ namespace Belvinix.Core.Tarifficators
         /// </summary>
         public static decimal CalculateDiscountedMoney(decimal money, decimal discount)
         {
-            decimal moneyWithDiscount = money - discount;
-            return moneyWithDiscount;
+            return money - discount;
         }
 
         public static decimal CalculateCost(decimal price, decimal count)
         {
-            decimal cost = price * count;
-            return cost;
+            return price * count;
         }
 
     }

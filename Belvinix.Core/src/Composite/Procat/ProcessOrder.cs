@@ -712,14 +712,12 @@ namespace Belvinix.Core.Composite.Procat
 
         private static bool OrderHasAtLeastOneEntry(ICollection<InventoryBase> orderChanges)
         {
-            bool retVal = orderChanges.Count > 0;
-            return retVal;
+            return orderChanges.Count > 0;
         }
 
         private static bool OrderHasAtLeastOnePacketMove(ICollection<PacketMove> packetMoves)
         {
-            bool retVal = packetMoves != null && packetMoves.Count > 0;
-            return retVal;
+            return packetMoves != null && packetMoves.Count > 0;
         }
 
         private static TransactionStack DoProcessOrder(
