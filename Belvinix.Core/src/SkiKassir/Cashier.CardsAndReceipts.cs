@@ -142,7 +142,7 @@ namespace Belvinix.Core.SkiKassir
 		        }
 	        }
 			// The whole sum of this receipt is booked under pay type 0.
-			_printCheck2.AddPay(0, _printCheck2.Sum);
+			_printCheck2.AddPay(PayerType.Cash, _printCheck2.Sum);
 			FormTimePattern(_printCheck2);
 			FormSpecPrice(_printCheck2, shablonPrice, textPrice);
 			return ret;
@@ -175,10 +175,10 @@ namespace Belvinix.Core.SkiKassir
             #region Формирование оплат
 
             _printCheck = new Check();
-            _printCheck.AddPay(0, SummaNal);
-            _printCheck.AddPay(1, SummaBn);
-            _printCheck.AddPay(3, SumFromShet);
-            _printCheck.AddPay(2, Bonus);
+            _printCheck.AddPay(PayerType.Cash, SummaNal);
+            _printCheck.AddPay(PayerType.Cashless, SummaBn);
+            _printCheck.AddPay(PayerType.Account, SumFromShet);
+            _printCheck.AddPay(PayerType.Bonus, Bonus);
             if (ListDopCurrency != null)
             {
                 _printCheck.AddPay(4, ListDopCurrency.Sum(a => Fisc(a)? a.FromAccount : 0));

@@ -442,12 +442,12 @@ namespace Belvinix.Core.SkiKassir
                 // Slot 3 holds both abonement payment and card payments. The card amounts are
                 // subtracted first, so abonementRest is the abonement part alone.
                 decimal insuranceRest = glavcheck.ListSA.Sum(a => a.Summa);
-                decimal abonementRest = glavcheck.GetPaySum(3);
+                decimal abonementRest = glavcheck.GetPaySum(PayerType.Account);
                 abonementRest -= insuranceRest;
                 foreach (Check check in list)
                 {
                     List<SuperAccountSumm> cur = new List<SuperAccountSumm>();
-                    decimal abonementCheckRest = check.GetPaySum(3);
+                    decimal abonementCheckRest = check.GetPaySum(PayerType.Account);
                     decimal summaAbonement;
                     summaAbonement = 0;
                     if (abonementRest > 0)
