@@ -13,7 +13,7 @@ namespace Belvinix.Core.Data.Access.Misc
         [global::BLToolkit.Mapping.MapIgnore]
         public Reader Reader;
 
-        private string _concertedCode;
+        private string _convertedCode;
 
         [global::BLToolkit.Mapping.MapIgnore]
         public string ConvertedCode
@@ -22,15 +22,15 @@ namespace Belvinix.Core.Data.Access.Misc
             {
                 // The converted code is computed once and cached; later changes to Card or Reader
                 // are not reflected.
-                if(_concertedCode!=null)
-                    return _concertedCode;
+                if(_convertedCode!=null)
+                    return _convertedCode;
                 // Without a card or a reader there is nothing to convert with, so the raw card
                 // value is used as is.
                 if (string.IsNullOrEmpty(Card) || Reader == null)
-                    _concertedCode = Card;
+                    _convertedCode = Card;
                 else
-                    _concertedCode = CardHelper.CodeConvert(Card, Reader.CodeConvert);
-                return _concertedCode;
+                    _convertedCode = CardHelper.CodeConvert(Card, Reader.CodeConvert);
+                return _convertedCode;
             }
         }
 
