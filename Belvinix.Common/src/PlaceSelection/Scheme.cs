@@ -124,7 +124,5 @@ namespace Belvinix.Common.PlaceSelection
 		{
 			return new Scheme(this);
 		}
-
-		private static readonly List<SchemeObject> Dummy = new List<SchemeObject>();
 	}
 }
