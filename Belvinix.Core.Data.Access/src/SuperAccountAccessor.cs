@@ -671,13 +671,12 @@ namespace Belvinix.Core.Data.Access
 			ClientCategory category, int fromAge, int toAge)
 		{
 			var today = DateTime.Today;
-			// Sql.DateDiff with the year part compares calendar years only, not full years since
-			// the birthday. Someone born on 31 Dec 2000 counts as 10 on 1 Jan 2010. The range is
-			// [fromAge, toAge): 18 and 25 match ages 18 to 24. today is taken once, so both bounds
-			// use the same date. Every account type is updated.
+			// Age counts full years since the birthday: someone born on 31 Dec 2000 is still 9 on
+			// 1 Jan 2010. The range is [fromAge, toAge): 18 and 25 match ages 18 to 24. today is
+			// taken once, so both bounds use the same date. Every account type is updated.
 			return db.GetTable<SuperAccount>()
-				.Where(_ => (Sql.DateDiff(Sql.DateParts.Year, _.PersonalInfo.Birthday, today) >= fromAge) &&
-							(Sql.DateDiff(Sql.DateParts.Year, _.PersonalInfo.Birthday, today) < toAge))
+				.Where(_ => (_.PersonalInfo.Birthday <= today.AddYears(-fromAge)) &&
+							(_.PersonalInfo.Birthday > today.AddYears(-toAge)))
 				.Set(_ => _.ClientCategory.Id, category.Id)
 				.Update();
 		}

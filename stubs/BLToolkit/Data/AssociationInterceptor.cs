@@ -1,5 +1,5 @@
-// Stand-in for BLToolkit (not served by any registry): [Association] members of the classes that TypeFactory does not
-// build, navigated in LINQ queries.
+// Stand-in for BLToolkit (not served by any registry): [Association] members navigated in LINQ queries, of the classes
+// that TypeFactory does not build and, by a key column of their own, of those it builds.
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -14,7 +14,8 @@ namespace BLToolkit.Data
 	/// of a TransactionDetail, which maps the key of the object as its own column) from the associated row:
 	/// x.A.M is db.GetTable&lt;A&gt;().Where(o => o.OtherKey == x.ThisKey).FirstOrDefault().M, which linq2db joins.
 	/// The key itself (x.A.Id, OtherKey "Id") is read from this side's column as before. (An association of an abstract
-	/// class is a linq2db association of its generated class, see MetadataReader.PathAssociation.)</summary>
+	/// class by a path key, "Owner.Id", is a linq2db association of its generated class, see MetadataReader.PathAssociation;
+	/// one by a key column of its own, SuperAccount.PersonalInfo by PersonalInfoId, is read here.)</summary>
 	sealed class AssociationInterceptor : ExpressionVisitor, IQueryExpressionInterceptor
 	{
 		public Expression ProcessExpression(Expression expression, QueryExpressionArgs args)
@@ -27,9 +28,10 @@ namespace BLToolkit.Data
 			// (through a second association the key of the object is a path property of its generated class, written by
 			// PathKeyInterceptor: ((BookingSpan)_.BookingSpan).$BookingId of _.BookingSpan.Booking.Id)
 			var nested = (node.Expression != null && node.Expression.NodeType == ExpressionType.Convert ? ((UnaryExpression)node.Expression).Operand : node.Expression) as MemberExpression;
-			var keys   = nested == null || nested.Expression == null || nested.Expression.Type.IsAbstract ? null
+			var keys   = nested == null || nested.Expression == null ? null
 				: (AssociationAttribute)System.Attribute.GetCustomAttribute(nested.Member, typeof(AssociationAttribute), true);
 			if (keys == null || keys.ThisKey == null || keys.OtherKey == null || node.Member.Name == keys.OtherKey
+				|| nested.Expression.Type.IsAbstract && keys.ThisKey.Contains(".")
 				|| !nested.Type.IsClass || typeof(System.Collections.IEnumerable).IsAssignableFrom(nested.Type) || PathKeyInterceptor.IsValue(nested))
 				return base.VisitMember(node);
 

@@ -5,6 +5,7 @@ using Belvinix.Core.Data.Access;
 using Belvinix.Core.Data.Access.DbMaintenance;
 using Belvinix.Core.Data.Access.QueryObjects;
 using Belvinix.Core.Data.Access.Statistics;
+using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Misc;
 using Belvinix.Core.Data.Model.Transactions;
@@ -67,6 +68,33 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal(card, found.Id);
             Assert.Equal(client, found.Owner.Id);
             Assert.Null(CardAccessor.CreateInstance().SelectByCode(code + "0"));
+        }
+
+        /// <summary>Clients put into a category by age count full years: one who turns 18 tomorrow stays out of the 18 to 25 category.</summary>
+        [Fact]
+        public void CategoryByAgeCountsFullYears()
+        {
+            var categoryId = AccessDb.NewId();
+            AccessDb.Execute("INSERT INTO ClientCategory (ClientCategoryId, Name) VALUES (@p0, @p1)", categoryId, "Молодёжь");
+            var category = ClientCategoryAccessor.CreateInstance().SelectByKey(categoryId);
+            var adult = AccessDb.Client("Взрослый");
+            var minor = AccessDb.Client("Подросток");
+            foreach (var client in new[] { adult, minor })
+            {
+                var info = Stock.CreateInstance<PersonalInfo>();
+                info.SuperAccountId = client;
+                info.Birthday = DateTime.Today.AddYears(-18).AddDays(client == adult ? 0 : 1);
+                PersonalInfoAccessor.CreateInstance().Insert(info);
+            }
+
+            SuperAccountAccessor.CreateInstance().SetCategoryByAge(category, 18, 25);
+
+            using (var db = new DbManager())
+            {
+                var categories = db.GetTable<SuperAccount>().Where(a => a.Id == adult || a.Id == minor).ToDictionary(a => a.Id, a => a.ClientCategory.Id);
+                Assert.Equal(category.Id, categories[adult]);
+                Assert.NotEqual(category.Id, categories[minor]);
+            }
         }
 
         [Fact]
