@@ -588,9 +588,9 @@ namespace Belvinix.Core
             ind = Indicate.CreateInstance();
             message = string.Empty;
             Reader r = (Reader)inPass.Reader;
-            // A OneTime reader denies one time media, and a Permanent reader denies everything
-            // else. The message is always set in these two branches, even when the method returns
-            // false.
+            // A OneTime reader denies every media that is not one time, and a Permanent reader
+            // denies one time media. The message is always set in these two branches, even when
+            // the method returns false.
             switch (r.Use)
             {
                 case ReaderUseType.Any:
@@ -598,11 +598,11 @@ namespace Belvinix.Core
                 case ReaderUseType.OneTime:
                     message = Resources.BlocksHelper_DenyReaderAccess_ForOneTime;
                     ind.AccessCode = DenyIndicate.AccessCode;
-                    return card.MediaType.OneTime;
+                    return !card.MediaType.OneTime;
                 case ReaderUseType.Permanent:
                     message = Resources.BlocksHelper_DenyReaderAccess_NotForOneTime;
                     ind.AccessCode = DenyIndicate.AccessCode;
-                    return !card.MediaType.OneTime;
+                    return card.MediaType.OneTime;
             }
             return false;
         }

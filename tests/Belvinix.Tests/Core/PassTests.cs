@@ -397,6 +397,20 @@ namespace Belvinix.Tests.Core
             return Pass(_controller, accessor.SelectAll<Reader>().Single(r => r.Id == reader.Id), card, time);
         }
 
+        /// <summary>A reader for one kind of media: a permanent card passes the reader of permanent cards and is refused at the one for one-time cards.</summary>
+        [Theory]
+        [InlineData(ReaderUseType.Permanent, true)]
+        [InlineData(ReaderUseType.OneTime, false)]
+        public void ReaderTakesOnlyItsKindOfMedia(ReaderUseType use, bool passes)
+        {
+            var reader = Reader.CreateInstance();
+            reader.FacilityId = _zone.Id;
+            reader.Entry = EntryType.Entry;
+            reader.Use = use;
+
+            Assert.Equal(passes, Pass(_controller, reader, Client(500m), DateTime.Now));
+        }
+
         [Theory]
         [InlineData("blocked")]
         [InlineData("no money")]
