@@ -41,12 +41,12 @@ namespace Belvinix.Core.Data.Access.Helpers
 
         foreach (var place in allPlaces)
         {
-          // Only places with positive Quantity are kept as the start of each branch.
+          // Only places with positive Quantity are kept, at every depth of the branch.
           var placesToProcess = GetAllPlacesFromRoot(place, place1 => place1.Quantity > 0);
           // Counts bookings on any schedule whose time range overlaps this one, not only this
           // schedule.
           var activityInfoList = db.GetTable<ActivityBookingInfo>()
-            .Where(_ => _.ActivitySchedule.From <= schedule.To && _.ActivitySchedule.To > schedule.From)
+            .Where(_ => _.ActivitySchedule.From < schedule.To && _.ActivitySchedule.To > schedule.From)
             .Where(_ => _.BookingStatus != Belvinix.Common.ActivityBookingInfoStatus.Canceled || _.BookingStatus == Belvinix.Common.ActivityBookingInfoStatus.NotConfirmed && _.PreBookedTill <= Sql.CurrentTimestamp);
 
           // Places with no overlapping booking at all are free.
@@ -103,7 +103,7 @@ namespace Belvinix.Core.Data.Access.Helpers
       foreach (var placeChild in place.Childs)
       {
         if (predicate(placeChild))
-          result.AddRange(GetAllPlacesFromRoot(placeChild));
+          result.AddRange(GetAllPlacesFromRoot(placeChild, predicate));
       }
       return result;
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using Belvinix.Common.Misc;
 using Belvinix.Core.Controllers;
 using Belvinix.Core.Data.Access;
+using Belvinix.Core.Data.Access.Helpers;
 using Belvinix.Core.Data.Model.Accounting;
 using Belvinix.Core.Data.Model.Base;
 using Belvinix.Core.Data.Model.Facilities;
@@ -115,6 +116,54 @@ namespace Belvinix.Tests.Core
             _seller.Return(client, _desk, client.AccountStocks.OfType<BookingAccountStock>().Single(), 0, false);
 
             Assert.True(Book(Client()).IsSuceeded);
+        }
+
+        /// <summary>A session of the activity on the place given, from the time given for an hour.</summary>
+        ActivitySchedule Session(Place place, DateTime from)
+        {
+            var session = Stock.CreateInstance<ActivitySchedule>();
+            session.Activity = _session.Activity;
+            session.Place = place;
+            session.From = from;
+            session.To = from.AddHours(1);
+            ActivityScheduleAccessor.CreateInstance().Insert(session);
+            return session;
+        }
+
+        /// <summary>The free places of a session (ActivityScheduleHelper): a booked session that starts as this one ends takes none of its places.</summary>
+        [Fact]
+        public void BookingOfTheNextSessionLeavesThePlaceFree()
+        {
+            var client = Client();
+            _seller.SellBooking(Book(client), _desk, client, DateTime.Now);
+
+            Assert.True(ActivityScheduleHelper.ContainsFreePlaces(Session(_place, _session.From.AddHours(-1))));
+            Assert.False(ActivityScheduleHelper.ContainsFreePlaces(Session(_place, _session.From.AddMinutes(-30))));
+        }
+
+        /// <summary>The free places of a session: a place without room (quantity 0) is not free, however deep in the tree.</summary>
+        [Fact]
+        public void PlaceWithoutRoomIsNotFreeAtAnyDepth()
+        {
+            var places = PlaceAccessor.CreateInstance();
+            var hall = Stock.CreateInstance<Place>();
+            hall.Name = "Зал";
+            hall.Quantity = 1;
+            places.Insert(hall);
+            var row = Stock.CreateInstance<Place>();
+            row.Name = "Ряд";
+            row.Quantity = 1;
+            hall.AddChild(row);
+            places.Insert(row);
+            var aisle = Stock.CreateInstance<Place>();
+            aisle.Name = "Проход";
+            row.AddChild(aisle);
+            places.Insert(aisle);
+
+            var free = ActivityScheduleHelper.GetFreePlacesForSchedule(Session(hall, DateTime.Now.AddHours(5))).Select(p => p.Id).ToList();
+
+            Assert.Contains(row.Id, free);
+            Assert.DoesNotContain(aisle.Id, free);
         }
 
         [Fact]
