@@ -132,10 +132,11 @@ namespace Belvinix.Core.Data.Model.Pos
                 // Only goods entries are scanned; text and stritch entries are kept.
                 foreach (GoodsEntry e in _checkEntries.OfType<GoodsEntry>())
                 {
-                    // Zero and negative prices are both removed; Sum is not reduced, so removed
-                    // negative amounts stay in the total.
+                    // Zero and negative prices are both removed, and their amounts leave Sum with
+                    // them.
                     if (e.Price <= 0)
                     {
+                        Sum -= e.Count * e.Price;
                         var ind = _checkEntries.IndexOf(e);
                         _checkEntries.RemoveAt(ind);
                         is_find = true;
