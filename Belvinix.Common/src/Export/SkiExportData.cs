@@ -58,8 +58,8 @@ namespace Belvinix.Common.Export
         /// </summary>
         static List<StockTypeDescription> _stockTypeDescriptions;
         /// <summary>
-        /// Get-only property: on deserialization the serializer fills the list it gets from this
-        /// getter, so incoming entries are added to the shared static list.
+        /// Get-only property: each read gives a copy of the shared list, so the entries a
+        /// serializer adds on deserialization do not reach the shared list.
         /// </summary>
         [DataMember]
         /// <summary>
@@ -95,7 +95,7 @@ namespace Belvinix.Common.Export
                     }
                 }
 
-                return _stockTypeDescriptions;
+                return new List<StockTypeDescription>(_stockTypeDescriptions);
             }
         }
 

@@ -1,6 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using Belvinix.Common;
+using Belvinix.Common.Export;
 using Belvinix.Core.Data.Access.Export;
 using BLToolkit.Data;
 using Xunit;
@@ -41,6 +44,22 @@ namespace Belvinix.Tests.DataAccess
             Assert.Equal(StockName.Money, pay.StockType);
             Assert.Equal(300m, pay.Amount);
             Assert.Equal(client, pay.ClientId);
+        }
+
+        /// <summary>An export read back (as the notification service receives it) leaves the shared list of stock types as it was.</summary>
+        [Fact]
+        public void ExportReadBackLeavesTheStockTypesAsTheyWere()
+        {
+            var count = new SkiExportData().StockTypeDescriptions.Count;
+            var serializer = new DataContractSerializer(typeof(SkiExportData));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, new SkiExportData());
+            stream.Position = 0;
+
+            var read = (SkiExportData)serializer.ReadObject(stream);
+
+            Assert.Equal(count, read.StockTypeDescriptions.Count);
+            Assert.Equal(count, new SkiExportData().StockTypeDescriptions.Count);
         }
 
         /// <summary>
